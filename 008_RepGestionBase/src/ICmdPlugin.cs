@@ -1,0 +1,14 @@
+using System.Data.Common;
+using System.Globalization;
+using IOLicence;
+using RepCommon.ObjetsIOS;
+using RepGestionBase.Replication;
+using TemplateObjet;
+
+namespace RepGestionBase {
+	public interface ICmdPlugin {
+		NoReturns Run(ProgressTraitment OperationTraitment, RepEnvironment Environment, DbConnection SqlConnection, CultureInfo SlotCulture, params string[] Arg);
+		CSTRights NeedRights();
+		string GetTraitmentName();
+	}
+}

@@ -1,0 +1,18 @@
+using System.Net.Mail;
+using System.Xml.Serialization;
+using IO = System.IO;
+using TemplateObjet;
+
+namespace RepGestionBase.Utilitaire.IMessage {
+	public enum UMessageAttachmentZipMethod {
+		Auto = 0,
+		/// <summary>
+		/// Pas de compression, le fichier reste en l'état tel quel.
+		/// </summary>
+		NoCompression = 1,
+		/// <summary>
+		/// Zipper le fichier
+		/// </summary>
+		Zip = 2
+	}
+}

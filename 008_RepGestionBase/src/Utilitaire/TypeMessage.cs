@@ -1,0 +1,15 @@
+using IOLicence.BinSerializers;
+using LoadResources;
+using RepCommon.ObjetsIOS;
+using System;
+using RepCommon.Constantes;
+using TemplateObjet;
+
+namespace RepGestionBase.Utilitaire {
+	public enum TypeMessage : int {
+		String = 0,
+		Debit = 1,
+		Login = 2,
+		Maintenance = 3
+	}
+}
