@@ -15,7 +15,7 @@ using Google.Apis.Sheets.v4;
 using Google.Apis.Drive.v3.Data;
 using Google.Apis.Sheets.v4.Data;
 using Google.Apis.Download;
-using FtpClient;
+using static NetworkLayer.Utilitaires.FtpClient;
 using System.Reflection;
 using System.Text.RegularExpressions;
 

@@ -1,0 +1,58 @@
+/*
+ * Ressources localisées : la culture courante, la traduction des textes
+ * (le texte source sert de traduction tant qu'aucun pack n'en fournit) et les
+ * chaînes localisables différées (LString).
+ */
+using System.Globalization;
+
+namespace LoadResources
+{
+    public static class LoadPack
+    {
+        /// <summary>
+        /// Culture de l'interface et des formats.
+        /// </summary>
+        public static CultureInfo CurrentCulture = CultureInfo.GetCultureInfo("fr-FR");
+
+        /// <summary>
+        /// Traduit un texte de l'application dans la culture courante.
+        /// </summary>
+        public static string Translate(string Texte)
+        {
+            return Texte;
+        }
+
+        /// <summary>
+        /// Traduit un format puis le remplit de ses arguments dans la culture courante.
+        /// </summary>
+        public static string StringFormat(string Format, params object[] Args)
+        {
+            return string.Format(CurrentCulture, Translate(Format), Args);
+        }
+    }
+
+    /// <summary>
+    /// Chaîne localisable : un format et ses arguments, traduits à l'affichage.
+    /// </summary>
+    public class LString
+    {
+        private readonly string _Format;
+        private readonly object[] _Args;
+
+        private LString(string Format, object[] Args)
+        {
+            _Format = Format ?? "";
+            _Args = Args ?? new object[0];
+        }
+
+        public static LString From(string Format, params object[] Args)
+        {
+            return new LString(Format, Args);
+        }
+
+        public override string ToString()
+        {
+            return _Args.Length == 0 ? LoadPack.Translate(_Format) : LoadPack.StringFormat(_Format, _Args);
+        }
+    }
+}
