@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using NetworkLayer.Utilitaires;
 using Xunit;
@@ -7,6 +10,72 @@ namespace Tests.NetworkLayer
 {
     public class StreamsTests
     {
+        [Fact]
+        public void AStreamReaderLitEnAvantPuisEnArriere()
+        {
+            // plus grand que le tampon de 256 octets, fins de ligne mêlées, dernière ligne sans fin de ligne
+            List<string> lignes = Enumerable.Range(0, 60).Select(i => "ligne é" + i + new string('x', i % 13)).ToList();
+            string texte = string.Concat(lignes.Select((l, i) => l + (i % 2 == 0 ? "\r\n" : "\n")));
+            texte = texte.Substring(0, texte.Length - 1) + "fin";
+            lignes[lignes.Count - 1] += "fin";
+            string fichier = Path.GetTempFileName();
+            File.WriteAllText(fichier, texte, new UTF8Encoding(false));
+
+            AStreamReader lecteur = new AStreamReader(fichier);
+            List<string> lues = new List<string>();
+            while (!lecteur.EndOfStream)
+            {
+                lues.Add(lecteur.ReadLine());
+            }
+            Assert.Equal(lignes, lues);
+
+            lecteur.Revert();
+            lecteur.Restart();
+            lues.Clear();
+            while (!lecteur.EndOfStream)
+            {
+                lues.Add(lecteur.ReadLine());
+            }
+            lignes.Reverse();
+            Assert.Equal(lignes.Skip(1), lues);
+
+            lecteur.Revert();
+            lecteur.Restart();
+            Assert.Equal(lignes.Last(), lecteur.ReadLine());
+            lecteur.Close();
+            File.Delete(fichier);
+        }
+
+        [Fact]
+        public void CRLFProtectedStreamEncoderProtegeEtRestitue()
+        {
+            Random hasard = new Random(5);
+            byte[] donnees = new byte[18000];
+            hasard.NextBytes(donnees);
+            for (int i = 0; i < donnees.Length; i += 37)
+            {
+                donnees[i] = (byte)(i % 2 == 0 ? 10 : 13);
+            }
+            MemoryStream support = new MemoryStream();
+            new CRLFProtectedStreamEncoder(support, "\u001b~").Write(donnees, 0, donnees.Length);
+            Assert.DoesNotContain((byte)10, support.ToArray());
+            Assert.DoesNotContain((byte)13, support.ToArray());
+
+            foreach (int morceau in new[] { 467, 2846, 1 })
+            {
+                CRLFProtectedStreamEncoder lecteur = new CRLFProtectedStreamEncoder(new MemoryStream(support.ToArray()), "\u001b~");
+                MemoryStream relu = new MemoryStream();
+                byte[] tampon = new byte[morceau];
+                int lu;
+                while ((lu = lecteur.Read(tampon, 0, morceau)) > 0)
+                {
+                    relu.Write(tampon, 0, lu);
+                    Assert.True(relu.Length <= donnees.Length, "lecture sans fin");
+                }
+                Assert.Equal(donnees, relu.ToArray());
+            }
+        }
+
         [Fact]
         public void DummyStreamAvaleLesEcritures()
         {

@@ -12,7 +12,7 @@ namespace NetworkLayer.Utilitaires
     {
         public bool EndOfStream
         {
-            get { return _EndOfFile; }
+            get { return _EndOfFile && (_LectureNormale ? _PositionInBuffer >= _BufferValidLen : _PositionInBuffer < 0); }
         }
 
         public AStreamReader(string Path)
@@ -68,6 +68,9 @@ namespace NetworkLayer.Utilitaires
             _Inited = true;
 
             _EndOfFile = false;
+            _BufferValidLen = 0;
+            _PositionInBuffer = 0;
+            _IgnoreNextLF = false;
             if (!_LectureNormale)
             {
                 ReadBackward();
@@ -95,7 +98,7 @@ namespace NetworkLayer.Utilitaires
         {
             System.Collections.Generic.List<byte> SOut = new System.Collections.Generic.List<byte>();
 
-            while (!_EndOfFile)
+            while (true)
             {
                 int PositionStart = _PositionInBuffer;
                 bool newlinefound = false;
@@ -146,10 +149,11 @@ namespace NetworkLayer.Utilitaires
                 }
                 else
                 {
-                    // lecture dans le buffer terminé...
+                    // lecture dans le buffer terminé : au début du fichier, la première ligne est complète
                     if (_EndOfFile)
                     {
-                        return "";
+                        char[] ChOut = new char[SOut.Count];
+                        return new string(ChOut, 0, _StringDecoder.GetChars(SOut.ToArray(), 0, SOut.Count, ChOut, 0, true));
                     }
 
                     int SeekBackward = 0;
@@ -179,8 +183,6 @@ namespace NetworkLayer.Utilitaires
                     }
                 }
             }
-
-            return "";
         }
         private string ReadForward()
         {
@@ -188,7 +190,7 @@ namespace NetworkLayer.Utilitaires
 
             System.Char[] CharBuffer = new char[_Buffer.Length];
 
-            while (!_EndOfFile)
+            while (true)
             {
                 int PositionStart = _PositionInBuffer;
                 bool newlinefound = false;
@@ -233,10 +235,10 @@ namespace NetworkLayer.Utilitaires
                 }
                 else
                 {
-                    // lecture dans le buffer terminé...
+                    // lecture dans le buffer terminé : en fin de fichier, la dernière ligne est complète
                     if (_EndOfFile)
                     {
-                        return "";
+                        return StringOut.ToString();
                     }
                     _BufferValidLen = _BaseStream.Read(_Buffer, 0, _Buffer.Length);
                     _PositionInBuffer = 0;
@@ -252,8 +254,6 @@ namespace NetworkLayer.Utilitaires
                     }
                 }
             }
-
-            return "";
         }
 
         Stream _BaseStream;

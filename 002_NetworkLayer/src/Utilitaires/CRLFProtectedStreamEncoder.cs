@@ -148,6 +148,7 @@ namespace NetworkLayer.Utilitaires
                 {
                     Array.Copy(_ReadBuffer, i, OutBuffer, offset, CopyLen);
                     OutLen += CopyLen;
+                    i += CopyLen;
                 }
             }
 

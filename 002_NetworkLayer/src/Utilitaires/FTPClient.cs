@@ -1434,7 +1434,6 @@ namespace NetworkLayer.Utilitaires
 				FileInfo info = new FileInfo(fichier);
 				totalsize += info.Length;
 			}
-			Dictionary<string, long> ResumePoint = GetFilesWithSize(Source);
 			long totalDone = 0;
 			int percent = 0;
 			int lastpercent = 0;
@@ -1442,7 +1441,8 @@ namespace NetworkLayer.Utilitaires
 			string FTPFileName = Path.GetFileName(LocalFolderPath);
 
 			MakeDirectory(Source, FTPFileName);
-			RemotePath = FTPFileName;
+			RemotePath = (RemotePath.Trim('/') == "" ? "" : RemotePath.Trim('/') + "/") + FTPFileName;
+			Dictionary<string, long> ResumePoint = GetFilesWithSize(Source);
 
 			foreach (string fichier in Files)
 			{
@@ -1460,7 +1460,7 @@ namespace NetworkLayer.Utilitaires
 
 				if (ResumePoint.ContainsKey(Path.GetFileName(fichier)))
 				{
-					break;
+					continue;
 				}
 
 				if (ResumePoint.ContainsKey(tempFTPFileName))
@@ -1879,7 +1879,7 @@ namespace NetworkLayer.Utilitaires
 				temp = "";
 				if (ResumePoint != null)
 				{
-					ResumePoint.UnregisterJob(LocalFileName);
+					ResumePoint.UnregisterJob(FTPFileName);
 				}
 			}
 			finally
@@ -1977,8 +1977,11 @@ namespace NetworkLayer.Utilitaires
 							line = reader.ReadLine();
 							if (line != null)
 							{
-								string[] tmp = line.Split(' ');
-								resultat.Add(tmp[tmp.Length - 1], long.Parse(tmp[9]));
+								string[] tmp = line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+								if (!line.StartsWith("d"))
+								{
+									resultat.Add(tmp[tmp.Length - 1], long.Parse(tmp[4]));
+								}
 							}
 						}
 						while (line != null);

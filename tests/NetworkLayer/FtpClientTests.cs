@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using LoadResources;
+using NetworkLayer.Utilitaires;
+using TemplateObjet;
+using Xunit;
+
+namespace Tests.NetworkLayer
+{
+    /// <summary>
+    /// FtpClient contre le vsftpd que lance la commande de test (FTP_TEST_URL).
+    /// </summary>
+    public class FtpClientTests
+    {
+        [Theory]
+        [InlineData("pftp")]
+        [InlineData("ftp")]
+        public void TransfereLesFichiersEnModePassifEtActif(string protocole)
+        {
+            VNWURL url = VNWURL.FromString(Environment.GetEnvironmentVariable("FTP_TEST_URL"));
+            Assert.False(url.Host == "", "FTP_TEST_URL n'est pas défini : lancer les tests par la commande du README");
+            url.Protocol = protocole;
+            string racine = url.Path.Trim('/');
+            string dossier = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string local = Path.Combine(Path.GetTempPath(), dossier);
+            Directory.CreateDirectory(Path.Combine(local, "lot"));
+            byte[] contenu = Enumerable.Range(0, 100000).Select(i => (byte)(i * 7)).ToArray();
+            File.WriteAllBytes(Path.Combine(local, "a.csv"), contenu);
+            File.WriteAllText(Path.Combine(local, "lot", "x.txt"), "x");
+            File.WriteAllText(Path.Combine(local, "lot", "y.txt"), "yy");
+
+            FtpClient client = new FtpClient(new VNWURL()) { URL = url };
+            List<int> envois = new List<int>(), receptions = new List<int>();
+            client.UploadProgress += (c, a) => envois.Add(a.PercentProgress);
+            client.DownloadProgress += (c, a) => receptions.Add(a.PercentProgress);
+            using (ProgressTraitment tt = new ProgressTraitment(LString.From("test ftp"), null, null))
+            {
+                client.Login(tt);
+                client.MakeDirectory(tt, dossier);
+                client.RemotePath = racine + "/" + dossier;
+                client.Upload(tt, Path.Combine(local, "a.csv"));
+                client.Upload(tt, new MemoryStream(new byte[] { 1, 2, 3 }), "b.txt");
+                Assert.Contains(100, envois);
+
+                Assert.Equal(new[] { "a.csv" }, client.GetFileList(tt, "*.csv"));
+                Assert.Equal(contenu.Length, client.GetFilesWithSize(tt)["a.csv"]);
+                Assert.Equal(new[] { "a.csv", "b.txt" }, client.GetFileListAll(tt).Select(f => f.Name).OrderBy(n => n));
+                Assert.Equal(3, client.GetFileSize(tt, "b.txt"));
+                Assert.Throws<WebException>(() => client.GetFileSize(tt, "absent.txt"));
+
+                // reprise d'un téléchargement partiel
+                string partiel = Path.Combine(local, "partiel");
+                File.WriteAllBytes(partiel, contenu.Take(30000).ToArray());
+                client.ResumePoint = new ResumeTransfertCapability();
+                client.ResumePoint.RegisterJob("a.csv", partiel);
+                client.Download(tt, "a.csv", Path.Combine(local, "retour.csv"));
+                Assert.Equal(contenu, File.ReadAllBytes(Path.Combine(local, "retour.csv")));
+                Assert.Equal("", client.ResumePoint.GetCurrentJob("a.csv"));
+                Assert.Contains(100, receptions);
+
+                client.MoveFile(racine + "/" + dossier + "/b.txt", "/" + racine + "/" + dossier + "/c.txt");
+                Assert.Equal(new[] { "c.txt" }, client.GetFileList(tt, "?.txt"));
+                client.DeleteRemoteFile(tt, "c.txt");
+                client.DeleteRemoteFile(tt, "a.csv");
+
+                client.UploadFolder(tt, Path.Combine(local, "lot"));
+                Assert.Equal(new[] { "x.txt", "y.txt" }, client.GetFileList(tt, "*").OrderBy(n => n));
+                client.DeleteRemoteFile(tt, "x.txt");
+                client.DeleteRemoteFile(tt, "y.txt");
+                client.RemotePath = racine + "/" + dossier;
+                Assert.Equal(new[] { "lot" }, client.ListDirectories(tt));
+                client.DeleteRemoteDir(tt, "lot");
+                client.RemotePath = racine;
+                client.DeleteRemoteDir(tt, dossier);
+                Assert.DoesNotContain(dossier, client.ListDirectories(tt));
+                client.Close();
+            }
+            Directory.Delete(local, true);
+        }
+    }
+}

@@ -1,0 +1,55 @@
+#!/usr/bin/env bash
+# Construit la solution, lance sur 127.0.0.1 les serveurs dont les tests ont besoin,
+# passe tous les tests (sous Xvfb, pour les contrôles Windows Forms), puis arrête les serveurs.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+RUN=$(mktemp -d)
+chmod 755 "$RUN"
+PIDS=()
+arreter() {
+    for p in "${PIDS[@]}"; do kill "$p" 2>/dev/null || true; done
+    wait 2>/dev/null || true
+    rm -rf "$RUN"
+}
+trap arreter EXIT
+
+# FTP : vsftpd anonyme en écriture, dossier pub/
+mkdir -p "$RUN/ftp/pub" "$RUN/vide"
+chmod 555 "$RUN/ftp"
+chown ftp "$RUN/ftp/pub"
+cat > "$RUN/vsftpd.conf" <<CONF
+listen=YES
+listen_address=127.0.0.1
+listen_port=2121
+background=NO
+anonymous_enable=YES
+local_enable=NO
+write_enable=YES
+anon_upload_enable=YES
+anon_mkdir_write_enable=YES
+anon_other_write_enable=YES
+anon_world_readable_only=NO
+anon_root=$RUN/ftp
+anon_umask=022
+no_anon_password=YES
+pasv_enable=YES
+pasv_min_port=40000
+pasv_max_port=40100
+pasv_address=127.0.0.1
+port_enable=YES
+connect_from_port_20=NO
+seccomp_sandbox=NO
+secure_chroot_dir=$RUN/vide
+xferlog_enable=NO
+CONF
+/usr/sbin/vsftpd "$RUN/vsftpd.conf" &
+PIDS+=($!)
+export FTP_TEST_URL="pftp://anonymous:test@127.0.0.1:2121/pub"
+
+dotnet build Gestion.slnx -nologo -v q
+set +e
+xvfb-run -a dotnet test tests/Tests.csproj --no-build -nologo 2>&1 | tee "$RUN/test.log"
+rc=${PIPESTATUS[0]}
+set -e
+grep -E "^(Passed|Failed)!" "$RUN/test.log" | sed -E 's/.*Failed: +([0-9]+), Passed: +([0-9]+), Skipped: +([0-9]+).*/tests: \2 passed, \1 failed, \3 skipped/'
+exit $rc
