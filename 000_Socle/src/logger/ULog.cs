@@ -4,6 +4,7 @@
  */
 using System;
 using System.IO;
+using System.Net;
 
 namespace logger
 {
@@ -43,9 +44,25 @@ namespace logger
 
         public readonly string Name;
 
+        private string _Information = "";
+
         public ULog(string Name)
         {
             this.Name = Name;
+        }
+
+        /// <summary>
+        /// Précise le contexte (utilisateur, profil, poste, magasin, adresse distante) repris sur chaque ligne.
+        /// </summary>
+        public void SetInformation(string Utilisateur, int NoProfil, string Poste, int NoMagasin, IPEndPoint Distant)
+        {
+            string info = "";
+            if (!string.IsNullOrEmpty(Utilisateur)) info += " user=" + Utilisateur;
+            if (NoProfil != 0) info += " profil=" + NoProfil;
+            if (!string.IsNullOrEmpty(Poste)) info += " poste=" + Poste;
+            if (NoMagasin != 0) info += " magasin=" + NoMagasin;
+            if (Distant != null) info += " " + Distant;
+            _Information = info;
         }
 
         /// <summary>
@@ -53,7 +70,7 @@ namespace logger
         /// </summary>
         public ULog CreateLogOperation(string Operation)
         {
-            return new ULog(Name + "/" + Operation);
+            return new ULog(Name + "/" + Operation) { _Information = _Information };
         }
 
         public void Log(LogLevel Level, string Format, params object[] Args)
@@ -65,7 +82,7 @@ namespace logger
             string texte = (Args == null || Args.Length == 0) ? Format : LoadResources.LoadPack.StringFormat(Format, Args);
             lock (_SyncSortie)
             {
-                Sortie.WriteLine("{0:yyyy-MM-dd HH:mm:ss.fff} {1,-8} [{2}] {3}", DateTime.Now, Level, Name, texte);
+                Sortie.WriteLine("{0:yyyy-MM-dd HH:mm:ss.fff} {1,-8} [{2}{3}] {4}", DateTime.Now, Level, Name, _Information, texte);
             }
         }
 
@@ -74,9 +91,19 @@ namespace logger
             Log(LogLevel.Debug, Format, Args);
         }
 
+        public void Info(string Texte)
+        {
+            Log(LogLevel.Info, "{0}", Texte);
+        }
+
         public void Warning(Exception Erreur, string Format = null, params object[] Args)
         {
             Log(LogLevel.Warning, "{0}{1}", Format == null ? "" : LoadResources.LoadPack.StringFormat(Format, Args) + " : ", Erreur);
+        }
+
+        public void Error(Exception Erreur)
+        {
+            Log(LogLevel.Error, "{0}", Erreur);
         }
     }
 }

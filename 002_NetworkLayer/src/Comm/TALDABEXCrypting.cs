@@ -13,6 +13,10 @@ namespace NetworkLayer.Comm
         IfNetworkUnsure,
         /// <summary>Cryptage obligatoire</summary>
         Always,
+        /// <summary>Aucune sécurité demandée (autre nom de Never)</summary>
+        None = Never,
+        /// <summary>Sécurité maximale (autre nom de Always)</summary>
+        Secret3Des = Always,
     }
     /// <summary>
     /// Compression des paquets réseaux
