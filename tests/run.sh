@@ -7,7 +7,10 @@ RUN=$(mktemp -d)
 chmod 755 "$RUN"
 PIDS=()
 arreter() {
-    for p in "${PIDS[@]}"; do kill "$p" 2>/dev/null || true; done
+    for p in "${PIDS[@]}"; do
+        if [ "$p" = pg ]; then su postgres -c "$PGBIN/pg_ctl -D $RUN/pg -m fast stop" > /dev/null 2>&1 || true
+        else kill "$p" 2>/dev/null || true; fi
+    done
     wait 2>/dev/null || true
     rm -rf "$RUN"
 }
@@ -45,6 +48,17 @@ CONF
 /usr/sbin/vsftpd "$RUN/vsftpd.conf" &
 PIDS+=($!)
 export FTP_TEST_URL="pftp://anonymous:test@127.0.0.1:2121/pub"
+
+# PostgreSQL : une base jetable sur 127.0.0.1:5433, le schéma chargé
+PGBIN=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
+mkdir -p "$RUN/pg" "$RUN/pgrun"
+chown postgres "$RUN/pg" "$RUN/pgrun"
+su postgres -c "$PGBIN/initdb -D $RUN/pg -A trust -U postgres -E UTF8 --locale=C.UTF-8" > "$RUN/pgrun/initdb.log"
+su postgres -c "$PGBIN/pg_ctl -D $RUN/pg -w -l $RUN/pgrun/pg.log -o '-p 5433 -k $RUN/pgrun -c listen_addresses=127.0.0.1' start" > /dev/null
+PIDS+=("pg")
+su postgres -c "$PGBIN/createdb -h 127.0.0.1 -p 5433 gestion"
+su postgres -c "psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p 5433 -d gestion -f $(pwd)/schema/schema.sql"
+export PG_TEST_CONNECTION="Host=127.0.0.1;Port=5433;Username=postgres;Database=gestion"
 
 dotnet build Gestion.slnx -nologo -v q
 set +e
