@@ -7,7 +7,7 @@ using System.Globalization;
 
 namespace LoadResources
 {
-    public static class LoadPack
+    public static partial class LoadPack
     {
         /// <summary>
         /// Culture de l'interface et des formats.

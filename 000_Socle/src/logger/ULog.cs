@@ -1,10 +1,15 @@
 /*
  * Journal de l'application : un journal par opération (ULog), rattaché à son parent,
- * écrit sur la sortie d'erreur avec l'heure, le niveau et le nom de l'opération.
+ * écrit sur la sortie d'erreur avec l'heure, le niveau et le nom de l'opération,
+ * et dans les fichiers du système de journaux (ULogSystem) quand il y en a un ;
+ * chaque journal porte un identifiant de contexte (CtxId) et le sien (CtxLogId).
  */
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Net;
+using System.Threading;
 
 namespace logger
 {
@@ -13,11 +18,20 @@ namespace logger
     /// </summary>
     public enum LogLevel
     {
+        [Description("interne")]
         Internal,
+        [Description("debug")]
         Debug,
+        [Description("info")]
         Info,
+        [Description("attention")]
         Warning,
-        Error
+        [Description("erreur")]
+        Error,
+        /// <summary>
+        /// Autre orthographe de Debug.
+        /// </summary>
+        LogLevel_Debug = Debug
     }
 
     /// <summary>
@@ -42,13 +56,85 @@ namespace logger
         /// </summary>
         public static TextWriter Sortie = Console.Error;
 
+        private static long _DernierId;
+
         public readonly string Name;
 
         private string _Information = "";
 
+        private readonly List<string> _Lignes = new List<string>();
+
         public ULog(string Name)
         {
             this.Name = Name;
+            CtxLogId = _NouvelId();
+            CtxId = CtxLogId;
+        }
+
+        private static string _NouvelId()
+        {
+            return string.Format("{0:x}-{1:x}", DateTime.UtcNow.Ticks, Interlocked.Increment(ref _DernierId));
+        }
+
+        /// <summary>
+        /// Système de journaux (fichiers) où ce journal écrit ; par défaut celui de l'application.
+        /// </summary>
+        public ULogSystem LogSystem
+        {
+            get { return _LogSystem ?? ULogSystem.Courant; }
+            set { _LogSystem = value; }
+        }
+
+        private ULogSystem _LogSystem;
+
+        /// <summary>
+        /// Identifiant du contexte de journalisation (partagé par les journaux d'une même opération).
+        /// </summary>
+        public string CtxId { get; private set; }
+
+        /// <summary>
+        /// Identifiant propre de ce journal.
+        /// </summary>
+        public string CtxLogId { get; private set; }
+
+        /// <summary>
+        /// Ouvre un nouveau contexte de journalisation : ses lignes se retrouvent par ce nouveau CtxId.
+        /// </summary>
+        public void NewContext()
+        {
+            CtxId = CtxLogId;
+        }
+
+        private bool _DebugMode;
+
+        /// <summary>
+        /// Vrai si les lignes de debug de ce journal sont écrites.
+        /// </summary>
+        public bool DebugMode
+        {
+            get { return _DebugMode || NiveauMinimum <= LogLevel.Debug; }
+            set { _DebugMode = value; }
+        }
+
+        /// <summary>
+        /// Si vrai, le journal garde ses lignes en mémoire (Lines), pour être envoyé.
+        /// </summary>
+        public bool KeepLines { get; set; }
+
+        /// <summary>
+        /// Lignes gardées quand KeepLines est vrai.
+        /// </summary>
+        public string[] Lines
+        {
+            get { lock (_Lignes) { return _Lignes.ToArray(); } }
+        }
+
+        /// <summary>
+        /// Journal d'audit NF525 (événements fiscaux) de ce journal.
+        /// </summary>
+        public ULogNF525 NF525
+        {
+            get { return new ULogNF525(this); }
         }
 
         /// <summary>
@@ -70,20 +156,37 @@ namespace logger
         /// </summary>
         public ULog CreateLogOperation(string Operation)
         {
-            return new ULog(Name + "/" + Operation) { _Information = _Information };
+            return new ULog(Name + "/" + Operation) { _Information = _Information, _LogSystem = _LogSystem, CtxId = CtxId, _DebugMode = _DebugMode };
+        }
+
+        /// <summary>
+        /// Crée un journal de premier niveau (hors de l'arborescence de celui-ci), dans le même système de journaux.
+        /// </summary>
+        public ULog CreateRootLog(string Nom)
+        {
+            return new ULog(Nom) { _Information = _Information, _LogSystem = _LogSystem, _DebugMode = _DebugMode };
         }
 
         public void Log(LogLevel Level, string Format, params object[] Args)
         {
-            if (Level < NiveauMinimum)
+            if (Level < NiveauMinimum && !(Level == LogLevel.Debug && _DebugMode))
             {
                 return;
             }
             string texte = (Args == null || Args.Length == 0) ? Format : LoadResources.LoadPack.StringFormat(Format, Args);
+            DateTimeOffset maintenant = DateTimeOffset.Now;
             lock (_SyncSortie)
             {
-                Sortie.WriteLine("{0:yyyy-MM-dd HH:mm:ss.fff} {1,-8} [{2}{3}] {4}", DateTime.Now, Level, Name, _Information, texte);
+                Sortie.WriteLine("{0:yyyy-MM-dd HH:mm:ss.fff} {1,-8} [{2}{3}] {4}", maintenant.LocalDateTime, Level, Name, _Information, texte);
             }
+            if (KeepLines)
+            {
+                lock (_Lignes)
+                {
+                    _Lignes.Add(string.Format("{0:yyyy-MM-dd HH:mm:ss} [{1}] {2}", maintenant.LocalDateTime, Level, texte));
+                }
+            }
+            LogSystem?.Ecrire(maintenant, Level, CtxId, CtxLogId, Name, texte);
         }
 
         public void Debug(string Format, params object[] Args)
@@ -91,9 +194,20 @@ namespace logger
             Log(LogLevel.Debug, Format, Args);
         }
 
-        public void Info(string Texte)
+        /// <summary>
+        /// Ligne d'information ; sans arguments, le texte est écrit tel quel.
+        /// </summary>
+        public void Info(string Format, params object[] Args)
         {
-            Log(LogLevel.Info, "{0}", Texte);
+            Log(LogLevel.Info, Format, Args);
+        }
+
+        /// <summary>
+        /// Ligne d'avertissement ; sans arguments, le texte est écrit tel quel.
+        /// </summary>
+        public void Warning(string Format, params object[] Args)
+        {
+            Log(LogLevel.Warning, Format, Args);
         }
 
         public void Warning(Exception Erreur, string Format = null, params object[] Args)
@@ -104,6 +218,11 @@ namespace logger
         public void Error(Exception Erreur)
         {
             Log(LogLevel.Error, "{0}", Erreur);
+        }
+
+        public void Error(Exception Erreur, string Format, params object[] Args)
+        {
+            Log(LogLevel.Error, "{0} : {1}", LoadResources.LoadPack.StringFormat(Format, Args), Erreur);
         }
     }
 }

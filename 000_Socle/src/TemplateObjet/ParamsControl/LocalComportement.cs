@@ -1,0 +1,51 @@
+/*
+ * Comportement local de la création d'articles : plans d'achat en temps réel,
+ * génération des codes (masques, scripts de gencod), des articles, prix et
+ * tailles, prix catalogue, monnaie par défaut et arrondi.
+ */
+using System.Collections.Generic;
+using TemplateObjet.ParamsControl.TypeParametre;
+
+namespace TemplateObjet.ParamsControl
+{
+    public class LocalComportement
+    {
+        public bool PlanAchatTempReel;
+
+        public bool GenerationGencod;
+
+        public string MaskArticle = "";
+
+        public string MaskGencod = "";
+
+        public bool GenerationScriptGencod;
+
+        public ScriptGencodParams GenerationScriptGencodParams = new ScriptGencodParams();
+
+        public bool GenerationAllArticle;
+
+        public bool GenerationAllPrix;
+
+        public bool GenerationAllTaille;
+
+        public bool CreationPrixCatalogue;
+
+        /// <summary>
+        /// Numéro de la monnaie par défaut.
+        /// </summary>
+        public string MonnaieDefaut = "";
+
+        /// <summary>
+        /// Nombre de décimales des prix calculés.
+        /// </summary>
+        public int TailleDecimal = 2;
+    }
+
+    /// <summary>
+    /// Scripts de génération des gencods.
+    /// </summary>
+    public class ScriptGencodParams
+    {
+        public List<ScriptGencod> ScriptGencods = new List<ScriptGencod>();
+    }
+}

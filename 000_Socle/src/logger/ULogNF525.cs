@@ -1,0 +1,59 @@
+/*
+ * Journal d'audit NF525 : les événements fiscaux numérotés (20 archivage de
+ * période, 30 archivage d'exercice, 90 défaut d'intégrité, fonctions éditeur)
+ * écrits dans les fichiers d'audit du système de journaux, et repris dans le journal.
+ */
+using System;
+
+namespace logger
+{
+    /// <summary>
+    /// Fonctions éditeur tracées à l'audit NF525 ; la valeur est le numéro de la fonction.
+    /// </summary>
+    public enum FonctionEditeurAuditNF525
+    {
+        A140_E_RetourBon = 140
+    }
+
+    public class ULogNF525
+    {
+        private readonly ULog _Log;
+
+        internal ULogNF525(ULog Log)
+        {
+            _Log = Log;
+        }
+
+        private void _Audit(int Code, string Evenement, string Texte)
+        {
+            _Log.Log(LogLevel.Info, "Audit NF525 {0} {1} : {2}", Code, Evenement, Texte);
+            ULogSystem systeme = _Log.LogSystem;
+            if (systeme == null)
+            {
+                _Log.Log(LogLevel.Warning, "Audit NF525 {0} non écrit : aucun système de journaux", Code);
+                return;
+            }
+            systeme.EcrireAudit(DateTimeOffset.Now, Code, Evenement, Texte);
+        }
+
+        public void Audit20_ArchivageFiscalPeriode(string Texte)
+        {
+            _Audit(20, "ArchivageFiscalPeriode", Texte);
+        }
+
+        public void Audit30_ArchivageFiscalExercice(string Texte)
+        {
+            _Audit(30, "ArchivageFiscalExercice", Texte);
+        }
+
+        public void Audit90_DefautIntegrite(string Texte)
+        {
+            _Audit(90, "DefautIntegrite", Texte);
+        }
+
+        public void AuditFonctionEditeur(FonctionEditeurAuditNF525 Fonction, string Texte)
+        {
+            _Audit((int)Fonction, Fonction.ToString(), Texte);
+        }
+    }
+}
