@@ -1,0 +1,42 @@
+/*
+ * Constantes de la réplication : priorités des opérations (0 à 3, colonne
+ * operations.priority) et types de travaux (drapeaux).
+ */
+using System;
+using System.ComponentModel;
+
+namespace RepCommon.Constantes
+{
+    public enum RepPriorities
+    {
+        [Description("Haute")]
+        HIGH = 0,
+        [Description("Moyenne")]
+        Medium = 1,
+        [Description("Normale")]
+        Normal = 2,
+        /// <summary>
+        /// Priorité par défaut des envois au réplicateur : la normale.
+        /// </summary>
+        [Description("Normale")]
+        DEFAULT = Normal,
+        [Description("Basse")]
+        LowPriority = 3
+    }
+
+    [Flags]
+    public enum JobTypes
+    {
+        UNKNOW = 0,
+        Default = 1,
+        User = 2,
+        /// <summary>
+        /// Travail d'une centrale d'achat.
+        /// </summary>
+        JobTypeCA = 4,
+        /// <summary>
+        /// Travail d'un magasin.
+        /// </summary>
+        JobTypeMagasin = 8
+    }
+}
