@@ -1,0 +1,21 @@
+/*
+ * Réglage d'un réplicateur distant (colonne rep_replicateur.repconf, en XML) :
+ * son magasin, le filtrage des opérations par magasin et ses types de travaux.
+ */
+using RepCommon.Constantes;
+using TemplateObjet;
+
+namespace RepClient.Utilitaires
+{
+    public class RepRemoteConfig : SerializableXml<RepRemoteConfig>
+    {
+        public string NoMagasin = "";
+
+        /// <summary>
+        /// Si vrai, le réplicateur ne reçoit que les opérations de ses magasins.
+        /// </summary>
+        public bool RepFiltreMagasin;
+
+        public JobTypes JobType = JobTypes.Default;
+    }
+}
