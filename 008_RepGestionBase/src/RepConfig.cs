@@ -1,7 +1,7 @@
 /*
  * Réglages du service de réplication (dossier de zone, dossier des exécutables temporaires,
  * port d'écoute, proxy, configuration distante du service), les sessions que vise une
- * notification, et les paramètres d'une mise à jour planifiée.
+ * notification.
  */
 using System;
 using NetworkLayer.Utilitaires;
@@ -32,10 +32,5 @@ namespace RepGestionBase
         Postes = 1,
         Services = 2,
         Toutes = Postes | Services,
-    }
-
-    /// <summary>Paramètres d'une mise à jour planifiée du programme.</summary>
-    public class ParamMajRensaren
-    {
     }
 }
