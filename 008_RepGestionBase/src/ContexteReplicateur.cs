@@ -304,7 +304,7 @@ namespace RepGestionBase
         /// <returns></returns>
         public override NoReturns SendToReplicateur(RepJob Job)
         {
-            if ((Job.F & RepJob.Flags.StoreLast) == RepJob.Flags.StoreLast)
+            if ((Job.F & OperationFlag.StoreLast) == OperationFlag.StoreLast)
             {
                 Job.StoreForLater(this.ProgressTraitment, this.RepEnvironment, this.SqlConnection);
                 return null;

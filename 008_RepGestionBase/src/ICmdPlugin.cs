@@ -1,7 +1,6 @@
 using System.Data.Common;
 using System.Globalization;
 using IOLicence;
-using RepCommon.ObjetsIOS;
 using RepGestionBase.Replication;
 using TemplateObjet;
 

@@ -461,7 +461,7 @@ namespace RepGestionBase
             string targetDirectory = null, Utilitaire.IMessage.UMessageAttachment[] Attachements = null, string expediteur = null);
 
         public abstract void EnqueueWork(ContexteReplicateur ctx, RepQueuedWork Work, DateTime executionDate = default(DateTime));
-        public abstract void SignalNewOperations(RepPriorities Priority, Replication.RepJob.OperationWay OpWay, int IdSlot);
+        public abstract void SignalNewOperations(RepPriorities Priority, Replication.RepJob.OperationWay OpWay, int IdSlot = -1);
         public abstract void RefreshQueueStats();
         public abstract void OnNewDelayedOperations();
         public abstract void Notify(ProgressTraitment BroadcastTraitment, string NoticeMsg, object NoticeData, SessionType MaskSend, TALDABEXSlot Exception = null);

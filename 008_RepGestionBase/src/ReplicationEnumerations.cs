@@ -28,6 +28,16 @@ namespace RepGestionBase.Replication {
 		DuplicationArticle,
 		ArticleInv,
 		Solde,
-		SoldeGenerationArticle
+		SoldeGenerationArticle,
+		Rayon,
+		Famille,
+		Sous_famille,
+		Marque,
+		Modele,
+		Categorie1,
+		Categorie2,
+		Categorie3,
+		Categorie4,
+		Theme
 	}
 }

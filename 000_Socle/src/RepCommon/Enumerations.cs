@@ -24,7 +24,9 @@ namespace RepCommon
         InstructionsDone = 8,
         TraitementVersionPlusRecente = 16,
         TraitementInstructionEnPlus = 32,
-        Stock = 64
+        Stock = 64,
+        /// <summary>Opération à garder pour plus tard plutôt qu'à appliquer.</summary>
+        StoreLast = 128
     }
 
     /// <summary>

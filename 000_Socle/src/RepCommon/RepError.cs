@@ -11,7 +11,7 @@ using Npgsql;
 namespace RepCommon
 {
     [Serializable]
-    public class RepError
+    public class RepError : TemplateObjet.SerializableXml<RepError>
     {
         /// <summary>
         /// Vrai si l'erreur vient de la base de données.

@@ -10,9 +10,7 @@ using System.Data.Common;
 
 using RepCommon;
 using RepGestionSQL;
-using RepGestionBase.Tables;
 using logger;
-using RepGestionBase.Outils;
 namespace RepGestionBase.Replication
 {
     public class DupliqueArticle : InstInsToUpdate

@@ -209,9 +209,15 @@ namespace RepGestionBase.Replication
                 Add(f);
         }
 
-        public void Remove(string Champ)
+        public void Remove(Field Field)
         {
-            _Liste.RemoveAll(f => string.Equals(f.Champ, Champ, StringComparison.OrdinalIgnoreCase));
+            _Liste.Remove(Field);
+        }
+
+        /// <summary>Le champ de ce nom, ou null s'il n'y est pas.</summary>
+        public Field ReturnObjectIfExists(string Champ)
+        {
+            return ReturnObject(Champ);
         }
 
         public Field[] ToArray()

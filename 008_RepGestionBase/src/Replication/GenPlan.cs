@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 
 using RepCommon;
-using RepGestionBase.Loaders;
 using RepGestionSQL;
-using RepGestionBase.Tables;
 namespace RepGestionBase.Replication
 {
     /// <summary>

@@ -1,6 +1,5 @@
 using RepCommon;
 using RepGestionSQL;
-using RepGestionBase.Loaders;
 using System;
 using System.Xml.Serialization;
 

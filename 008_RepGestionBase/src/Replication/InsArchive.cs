@@ -208,7 +208,7 @@ namespace RepGestionBase.Replication
 
 		public string GenerationDeArchive(ContexteReplicateur ContexteMetier, DateTime DateTraitement, TypeGeneneration typeGeneneration)
 		{
-			using (ContexteMetier.UseLog("Archivages", saveLog: true, forceLogContext: true))
+			using (ContexteMetier.UseLog("Archivages", sendLog: true, changeCtx: true))
 			{
 				string newTmpFilename = ContexteMetier.Daemon.GetNewTmpFilename();
 				FileStream fileStream = new FileStream(newTmpFilename, FileMode.Create);

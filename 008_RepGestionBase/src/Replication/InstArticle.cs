@@ -1,7 +1,5 @@
 #region Usings
 using RepCommon;
-using RepCommon.Stocks;
-using RepGestionBase.Replication.Mappages;
 using RepGestionSQL;
 using System;
 using System.Collections.Generic;

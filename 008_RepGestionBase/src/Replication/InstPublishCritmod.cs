@@ -9,9 +9,7 @@ using logger;
 
 using LoadResources;
 using RepCommon;
-using RepGestionBase.Tables;
 using RepGestionSQL;
-using RepGestionBase.Outils;
 
 namespace RepGestionBase.Replication
 {

@@ -21,6 +21,10 @@ namespace RepGestionBase.Replication
     {
         protected Fields _Fields = new Fields();
 
+        /// <summary>Faire suivre la ligne au service maître quand elle est écrite par un service fils.</summary>
+        [XmlAttribute("FUM"), DefaultValue(true)]
+        public bool ForceUpdateMaster = true;
+
         public Fields Fields
         {
             get { return _Fields; }
@@ -181,10 +185,6 @@ namespace RepGestionBase.Replication
     /// <summary>Insertion dont le numéro interne est un champ magique rendu au client.</summary>
     public class InsInsertMagic : InstructionInsert
     {
-        /// <summary>Rejouer la ligne chez les autres services comme une mise à jour si elle y existe déjà.</summary>
-        [XmlAttribute("FUM"), DefaultValue(false)]
-        public bool ForceUpdateMaster;
-
         public InsInsertMagic()
         {
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using logger;
 using RepCommon;
-using RepGestionBase.Tables;
 using TemplateObjet.API;
 
 

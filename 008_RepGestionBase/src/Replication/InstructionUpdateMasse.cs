@@ -13,9 +13,7 @@ using System.Data.SqlClient;
 using LoadResources;
 using logger;
 using TemplateObjet;
-using RepGestionBase.Outils;
 
-using RepGestionBase.Tables;
 namespace RepGestionBase.Replication
 {
     [Serializable]

@@ -1,5 +1,4 @@
 using LoadResources;
-using RepCommon.ObjetsIOS;
 using System;
 using System.ComponentModel;
 using RepCommon.Constantes;

@@ -1,6 +1,5 @@
 using IOLicence.BinSerializers;
 using LoadResources;
-using RepCommon.ObjetsIOS;
 using System;
 using RepCommon.Constantes;
 using TemplateObjet;

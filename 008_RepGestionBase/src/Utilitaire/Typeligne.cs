@@ -1,5 +1,4 @@
 using LoadResources;
-using RepCommon.ObjetsIOS;
 using System.ComponentModel;
 using RepCommon.Constantes;
 using TemplateObjet;

@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Text;
 using LoadResources;
 using RepGestionSQL;
-using RepCommon.ObjetsIOS;
 using RepCommon.Constantes;
 using TemplateObjet;
 

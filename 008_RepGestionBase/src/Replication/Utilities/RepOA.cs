@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using LoadResources;
-using RepCommon.ObjetsIOS;
 using RepCommon.Constantes;
 using TemplateObjet;
 using RepGestionBase.Replication;

@@ -1,5 +1,5 @@
 using RepCommon;
-using RepJob;
+using static RepGestionBase.Replication.RepJob;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

@@ -2,7 +2,6 @@ using System;
 
 using NetworkLayer;
 using NetworkLayer.Utilitaires;
-using NetworkLayer.Commande;
 using LoadResources;
 
 using TemplateObjet;

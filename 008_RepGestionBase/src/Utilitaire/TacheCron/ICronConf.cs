@@ -1,5 +1,4 @@
 using RepCommon;
-using RepCommon.ObjetsIOS;
 using System;
 using IOLicence;
 using LoadResources;
