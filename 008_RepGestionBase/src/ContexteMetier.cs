@@ -494,7 +494,7 @@ namespace RepGestionBase
                         else if (isArray[i])
                             p.Value = Newtonsoft.Json.JsonConvert.SerializeObject(parameters[i]);
                         else
-                            p.Value = parameters[i];
+                            p.Value = parameters[i] ?? DBNull.Value;
                         cmd.Parameters.Add(p);
                     }
                 }

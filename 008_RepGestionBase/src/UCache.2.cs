@@ -327,10 +327,10 @@ namespace RepGestionBase
         /// </summary>
         /// <param name="cacheToAdd">cache to add</param>
         /// <exception cref="LException"></exception>
-        public void Add(UCache cacheToAdd)
+        public void Add<TK, TV>(UCache<TK, TV> cacheToAdd)
         {
-            if (!_Caches.TryAdd(cacheToAdd.GetType(), cacheToAdd))
-                throw new LException("Type d'entrée de cache {0} déjà existant", cacheToAdd.GetType());
+            if (!_Caches.TryAdd(typeof(TV), cacheToAdd))
+                throw new LException("Type d'entrée de cache {0} déjà existant", typeof(TV));
         }
     }
 }

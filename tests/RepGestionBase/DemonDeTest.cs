@@ -12,9 +12,18 @@ using RepGestionBase.Replication;
 using RepGestionBase.Utilitaire.IMessage;
 using TemplateObjet;
 using TemplateObjet.ParamsControl;
+using Xunit;
 
 namespace Tests.RepGestionBase
 {
+    /// <summary>
+    /// Les tests sur la base passent l'un après l'autre : un seul démon écrit à la fois ses numéros d'opérations.
+    /// </summary>
+    [CollectionDefinition("Base", DisableParallelization = true)]
+    public class CollectionBase
+    {
+    }
+
     /// <summary>
     /// Démon de réplication des tests, sur la base PostgreSQL de la commande de test (PG_TEST_CONNECTION) :
     /// il garde ce que le service lui signale pour que les tests le lisent.

@@ -10,6 +10,7 @@ namespace Tests.RepGestionBase
     /// <summary>
     /// Envois d'instructions au service (ContexteReplicateur.SendToReplicateur) sur la base de test.
     /// </summary>
+    [Collection("Base")]
     public class ReplicationTests : IDisposable
     {
         private readonly DemonDeTest _Demon = new DemonDeTest();
