@@ -68,5 +68,31 @@ namespace Tests.RepGestionBase
             Assert.Equal(1, Compter(_T));
             Assert.Equal(operations + 2, Compter("operations"));
         }
+        [Fact]
+        public void LesInstructionsSeRelisentDeLeurXml()
+        {
+            Instructions envoi = new Instructions();
+            envoi.Add(new InsInsertMagic("a", new Field[] { new MagicField("no_a", "", 7u), new Field("libelle", "l'été <b>"), new Field("prix", 1.5m) }));
+            envoi.Add(new InsUpdateMagic("a", new Field[] { new UField("qte", 2, "-"), new Field("nul", (object)null) }, "16385"));
+            envoi.Add(new InstructionUpdateWithCondition("a", new Field[] { new Field("x", 1) }, "no_a = '{0}'", new Field[] { new Field("no_a", 3) }));
+            envoi.Add(new InstInsToUpdate("a", new[] { "code" }, new Field[] { new Field("code", "C1") }));
+            envoi.Add(new InstructionQuarantaine("a", "5", TypeQuarantaine.Quarantaine));
+            envoi.Add(new InstructionDelete("a", "6"));
+            envoi.Add(new InstSQL("SELECT 1"));
+            envoi[0].Instructions.Add(new InstructionInsert("b", new Field[] { new Field("no_a", "1") }));
+
+            Instructions relu = Instructions.LoadFromXMLWithError(envoi.ToXml());
+            Assert.Equal(envoi.Select(i => i.GetType()), relu.Select(i => i.GetType()));
+            InstructionIU premiere = (InstructionIU)relu[0];
+            Assert.Equal(7u, ((MagicField)premiere.Fields.ReturnObject("no_a")).MagicID);
+            Assert.Equal("l'été <b>", premiere.Fields.ValeurChamp("libelle"));
+            Assert.Equal("1.5", premiere.Fields.ValeurChamp("prix"));
+            Assert.Equal("-", ((UField)((InstructionIU)relu[1]).Fields.ReturnObject("qte")).Action);
+            Assert.Null(((InstructionIU)relu[1]).Fields.ValeurChampNull("nul"));
+            Assert.Equal(new[] { "code" }, ((InstInsToUpdate)relu[3]).Keys);
+            Assert.Equal("6", ((InstructionDelete)relu[5]).Numero);
+            Assert.Equal("b", relu[0].Instructions[0].Table);
+            Assert.Throws<System.Xml.XmlException>(() => Instructions.LoadFromXMLWithError("<Instructions><pas-une-instruction/>"));
+        }
     }
 }
