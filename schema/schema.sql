@@ -80,6 +80,10 @@ CREATE TABLE magasin_groupe (
 
 CREATE TABLE profil (
     no_profil bigint PRIMARY KEY,
+    utilisateur varchar(64),
+    password varchar(255),
+    rights text,
+    no_magasin bigint,
     datafilters text,
     quarantaine integer NOT NULL DEFAULT 0
 );

@@ -14,7 +14,7 @@ namespace Tests.RepGestionBase
         [Fact]
         public void LesCachesGardentEtInvalidentLeursDonnees()
         {
-            DemonDeTest demon = new DemonDeTest();
+            RepDaemon.ServiceReplication demon = Base.Service();
             using (ContexteReplicateur ctx = demon.Contexte())
             {
                 int lectures = 0;

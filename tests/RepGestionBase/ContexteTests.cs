@@ -15,7 +15,7 @@ namespace Tests.RepGestionBase
     [Collection("Base")]
     public class ContexteTests : IDisposable
     {
-        private readonly DemonDeTest _Demon = new DemonDeTest();
+        private readonly RepDaemon.ServiceReplication _Demon = Base.Service();
         private readonly ContexteReplicateur _Ctx;
         private readonly string _T = "essai" + Guid.NewGuid().ToString("N").Substring(0, 6);
 
@@ -84,7 +84,7 @@ namespace Tests.RepGestionBase
         {
             _Demon.InitInternalValuesAsync(_Ctx).Wait();
             _Demon.SetInternalValue(_Ctx, InternalDataTypes.PARAM_REVISION, "12");
-            DemonDeTest autre = new DemonDeTest();
+            RepDaemon.ServiceReplication autre = Base.Service();
             using (ContexteReplicateur ctx2 = autre.Contexte())
                 autre.InitInternalValuesAsync(ctx2).Wait();
             Assert.Equal("12", autre.GetInternalValue(InternalDataTypes.PARAM_REVISION));

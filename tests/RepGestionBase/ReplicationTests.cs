@@ -13,7 +13,7 @@ namespace Tests.RepGestionBase
     [Collection("Base")]
     public class ReplicationTests : IDisposable
     {
-        private readonly DemonDeTest _Demon = new DemonDeTest();
+        private readonly RepDaemon.ServiceReplication _Demon = Base.Service();
         private readonly ContexteReplicateur _Ctx;
         private readonly string _T = "essai" + Guid.NewGuid().ToString("N").Substring(0, 6);
 

@@ -15,7 +15,7 @@ namespace Tests.norteRo
         [Fact]
         public void LesVuesSontCreeesIndexeesEtRafraichies()
         {
-            DemonDeTest demon = new DemonDeTest();
+            RepDaemon.ServiceReplication demon = Base.Service();
             using (ContexteReplicateur ctx = demon.Contexte())
             {
                 ctx.SqlExecute("DELETE FROM ligcde; DELETE FROM entcde; DELETE FROM ligmvt; DELETE FROM entmvt; DELETE FROM mvtdet; DELETE FROM mvtlig; DELETE FROM mvtmagasin; DELETE FROM detvte; DELETE FROM article; DELETE FROM critmod; DELETE FROM modele; DELETE FROM classification; DELETE FROM collection");

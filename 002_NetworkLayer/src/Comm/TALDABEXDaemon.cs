@@ -83,7 +83,7 @@ namespace NetworkLayer.Comm {
         public TALDABEXNetworks[] NetworkMasks { get; private set; }
 
         public event AskPacketEventHandler AskPacket;
-        public event CreateContextEventHandler CreateContext;
+        public event CreateContextEventHandler SlotContextCreation;
         public event AttachmentSlotEventHandler SlotAttached;
         public event AttachmentSlotEventHandler SlotDetached;
         public event DaemonStdEventHandler Started;
@@ -109,6 +109,12 @@ namespace NetworkLayer.Comm {
             catch (Exception e) {
                 Logs.Warning(e, "Lecture des réseaux locaux impossible"); }
             NetworkMasks = reseaux.ToArray(); }
+
+        /// <summary>Les liaisons attachées.</summary>
+        public TALDABEXSlot[] Slots {
+            get {
+                lock (_Slots)
+                    return _Slots.ToArray(); } }
 
         /// <summary>Le port réellement écouté (utile quand ListenPort vaut 0).</summary>
         public int ListeningPort { get { return ((IPEndPoint)_Listener.LocalEndpoint).Port; } }
@@ -148,7 +154,7 @@ namespace NetworkLayer.Comm {
 
         public object CreateSlotContext() {
             object context = null;
-            CreateContext?.Invoke(this, out context);
+            SlotContextCreation?.Invoke(this, out context);
             return context; }
 
         public TALDABEXDaemonStats GetStatAppropriateCollector(TALDABEXTypeNetPath TypeNetwork) {

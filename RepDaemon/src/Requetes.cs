@@ -1,0 +1,148 @@
+/*
+ * Les requêtes que sert le service : la connexion d'un utilisateur (LOGIN, vérifiée sur la table
+ * profil), les requêtes en direct (LIVEQUERY), l'application d'une opération envoyée par un poste
+ * (OPERATION, le travail en XML, réponse : les retours en XML) et les transactions des postes
+ * (TRANSACTION BEGIN, ADD, COMMIT, ROLLBACK). Hors LOGIN, une requête demande une session connectée.
+ */
+using System;
+using System.IO;
+using System.Xml.Serialization;
+using LoadResources;
+using NetworkLayer.Comm;
+using RepClient;
+using RepGestionBase;
+using RepGestionBase.Replication;
+using RepGestionBase.Utilitaires;
+using TemplateObjet;
+
+namespace RepDaemon
+{
+    public abstract class Requete : IVNWQuery
+    {
+        public abstract string GetQueryCmd();
+
+        /// <summary>Refuse une requête d'une session non connectée ; sinon rien à redire.</summary>
+        public virtual TALDABEXPacket ValidateQuery(TALDABEXSlot slot, ProgressTraitment tt, TALDABEXPacket ReceivedPacket, out object[] args)
+        {
+            args = new object[0];
+            if (!((slot.ContextData as Session)?.Connecte ?? false))
+                return TALDABEXPacket.BuildResponse((int)ErrorCodes.BadArgs, LoadPack.Translate("Session non connectée"));
+            return null;
+        }
+
+        public abstract TALDABEXPacket ExecuteQuery(TALDABEXSlot slot, ProgressTraitment tt, TALDABEXPacket ReceivedPacket, object[] args);
+
+        protected static TALDABEXPacket Ok(string Donnees)
+        {
+            return TALDABEXPacket.BuildResponse((int)ErrorCodes.Ok, Donnees);
+        }
+
+        protected static string EnXml(NoReturns Retours)
+        {
+            using (StringWriter sortie = new StringWriter())
+            {
+                new XmlSerializer(typeof(NoReturns)).Serialize(sortie, Retours ?? new NoReturns());
+                return sortie.ToString();
+            }
+        }
+
+        protected static ServiceReplication Service(TALDABEXSlot Slot)
+        {
+            return (ServiceReplication)Slot.ParentDaemon;
+        }
+
+        protected static ContexteReplicateur Contexte(TALDABEXSlot Slot, ProgressTraitment tt)
+        {
+            return Service(Slot).CreateContext(tt);
+        }
+    }
+
+    /// <summary>Connexion : identifiant et mot de passe, une ligne chacun, vérifiés sur la table profil.</summary>
+    public class RequeteLogin : Requete
+    {
+        public override string GetQueryCmd() => RepStream.CmdLogin;
+
+        public override TALDABEXPacket ValidateQuery(TALDABEXSlot slot, ProgressTraitment tt, TALDABEXPacket ReceivedPacket, out object[] args)
+        {
+            string[] lignes = ReceivedPacket.Data.Split('\n');
+            args = new object[] { lignes[0], lignes.Length > 1 ? lignes[1] : "" };
+            return null;
+        }
+
+        public override TALDABEXPacket ExecuteQuery(TALDABEXSlot slot, ProgressTraitment tt, TALDABEXPacket ReceivedPacket, object[] args)
+        {
+            string noProfil = null;
+            using (ContexteReplicateur ctx = Contexte(slot, tt))
+                ctx.SqlForEach("SELECT no_profil, COALESCE(password, '') FROM profil WHERE utilisateur = {0} AND quarantaine = 0", r =>
+                {
+                    if (r.GetString(1) == (string)args[1])
+                        noProfil = r.GetString(0);
+                }, args[0]);
+            if (noProfil == null)
+            {
+                tt.Logs.Info(LoadPack.StringFormat("Connexion refusée pour {0}", args[0]));
+                return TALDABEXPacket.BuildResponse((int)ErrorCodes.BadArgs, LoadPack.Translate("Identifiant ou mot de passe refusé"));
+            }
+            Session session = (Session)slot.ContextData;
+            session.Connecte = true;
+            session.Utilisateur = (string)args[0];
+            session.NoProfil = noProfil;
+            slot.SlotName = session.Utilisateur;
+            return Ok(noProfil);
+        }
+    }
+
+    /// <summary>Requête en direct calculée sur la base du service.</summary>
+    public class RequeteLive : Requete
+    {
+        public override string GetQueryCmd() => "LIVEQUERY";
+
+        public override TALDABEXPacket ExecuteQuery(TALDABEXSlot slot, ProgressTraitment tt, TALDABEXPacket ReceivedPacket, object[] args)
+        {
+            LiveQuery requete = LiveQuery.LoadFromXML(ReceivedPacket.Data);
+            return Ok(requete.ComputeLocally(tt, Service(slot).CreateEnvironment()).ToXml());
+        }
+    }
+
+    /// <summary>Une opération envoyée par un poste, appliquée dans une transaction de la base.</summary>
+    public class RequeteOperation : Requete
+    {
+        public override string GetQueryCmd() => "OPERATION";
+
+        public override TALDABEXPacket ExecuteQuery(TALDABEXSlot slot, ProgressTraitment tt, TALDABEXPacket ReceivedPacket, object[] args)
+        {
+            RepJob travail = SerializableXml<RepJob>.LoadFromXML(ReceivedPacket.Data);
+            using (ContexteReplicateur ctx = Contexte(slot, tt))
+                return Ok(EnXml(ctx.SendToReplicateur(travail)));
+        }
+    }
+
+    /// <summary>Transactions d'un poste : BEGIN (rend son nom), ADD nom + travail, COMMIT nom (rend les retours), ROLLBACK nom.</summary>
+    public class RequeteTransaction : Requete
+    {
+        public override string GetQueryCmd() => "TRANSACTION";
+
+        public override TALDABEXPacket ExecuteQuery(TALDABEXSlot slot, ProgressTraitment tt, TALDABEXPacket ReceivedPacket, object[] args)
+        {
+            string[] parties = ReceivedPacket.Data.Split(new[] { '\n' }, 2);
+            string[] commande = parties[0].Split(' ');
+            RepEnvironment env = Service(slot).CreateEnvironment();
+            switch (commande[0])
+            {
+                case "BEGIN":
+                    return Ok(Operation.BeginTransaction(env, true));
+                case "ADD":
+                    Operation.AddOperation(env, commande[1], parties[1]);
+                    return Ok("");
+                case "COMMIT":
+                    using (ContexteReplicateur ctx = Contexte(slot, tt))
+                        return Ok(EnXml(Operation.CommitTransaction(tt, env, ctx.SqlConnection, RepJob.OperationWay.Inner, commande[1], slot)));
+                case "ROLLBACK":
+                    Operation.RollBackTransaction(commande[1]);
+                    return Ok("");
+                default:
+                    return TALDABEXPacket.BuildResponse((int)ErrorCodes.BadArgs, commande[0]);
+            }
+        }
+    }
+}

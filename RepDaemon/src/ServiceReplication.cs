@@ -1,0 +1,252 @@
+/*
+ * Le service de réplication : le démon concret qui sert les postes et les outils sur sa base.
+ * Il démarre (valeurs internes, segmentation, cartes de réplication, statistiques), écoute,
+ * tient la session de chaque liaison, pousse les notifications aux sessions visées, et exécute
+ * sa file de travaux (RepQueuedWork) à leur date.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using IOLicence;
+using LoadResources;
+using NetworkLayer.Comm;
+using NetworkLayer.Utilitaires;
+using RepClient.Api;
+using RepClient.Utilitaires;
+using RepCommon;
+using RepCommon.Constantes;
+using RepCommon.Utilitaires;
+using RepGestionBase;
+using RepGestionBase.Replication;
+using RepGestionBase.Replication.Utilities;
+using RepGestionBase.Utilitaire.IMessage;
+using TemplateObjet;
+using TemplateObjet.ParamsControl;
+
+namespace RepDaemon
+{
+    /// <summary>
+    /// La session d'une liaison : son type et, une fois connecté, l'utilisateur, son profil et ses droits.
+    /// </summary>
+    public class Session
+    {
+        public SessionType Type = SessionType.Postes;
+
+        public bool Connecte;
+
+        public string Utilisateur = "";
+
+        public string NoProfil = "";
+
+        public Rights Droits = new Rights();
+    }
+
+    /// <summary>
+    /// Paramètres de l'utilisateur du service : le comportement local par défaut.
+    /// </summary>
+    public class ParametresService : IParamsValues
+    {
+        public string XmlFilter => "";
+
+        public string No_Profil { get; set; } = "";
+
+        public bool GetBool(string Nom) => false;
+
+        public ISystemCache SystemCache => null;
+
+        public LocalComportement LocalComportement { get; } = new LocalComportement();
+    }
+
+    public class ServiceReplication : ReplicationDaemon
+    {
+        private class Travail
+        {
+            public RepQueuedWork Work;
+            public DateTime Date;
+        }
+
+        public readonly Reglages Reglages;
+
+        private readonly List<Travail> _File = new List<Travail>();
+        private readonly AutoResetEvent _Reveil = new AutoResetEvent(false);
+        private readonly ApiClientsManager _Apis = new ApiClientsManager();
+        private readonly ParametresService _Parametres = new ParametresService();
+        private int _NbReplicateurs = 1;
+        private bool _Connecte;
+
+        public ServiceReplication(Reglages Reglages, IVNWQuery[] Requetes)
+            : base(Requetes)
+        {
+            this.Reglages = Reglages;
+            Logs = new logger.ULog("RepDaemon");
+            SqlPool.Configure(Reglages.Base);
+            _environment = new IOLicenceKeeper(Licence, Reglages.NUR);
+            _config = new RepConfig
+            {
+                ZonePath = Reglages.Zone,
+                TmpExePath = Path.Combine(Reglages.Zone, "tmp"),
+                ListenPort = Reglages.Port,
+                Proxy = VNWURL.FromString(Reglages.Proxy),
+                RemoteConfiguration = new RepRemoteConfig { NoMagasin = Reglages.NoMagasin }
+            };
+            Env.NoReplicateur = Reglages.NoReplicateur.ToString();
+            ListenAddress = IPAddress.Parse(Reglages.Adresse);
+            ListenPort = Reglages.Port;
+            Crypting = Reglages.Cryptage;
+            SlotContextCreation += (TALDABEXDaemon d, out object contexte) => contexte = new Session();
+        }
+
+        /// <summary>
+        /// Démarre le service : base, valeurs internes, segmentation, cartes de réplication, statistiques,
+        /// puis l'écoute et la file de travaux.
+        /// </summary>
+        public void Demarrer()
+        {
+            Directory.CreateDirectory(Config.ZonePath);
+            Directory.CreateDirectory(Config.TmpExePath);
+            ProgressTraitment tt = CreateTraitment(LString.From("Démarrage"), "init");
+            using (ContexteReplicateur ctx = CreateContext(tt))
+            {
+                InitInternalValuesAsync(ctx).Wait();
+                PrepareSegmentationCache(ctx);
+                LocalReplicationMap = RepMap.BuildFromBase(ctx);
+                LocalOldOpsReplicationMap = RepMap.CreateFromString(GetInternalValue(InternalDataTypes.CLEANED_REPMAP, ""));
+                _NbReplicateurs = Math.Max(1, ctx.SqlGet<int>("SELECT count(*) FROM rep_replicateur WHERE quarantaine = 0"));
+                RefreshDbStatsAsync(ctx).Wait();
+            }
+            _Connecte = true;
+            Start();
+            new Thread(_FileTravaux) { Name = "travaux", IsBackground = true }.Start();
+            Logs.Info(LoadPack.StringFormat("Service {0} (NUR {1}) démarré sur le port {2}", Reglages.NoReplicateur, Reglages.NUR, ListeningPort));
+        }
+
+        public void Arreter()
+        {
+            _Connecte = false;
+            Stop();
+            _Reveil.Set();
+            Logs.Info(LoadPack.Translate("Service arrêté"));
+        }
+
+        public override bool TestingMode => Reglages.ModeTest;
+
+        public override int NbReplicateurs => _NbReplicateurs;
+
+        public override bool Connected => _Connecte;
+
+        public override bool IsTLR => Reglages.TeteDeReseau;
+
+        public override bool HaveChild => IsTLR && _NbReplicateurs > 1;
+
+        public override ParamsSet ParamsSet => new ParamsSet();
+
+        public override void SendUMessage(ContexteMetier ctx, string subject, string msgBody, string[] destinataires, string targetDirectory = null, UMessageAttachment[] Attachements = null, string expediteur = null)
+        {
+            ctx.Logs.Info(LoadPack.StringFormat("Message «{0}» pour {1} non envoyé : la messagerie n'est pas dans ce service", subject, string.Join(", ", destinataires ?? new string[0])));
+        }
+
+        /// <summary>Met un travail en file : il s'exécutera à sa date, tout de suite si elle est passée.</summary>
+        public override void EnqueueWork(ContexteReplicateur ctx, RepQueuedWork Work, DateTime executionDate = default(DateTime))
+        {
+            if (!Work.OnEnqueue(ctx.ProgressTraitment, ctx.SqlConnection, this))
+                return;
+            lock (_File)
+                _File.Add(new Travail { Work = Work, Date = executionDate });
+            _Reveil.Set();
+        }
+
+        private void _FileTravaux()
+        {
+            while (!CoreTraitment.IsCanceled)
+            {
+                Travail aFaire = null;
+                TimeSpan attente = TimeSpan.FromSeconds(30);
+                lock (_File)
+                {
+                    Travail prochain = _File.OrderBy(t => t.Date).FirstOrDefault();
+                    if (prochain != null && prochain.Date <= DateTime.Now)
+                    {
+                        aFaire = prochain;
+                        _File.Remove(prochain);
+                    }
+                    else if (prochain != null)
+                        attente = TimeSpan.FromMilliseconds(Math.Min(attente.TotalMilliseconds, (prochain.Date - DateTime.Now).TotalMilliseconds + 10));
+                }
+                if (aFaire == null)
+                {
+                    _Reveil.WaitOne(attente);
+                    continue;
+                }
+                using (ProgressTraitment tt = CreateTraitment(LString.From("Travail {0}", aFaire.Work.GetType().Name), "travail"))
+                {
+                    try
+                    {
+                        aFaire.Work.Run(tt, this, aFaire.Date == default(DateTime) ? DateTime.Now : aFaire.Date);
+                    }
+                    catch (Exception e)
+                    {
+                        tt.Logs.Error(e);
+                    }
+                }
+            }
+        }
+
+        /// <summary>Prévient les postes connectés, sauf celui d'où viennent les opérations, qu'il y a de nouvelles opérations.</summary>
+        public override void SignalNewOperations(RepPriorities Priority, RepJob.OperationWay OpWay, int IdSlot = -1)
+        {
+            TALDABEXSlot exclu = Slots.FirstOrDefault(s => s.Id == IdSlot);
+            Notify(CoreTraitment, "NEWOPS", Priority, SessionType.Postes, exclu);
+        }
+
+        public override void RefreshQueueStats()
+        {
+            BackgroundTaskRun(ctx => RefreshDbStatsAsync(ctx), "stats");
+        }
+
+        public override void OnNewDelayedOperations()
+        {
+            RefreshQueueStats();
+        }
+
+        /// <summary>Envoie une notification aux sessions du type visé, sauf à la liaison exclue.</summary>
+        public override void Notify(ProgressTraitment BroadcastTraitment, string NoticeMsg, object NoticeData, SessionType MaskSend, TALDABEXSlot Exception = null)
+        {
+            string donnees = NoticeData as string
+                ?? NoticeData?.GetType().GetMethod("ToXml", Type.EmptyTypes)?.Invoke(NoticeData, null) as string
+                ?? Convert.ToString(NoticeData);
+            foreach (TALDABEXSlot slot in Slots)
+            {
+                Session session = slot.ContextData as Session;
+                if (slot == Exception || session == null || (session.Type & MaskSend) == 0)
+                    continue;
+                slot.TrySendPacket(BroadcastTraitment, TALDABEXPacket.BuildNotice(NoticeMsg, donnees));
+            }
+        }
+
+        public override void PushProgression(ProgressTraitment BroadcastTraitment, string InProgressTraitment, int Percent)
+        {
+            Notify(BroadcastTraitment, "PROGRESS", InProgressTraitment + "\t" + Percent, SessionType.Postes);
+        }
+
+        public override void PushProgression(ProgressTraitment BroadcastTraitment, string InProgressTraitment, string NoProfil, int Percent)
+        {
+            foreach (TALDABEXSlot slot in Slots.Where(s => (s.ContextData as Session)?.NoProfil == NoProfil))
+                slot.TrySendPacket(BroadcastTraitment, TALDABEXPacket.BuildNotice("PROGRESS", InProgressTraitment + "\t" + Percent));
+        }
+
+        public override void PlanUpdate(ParamMajRensaren UpdateArgs, ProgressTraitment Traitment)
+        {
+            Traitment.Logs.Info(LoadPack.Translate("Mise à jour du programme non planifiée : ce service ne se met pas à jour lui-même"));
+        }
+
+        public override ApiClientsManager GetApiManager() => _Apis;
+
+        public override RepEnvironment CreateEnvironment()
+        {
+            return new RepEnvironment(this, 0, NbReplicateurs, Reglages.NoMagasin, new Rights(), _Parametres, "");
+        }
+    }
+}

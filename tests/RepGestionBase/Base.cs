@@ -1,0 +1,39 @@
+using System;
+using LoadResources;
+using RepDaemon;
+using RepGestionBase;
+using Xunit;
+
+namespace Tests.RepGestionBase
+{
+    /// <summary>
+    /// Les tests sur la base passent l'un après l'autre : un seul service écrit à la fois ses numéros d'opérations.
+    /// </summary>
+    [CollectionDefinition("Base", DisableParallelization = true)]
+    public class CollectionBase
+    {
+    }
+
+    /// <summary>
+    /// Le service de réplication du programme RepDaemon sur la base de la commande de test (PG_TEST_CONNECTION).
+    /// </summary>
+    public static class Base
+    {
+        public static Reglages Reglages()
+        {
+            string cnx = System.Environment.GetEnvironmentVariable("PG_TEST_CONNECTION");
+            Assert.False(string.IsNullOrEmpty(cnx), "PG_TEST_CONNECTION n'est pas défini : lancer les tests par la commande du README");
+            return new Reglages { Base = cnx, Port = 0, Zone = System.IO.Path.GetTempPath(), NUR = 1 };
+        }
+
+        public static ServiceReplication Service()
+        {
+            return Program.Creer(Reglages());
+        }
+
+        public static ContexteReplicateur Contexte(this ServiceReplication Service)
+        {
+            return Service.CreateContext(Service.CreateTraitment(LString.From("test"), "test"));
+        }
+    }
+}
