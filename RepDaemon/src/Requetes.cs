@@ -2,7 +2,9 @@
  * Les requêtes que sert le service : la connexion d'un utilisateur (LOGIN, vérifiée sur la table
  * profil), les requêtes en direct (LIVEQUERY), l'application d'une opération envoyée par un poste
  * (OPERATION, le travail en XML, réponse : les retours en XML) et les transactions des postes
- * (TRANSACTION BEGIN, ADD, COMMIT, ROLLBACK). Hors LOGIN, une requête demande une session connectée.
+ * (TRANSACTION BEGIN, ADD, COMMIT, ROLLBACK), et les commandes de contrôle (CTRLREP GETREPSSTATUS,
+ * qui pousse l'état du service par la notification GREPSTAT). Hors LOGIN, une requête demande
+ * une session connectée.
  */
 using System;
 using System.IO;
@@ -10,6 +12,7 @@ using System.Xml.Serialization;
 using LoadResources;
 using NetworkLayer.Comm;
 using RepClient;
+using RepClient.RepMessaging;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionBase.Utilitaires;
@@ -143,6 +146,30 @@ namespace RepDaemon
                 default:
                     return TALDABEXPacket.BuildResponse((int)ErrorCodes.BadArgs, commande[0]);
             }
+        }
+    }
+
+    /// <summary>Commandes de contrôle du service : GETREPSSTATUS pousse son état au demandeur (notification GREPSTAT).</summary>
+    public class RequeteControle : Requete
+    {
+        public override string GetQueryCmd() => "CTRLREP";
+
+        public override TALDABEXPacket ExecuteQuery(TALDABEXSlot slot, ProgressTraitment tt, TALDABEXPacket ReceivedPacket, object[] args)
+        {
+            if (ReceivedPacket.Data.Trim() != "GETREPSSTATUS")
+                return TALDABEXPacket.BuildResponse((int)ErrorCodes.BadArgs, ReceivedPacket.Data);
+            ServiceReplication service = Service(slot);
+            RepState etat = new RepState();
+            etat.ServiceID.Host = service.Reglages.Adresse;
+            etat.ServiceID.Port = service.ListeningPort;
+            using (ContexteReplicateur ctx = Contexte(slot, tt))
+                ctx.SqlForEach("SELECT COALESCE(url, ''), COALESCE(port, 0) FROM rep_replicateur WHERE no_rep_replicateur = {0} AND COALESCE(url, '') <> ''", r =>
+                {
+                    etat.ServiceID.Host = r.GetString(0);
+                    etat.ServiceID.Port = r.GetInt32(1);
+                }, service.Reglages.NoReplicateur);
+            slot.PlanPacket(tt, TALDABEXPacket.BuildNotice("GREPSTAT", etat.ToXml()));
+            return Ok("");
         }
     }
 }
