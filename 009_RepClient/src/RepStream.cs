@@ -56,6 +56,15 @@ namespace RepClient
         /// <summary>Commande de connexion de l'utilisateur : identifiant et mot de passe, une ligne chacun.</summary>
         public const string CmdLogin = "LOGIN";
 
+        /// <summary>L'utilisateur connecté (vide en mode de secours).</summary>
+        public InfosSession.Utilisateur CurrentUser { get; private set; } = new InfosSession.Utilisateur();
+
+        /// <summary>Le service auquel la liaison est ouverte.</summary>
+        public InfosSession.Service CurrentService { get; private set; } = new InfosSession.Service();
+
+        /// <summary>Les droits de l'utilisateur connecté.</summary>
+        public IOLicence.Rights CurrentRights { get; private set; } = new IOLicence.Rights();
+
         /// <summary>
         /// Ouvre la liaison avec le service et y connecte l'utilisateur ; un refus lève une exception.
         /// </summary>
@@ -70,6 +79,12 @@ namespace RepClient
                     Close();
                     throw new UnauthorizedAccessException(reponse.StrErr != "" ? reponse.StrErr : reponse.AnswerCode.ToString());
                 }
+                InfosSession infos = InfosSession.LoadFromXML(reponse.StrErr);
+                CurrentUser = infos.User;
+                CurrentService = infos.Serv;
+                CurrentRights = new IOLicence.Rights();
+                foreach (int droit in infos.Droits)
+                    CurrentRights.Add((IOLicence.CSTRights)droit);
             }
         }
 

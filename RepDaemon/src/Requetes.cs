@@ -8,6 +8,7 @@
  */
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml.Serialization;
 using LoadResources;
 using NetworkLayer.Comm;
@@ -91,7 +92,16 @@ namespace RepDaemon
             session.Utilisateur = (string)args[0];
             session.NoProfil = noProfil;
             slot.SlotName = session.Utilisateur;
-            return Ok(noProfil);
+            ServiceReplication service = Service(slot);
+            InfosSession infos = new InfosSession();
+            infos.User.No_Profil = noProfil;
+            infos.User.Name = session.Utilisateur;
+            infos.Serv.NoReplicateur = service.Env.NoReplicateur;
+            infos.Serv.NoMagasin = service.Reglages.NoMagasin;
+            infos.Serv.IsMasterRep = service.IsTLR;
+            infos.Serv.NUR = service.Environment.NUR;
+            infos.Droits = session.Droits.Select(d => (int)d).ToArray();
+            return Ok(infos.ToXml());
         }
     }
 

@@ -44,22 +44,6 @@ namespace RepDaemon
         public Rights Droits = new Rights();
     }
 
-    /// <summary>
-    /// Paramètres de l'utilisateur du service : le comportement local par défaut.
-    /// </summary>
-    public class ParametresService : IParamsValues
-    {
-        public string XmlFilter => "";
-
-        public string No_Profil { get; set; } = "";
-
-        public bool GetBool(string Nom) => false;
-
-        public ISystemCache SystemCache => null;
-
-        public LocalComportement LocalComportement { get; } = new LocalComportement();
-    }
-
     public class ServiceReplication : ReplicationDaemon
     {
         private class Travail
@@ -73,7 +57,7 @@ namespace RepDaemon
         private readonly List<Travail> _File = new List<Travail>();
         private readonly AutoResetEvent _Reveil = new AutoResetEvent(false);
         private readonly ApiClientsManager _Apis = new ApiClientsManager();
-        private readonly ParametresService _Parametres = new ParametresService();
+        private readonly ParametresParDefaut _Parametres = new ParametresParDefaut();
         private int _NbReplicateurs = 1;
         private bool _Connecte;
 

@@ -1,9 +1,0 @@
-/*
- * Assemblage IHM : la boîte à outils Windows Forms des écrans des parties.
- */
-namespace IHM
-{
-    internal static class Espace
-    {
-    }
-}

@@ -1,0 +1,79 @@
+using System;
+using System.Linq;
+using LienSGBDM;
+using LoadResources;
+using RepDaemon;
+using RepGestionBase;
+using RepGestionBase.Replication;
+using TemplateObjet;
+using Tests.RepGestionBase;
+using Xunit;
+
+namespace Tests.IHM
+{
+    /// <summary>
+    /// Le contexte d'un poste connecté au service de réplication : ses envois passent par la liaison.
+    /// </summary>
+    [Collection("Base")]
+    public class ContexteFrontEndTests : IDisposable
+    {
+        private readonly ServiceReplication _Service = Base.Service();
+        private readonly string _T = "essai" + Guid.NewGuid().ToString("N").Substring(0, 6);
+
+        public ContexteFrontEndTests()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                ctx.SqlExecute("INSERT INTO rep_replicateur (no_rep_replicateur, repconf) VALUES (1, '<RepRemoteConfig/>') ON CONFLICT DO NOTHING");
+                ctx.SqlExecute("INSERT INTO profil (no_profil, utilisateur, password) VALUES (16384, 'admin', 'secret') ON CONFLICT (no_profil) DO UPDATE SET utilisateur = 'admin', password = 'secret'");
+                ctx.SqlExecute($"CREATE TABLE {_T} (no_{_T} bigint PRIMARY KEY, libelle text)");
+            }
+            _Service.Demarrer();
+            SGBDM.Connecter(new ProgressTraitment(LString.From("poste"), null, null), "127.0.0.1", _Service.ListeningPort, "admin", "secret", Base.Reglages().Base);
+        }
+
+        public void Dispose()
+        {
+            SGBDM.Deconnecter();
+            _Service.Arreter();
+            using (ContexteReplicateur ctx = _Service.Contexte())
+                ctx.SqlExecute($"DROP TABLE {_T}");
+        }
+
+        private Instructions Insertion(MagicField Cle, string Libelle)
+        {
+            Instructions i = new Instructions();
+            i.Add(new InsInsertMagic(_T, new Field[] { Cle, new Field("libelle", Libelle) }));
+            return i;
+        }
+
+        [Fact]
+        public void LesEnvoisDuPostePassentParLeService()
+        {
+            Assert.Equal("16384", SGBDM.Replicateur.CurrentUser.No_Profil);
+            Assert.Equal(1, SGBDM.Replicateur.CurrentService.NUR);
+            using (ContexteFrontEnd ctx = new ContexteFrontEnd(new ProgressTraitment(LString.From("poste"), null, null)))
+            {
+                MagicField cle = new MagicField("no_" + _T);
+                NoReturns retours = ctx.SendToReplicateur(Insertion(cle, "bonnet"));
+                string no = retours.ListMagic.Single(m => m.Magic == cle.MagicID).Valeur;
+                Assert.Equal("bonnet", ctx.SqlGet<string>($"SELECT libelle FROM {_T} WHERE no_{_T} = {{0}}", long.Parse(no)));
+
+                ctx.Transaction();
+                ctx.SendToReplicateur(Insertion(new MagicField("no_" + _T), "gants"));
+                Assert.Equal(1, ctx.SqlGet<long>($"SELECT count(*) FROM {_T}"));
+                ctx.Commit();
+                Assert.Equal(2, ctx.SqlGet<long>($"SELECT count(*) FROM {_T}"));
+
+                ctx.Transaction();
+                ctx.SendToReplicateur(Insertion(new MagicField("no_" + _T), "cagoule"));
+                ctx.RollBack();
+                Assert.Equal(2, ctx.SqlGet<long>($"SELECT count(*) FROM {_T}"));
+
+                Instructions fautive = new Instructions();
+                fautive.Add(new InstructionUpdate(_T, new Field[] { new Field("libelle", "x") }, "999"));
+                Assert.Throws<RepException>(() => ctx.SendToReplicateur(fautive));
+            }
+        }
+    }
+}
