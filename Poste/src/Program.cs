@@ -1,0 +1,66 @@
+/*
+ * Le poste client : il se connecte au service de réplication (utilisateur et mot de passe donnés en
+ * arguments ou demandés) et à la base, puis ouvre la fenêtre principale. Un refus de connexion est
+ * dit à l'utilisateur et le programme sort avec le code 1.
+ *
+ * Arguments : --hote H --port P --base CHAINE --utilisateur U --motdepasse M (tous facultatifs ;
+ * par défaut 127.0.0.1, 7010 et la base gestion sur 127.0.0.1:5432).
+ */
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using LienSGBDM;
+using LoadResources;
+using TemplateObjet;
+
+namespace Poste
+{
+    public static class Program
+    {
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            Dictionary<string, string> options = new Dictionary<string, string>
+            {
+                { "hote", "127.0.0.1" },
+                { "port", "7010" },
+                { "base", "Host=127.0.0.1;Port=5432;Username=postgres;Database=gestion" },
+            };
+            for (int i = 0; i + 1 < args.Length; i += 2)
+                options[args[i].TrimStart('-')] = args[i + 1];
+
+            Application.EnableVisualStyles();
+            if (!options.ContainsKey("utilisateur") || !options.ContainsKey("motdepasse"))
+            {
+                using (FenetreConnexion connexion = new FenetreConnexion())
+                {
+                    if (connexion.ShowDialog() != DialogResult.OK)
+                        return 1;
+                    options["utilisateur"] = connexion.Utilisateur;
+                    options["motdepasse"] = connexion.MotDePasse;
+                }
+            }
+
+            try
+            {
+                SGBDM.Connecter(new ProgressTraitment(LString.From("Connexion"), null, null), options["hote"], int.Parse(options["port"]),
+                    options["utilisateur"], options["motdepasse"], options["base"]);
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show(LoadPack.StringFormat("Connexion impossible : {0}", e.Message), LoadPack.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return 1;
+            }
+
+            try
+            {
+                Application.Run(new FenetrePrincipale());
+            }
+            finally
+            {
+                SGBDM.Deconnecter();
+            }
+            return 0;
+        }
+    }
+}
