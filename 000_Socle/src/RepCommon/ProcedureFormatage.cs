@@ -10,6 +10,11 @@ namespace RepCommon
 {
     public static class ProcedureFormatage
     {
+        /// <summary>
+        /// Procédure de formatage d'une colonne de liste : les valeurs de la cellule donnent son texte.
+        /// </summary>
+        public delegate string PTransform(IParamsValues Params, IDonneeTransform Donnee, object[] Values);
+
         private static string _Masquer(string Masque, string Code)
         {
             var sortie = new StringBuilder();
