@@ -101,17 +101,6 @@ namespace TemplateObjet
             }
         }
 
-        /// <summary>
-        /// Compteurs d'avancement d'un traitement.
-        /// </summary>
-        public class TraitmentStats
-        {
-            /// <summary>
-            /// Nombre d'éléments (lignes, octets...) déjà traités.
-            /// </summary>
-            public long CurrentNbMade;
-        }
-
         public event CancellingHandler Canceling;
 
         public string Title { get; set; }
@@ -125,9 +114,9 @@ namespace TemplateObjet
         private readonly CancellationTokenSource _Jeton = new CancellationTokenSource();
 
         /// <summary>
-        /// Compteurs d'avancement.
+        /// Avancement : étapes et compteurs.
         /// </summary>
-        public readonly TraitmentStats Stats = new TraitmentStats();
+        public readonly ProgressStats Stats = new ProgressStats();
 
         /// <summary>
         /// Jeton annulé avec le traitement, pour les appels asynchrones.
