@@ -1,0 +1,12 @@
+/*
+ * Conteneur d'onglets des fenêtres flottantes : un VTabControl qui remplit sa
+ * fenêtre.
+ */
+using ZalvarenControl;
+
+namespace AvForm.FormFlottante
+{
+    public class ConteneurTabForm : VTabControl
+    {
+    }
+}
