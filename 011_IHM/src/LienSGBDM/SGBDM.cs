@@ -32,6 +32,7 @@ namespace LienSGBDM
             pool.Configure(Base);
             Replicateur = liaison;
             ListeConnexions = pool;
+            AvTextBox.AvRechFile.ListeConnexions = pool;
             Parametres = new ParametresParDefaut { No_Profil = liaison.CurrentUser.No_Profil };
         }
 
