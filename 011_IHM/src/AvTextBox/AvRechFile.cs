@@ -117,24 +117,24 @@ namespace AvTextBox
         protected override string RechercheCode(string No)
         {
             DefinitionTable t = _Tables[TableToUse];
-            return _Lire(t, t.ColonneCode, t.ColonneNo + "::text = '" + No.AddSlash() + "'");
+            return _Lire(t, t.ColonneCode, t.ColonneNo + "::text = {0}", No);
         }
 
         protected override string RechercheNo(string Code)
         {
             DefinitionTable t = _Tables[TableToUse];
-            string condition = "lower(" + t.ColonneCode + "::text) = lower('" + Code.AddSlash() + "')";
+            string condition = "lower(" + t.ColonneCode + "::text) = lower({0})";
             if (!string.IsNullOrEmpty(IgnoreRef))
             {
-                condition += " AND " + t.ColonneNo + "::text <> '" + IgnoreRef.AddSlash() + "'";
+                condition += " AND " + t.ColonneNo + "::text <> {1}";
             }
-            return _Lire(t, t.ColonneNo, condition);
+            return _Lire(t, t.ColonneNo, condition, Code, IgnoreRef);
         }
 
         /// <summary>
-        /// Première valeur de la colonne pour la condition, hors quarantaine ; null sans base ou sans ligne.
+        /// Première valeur de la colonne pour la condition ({n} : les valeurs, passées en paramètres), hors quarantaine ; null sans base ou sans ligne.
         /// </summary>
-        private string _Lire(DefinitionTable Table, string Colonne, string Condition)
+        private string _Lire(DefinitionTable Table, string Colonne, string Condition, params object[] Valeurs)
         {
             if (ListeConnexions == null || DesignMode)
             {
@@ -152,7 +152,7 @@ namespace AvTextBox
                         resultat = Resultat.DataReader.GetString(0);
                     }
                 };
-                lecteur.Execute(traitement);
+                lecteur.Execute(traitement, Valeurs);
             }
             return resultat;
         }
