@@ -97,9 +97,9 @@ namespace Tests.ServiceRepDaemon
             using (ContexteReplicateur ctx = _Service.Contexte())
                 ctx.SqlExecute("DELETE FROM article; INSERT INTO article (no_article, no_magasin, stock) VALUES (11, 11, 3), (12, 11, 4)");
             RepStream poste = Connecter();
-            LiveQuery.LiveResults resultats = new LiveQuery { TypeRequete = LiveQuery.Queries.StockTailleMagasin, Args = new[] { "11" } }.Query(_tt, poste);
+            LiveQuery.LiveResults resultats = new LiveQuery { TypeRequete = LiveQuery.Queries.StockTailleMagasin, Args = new[] { "11", "12" } }.Query(_tt, poste);
             Assert.Single(resultats.lignes);
-            Assert.Equal("11", resultats.lignes[0][0]);
+            Assert.Equal("12", resultats.lignes[0][0]);
             poste.Close();
         }
 

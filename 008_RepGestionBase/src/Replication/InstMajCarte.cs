@@ -514,7 +514,8 @@ namespace RepGestionBase.Replication
             {
                 foreach (string key in _LocateXMLField.Keys)
                 {
-                     return Value.Contains("<" + key + " ") || Value.Contains("<" + key + " ") || Value.Contains("&lt;" + key + " ") || Value.Contains("&lt;" + key + "&gt;");
+                     if (Value.Contains("<" + key + " ") || Value.Contains("<" + key + ">") || Value.Contains("&lt;" + key + " ") || Value.Contains("&lt;" + key + "&gt;"))
+                         return true;
                 }
             }
             return false;
@@ -542,7 +543,7 @@ namespace RepGestionBase.Replication
                         if (kp.Key == "quarantine")
                             continue;
 
-                        if (Value.Contains("<" + kp.Key + " ") || Value.Contains("<" + kp.Key + " ") || Value.Contains("&lt;" + kp.Key + " ") || Value.Contains("&lt;" + kp.Key + "&gt;"))
+                        if (Value.Contains("<" + kp.Key + " ") || Value.Contains("<" + kp.Key + ">") || Value.Contains("&lt;" + kp.Key + " ") || Value.Contains("&lt;" + kp.Key + "&gt;"))
                         {
                             ReplaceXmlNode(Environment, SqlConnection, kp.Key, kp.Value, doc);
                             s++;
