@@ -88,6 +88,22 @@ CREATE TABLE profil (
     quarantaine integer NOT NULL DEFAULT 0
 );
 
+-- Codes (codes-barres des articles) et leurs liens aux tailles des articles
+CREATE TABLE code (
+    no_code bigint PRIMARY KEY,
+    code varchar(32) NOT NULL DEFAULT '',
+    type integer NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE critcode (
+    no_critmod bigint,
+    no_libtaille bigint,
+    no_code bigint,
+    no_dispotaille bigint,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
 -- Articles, mouvements, commandes et ventes lus par les vues de la vitrine (004)
 CREATE TABLE classification (
     no_classification bigint PRIMARY KEY,
