@@ -1,6 +1,8 @@
 using System.IO;
 using System.Net;
 using RepCommon.Constantes;
+using RepGestionBase.ControlCle;
+using RepGestionBase.Replication;
 using RepGestionBase.Replication.Utilities;
 using RepGestionBase.Utilitaire;
 using Xunit;
@@ -8,7 +10,7 @@ using Xunit;
 namespace Tests.RepGestionBase
 {
     /// <summary>
-    /// Règles d'accès des fichiers (.acl) et cartes de réplication.
+    /// Règles d'accès des fichiers (.acl), cartes de réplication, numéros d'opérations et contrôles de clés composites.
     /// </summary>
     public class MaintenanceTests
     {
@@ -53,6 +55,28 @@ namespace Tests.RepGestionBase
             Assert.Equal(10ul, max[RepPriorities.Normal, 1]);
             Assert.Equal(9ul, max[RepPriorities.HIGH, 2]);
             Assert.Equal(10ul, a.GetMaxIDForNUR(1));
+        }
+        [Fact]
+        public void LesNumerosDOperationPortentLeurService()
+        {
+            ulong op = (42UL << 14) + 3;
+            Assert.Equal(3, op.NUR());
+            Assert.Equal(42UL, op.ID());
+            Assert.Equal("3/42", OpIdUtils.Format(op));
+            Assert.Equal(1, OpIdUtils.Compare(op, (41UL << 14) + 9));
+            Assert.Equal(0, OpIdUtils.Compare(op, (42UL << 14) + 1));
+        }
+
+        [Fact]
+        public void UneCleCompositeSansValeurEstSignalee()
+        {
+            Fields vide = new Fields { new Field("lien", "2") };
+            Assert.True(ControleurCle.New("RepGestionBase.ControlCle.K_Magasin_Lien, RepGestionBase", vide).Verifie());
+            Fields renseignee = new Fields { new Field("no_magasin", "16385"), new Field("lien", "2") };
+            Assert.False(ControleurCle.New("RepGestionBase.ControlCle.K_Magasin_Lien, RepGestionBase", renseignee).Verifie());
+            Fields fonction = new Fields { new Field("lien", "6") };
+            Assert.False(ControleurCle.New("RepGestionBase.ControlCle.K_Societe_Lien, RepGestionBase", fonction).Verifie());
+            Assert.False(ControleurCle.New("RepGestionBase.ControlCle.K_Ean_Type, RepGestionBase", new Fields { new Field("type", 10) }).Verifie());
         }
     }
 }
