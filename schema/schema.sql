@@ -101,7 +101,8 @@ CREATE TABLE critcode (
     no_libtaille bigint,
     no_code bigint,
     no_dispotaille bigint,
-    quarantaine integer NOT NULL DEFAULT 0
+    quarantaine integer NOT NULL DEFAULT 0,
+    UNIQUE (no_critmod, no_libtaille, no_code)
 );
 
 -- Articles, mouvements, commandes et ventes lus par les vues de la vitrine (004)
@@ -113,6 +114,7 @@ CREATE TABLE classification (
 CREATE TABLE modele (
     no_modele bigint PRIMARY KEY,
     no_marque bigint,
+    no_grille_taille bigint,
     quarantaine integer NOT NULL DEFAULT 0
 );
 
@@ -130,7 +132,17 @@ CREATE TABLE article (
     no_critmod bigint,
     no_magasin bigint,
     no_libtaille bigint,
+    no_dispotaille bigint,
+    pa numeric(15,4) NOT NULL DEFAULT 0,
+    pa_hc numeric(15,4) NOT NULL DEFAULT 0,
     pamp numeric(15,4) NOT NULL DEFAULT 0,
+    pva numeric(15,4) NOT NULL DEFAULT 0,
+    pvaht numeric(15,4),
+    pvb numeric(15,4) NOT NULL DEFAULT 0,
+    pvc numeric(15,4) NOT NULL DEFAULT 0,
+    pvd numeric(15,4) NOT NULL DEFAULT 0,
+    pve numeric(15,4) NOT NULL DEFAULT 0,
+    pvf numeric(15,4) NOT NULL DEFAULT 0,
     stock numeric(15,3) NOT NULL DEFAULT 0,
     quarantaine integer NOT NULL DEFAULT 0
 );
@@ -145,6 +157,9 @@ CREATE TABLE collection (
 CREATE TABLE entcde (
     no_entcde bigint PRIMARY KEY,
     no_collection bigint,
+    no_magasin bigint,
+    no_double_monnaie bigint,
+    date_ent date,
     annulation boolean NOT NULL DEFAULT false,
     maj integer NOT NULL DEFAULT 0,
     quarantaine integer NOT NULL DEFAULT 0
@@ -160,6 +175,9 @@ CREATE TABLE ligcde (
 CREATE TABLE entmvt (
     no_entmvt bigint PRIMARY KEY,
     no_collection bigint,
+    no_magasin bigint,
+    no_double_monnaie bigint,
+    date_ent date,
     annulation boolean NOT NULL DEFAULT false,
     maj integer NOT NULL DEFAULT 0,
     flag_type integer NOT NULL DEFAULT 0,
@@ -209,3 +227,87 @@ CREATE FUNCTION limitmax(numeric, numeric) RETURNS numeric
 -- coderef(modèle, coloris) : la référence affichée d'un article, « 000123-04 ».
 CREATE FUNCTION coderef(bigint, bigint) RETURNS text
     LANGUAGE sql IMMUTABLE AS 'SELECT lpad(COALESCE($1, 0)::text, 6, ''0'') || ''-'' || lpad(COALESCE($2, 0)::text, 2, ''0'')';
+
+-- Articles, tailles, prix (instructions de 008)
+-- Les tailles d'une grille (libtaille, rangées par ordre), les tailles ouvertes d'un
+-- critère-modèle (dispotaille), les magasins et leur monnaie, les détails des bons de
+-- livraison et de commande où l'on cherche un prix, et les prix de solde par magasin.
+CREATE TABLE libtaille (
+    no_libtaille bigint PRIMARY KEY,
+    no_grille_taille bigint,
+    libelle varchar(32) NOT NULL DEFAULT '',
+    ordre integer NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE dispotaille (
+    no_dispotaille bigint PRIMARY KEY,
+    no_critmod bigint,
+    no_libtaille bigint,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE magasin (
+    no_magasin bigint PRIMARY KEY,
+    libelle varchar(64) NOT NULL DEFAULT '',
+    no_monnaies bigint,
+    no_double_monnaie bigint,
+    code_depot bigint,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE detmvt (
+    no_detmvt bigint PRIMARY KEY,
+    no_ligmvt bigint,
+    no_article bigint,
+    pa2 numeric(15,4) NOT NULL DEFAULT 0,
+    pa_hc2 numeric(15,4) NOT NULL DEFAULT 0,
+    pv numeric(15,4) NOT NULL DEFAULT 0,
+    pv2 numeric(15,4),
+    pvht2 numeric(15,4),
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE detcde (
+    no_detcde bigint PRIMARY KEY,
+    no_ligcde bigint,
+    no_article bigint,
+    pa2 numeric(15,4) NOT NULL DEFAULT 0,
+    pa_hc2 numeric(15,4) NOT NULL DEFAULT 0,
+    pv numeric(15,4) NOT NULL DEFAULT 0,
+    pv2 numeric(15,4),
+    pvht2 numeric(15,4),
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE soldeentete (
+    no_soldeentete bigint PRIMARY KEY,
+    libelle varchar(64) NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE soldemagasin (
+    no_soldemagasin bigint PRIMARY KEY,
+    no_soldeentete bigint,
+    no_magasin bigint,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE soldeprix (
+    no_soldeprix bigint PRIMARY KEY,
+    no_soldemagasin bigint,
+    no_article bigint,
+    p1 numeric(7,2) NOT NULL DEFAULT 0,
+    pvs1 numeric(15,4) NOT NULL DEFAULT 0,
+    p2 numeric(7,2) NOT NULL DEFAULT 0,
+    pvs2 numeric(15,4) NOT NULL DEFAULT 0,
+    p3 numeric(7,2) NOT NULL DEFAULT 0,
+    pvs3 numeric(15,4) NOT NULL DEFAULT 0,
+    p4 numeric(7,2) NOT NULL DEFAULT 0,
+    pvs4 numeric(15,4) NOT NULL DEFAULT 0,
+    p5 numeric(7,2) NOT NULL DEFAULT 0,
+    pvs5 numeric(15,4) NOT NULL DEFAULT 0,
+    p6 numeric(7,2) NOT NULL DEFAULT 0,
+    pvs6 numeric(15,4) NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);

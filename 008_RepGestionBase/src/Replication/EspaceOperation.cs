@@ -104,9 +104,12 @@ namespace RepGestionBase.Replication
             this.Environment = Environment;
         }
 
-        /// <summary>Enregistre le numéro réel d'un numéro magique, rendu au client.</summary>
+        /// <summary>Enregistre le numéro réel d'un numéro magique, rendu au client (une fois : un numéro revu remplace le premier).</summary>
         public void AddMagic(NoReturns.IDRetour Retour)
         {
+            NoReturns.IDRetour ancien;
+            if (_DicMagic.TryGetValue(Retour.Magic, out ancien))
+                _ListMagic.Remove(ancien);
             _DicMagic[Retour.Magic] = Retour;
             _ListMagic.Add(Retour);
         }

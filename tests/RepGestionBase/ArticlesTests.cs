@@ -1,0 +1,103 @@
+using System;
+using System.Linq;
+using RepCommon;
+using RepGestionBase;
+using RepGestionBase.Replication;
+using TemplateObjet.ParamsControl;
+using Xunit;
+
+namespace Tests.RepGestionBase
+{
+    /// <summary>
+    /// Articles et tailles : création d'un article dans un magasin (taille corrigée, dispotaille, codes-barres,
+    /// prix devinés, soldes mis en attente), duplication d'un article, code-barres rangé sur une taille,
+    /// prix de solde des nouveaux articles, numérotation par référence.
+    /// Les lignes du jeu d'essai ont des numéros de service 9 (n &amp; 16383 = 9) : le service de test (NUR 1) n'en tient pas compte.
+    /// </summary>
+    [Collection("Base")]
+    public class ArticlesTests
+    {
+        // grille du modèle : S, M, L ; autre grille : M, XXL
+        private const long Grille = 7000009, AutreGrille = 7016393;
+        private const long S = 7032777, M = 7049161, L = 7065545, AutreM = 7081929, AutreXXL = 7098313;
+        private const long Modele = 7114697, Critmod = 7131081, Critmod2 = 7147465;
+        private const long Mag1 = 7163849, Mag2 = 7180233, Monnaie = 7196617;
+        private const long ArticleS = 7213001, DispoS = 7229385;
+
+        private static long Nouveau(NoReturns Retours, MagicField Cle)
+        {
+            return long.Parse(Retours.ListMagic.Single(m => m.Magic == Cle.MagicID).Valeur);
+        }
+
+        private static LocalComportement Comportement(RepDaemon.ServiceReplication Service)
+        {
+            return Service.CreateEnvironment().UserParams.LocalComportement;
+        }
+
+        /// <summary>Un modèle à grille S, M, L, son critère-modèle, deux magasins d'une monnaie et un article en S au magasin 1 (pva 50).</summary>
+        private static void JeuDEssai(ContexteReplicateur Ctx)
+        {
+            Ctx.SqlExecute("DELETE FROM article WHERE no_critmod IN ({0}, {1}); DELETE FROM dispotaille WHERE no_critmod IN ({0}, {1})", Critmod, Critmod2);
+            Ctx.SqlExecute("DELETE FROM code WHERE no_code IN (SELECT no_code FROM critcode WHERE no_critmod IN ({0}, {1})); DELETE FROM critcode WHERE no_critmod IN ({0}, {1})", Critmod, Critmod2);
+            Ctx.SqlExecute("DELETE FROM libtaille WHERE no_grille_taille IN ({0}, {1}); DELETE FROM modele WHERE no_modele = {2}; DELETE FROM critmod WHERE no_modele = {2}", Grille, AutreGrille, Modele);
+            Ctx.SqlExecute("DELETE FROM magasin WHERE no_magasin IN ({0}, {1}); DELETE FROM operations WHERE flag & 2 <> 0", Mag1, Mag2);
+            Ctx.SqlExecute("INSERT INTO libtaille (no_libtaille, no_grille_taille, libelle, ordre) VALUES ({0}, {3}, 'S', 1), ({1}, {3}, 'M', 2), ({2}, {3}, 'L', 3)", S, M, L, Grille);
+            Ctx.SqlExecute("INSERT INTO libtaille (no_libtaille, no_grille_taille, libelle, ordre) VALUES ({0}, {2}, 'M', 2), ({1}, {2}, 'XXL', 9)", AutreM, AutreXXL, AutreGrille);
+            Ctx.SqlExecute("INSERT INTO modele (no_modele, no_grille_taille) VALUES ({0}, {1})", Modele, Grille);
+            Ctx.SqlExecute("INSERT INTO critmod (no_critmod, no_modele, pm) VALUES ({0}, {2}, false), ({1}, {2}, false)", Critmod, Critmod2, Modele);
+            Ctx.SqlExecute("INSERT INTO magasin (no_magasin, no_monnaies) VALUES ({0}, {2}), ({1}, {2})", Mag1, Mag2, Monnaie);
+            Ctx.SqlExecute("INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, no_dispotaille, pa, pa_hc, pamp, pva) VALUES ({0}, {1}, {2}, {3}, {4}, 20, 22, 21, 50)", ArticleS, Critmod, Mag1, S, DispoS);
+            Ctx.SqlExecute("INSERT INTO dispotaille (no_dispotaille, no_critmod, no_libtaille) VALUES ({0}, {1}, {2})", DispoS, Critmod, S);
+        }
+
+        private static long Compter(ContexteReplicateur Ctx, string Sql, params object[] Valeurs)
+        {
+            return Ctx.SqlGet<long>(Sql, Valeurs);
+        }
+
+        [Fact]
+        public void UnArticleCreeDansUnMagasinPrendSaTailleSesCodesEtSesPrix()
+        {
+            RepDaemon.ServiceReplication service = Base.Service();
+            Comportement(service).GenerationGencod = true;
+            using (ContexteReplicateur ctx = service.Contexte())
+            {
+                JeuDEssai(ctx);
+
+                // la taille M d'une autre grille est ramenée au M de la grille du modèle
+                MagicField cle = new MagicField("no_article");
+                InstArticle article = new InstArticle(new Field[] { cle, new Field("no_critmod", Critmod), new Field("no_magasin", Mag2), new Field("no_libtaille", AutreM) });
+                article.TypeInstruction = TypeInstruction.Update;
+                long no = Nouveau(ctx.SendToReplicateur(article), cle);
+
+                Assert.Equal(M, ctx.SqlGet<long>("SELECT no_libtaille FROM article WHERE no_article = {0}", no));
+                long dispo = ctx.SqlGet<long>("SELECT no_dispotaille FROM dispotaille WHERE no_critmod = {0} AND no_libtaille = {1}", Critmod, M);
+                Assert.Equal(dispo, ctx.SqlGet<long>("SELECT no_dispotaille FROM article WHERE no_article = {0}", no));
+                // prix repris de l'article de la même monnaie
+                Assert.Equal(new[] { 50m, 22m, 20m, 21m }, ctx.SqlList<decimal>("SELECT unnest(ARRAY[pva, pa_hc, pa, pamp]) FROM article WHERE no_article = {0}", no).ToArray());
+                // une référence barrée (CCB2) et un gencod (CB) liés à la taille
+                string ccb2 = ctx.SqlGet<string>("SELECT c.code FROM code c JOIN critcode cc USING (no_code) WHERE cc.no_critmod = {0} AND cc.no_libtaille = {1} AND cc.no_dispotaille = {2} AND c.type = {3}", Critmod, M, dispo, (int)TTypeDeCode.CCB2);
+                string cb = ctx.SqlGet<string>("SELECT c.code FROM code c JOIN critcode cc USING (no_code) WHERE cc.no_critmod = {0} AND cc.no_libtaille = {1} AND c.type = {2}", Critmod, M, (int)TTypeDeCode.CB);
+                Assert.StartsWith("001", ccb2);
+                Assert.StartsWith("201", cb);
+                Assert.Equal(AutoCodeBarres.Cle(cb.Substring(0, 9)), cb[9] - '0');
+                // les prix de solde du critère-modèle sont mis en attente
+                Assert.Equal(1L, Compter(ctx, "SELECT count(*) FROM operations WHERE flag & 2 <> 0 AND instruction LIKE '%InsAddSolde%'"));
+
+                // le même article renvoyé désigne la ligne existante, sans nouveaux codes
+                cle = new MagicField("no_article");
+                article = new InstArticleSansPrix(new Field[] { cle, new Field("no_critmod", Critmod), new Field("no_magasin", Mag2), new Field("no_libtaille", M) });
+                article.TypeInstruction = TypeInstruction.Update;
+                Assert.Equal(no, Nouveau(ctx.SendToReplicateur(article), cle));
+                Assert.Equal(1L, Compter(ctx, "SELECT count(*) FROM article WHERE no_critmod = {0} AND no_magasin = {1}", Critmod, Mag2));
+                Assert.Equal(2L, Compter(ctx, "SELECT count(*) FROM critcode WHERE no_critmod = {0}", Critmod));
+
+                // un magasin inconnu fait échouer tout l'envoi
+                article = new InstArticle(new Field[] { new MagicField("no_article"), new Field("no_critmod", Critmod), new Field("no_magasin", 1), new Field("no_libtaille", L) });
+                article.TypeInstruction = TypeInstruction.Update;
+                Assert.ThrowsAny<Exception>(() => ctx.SendToReplicateur(article));
+                Assert.Equal(0L, Compter(ctx, "SELECT count(*) FROM dispotaille WHERE no_critmod = {0} AND no_libtaille = {1}", Critmod, L));
+            }
+        }
+    }
+}
