@@ -166,7 +166,6 @@ namespace RepGestionBase
                             fieldsSave.Add(new Field("no_article", art.No_Article));
                             fieldsSave.Add(new Field("no_soldemagasin", art.No_SoldeMagasin));
 
-                            ReaderTLR.Execute(_Operation.OperationProgressTraitment);
                             InstInsertToUpdateMagic ins = new InstInsertToUpdateMagic("soldeprix", fieldsSave);
                             ins.NewIdReplicateur();
                             if (!listMagasAvecInsert.ContainsKey(art.No_Magasin))

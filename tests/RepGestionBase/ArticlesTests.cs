@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using RepCommon;
+using RepDaemon;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using TemplateObjet.ParamsControl;
@@ -97,6 +98,124 @@ namespace Tests.RepGestionBase
                 article.TypeInstruction = TypeInstruction.Update;
                 Assert.ThrowsAny<Exception>(() => ctx.SendToReplicateur(article));
                 Assert.Equal(0L, Compter(ctx, "SELECT count(*) FROM dispotaille WHERE no_critmod = {0} AND no_libtaille = {1}", Critmod, L));
+            }
+        }
+
+        [Fact]
+        public void LaDuplicationOuvreLesMagasinsEtLesTaillesDeLaGrille()
+        {
+            RepDaemon.ServiceReplication service = Base.Service();
+            Comportement(service).GenerationAllArticle = true;
+            using (ContexteReplicateur ctx = service.Contexte())
+            {
+                JeuDEssai(ctx);
+                // l'article en S du magasin 1 est créé au magasin 2, avec ses prix et sa dispotaille
+                ctx.SendToReplicateur(new DupliqueArticle(Critmod.ToString()).NewIdReplicateur());
+                Assert.Equal(DispoS, ctx.SqlGet<long>("SELECT no_dispotaille FROM article WHERE no_critmod = {0} AND no_magasin = {1} AND no_libtaille = {2}", Critmod, Mag2, S));
+                Assert.Equal(50m, ctx.SqlGet<decimal>("SELECT pva FROM article WHERE no_critmod = {0} AND no_magasin = {1}", Critmod, Mag2));
+                Assert.Equal(2L, Compter(ctx, "SELECT count(*) FROM article WHERE no_critmod = {0}", Critmod));
+                // un critère-modèle sans article n'en reçoit aucun
+                ctx.SendToReplicateur(new DupliqueArticle(Critmod2.ToString()).NewIdReplicateur());
+                Assert.Equal(0L, Compter(ctx, "SELECT count(*) FROM article WHERE no_critmod = {0}", Critmod2));
+            }
+
+            service = Base.Service();
+            Comportement(service).GenerationAllTaille = true;
+            using (ContexteReplicateur ctx = service.Contexte())
+            {
+                // les tailles M et L, sans dispotaille, sont ouvertes avec un code-barres chacune
+                ctx.SendToReplicateur(new DupliqueArticle(Critmod.ToString()).NewIdReplicateur());
+                Assert.Equal(new[] { S, M, L }, ctx.SqlList<long>("SELECT no_libtaille FROM dispotaille WHERE no_critmod = {0} ORDER BY no_libtaille", Critmod).ToArray());
+                Assert.Equal(2L, Compter(ctx, "SELECT count(*) FROM critcode cc JOIN code c USING (no_code) JOIN dispotaille d USING (no_dispotaille) WHERE cc.no_critmod = {0} AND c.type = {1} AND d.no_libtaille = cc.no_libtaille", Critmod, (int)TTypeDeCode.CodeBarre));
+            }
+        }
+
+        [Fact]
+        public void UnCodeBarresSeRangeSurLaTailleDonnee()
+        {
+            RepDaemon.ServiceReplication service = Base.Service();
+            using (ContexteReplicateur ctx = service.Contexte())
+            {
+                JeuDEssai(ctx);
+                const string Gencod = "3700000000017";
+                Func<string, long, NoReturns> envoyer = (code, taille) => ctx.SendToReplicateur(new InstGencodMagic(
+                    new Fields { new MagicField("no_code"), new Field("code", code), new Field("type", (int)TTypeDeCode.CB) },
+                    new MagicField("no_critmod", Critmod.ToString(), 0u), taille));
+                const string Lien = "SELECT cc.no_libtaille FROM code c JOIN critcode cc USING (no_code) WHERE c.code = {0} AND cc.no_dispotaille = (SELECT no_dispotaille FROM dispotaille WHERE no_critmod = cc.no_critmod AND no_libtaille = cc.no_libtaille)";
+
+                // sur la taille S, qui a sa dispotaille
+                envoyer(Gencod, S);
+                Assert.Equal(new[] { S }, ctx.SqlList<long>(Lien, Gencod).ToArray());
+                // le même code porté sur L, qui n'a pas de dispotaille : l'ancien code est remplacé, la taille ouverte
+                envoyer(Gencod, L);
+                Assert.Equal(new[] { L }, ctx.SqlList<long>(Lien, Gencod).ToArray());
+                Assert.Equal(1L, Compter(ctx, "SELECT count(*) FROM code WHERE code = {0}", Gencod));
+                // sans code, il est calculé
+                envoyer("", M);
+                Assert.StartsWith("201", ctx.SqlGet<string>("SELECT c.code FROM code c JOIN critcode cc USING (no_code) WHERE cc.no_critmod = {0} AND cc.no_libtaille = {1}", Critmod, M));
+                // un critère-modèle magique que l'envoi ne crée pas est refusé
+                Assert.ThrowsAny<Exception>(() => ctx.SendToReplicateur(new InstGencodMagic(
+                    new Fields { new MagicField("no_code"), new Field("code", "3700000000024"), new Field("type", (int)TTypeDeCode.CB) }, new MagicField("no_critmod"), S)));
+                Assert.Equal(0L, Compter(ctx, "SELECT count(*) FROM code WHERE code = '3700000000024'"));
+            }
+        }
+
+        [Fact]
+        public void LesNouveauxArticlesPrennentLesPrixDeSoldeDeLeurCritereModele()
+        {
+            Reglages reglages = Base.Reglages();
+            reglages.TeteDeReseau = true;
+            RepDaemon.ServiceReplication service = RepDaemon.Program.Creer(reglages);
+            using (ContexteReplicateur ctx = service.Contexte())
+            {
+                JeuDEssai(ctx);
+                const long Entete = 7245769, SoldeMag1 = 7262153, SoldeMag2 = 7278537, Article2 = 7294921;
+                ctx.SqlExecute("DELETE FROM soldeprix WHERE no_article IN ({0}, {1}); DELETE FROM soldemagasin WHERE no_soldeentete = {2}; DELETE FROM soldeentete WHERE no_soldeentete = {2}", ArticleS, Article2, Entete);
+                ctx.SqlExecute("INSERT INTO soldeentete (no_soldeentete) VALUES ({0})", Entete);
+                ctx.SqlExecute("INSERT INTO soldemagasin (no_soldemagasin, no_soldeentete, no_magasin) VALUES ({0}, {2}, {3}), ({1}, {2}, {4})", SoldeMag1, SoldeMag2, Entete, Mag1, Mag2);
+                ctx.SqlExecute("INSERT INTO soldeprix (no_soldeprix, no_soldemagasin, no_article, p1, pvs1) VALUES (7311305, {0}, {1}, 30, 35)", SoldeMag1, ArticleS);
+                ctx.SqlExecute("INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, pva) VALUES ({0}, {1}, {2}, {3}, 50)", Article2, Critmod, Mag2, S);
+
+                ctx.SendToReplicateur(new InsAddSolde(Critmod.ToString()).NewIdReplicateur());
+                // le prix de solde de l'article du magasin 2 est mis en attente, pour son magasin
+                string attente = ctx.SqlGet<string>("SELECT instruction FROM operations WHERE flag & 2 <> 0 AND instruction LIKE '%soldeprix%'");
+                Assert.Contains(Article2.ToString(), attente);
+                Assert.Contains(SoldeMag2.ToString(), attente);
+                Assert.Matches("\"p1\" V=\"30(\\.0+)?\"", attente);
+                Assert.Equal(0L, Compter(ctx, "SELECT count(*) FROM soldeprix WHERE no_article = {0}", Article2));
+            }
+        }
+
+        [Fact]
+        public void UnCodeAutomatiqueSuitSaReference()
+        {
+            RepDaemon.ServiceReplication service = Base.Service();
+            string t = "essai" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            using (ContexteReplicateur ctx = service.Contexte())
+            {
+                ctx.SqlExecute($"CREATE TABLE {t} (no_{t} bigint PRIMARY KEY, no_ref bigint, numero bigint)");
+                try
+                {
+                    Func<long, InstructionInsert> ligne = reference =>
+                    {
+                        InsInsertMagic ins = new InsInsertMagic(t, new Field[] { new MagicField("no_" + t), new Field("no_ref", reference) });
+                        ins.AutoCalCuls.Add(new AutoCode("numero", "no_ref"));
+                        return ins;
+                    };
+                    Instructions envoi = new Instructions();
+                    envoi.Add(ligne(1));
+                    envoi.Add(ligne(1));
+                    envoi.Add(ligne(2));
+                    ctx.SendToReplicateur(envoi);
+                    ctx.SendToReplicateur(ligne(1));
+                    // numéros du service 1 : (n << 14) | 1, suivis par référence
+                    Assert.Equal(new[] { 16385L, 32769L, 49153L }, ctx.SqlList<long>($"SELECT numero FROM {t} WHERE no_ref = 1 ORDER BY numero").ToArray());
+                    Assert.Equal(new[] { 16385L }, ctx.SqlList<long>($"SELECT numero FROM {t} WHERE no_ref = 2").ToArray());
+                }
+                finally
+                {
+                    ctx.SqlExecute($"DROP TABLE {t}");
+                }
             }
         }
     }

@@ -215,7 +215,7 @@ namespace RepGestionBase.Replication
                                     command.ExecuteNonQuery();
                                 }
                                 _InsertToUpdate(numero, code, NoReturns, Version, no_dispotaille);
-                                _Reposte(numero, no_dispotaille.Value);
+                                _Reposte(numero, no_dispotaille);
                             }
                         }
                     }
@@ -244,7 +244,7 @@ namespace RepGestionBase.Replication
                         _LienCritCode(no_dispotaille);
                         base._WriteSql(Operation, Version, NoReturns);
                     }
-                    _Reposte(numero, no_dispotaille.Value);
+                    _Reposte(numero, no_dispotaille);
                 }
             }
             else
@@ -271,7 +271,7 @@ namespace RepGestionBase.Replication
             TypeInstruction = TypeInstruction.Update;
         }
 
-        private void _Reposte(string no_code, long no_dispotaille)
+        private void _Reposte(string no_code, long? no_dispotaille)
         {
             if (_Operation._Environment.Daemon.IsTLR && MAJUpdate)
             {
