@@ -150,9 +150,14 @@ namespace Tests.RepGestionBase
                 envoyer(Gencod, L);
                 Assert.Equal(new[] { L }, ctx.SqlList<long>(Lien, Gencod).ToArray());
                 Assert.Equal(1L, Compter(ctx, "SELECT count(*) FROM code WHERE code = {0}", Gencod));
+                // le code désigné par son numéro, porté sur M qui n'a pas de dispotaille : son lien suit la taille
+                long noCode = ctx.SqlGet<long>("SELECT no_code FROM code WHERE code = {0}", Gencod);
+                ctx.SendToReplicateur(new InstGencodMagic(new Fields { new Field("no_code", noCode), new Field("code", Gencod), new Field("type", (int)TTypeDeCode.CB) },
+                    new MagicField("no_critmod", Critmod.ToString(), 0u), M));
+                Assert.Equal(new[] { M }, ctx.SqlList<long>("SELECT no_libtaille FROM critcode WHERE no_code = {0}", noCode).ToArray());
                 // sans code, il est calculé
                 envoyer("", M);
-                Assert.StartsWith("201", ctx.SqlGet<string>("SELECT c.code FROM code c JOIN critcode cc USING (no_code) WHERE cc.no_critmod = {0} AND cc.no_libtaille = {1}", Critmod, M));
+                Assert.StartsWith("201", ctx.SqlGet<string>("SELECT c.code FROM code c JOIN critcode cc USING (no_code) WHERE cc.no_critmod = {0} AND cc.no_libtaille = {1} AND c.code <> {2}", Critmod, M, Gencod));
                 // un critère-modèle magique que l'envoi ne crée pas est refusé
                 Assert.ThrowsAny<Exception>(() => ctx.SendToReplicateur(new InstGencodMagic(
                     new Fields { new MagicField("no_code"), new Field("code", "3700000000024"), new Field("type", (int)TTypeDeCode.CB) }, new MagicField("no_critmod"), S)));

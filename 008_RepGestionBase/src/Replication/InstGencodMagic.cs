@@ -196,10 +196,10 @@ namespace RepGestionBase.Replication
                         {
                             using (DbCommand command = _Operation._SqlConnection.CreateCommand())
                             {
-                                sql = $@"UPDATE critcode SET no_critmod = '{_EscapeSql(_No_CritMod)}', no_libtaille = '{_EscapeSql(_No_LibTaille)}', no_dispotaille = {no_dispotaille} WHERE no_code = '{_EscapeSql(numero)}'";
+                                sql = $@"UPDATE critcode SET no_critmod = '{_EscapeSql(_No_CritMod)}', no_libtaille = '{_EscapeSql(_No_LibTaille)}', no_dispotaille = {(object)no_dispotaille ?? "NULL"} WHERE no_code = '{_EscapeSql(numero)}'";
                                 command.CommandText = sql;
                                 command.ExecuteNonQuery();
-                                sql = $@"INSERT INTO critcode (no_critmod, no_libtaille, no_code, no_dispotaille) VALUES ('{_EscapeSql(_No_CritMod)}', '{_EscapeSql(_No_LibTaille)}', '{_EscapeSql(numero)}', {no_dispotaille}) ON CONFLICT DO NOTHING";
+                                sql = $@"INSERT INTO critcode (no_critmod, no_libtaille, no_code, no_dispotaille) VALUES ('{_EscapeSql(_No_CritMod)}', '{_EscapeSql(_No_LibTaille)}', '{_EscapeSql(numero)}', {(object)no_dispotaille ?? "NULL"}) ON CONFLICT DO NOTHING";
                                 command.CommandText = sql;
                                 command.ExecuteNonQuery();
                             }
