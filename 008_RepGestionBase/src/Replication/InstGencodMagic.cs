@@ -196,10 +196,10 @@ namespace RepGestionBase.Replication
                         {
                             using (DbCommand command = _Operation._SqlConnection.CreateCommand())
                             {
-                                sql = $@"UPDATE critcode SET no_critmod = '{_EscapeSql(_No_CritMod)}', no_libtaille = '{_EscapeSql(_No_LibTaille)}', no_dispotaille = {no_dispotaille} WHERE no_code = '{_EscapeSql(numero)}'";
+                                sql = $@"UPDATE critcode SET no_critmod = '{_EscapeSql(_No_CritMod)}', no_libtaille = '{_EscapeSql(_No_LibTaille)}', no_dispotaille = {(object)no_dispotaille ?? "NULL"} WHERE no_code = '{_EscapeSql(numero)}'";
                                 command.CommandText = sql;
                                 command.ExecuteNonQuery();
-                                sql = $@"INSERT INTO critcode (no_critmod, no_libtaille, no_code, no_dispotaille) VALUES ('{_EscapeSql(_No_CritMod)}', '{_EscapeSql(_No_LibTaille)}', '{_EscapeSql(numero)}', {no_dispotaille}) ON CONFLICT DO NOTHING";
+                                sql = $@"INSERT INTO critcode (no_critmod, no_libtaille, no_code, no_dispotaille) VALUES ('{_EscapeSql(_No_CritMod)}', '{_EscapeSql(_No_LibTaille)}', '{_EscapeSql(numero)}', {(object)no_dispotaille ?? "NULL"}) ON CONFLICT DO NOTHING";
                                 command.CommandText = sql;
                                 command.ExecuteNonQuery();
                             }
@@ -215,7 +215,7 @@ namespace RepGestionBase.Replication
                                     command.ExecuteNonQuery();
                                 }
                                 _InsertToUpdate(numero, code, NoReturns, Version, no_dispotaille);
-                                _Reposte(numero, no_dispotaille.Value);
+                                _Reposte(numero, no_dispotaille);
                             }
                         }
                     }
@@ -244,7 +244,7 @@ namespace RepGestionBase.Replication
                         _LienCritCode(no_dispotaille);
                         base._WriteSql(Operation, Version, NoReturns);
                     }
-                    _Reposte(numero, no_dispotaille.Value);
+                    _Reposte(numero, no_dispotaille);
                 }
             }
             else
@@ -271,7 +271,7 @@ namespace RepGestionBase.Replication
             TypeInstruction = TypeInstruction.Update;
         }
 
-        private void _Reposte(string no_code, long no_dispotaille)
+        private void _Reposte(string no_code, long? no_dispotaille)
         {
             if (_Operation._Environment.Daemon.IsTLR && MAJUpdate)
             {
