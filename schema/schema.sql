@@ -209,3 +209,263 @@ CREATE FUNCTION limitmax(numeric, numeric) RETURNS numeric
 -- coderef(modèle, coloris) : la référence affichée d'un article, « 000123-04 ».
 CREATE FUNCTION coderef(bigint, bigint) RETURNS text
     LANGUAGE sql IMMUTABLE AS 'SELECT lpad(COALESCE($1, 0)::text, 6, ''0'') || ''-'' || lpad(COALESCE($2, 0)::text, 2, ''0'')';
+
+-- Fidélité, bons, commandes clients, plans d'achat, publication web (instructions de 008)
+-- Hiérarchie des articles : un numéro absent vaut 0.
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS no_sous_famille bigint NOT NULL DEFAULT 0;
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS no_categorie1 bigint NOT NULL DEFAULT 0;
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS no_categorie2 bigint NOT NULL DEFAULT 0;
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS no_categorie3 bigint NOT NULL DEFAULT 0;
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS no_categorie4 bigint NOT NULL DEFAULT 0;
+ALTER TABLE critmod ADD COLUMN IF NOT EXISTS no_niveau1 bigint NOT NULL DEFAULT 0;
+ALTER TABLE critmod ADD COLUMN IF NOT EXISTS no_niveau2 bigint NOT NULL DEFAULT 0;
+ALTER TABLE critmod ADD COLUMN IF NOT EXISTS no_niveau3 bigint NOT NULL DEFAULT 0;
+ALTER TABLE critmod ADD COLUMN IF NOT EXISTS no_niveau4 bigint NOT NULL DEFAULT 0;
+
+CREATE TABLE sous_famille (
+    no_sous_famille bigint PRIMARY KEY,
+    no_famille bigint NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE famille (
+    no_famille bigint PRIMARY KEY,
+    no_rayon bigint NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE thememodele (
+    no_thememodele bigint PRIMARY KEY,
+    no_modele bigint,
+    no_theme bigint,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+-- Carte de fidélité : le membre, sa famille de clients, les points à durée limitée
+CREATE TABLE familleclient (
+    no_familleclient bigint PRIMARY KEY,
+    flag integer NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE membre (
+    no_membre bigint PRIMARY KEY,
+    no_familleclient bigint,
+    chef boolean NOT NULL DEFAULT false,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE carte (
+    no_carte bigint PRIMARY KEY,
+    no_membre bigint,
+    no_typecarte bigint,
+    date_emit date,
+    date_validite date,
+    date_passage date,
+    n_article integer NOT NULL DEFAULT 0,
+    n_passage integer NOT NULL DEFAULT 0,
+    n_point integer NOT NULL DEFAULT 0,
+    cptbonus integer NOT NULL DEFAULT 0,
+    vente numeric(15,4) NOT NULL DEFAULT 0,
+    montant_cadeaux numeric(15,4) NOT NULL DEFAULT 0,
+    total_article integer NOT NULL DEFAULT 0,
+    total_passage integer NOT NULL DEFAULT 0,
+    total_vente numeric(15,4) NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE cartepointflottant (
+    no_cartepointflottant bigint PRIMARY KEY,
+    no_carte bigint,
+    datecreation date,
+    point integer NOT NULL DEFAULT 0,
+    pointconso integer NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+-- Ventes, bons et règlements
+CREATE TABLE entvte (
+    no_entvte bigint PRIMARY KEY,
+    date_vte date,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE ligvte (
+    no_ligvte bigint PRIMARY KEY,
+    no_entvte bigint,
+    no_carte bigint,
+    annulation boolean NOT NULL DEFAULT false,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS no_ligvte bigint;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS no_critmod bigint;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS qteres numeric(15,3) NOT NULL DEFAULT 0;
+
+CREATE TABLE bon (
+    no_bon bigint PRIMARY KEY,
+    no_code bigint,
+    date_validite date,
+    n_retour integer NOT NULL DEFAULT 0,
+    date_retour date,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE reglement (
+    no_reglement bigint PRIMARY KEY,
+    type_reg varchar(8) NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE modreg (
+    no_modreg bigint PRIMARY KEY,
+    no_ligvte bigint,
+    no_reglement bigint,
+    no_bon bigint,
+    rg numeric(15,4) NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+-- Commandes des clients (réservations) et lignes de vente qui les servent
+CREATE TABLE si_entcdecli (
+    no_si_entcdecli bigint PRIMARY KEY,
+    etat integer NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE si_ligcdecli (
+    no_si_ligcdecli bigint PRIMARY KEY,
+    no_si_entcdecli bigint,
+    no_critmod bigint,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE si_detcdecli (
+    no_si_detcdecli bigint PRIMARY KEY,
+    no_si_ligcdecli bigint,
+    no_article bigint,
+    qte_cde numeric(15,3) NOT NULL DEFAULT 0,
+    qte_exp numeric(15,3) NOT NULL DEFAULT 0,
+    qte_annul numeric(15,3) NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE ligvtecdecli (
+    no_si_entcdecli bigint,
+    no_ligvte bigint
+);
+
+-- Plans d'achat : l'en-tête (filtre, niveau de détail, collection) et ses lignes par élément
+CREATE TABLE entplan (
+    no_entplan bigint PRIMARY KEY,
+    filtrexml text,
+    niveaudetail integer NOT NULL DEFAULT 0,
+    no_collection bigint,
+    maj integer NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE detplan (
+    no_detplan bigint PRIMARY KEY,
+    no_entplan bigint,
+    no_magasin bigint,
+    no_marque bigint,
+    no_sous_famille bigint,
+    no_famille bigint,
+    no_rayon bigint,
+    no_categorie1 bigint,
+    no_categorie2 bigint,
+    no_categorie3 bigint,
+    no_categorie4 bigint,
+    no_niveau1 bigint,
+    no_niveau2 bigint,
+    no_niveau3 bigint,
+    no_niveau4 bigint,
+    no_libtaille bigint,
+    qterestcde numeric(15,3) NOT NULL DEFAULT 0,
+    parestcde numeric(15,4) NOT NULL DEFAULT 0,
+    qteencours numeric(15,3) NOT NULL DEFAULT 0,
+    paencours numeric(15,4) NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+-- Publication web : ce que chaque site publie
+CREATE TABLE si_critmod (
+    no_si_critmod bigint PRIMARY KEY,
+    no_si_site bigint,
+    no_critmod bigint,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE si_sous_famille (
+    no_si_sous_famille bigint PRIMARY KEY,
+    no_si_site bigint,
+    no_sous_famille bigint,
+    libelle varchar(255) NOT NULL DEFAULT '',
+    description text NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+
+CREATE TABLE si_modele (
+    no_si_modele bigint PRIMARY KEY,
+    no_si_site bigint,
+    no_modele bigint,
+    libelle varchar(255) NOT NULL DEFAULT '',
+    description text NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE si_marque (
+    no_si_marque bigint PRIMARY KEY,
+    no_si_site bigint,
+    no_marque bigint,
+    libelle varchar(255) NOT NULL DEFAULT '',
+    description text NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE si_categorie1 (
+    no_si_categorie1 bigint PRIMARY KEY,
+    no_si_site bigint,
+    no_categorie1 bigint,
+    libelle varchar(255) NOT NULL DEFAULT '',
+    description text NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE si_categorie2 (
+    no_si_categorie2 bigint PRIMARY KEY,
+    no_si_site bigint,
+    no_categorie2 bigint,
+    libelle varchar(255) NOT NULL DEFAULT '',
+    description text NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE si_categorie3 (
+    no_si_categorie3 bigint PRIMARY KEY,
+    no_si_site bigint,
+    no_categorie3 bigint,
+    libelle varchar(255) NOT NULL DEFAULT '',
+    description text NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE si_categorie4 (
+    no_si_categorie4 bigint PRIMARY KEY,
+    no_si_site bigint,
+    no_categorie4 bigint,
+    libelle varchar(255) NOT NULL DEFAULT '',
+    description text NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE si_theme (
+    no_si_theme bigint PRIMARY KEY,
+    no_si_site bigint,
+    no_theme bigint,
+    libelle varchar(255) NOT NULL DEFAULT '',
+    description text NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);

@@ -222,7 +222,7 @@ namespace Filters
                 foreach (var valeur in kp.Value.Datas.OrderBy(v => v.Key, StringComparer.Ordinal))
                 {
                     XmlElement v = Doc.CreateElement("value");
-                    v.SetAttribute("mode", valeur.Value.ToString());
+                    v.SetAttribute("mode", valeur.Value == Filter.FilterMode.Exclude ? "Exclude" : "Include");
                     v.InnerText = valeur.Key;
                     filtre.AppendChild(v);
                 }
