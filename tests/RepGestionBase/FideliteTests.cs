@@ -99,5 +99,57 @@ namespace Tests.RepGestionBase
                 ctx.SqlExecute("DELETE FROM mappage WHERE nomtable = 'marque' AND vno_interne = '900077'");
             }
         }
+
+        [Fact]
+        public void LePlanDAchatCompteLesCommandesDesArticlesFiltres()
+        {
+            RepDaemon.ServiceReplication service = Base.Service();
+            using (ContexteReplicateur ctx = service.Contexte())
+            {
+                Executer(ctx,
+                    "DELETE FROM sous_famille WHERE no_sous_famille = 910001; DELETE FROM famille WHERE no_famille = 910001",
+                    "DELETE FROM modele WHERE no_modele = 910001; DELETE FROM critmod WHERE no_critmod = 910001; DELETE FROM article WHERE no_article = 910001",
+                    "DELETE FROM collection WHERE no_collection = 910001; DELETE FROM entplan; DELETE FROM detplan",
+                    "INSERT INTO famille (no_famille, no_rayon) VALUES (910001, 910001)",
+                    "INSERT INTO sous_famille (no_sous_famille, no_famille) VALUES (910001, 910001)",
+                    "INSERT INTO modele (no_modele, no_marque, no_sous_famille, no_categorie1) VALUES (910001, 910001, 910001, 910011)",
+                    "INSERT INTO critmod (no_critmod, no_modele) VALUES (910001, 910001)",
+                    "INSERT INTO article (no_article, no_critmod, no_magasin) VALUES (910001, 910001, 1)",
+                    "INSERT INTO collection (no_collection, date_debut) VALUES (910001, '2026-01-01')");
+                // un plan par magasin et marque sur la marque 910001, le même en quarantaine, et un plan par magasin sans filtre
+                string filtre = "<filters><filter key=\"marque\"><value mode=\"Include\">910001</value></filter></filters>";
+                int niveau = (int)(RepCommon.ElementDeSaisie.Magasin | RepCommon.ElementDeSaisie.Marque);
+                ctx.SqlExecute("INSERT INTO entplan (no_entplan, filtrexml, niveaudetail, no_collection, maj, quarantaine) VALUES (910001, {0}, {1}, 910001, 2, 0), (910002, {0}, {1}, 910001, 2, 1), (910003, '', {2}, 910001, 2, 0)", filtre, niveau, (int)RepCommon.ElementDeSaisie.Magasin);
+                ctx.RepEnvironment.UserParams.LocalComportement.PlanAchatTempReel = true;
+
+                Field[] ligne = { new Field("no_critmod", "910001"), new Field("no_magasin", "1"), new Field("no_collection", "910001") };
+                List<InstPlantAchat.NiveauTaille> tailles = new List<InstPlantAchat.NiveauTaille>
+                {
+                    new InstPlantAchat.NiveauTaille { Qte = 3, PA = 30m },
+                    new InstPlantAchat.NiveauTaille { Qte = 1, PA = 10m }
+                };
+                ctx.SendToReplicateur(Envoi(new GenPlan(ligne, tailles, InstPlantAchat.TypeMouvement.Cde).NewIdReplicateur()));
+
+                // le plan est différé : gardé dans la table des opérations, ses instructions sont jouées plus tard
+                long id = ctx.SqlGet<long>("SELECT op_id FROM operations WHERE instruction LIKE '%InstPlantAchat%' ORDER BY pk_id DESC LIMIT 1");
+                RepJob differe = RepJob.LoadFromBase(ctx.ProgressTraitment, ctx.SqlConnection, (ulong)id);
+                Assert.Equal(OperationFlag.Differered, differe.F & OperationFlag.Differered);
+                ctx.SendToReplicateur(differe.Instructions);
+                // un article inconnu ne touche aucun plan
+                Field[] inconnu = { new Field("no_critmod", "910099"), new Field("no_magasin", "1"), new Field("no_collection", "910001") };
+                ctx.SendToReplicateur(Envoi(new InstPlantAchat(inconnu, tailles, InstPlantAchat.TypeMouvement.Cde)));
+
+                Assert.Equal(new[] { "910001 1 910001 4.000 40.0000", "910003 1 - 4.000 40.0000" },
+                    ctx.SqlList<string>("SELECT no_entplan || ' ' || no_magasin || ' ' || COALESCE(no_marque::text, '-') || ' ' || qterestcde || ' ' || parestcde FROM detplan ORDER BY no_entplan").ToArray());
+
+                // une ligne de plan saisie remplace celle du même élément, une autre s'ajoute
+                ctx.SendToReplicateur(Envoi(
+                    new IUDetPlan(new Field[] { new Field("no_entplan", "910001"), new Field("no_magasin", "1"), new Field("no_marque", "910001"), new Field("qteencours", 7) }),
+                    new IUDetPlan(new Field[] { new Field("no_entplan", "910001"), new Field("no_magasin", "1"), new Field("no_marque", "910002"), new Field("qteencours", 2) })));
+                Assert.Equal(new[] { "910001 4.000 7.000", "910002 0.000 2.000" },
+                    ctx.SqlList<string>("SELECT no_marque || ' ' || qterestcde || ' ' || qteencours FROM detplan WHERE no_entplan = 910001 ORDER BY no_marque").ToArray());
+                ctx.RepEnvironment.UserParams.LocalComportement.PlanAchatTempReel = false;
+            }
+        }
     }
 }

@@ -100,7 +100,7 @@ namespace RepGestionBase.Replication
             Filter.FilterQuery("FROM modele AS m, critmod AS c, article AS a");
             DbCommand Com = this._Operation._SqlConnection.CreateCommand();
             //Vérification si il y a une collection associé au bon
-            if (TypeInstruction == TypeInstruction.Insert)
+            if (TypeInstruction == TypeInstruction.Insert || TypeInstruction == TypeInstruction.Master)
             {
                 Com.CommandText = $"SELECT c.no_niveau1, c.no_niveau2, c.no_niveau3, c.no_niveau4, m.no_categorie1, m.no_categorie2, m.no_categorie3, m.no_categorie4, m.no_marque, m.no_sous_famille, f.no_famille, f.no_rayon FROM critmod AS c LEFT JOIN modele AS m ON(m.no_modele = c.no_modele) LEFT JOIN sous_famille AS sf ON(sf.no_sous_famille = m.no_sous_famille) LEFT JOIN famille AS f ON(f.no_famille = sf.no_famille) WHERE c.no_critmod = '{this._Fields.ValeurChamp("no_critmod")}'";
                 IDataReader Reader = null;
@@ -236,7 +236,7 @@ namespace RepGestionBase.Replication
 
                             if (Operation._SqlConnection is NpgsqlConnection)
                                 SQLFrom = String.Format("SELECT no_article FROM article AS a LEFT JOIN critmod AS c ON(c.no_critmod = a.no_critmod) LEFT JOIN modele AS m ON(m.no_modele = c.no_modele) LEFT JOIN sous_famille AS sf ON(sf.no_sous_famille = m.no_sous_famille) LEFT JOIN famille AS f ON(f.no_famille = sf.no_famille) WHERE {1} AND {0} LIMIT 1",
-                                IPlan.SQLFiltrer, SQLWhere);
+                                IPlan.SQLFiltrer == "" ? "true" : IPlan.SQLFiltrer, SQLWhere);
                             else
                                 throw new TypeBaseNonSupporter();
 
