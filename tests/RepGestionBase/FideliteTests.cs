@@ -151,5 +151,37 @@ namespace Tests.RepGestionBase
                 ctx.RepEnvironment.UserParams.LocalComportement.PlanAchatTempReel = false;
             }
         }
+
+        [Fact]
+        public void PublierUnArticleCreeSaHierarchieSurLeSite()
+        {
+            RepDaemon.ServiceReplication service = Base.Service();
+            using (ContexteReplicateur ctx = service.Contexte())
+            {
+                Executer(ctx,
+                    "DELETE FROM modele WHERE no_modele = 920001; DELETE FROM critmod WHERE no_critmod = 920001; DELETE FROM thememodele WHERE no_modele = 920001",
+                    "DELETE FROM si_critmod; DELETE FROM si_modele; DELETE FROM si_marque; DELETE FROM si_theme",
+                    "DELETE FROM si_categorie1; DELETE FROM si_categorie2; DELETE FROM si_categorie3; DELETE FROM si_categorie4",
+                    "INSERT INTO modele (no_modele, no_marque, no_sous_famille, no_categorie1, no_categorie2, no_categorie3, no_categorie4) VALUES (920001, 920001, 920001, 920011, 920012, 920013, 920014)",
+                    "INSERT INTO critmod (no_critmod, no_modele) VALUES (920001, 920001)",
+                    "INSERT INTO thememodele (no_thememodele, no_modele, no_theme) VALUES (920001, 920001, 920001)",
+                    // la marque est déjà publiée sur le site
+                    "INSERT INTO si_marque (no_si_marque, no_si_site, no_marque) VALUES (920001, 920001, 920001)");
+
+                for (int fois = 0; fois < 2; fois++)
+                {
+                    InstPublishCritmod publier = new InstPublishCritmod("si_critmod", new Field[] { new Field("no_critmod", "920001"), new Field("no_si_site", "920001") });
+                    publier.Keys = new[] { "no_si_site", "no_critmod" };
+                    ctx.SendToReplicateur(Envoi(publier.NewIdReplicateur()));
+                }
+
+                Assert.Equal(1L, ctx.SqlGet<long>("SELECT count(*) FROM si_critmod WHERE no_si_site = 920001 AND no_critmod = 920001"));
+                Assert.Equal(1L, ctx.SqlGet<long>("SELECT count(*) FROM si_modele WHERE no_si_site = 920001 AND no_modele = 920001"));
+                Assert.Equal(1L, ctx.SqlGet<long>("SELECT count(*) FROM si_marque"));
+                Assert.Equal(1L, ctx.SqlGet<long>("SELECT count(*) FROM si_theme WHERE no_si_site = 920001 AND no_theme = 920001"));
+                Assert.Equal(4L, ctx.SqlGet<long>("SELECT (SELECT count(*) FROM si_categorie1 WHERE no_categorie1 = 920011) + (SELECT count(*) FROM si_categorie2 WHERE no_categorie2 = 920012)"
+                    + " + (SELECT count(*) FROM si_categorie3 WHERE no_categorie3 = 920013) + (SELECT count(*) FROM si_categorie4 WHERE no_categorie4 = 920014)"));
+            }
+        }
     }
 }
