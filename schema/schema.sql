@@ -571,3 +571,20 @@ CREATE TABLE si_theme (
     description text NOT NULL DEFAULT '',
     quarantaine integer NOT NULL DEFAULT 0
 );
+
+-- Codes des cartes clients et des vendeurs (balayage des codes orphelins)
+CREATE TABLE codecarte (
+    no_codecarte bigint PRIMARY KEY,
+    no_code bigint,
+    no_carte bigint,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE vendeur (
+    no_vendeur bigint PRIMARY KEY,
+    no_code bigint,
+    code_vendeur varchar(32) NOT NULL DEFAULT '',
+    nom varchar(64) NOT NULL DEFAULT '',
+    prenom varchar(64) NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
