@@ -11,6 +11,7 @@ namespace Tests.IHM
     /// <summary>
     /// Une liste à boutons : lignes à cases à cocher et en arbre, tri par l'entête, sélection (sous Xvfb).
     /// </summary>
+    [Collection("Base")]
     public class ListesTests
     {
         private static void Appeler(Control Controle, string Methode, EventArgs Args)
