@@ -55,6 +55,18 @@ namespace Tests.RepGestionBase
             Assert.Equal(10ul, max[RepPriorities.Normal, 1]);
             Assert.Equal(9ul, max[RepPriorities.HIGH, 2]);
             Assert.Equal(10ul, a.GetMaxIDForNUR(1));
+
+            RepOA oa = new RepOA(null);
+            oa[RepPriorities.Normal] = 12;
+            oa[RepPriorities.LowPriority] = 3;
+            RepOA oaRelu = RepOA.FromString(null, oa.ToString());
+            Assert.Equal(12ul, oaRelu[RepPriorities.Normal]);
+            Assert.Equal(3ul, oaRelu[RepPriorities.LowPriority]);
+            PriorityOPID op = new PriorityOPID(new PriorityOPID(RepPriorities.HIGH, (5UL << 14) + 2).ToString());
+            Assert.Equal(RepPriorities.HIGH, op.Priority);
+            Assert.Equal((5UL << 14) + 2, op.OpId);
+            Assert.EndsWith(":2/5", op.HumanFormat());
+            Assert.Throws<System.ArgumentException>(() => new PriorityOPID("sans tiret"));
         }
         [Fact]
         public void LesNumerosDOperationPortentLeurService()
