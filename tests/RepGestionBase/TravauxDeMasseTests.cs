@@ -3,13 +3,14 @@ using System.Collections.Generic;
 using RepCommon;
 using RepGestionBase;
 using RepGestionBase.Replication;
+using TemplateObjet.API;
 using Xunit;
 
 namespace Tests.RepGestionBase
 {
     /// <summary>
     /// Travaux de masse : mise à jour et quarantaine d'une liste de lignes, commande SQL sur une ligne,
-    /// demande de resynchronisation générale.
+    /// demande de resynchronisation générale, tâche confiée à un greffon d'instructions.
     /// </summary>
     [Collection("Base")]
     public class TravauxDeMasseTests
@@ -38,6 +39,38 @@ namespace Tests.RepGestionBase
                 Assert.Equal("commande", ctx.SqlGet<string>($"SELECT libelle FROM {t} WHERE no_{t} = 4"));
                 Assert.Equal((int)RepSyncStates.RequestSync, ctx.SqlGet<int>("SELECT state FROM rep_sync WHERE no_rep_replicateur = 1"));
                 ctx.SqlExecute($"DROP TABLE {t}");
+            }
+        }
+        /// <summary>Greffon d'instructions des tests : il rend une commande SQL qui pose son argument.</summary>
+        public class Greffon : IInstructionPlugin
+        {
+            public ULogInfo ULogInfo { get; } = new ULogInfo { Nom = "greffon" };
+
+            public string GetTraitmentName() => "greffon de test";
+
+            public Instructions Run(Operation Operation, Instruction Instruction, params object[] Arg)
+            {
+                Instructions i = new Instructions();
+                i.Add(new InstSQL(string.Format("UPDATE internaldatas SET data_value = '{0}' WHERE data_name = 'TACHE'", Arg[0])));
+                return i;
+            }
+        }
+
+        [Fact]
+        public void UneTacheConfieeAUnGreffonEcritSesInstructions()
+        {
+            using (ContexteReplicateur ctx = Base.Service().Contexte())
+            {
+                ctx.SqlExecute("INSERT INTO internaldatas VALUES ('TACHE', '') ON CONFLICT (data_name) DO UPDATE SET data_value = ''");
+                Instructions envoi = new Instructions();
+                envoi.Add(new InstructionTache(typeof(Greffon).FullName, "fait"));
+                NoReturns retours = ctx.SendToReplicateur(envoi);
+                Assert.Equal("fait", ctx.SqlGet<string>("SELECT data_value FROM internaldatas WHERE data_name = 'TACHE'"));
+                Assert.Contains("greffon", retours[retours.Count - 1].Tag);
+
+                envoi = new Instructions();
+                envoi.Add(new InstructionTache("Greffon.Inconnu"));
+                Assert.ThrowsAny<Exception>(() => ctx.SendToReplicateur(envoi));
             }
         }
     }
