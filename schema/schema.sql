@@ -588,3 +588,17 @@ CREATE TABLE vendeur (
     prenom varchar(64) NOT NULL DEFAULT '',
     quarantaine integer NOT NULL DEFAULT 0
 );
+
+-- Ventes signées (NF525) : montants, heure, type et signature chaînée du ticket ; taxes par taux
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS pvtttc numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS heure timestamp;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS typevente integer NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS signature text;
+
+CREATE TABLE tvavte (
+    no_tvavte bigint PRIMARY KEY,
+    no_ligvte bigint,
+    code_tva varchar(8) NOT NULL DEFAULT '',
+    taxe1 numeric(7,3) NOT NULL DEFAULT 0,
+    pvtttc numeric(15,2) NOT NULL DEFAULT 0
+);

@@ -1,6 +1,6 @@
 /*
  * Le service de réplication : le démon concret qui sert les postes et les outils sur sa base.
- * Il démarre (valeurs internes, segmentation, cartes de réplication, statistiques), écoute,
+ * Il démarre (clé de signature, valeurs internes, segmentation, cartes de réplication, statistiques), écoute,
  * tient la session de chaque liaison, pousse les notifications aux sessions visées, et exécute
  * sa file de travaux (RepQueuedWork) à leur date.
  */
@@ -91,6 +91,7 @@ namespace RepDaemon
         {
             Directory.CreateDirectory(Config.ZonePath);
             Directory.CreateDirectory(Config.TmpExePath);
+            _CleDeSignature();
             ProgressTraitment tt = CreateTraitment(LString.From("Démarrage"), "init");
             using (ContexteReplicateur ctx = CreateContext(tt))
             {
@@ -105,6 +106,25 @@ namespace RepDaemon
             Start();
             new Thread(_FileTravaux) { Name = "travaux", IsBackground = true }.Start();
             Logs.Info(LoadPack.StringFormat("Service {0} (NUR {1}) démarré sur le port {2}", Reglages.NoReplicateur, Reglages.NUR, ListeningPort));
+        }
+
+        /// <summary>
+        /// La clé de signature NF525 du service, dans le dossier cles de sa zone : créée au premier démarrage.
+        /// </summary>
+        private void _CleDeSignature()
+        {
+            string dossier = Path.Combine(Config.ZonePath, "cles");
+            Directory.CreateDirectory(dossier);
+            logger.Crypte.DossierCles = dossier;
+            string privee = Path.Combine(dossier, logger.Crypte.FichierClePrivee);
+            if (File.Exists(privee))
+                return;
+            using (System.Security.Cryptography.RSACryptoServiceProvider rsa = new System.Security.Cryptography.RSACryptoServiceProvider(2048))
+            {
+                File.WriteAllText(Path.Combine(dossier, logger.Crypte.FichierClePublique), rsa.ToXmlString(false));
+                File.WriteAllText(privee, rsa.ToXmlString(true));
+            }
+            Logs.Info(LoadPack.StringFormat("Clé de signature créée dans {0}", dossier));
         }
 
         public void Arreter()
