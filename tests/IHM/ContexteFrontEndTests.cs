@@ -17,18 +17,13 @@ namespace Tests.IHM
     [Collection("Base")]
     public class ContexteFrontEndTests : IDisposable
     {
-        private readonly ServiceReplication _Service = Base.Service();
+        private readonly ServiceReplication _Service = Base.ServiceDemarre();
         private readonly string _T = "essai" + Guid.NewGuid().ToString("N").Substring(0, 6);
 
         public ContexteFrontEndTests()
         {
             using (ContexteReplicateur ctx = _Service.Contexte())
-            {
-                ctx.SqlExecute("INSERT INTO rep_replicateur (no_rep_replicateur, repconf) VALUES (1, '<RepRemoteConfig/>') ON CONFLICT DO NOTHING");
-                ctx.SqlExecute("INSERT INTO profil (no_profil, utilisateur, password) VALUES (16384, 'admin', 'secret') ON CONFLICT (no_profil) DO UPDATE SET utilisateur = 'admin', password = 'secret'");
                 ctx.SqlExecute($"CREATE TABLE {_T} (no_{_T} bigint PRIMARY KEY, libelle text)");
-            }
-            _Service.Demarrer();
             SGBDM.Connecter(new ProgressTraitment(LString.From("poste"), null, null), "127.0.0.1", _Service.ListeningPort, "admin", "secret", Base.Reglages().Base);
         }
 

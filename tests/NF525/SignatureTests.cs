@@ -15,14 +15,7 @@ namespace Tests.NF525
     [Collection("Base")]
     public class SignatureTests : IDisposable
     {
-        private readonly ServiceReplication _Service = Base.Service();
-
-        public SignatureTests()
-        {
-            using (ContexteReplicateur ctx = _Service.Contexte())
-                ctx.SqlExecute("INSERT INTO rep_replicateur (no_rep_replicateur, repconf) VALUES (1, '<RepRemoteConfig/>') ON CONFLICT DO NOTHING");
-            _Service.Demarrer();
-        }
+        private readonly ServiceReplication _Service = Base.ServiceDemarre();
 
         public void Dispose()
         {

@@ -18,17 +18,7 @@ namespace Tests.PosteClient
     [Collection("Base")]
     public class PosteTests : IDisposable
     {
-        private readonly ServiceReplication _Service = Base.Service();
-
-        public PosteTests()
-        {
-            using (ContexteReplicateur ctx = _Service.Contexte())
-            {
-                ctx.SqlExecute("INSERT INTO rep_replicateur (no_rep_replicateur, repconf) VALUES (1, '<RepRemoteConfig/>') ON CONFLICT DO NOTHING");
-                ctx.SqlExecute("INSERT INTO profil (no_profil, utilisateur, password) VALUES (16384, 'admin', 'secret') ON CONFLICT (no_profil) DO UPDATE SET utilisateur = 'admin', password = 'secret'");
-            }
-            _Service.Demarrer();
-        }
+        private readonly ServiceReplication _Service = Base.ServiceDemarre();
 
         public void Dispose()
         {

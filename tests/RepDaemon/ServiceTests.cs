@@ -23,18 +23,8 @@ namespace Tests.ServiceRepDaemon
     [Collection("Base")]
     public class ServiceTests : IDisposable
     {
-        private readonly ServiceReplication _Service = Base.Service();
+        private readonly ServiceReplication _Service = Base.ServiceDemarre();
         private readonly ProgressTraitment _tt = new ProgressTraitment(LString.From("poste"), null, null);
-
-        public ServiceTests()
-        {
-            using (ContexteReplicateur ctx = _Service.Contexte())
-            {
-                ctx.SqlExecute("INSERT INTO rep_replicateur (no_rep_replicateur, repconf) VALUES (1, '<RepRemoteConfig/>') ON CONFLICT DO NOTHING");
-                ctx.SqlExecute("INSERT INTO profil (no_profil, utilisateur, password) VALUES (16384, 'admin', 'secret') ON CONFLICT (no_profil) DO UPDATE SET utilisateur = 'admin', password = 'secret'");
-            }
-            _Service.Demarrer();
-        }
 
         public void Dispose()
         {

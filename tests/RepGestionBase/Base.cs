@@ -31,6 +31,19 @@ namespace Tests.RepGestionBase
             return Program.Creer(Reglages());
         }
 
+        /// <summary>Le service démarré, avec sa ligne de rep_replicateur et l'utilisateur admin (mot de passe « secret »).</summary>
+        public static ServiceReplication ServiceDemarre()
+        {
+            ServiceReplication service = Service();
+            using (ContexteReplicateur ctx = service.Contexte())
+            {
+                ctx.SqlExecute("INSERT INTO rep_replicateur (no_rep_replicateur, repconf) VALUES (1, '<RepRemoteConfig/>') ON CONFLICT DO NOTHING");
+                ctx.SqlExecute("INSERT INTO profil (no_profil, utilisateur, password) VALUES (16384, 'admin', 'secret') ON CONFLICT (no_profil) DO UPDATE SET utilisateur = 'admin', password = 'secret'");
+            }
+            service.Demarrer();
+            return service;
+        }
+
         public static ContexteReplicateur Contexte(this ServiceReplication Service)
         {
             return Service.CreateContext(Service.CreateTraitment(LString.From("test"), "test"));

@@ -168,10 +168,16 @@ namespace RepGestionBase.Replication
             return _SqlInsert();
         }
 
+        /// <summary>La ligne a-t-elle son propre numéro interne, à calculer s'il manque ?</summary>
+        protected virtual bool _AvecCleInterne
+        {
+            get { return true; }
+        }
+
         protected internal override void _WriteSql(Operation Operation, double Version, NoReturns NoReturns)
         {
             _InitEnvironement(Operation);
-            GetUpdateMagicField(Operation, true, null, true);
+            GetUpdateMagicField(Operation, _AvecCleInterne, null, true);
             foreach (AutoCalCul calcul in AutoCalCuls)
                 calcul.CalCul(this, NoReturns, Operation._EspaceOperation);
             _ChangeNumeroKey();
@@ -201,7 +207,7 @@ namespace RepGestionBase.Replication
     }
 
     /// <summary>
-    /// Insertion d'une ligne de liaison, sans numéro interne propre quand SansCle est posé : seuls les champs donnés sont écrits.
+    /// Insertion d'une ligne de liaison, sans numéro interne propre quand AvecCle est faux : seuls les champs donnés sont écrits.
     /// </summary>
     public class InstInsertLienMagic : InstructionInsert
     {
@@ -224,17 +230,9 @@ namespace RepGestionBase.Replication
             this.AvecCle = AvecCle;
         }
 
-        protected internal override void _WriteSql(Operation Operation, double Version, NoReturns NoReturns)
+        protected override bool _AvecCleInterne
         {
-            _InitEnvironement(Operation);
-            GetUpdateMagicField(Operation, AvecCle, null, true);
-            foreach (AutoCalCul calcul in AutoCalCuls)
-                calcul.CalCul(this, NoReturns, Operation._EspaceOperation);
-            _ChangeNumeroKey();
-            NoReturn retour = new NoReturn(this, _Table);
-            _Execute();
-            TypeInstruction = TypeInstruction.Insert;
-            _WriteFilles(Operation, Version, NoReturns, retour);
+            get { return AvecCle; }
         }
     }
 
