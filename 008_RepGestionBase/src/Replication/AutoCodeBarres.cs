@@ -70,6 +70,14 @@ namespace RepGestionBase.Replication
             return code.ToString();
         }
 
+        private static void _Parametre(DbCommand Commande, string Nom, object Valeur)
+        {
+            DbParameter p = Commande.CreateParameter();
+            p.ParameterName = Nom;
+            p.Value = Valeur;
+            Commande.Parameters.Add(p);
+        }
+
         protected override string CalculChampAuto(InstructionInsert InstructionInsert)
         {
             Operation op = InstructionInsert._Operation;
@@ -79,7 +87,8 @@ namespace RepGestionBase.Replication
             {
                 compteur = new Operation.InfoTableMax { Type = (int)Type, Table = "maxcodebarre" };
                 DbCommand lecture = cnx.CreateCommand();
-                lecture.CommandText = string.Format("SELECT max_code FROM maxcodebarre WHERE type = {0} FOR UPDATE", (int)Type);
+                lecture.CommandText = "SELECT max_code FROM maxcodebarre WHERE type = @type FOR UPDATE";
+                _Parametre(lecture, "type", (int)Type);
                 object max = lecture.ExecuteScalar();
                 compteur.Insert = max == null || max is DBNull;
                 compteur.Max = compteur.Insert ? "0" : Convert.ToString(max, CultureInfo.InvariantCulture);
@@ -93,7 +102,10 @@ namespace RepGestionBase.Replication
                 if (code == null)
                     throw new InvalidOperationException(LoadResources.LoadPack.StringFormat("Plus de code libre pour le masque {0}", Masque));
                 DbCommand existe = cnx.CreateCommand();
-                existe.CommandText = string.Format("SELECT count(*) FROM code WHERE code = '{0}' AND type IN ({1}, {2})", code, (int)Type, (int)TypeVerification);
+                existe.CommandText = "SELECT count(*) FROM code WHERE code = @code AND type IN (@type, @verif)";
+                _Parametre(existe, "code", code);
+                _Parametre(existe, "type", (int)Type);
+                _Parametre(existe, "verif", (int)TypeVerification);
                 if (Convert.ToInt64(existe.ExecuteScalar()) == 0)
                     return code;
             }

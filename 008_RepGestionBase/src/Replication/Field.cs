@@ -159,10 +159,15 @@ namespace RepGestionBase.Replication
 
         public override string SafeValue(RepEnvironment Environment, DbConnection SqlConnection, bool Affectation)
         {
-            string valeur = IsNumeric && Value != Nil ? Value : base.SafeValue(Environment, SqlConnection, Affectation);
+            return Expression(IsNumeric && Value != Nil ? Value : base.SafeValue(Environment, SqlConnection, Affectation));
+        }
+
+        /// <summary>L'expression de la nouvelle valeur du champ, l'opérande donné en SQL.</summary>
+        public string Expression(string Operande)
+        {
             if (Cast != "")
-                valeur += "::" + Cast;
-            return string.Format(IsNumeric ? "COALESCE({0}, 0) {1} {2}" : "COALESCE({0}, '') {1} {2}", Champ, Action, valeur);
+                Operande += "::" + Cast;
+            return string.Format(IsNumeric ? "COALESCE({0}, 0) {1} {2}" : "COALESCE({0}, '') {1} {2}", Champ, Action, Operande);
         }
     }
 

@@ -57,6 +57,9 @@ namespace RepGestionBase.Replication
         [XmlIgnore]
         protected internal Operation _Operation;
 
+        /// <summary>Les valeurs passées en paramètres de la prochaine commande (marques @v0, @v1...).</summary>
+        private readonly List<object> _Valeurs = new List<object>();
+
         /// <summary>Le numéro unique du service qui écrit l'instruction.</summary>
         public int NUR
         {
@@ -201,7 +204,11 @@ namespace RepGestionBase.Replication
                 info.Insert = enBase == null || enBase is DBNull;
                 long max = info.Insert ? 0 : Convert.ToInt64(enBase);
                 cmd = _Operation._SqlConnection.CreateCommand();
-                cmd.CommandText = string.Format("SELECT COALESCE(MAX({0}), 0) FROM {1} WHERE {0} & 16383 = {2}", _ChampInterne, _Table, NUR);
+                cmd.CommandText = string.Format("SELECT COALESCE(MAX({0}), 0) FROM {1} WHERE {0} & 16383 = @nur", _ChampInterne, _Table);
+                DbParameter nur = cmd.CreateParameter();
+                nur.ParameterName = "nur";
+                nur.Value = (long)NUR;
+                cmd.Parameters.Add(nur);
                 max = Math.Max(max, Convert.ToInt64(cmd.ExecuteScalar()));
                 info.Max = max.ToString(CultureInfo.InvariantCulture);
                 _Operation._EspaceOperation._DicInfoTableMax.Add(_Table, info);
@@ -223,17 +230,46 @@ namespace RepGestionBase.Replication
         }
 
         /// <summary>
+        /// Passe une valeur en paramètre de la prochaine commande et rend sa marque ; « %nil% » vaut NULL.
+        /// Le type du paramètre est laissé à PostgreSQL, comme pour un littéral.
+        /// </summary>
+        protected string _Valeur(string Valeur)
+        {
+            _Valeurs.Add(Valeur == null || Valeur == Field.Nil ? (object)DBNull.Value : Valeur);
+            return "@v" + (_Valeurs.Count - 1);
+        }
+
+        /// <summary>Une commande sur la connexion de l'opération, avec les valeurs passées par _Valeur.</summary>
+        protected DbCommand _Commande(string Sql)
+        {
+            DbCommand cmd = _Operation._SqlConnection.CreateCommand();
+            cmd.CommandText = Sql;
+            for (int i = 0; i < _Valeurs.Count; i++)
+            {
+                Npgsql.NpgsqlParameter p = new Npgsql.NpgsqlParameter("v" + i, NpgsqlTypes.NpgsqlDbType.Unknown) { Value = _Valeurs[i] };
+                cmd.Parameters.Add(p);
+            }
+            _Valeurs.Clear();
+            return cmd;
+        }
+
+        /// <summary>
         /// Exécute une commande SQL dans la transaction de l'opération ; sans commande, celle de l'instruction.
         /// Une mise à jour qui ne touche aucune ligne est une erreur quand Erreur est posé.
         /// </summary>
         protected internal int _Execute(string Sql = null)
         {
-            DbCommand cmd = _Operation._SqlConnection.CreateCommand();
-            cmd.CommandText = Sql ?? _SqlQuery();
+            bool propre = Sql == null;
+            if (propre)
+            {
+                _Valeurs.Clear();
+                Sql = _SqlQuery();
+            }
+            DbCommand cmd = _Commande(Sql);
             try
             {
                 int n = cmd.ExecuteNonQuery();
-                if (n == 0 && Erreur && Sql == null && this is InstructionUpdate)
+                if (n == 0 && Erreur && propre && this is InstructionUpdate)
                     throw new InvalidOperationException(LoadResources.LoadPack.StringFormat("Aucune ligne de {0} n'a été mise à jour : {1}", _Table, cmd.CommandText));
                 return n;
             }

@@ -109,16 +109,25 @@ namespace RepGestionBase.Replication
             }
         }
 
-        /// <summary>Les valeurs des champs pour une insertion : colonnes et littéraux.</summary>
+        /// <summary>
+        /// La valeur d'un champ passée en paramètre ; SafeValue est d'abord appelé pour les champs qui réécrivent leur valeur (RefXMLField).
+        /// </summary>
+        protected string _ValeurChamp(Field Champ, bool Affectation)
+        {
+            Champ.SafeValue(_Operation._Environment, _Operation._SqlConnection, Affectation);
+            return _Valeur(Champ.Value);
+        }
+
+        /// <summary>L'insertion des champs : colonnes et valeurs en paramètres.</summary>
         protected string _SqlInsert()
         {
             Field[] champs = _Fields.ToArray();
             return string.Format("INSERT INTO {0} ({1}) VALUES ({2})", _Table,
                 string.Join(", ", champs.Select(f => f.Champ)),
-                string.Join(", ", champs.Select(f => f.SafeValue(_Operation._Environment, _Operation._SqlConnection, true))));
+                string.Join(", ", champs.Select(f => _ValeurChamp(f, true))));
         }
 
-        /// <summary>Les affectations d'une mise à jour, sans le numéro interne.</summary>
+        /// <summary>Les affectations d'une mise à jour, sans le numéro interne, les valeurs en paramètres.</summary>
         protected string _SqlSet()
         {
             StringBuilder sql = new StringBuilder();
@@ -128,7 +137,8 @@ namespace RepGestionBase.Replication
                     continue;
                 if (sql.Length > 0)
                     sql.Append(", ");
-                f.SafeValue(sql, _Operation._Environment, _Operation._SqlConnection, true);
+                UField u = f as UField;
+                sql.Append(f.Champ).Append(" = ").Append(u != null ? u.Expression(_Valeur(u.Value)) : _ValeurChamp(f, true));
             }
             return sql.ToString();
         }
@@ -261,8 +271,8 @@ namespace RepGestionBase.Replication
 
         protected internal override string _SqlQuery()
         {
-            return string.Format("UPDATE {0} SET {1} WHERE {2} = {3}", _Table, _SqlSet(), ChampInterne(),
-                _Fields.ReturnObject(ChampInterne()).SafeValue(_Operation._Environment, _Operation._SqlConnection, false));
+            string set = _SqlSet();
+            return string.Format("UPDATE {0} SET {1} WHERE {2} = {3}", _Table, set, ChampInterne(), _ValeurChamp(_Fields.ReturnObject(ChampInterne()), false));
         }
 
         protected internal override void _WriteSql(Operation Operation, double Version, NoReturns NoReturns)
@@ -416,10 +426,8 @@ namespace RepGestionBase.Replication
             string[] cles = Keys.Length > 0 ? Keys : new[] { ChampInterne() };
             if (cles.Any(k => _Fields.ReturnObject(k) == null || _Fields.ReturnObject(k).IsRef()))
                 return null;
-            System.Data.Common.DbCommand cmd = _Operation._SqlConnection.CreateCommand();
-            cmd.CommandText = string.Format("SELECT {0} FROM {1} WHERE {2} LIMIT 1", ChampInterne(), _Table,
-                string.Join(" AND ", cles.Select(k => k + " = " + _Fields.ReturnObject(k).SafeValue(_Operation._Environment, _Operation._SqlConnection, false))));
-            object r = cmd.ExecuteScalar();
+            string condition = string.Join(" AND ", cles.Select(k => k + " = " + _ValeurChamp(_Fields.ReturnObject(k), false)));
+            object r = _Commande(string.Format("SELECT {0} FROM {1} WHERE {2} LIMIT 1", ChampInterne(), _Table, condition)).ExecuteScalar();
             return r == null || r is DBNull ? null : Convert.ToString(r, CultureInfo.InvariantCulture);
         }
 
@@ -441,7 +449,7 @@ namespace RepGestionBase.Replication
             NoReturn retour = new NoReturn(this, _Table);
             string set = _SqlSet();
             if (set != "")
-                _Execute(string.Format("UPDATE {0} SET {1} WHERE {2} = '{3}'", _Table, set, ChampInterne(), _EscapeSql(existante)));
+                _Execute(string.Format("UPDATE {0} SET {1} WHERE {2} = {3}", _Table, set, ChampInterne(), _Valeur(existante)));
             TypeInstruction = TypeInstruction.Insert;
             _WriteFilles(Operation, Version, NoReturns, retour);
         }
@@ -484,7 +492,7 @@ namespace RepGestionBase.Replication
 
         protected internal override string _SqlQuery()
         {
-            return string.Format("DELETE FROM {0} WHERE {1} = '{2}'", _Table, ChampInterne(), _EscapeSql(_ReturnRNoInterne(ChampInterne(), _Numero, _Table)));
+            return string.Format("DELETE FROM {0} WHERE {1} = {2}", _Table, ChampInterne(), _Valeur(_ReturnRNoInterne(ChampInterne(), _Numero, _Table)));
         }
 
         protected internal override void _WriteSql(Operation Operation, double Version, NoReturns NoReturns)
@@ -525,7 +533,7 @@ namespace RepGestionBase.Replication
 
         protected internal override string _SqlQuery()
         {
-            return string.Format("UPDATE {0} SET quarantaine = {1} WHERE {2} = '{3}'", _Table, (int)Quarantaine, ChampInterne(), _EscapeSql(_ReturnRNoInterne(ChampInterne(), _Numero, _Table)));
+            return string.Format("UPDATE {0} SET quarantaine = {1} WHERE {2} = {3}", _Table, _Valeur(((int)Quarantaine).ToString()), ChampInterne(), _Valeur(_ReturnRNoInterne(ChampInterne(), _Numero, _Table)));
         }
     }
 
