@@ -60,7 +60,7 @@ su postgres -c "$PGBIN/createdb -h 127.0.0.1 -p 5433 gestion"
 su postgres -c "psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p 5433 -d gestion -f $(pwd)/schema/schema.sql"
 export PG_TEST_CONNECTION="Host=127.0.0.1;Port=5433;Username=postgres;Database=gestion"
 
-dotnet build Gestion.slnx -nologo -v q
+dotnet build Gestion.slnx -nologo -v q -m:1
 set +e
 xvfb-run -a dotnet test tests/Tests.csproj --no-build -nologo 2>&1 | tee "$RUN/test.log"
 rc=${PIPESTATUS[0]}
