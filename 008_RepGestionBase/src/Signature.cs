@@ -87,12 +87,16 @@ namespace RepGestionBase
             return parties.Length > 2 ? parties[2] : precedente;
         }
 
-        /// <summary>La valeur de la colonne signature d'un document : premier, signature précédente, signature.</summary>
-        private static string _Signer(string ASigner, string Precedente)
+        /// <summary>
+        /// La valeur de la colonne signature d'un document : premier, signature précédente (les deux derniers
+        /// champs de la chaîne à signer, voir _Chainer) et signature de la chaîne.
+        /// </summary>
+        private static string _Signer(string ASigner)
         {
+            string[] champs = ASigner.Split(',');
             HashAlgorithm hachage = Crypte.CreerAlgorithmeDeHash();
             string signature = Crypte.SignerHash(hachage.ComputeHash(Encoding.UTF8.GetBytes(ASigner)));
-            return (Precedente == null ? "O" : "N") + "\t" + (Precedente ?? "") + "\t" + signature;
+            return champs[champs.Length - 2] + "\t" + champs[champs.Length - 1] + "\t" + signature;
         }
 
         private static string _Chainer(string Donnees, string Precedente)
@@ -124,7 +128,7 @@ namespace RepGestionBase
 
         public static string GetChaineVente(ContexteMetier Ctx, long NoLigVte)
         {
-            return _Signer(GetChaineVenteASigner(Ctx, NoLigVte), _Precedente(Ctx, "ligvte", "no_ligvte", NoLigVte, (int)(NoLigVte & 16383)));
+            return _Signer(GetChaineVenteASigner(Ctx, NoLigVte));
         }
 
         public static string GetChaineDuplicataASigner(ContexteMetier Ctx, long NoDuplicata)
@@ -140,7 +144,7 @@ namespace RepGestionBase
 
         public static string GetChaineDuplicata(ContexteMetier Ctx, long NoDuplicata)
         {
-            return _Signer(GetChaineDuplicataASigner(Ctx, NoDuplicata), _Precedente(Ctx, "duplicata", "no_duplicata", NoDuplicata, (int)(NoDuplicata & 16383)));
+            return _Signer(GetChaineDuplicataASigner(Ctx, NoDuplicata));
         }
 
         public static string GetChaineGrandTicketASigner(ContexteMetier Ctx, long NoLigVte)
@@ -156,7 +160,7 @@ namespace RepGestionBase
 
         public static string GetChaineGrandTicket(ContexteMetier Ctx, long NoLigVte)
         {
-            return _Signer(GetChaineGrandTicketASigner(Ctx, NoLigVte), _Precedente(Ctx, "grandticket", "no_ligvte", NoLigVte, (int)(NoLigVte & 16383)));
+            return _Signer(GetChaineGrandTicketASigner(Ctx, NoLigVte));
         }
 
         public static string GetChaineFactureASigner(ContexteMetier Ctx, long NoFacture)
@@ -173,7 +177,7 @@ namespace RepGestionBase
 
         public static string GetChaineFacture(ContexteMetier Ctx, long NoFacture)
         {
-            return _Signer(GetChaineFactureASigner(Ctx, NoFacture), _Precedente(Ctx, "facture", "no_facture", NoFacture, (int)(NoFacture & 16383)));
+            return _Signer(GetChaineFactureASigner(Ctx, NoFacture));
         }
 
         /// <summary>La chaîne d'un grand total de la table, désigné par son code (période et NUR).</summary>
@@ -206,7 +210,7 @@ namespace RepGestionBase
 
         public static string GetChaineGrandTotalJournalier(ContexteMetier Ctx, DateTime Date, int Nur, string Suffixe = "")
         {
-            return _Signer(GetChaineGrandTotalJournalierASigner(Ctx, Date, Nur, Suffixe), _Precedente(Ctx, "grandtotal", "code_grandtotal::text", _CodeJour(Date, Nur), Nur, Suffixe, "no_grandtotal"));
+            return _Signer(GetChaineGrandTotalJournalierASigner(Ctx, Date, Nur, Suffixe));
         }
 
         public static string GetChaineGrandTotalPeriodeASigner(ContexteMetier Ctx, DateTime Date, int Nur, string Suffixe = "")
@@ -216,7 +220,7 @@ namespace RepGestionBase
 
         public static string GetChaineGrandTotalPeriode(ContexteMetier Ctx, DateTime Date, int Nur, string Suffixe = "")
         {
-            return _Signer(GetChaineGrandTotalPeriodeASigner(Ctx, Date, Nur, Suffixe), _Precedente(Ctx, "grandtotalperiode", "code_grandtotalperiode::text", _CodeMois(Date, Nur), Nur, Suffixe, "no_grandtotalperiode"));
+            return _Signer(GetChaineGrandTotalPeriodeASigner(Ctx, Date, Nur, Suffixe));
         }
 
         public static string GetChaineGrandTotalPeriodeExerciceASigner(ContexteMetier Ctx, DateTime Date, int Nur, string Suffixe = "")
@@ -226,7 +230,7 @@ namespace RepGestionBase
 
         public static string GetChaineGrandTotalPeriodeExercice(ContexteMetier Ctx, DateTime Date, int Nur, string Suffixe = "")
         {
-            return _Signer(GetChaineGrandTotalPeriodeExerciceASigner(Ctx, Date, Nur, Suffixe), _Precedente(Ctx, "grandtotalperiodeexercice", "code_grandtotalperiodeexercice::text", _CodeMois(Date, Nur), Nur, Suffixe, "no_grandtotalperiodeexercice"));
+            return _Signer(GetChaineGrandTotalPeriodeExerciceASigner(Ctx, Date, Nur, Suffixe));
         }
     }
 }

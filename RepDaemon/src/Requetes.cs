@@ -41,14 +41,6 @@ namespace RepDaemon
             return TALDABEXPacket.BuildResponse((int)ErrorCodes.Ok, Donnees);
         }
 
-        protected static string EnXml(NoReturns Retours)
-        {
-            using (StringWriter sortie = new StringWriter())
-            {
-                new XmlSerializer(typeof(NoReturns)).Serialize(sortie, Retours ?? new NoReturns());
-                return sortie.ToString();
-            }
-        }
 
         protected static ServiceReplication Service(TALDABEXSlot Slot)
         {
@@ -126,7 +118,7 @@ namespace RepDaemon
         {
             RepJob travail = SerializableXml<RepJob>.LoadFromXML(ReceivedPacket.Data);
             using (ContexteReplicateur ctx = Contexte(slot, tt))
-                return Ok(EnXml(ctx.SendToReplicateur(travail)));
+                return Ok((ctx.SendToReplicateur(travail) ?? new NoReturns()).ToXml());
         }
     }
 
@@ -149,7 +141,7 @@ namespace RepDaemon
                     return Ok("");
                 case "COMMIT":
                     using (ContexteReplicateur ctx = Contexte(slot, tt))
-                        return Ok(EnXml(Operation.CommitTransaction(tt, env, ctx.SqlConnection, RepJob.OperationWay.Inner, commande[1], slot)));
+                        return Ok((Operation.CommitTransaction(tt, env, ctx.SqlConnection, RepJob.OperationWay.Inner, commande[1], slot) ?? new NoReturns()).ToXml());
                 case "ROLLBACK":
                     Operation.RollBackTransaction(commande[1]);
                     return Ok("");

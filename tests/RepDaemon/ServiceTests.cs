@@ -71,7 +71,7 @@ namespace Tests.ServiceRepDaemon
             RepJob travail = new RepJob(new InsInsertMagic(table, new Field[] { cle, new Field("libelle", "écharpe") }));
             RepMessage reponse = poste.Send(_tt, TALDABEXPacket.BuildQuery("OPERATION", travail.ToXml()));
             Assert.Equal(ErrorCodes.Ok, reponse.AnswerCode);
-            NoReturns retours = (NoReturns)new System.Xml.Serialization.XmlSerializer(typeof(NoReturns)).Deserialize(new StringReader(reponse.StrErr));
+            NoReturns retours = NoReturns.LoadFromXML(reponse.StrErr);
             string no = retours.ListMagic.Single(m => m.Magic == cle.MagicID).Valeur;
             using (ContexteReplicateur ctx = _Service.Contexte())
             {

@@ -70,14 +70,6 @@ namespace RepGestionBase.Replication
             return code.ToString();
         }
 
-        private static void _Parametre(DbCommand Commande, string Nom, object Valeur)
-        {
-            DbParameter p = Commande.CreateParameter();
-            p.ParameterName = Nom;
-            p.Value = Valeur;
-            Commande.Parameters.Add(p);
-        }
-
         protected override string CalculChampAuto(InstructionInsert InstructionInsert)
         {
             Operation op = InstructionInsert._Operation;
@@ -88,7 +80,7 @@ namespace RepGestionBase.Replication
                 compteur = new Operation.InfoTableMax { Type = (int)Type, Table = "maxcodebarre" };
                 DbCommand lecture = cnx.CreateCommand();
                 lecture.CommandText = "SELECT max_code FROM maxcodebarre WHERE type = @type FOR UPDATE";
-                _Parametre(lecture, "type", (int)Type);
+                Instruction._Parametre(lecture, "type", (int)Type);
                 object max = lecture.ExecuteScalar();
                 compteur.Insert = max == null || max is DBNull;
                 compteur.Max = compteur.Insert ? "0" : Convert.ToString(max, CultureInfo.InvariantCulture);
@@ -103,9 +95,9 @@ namespace RepGestionBase.Replication
                     throw new InvalidOperationException(LoadResources.LoadPack.StringFormat("Plus de code libre pour le masque {0}", Masque));
                 DbCommand existe = cnx.CreateCommand();
                 existe.CommandText = "SELECT count(*) FROM code WHERE code = @code AND type IN (@type, @verif)";
-                _Parametre(existe, "code", code);
-                _Parametre(existe, "type", (int)Type);
-                _Parametre(existe, "verif", (int)TypeVerification);
+                Instruction._Parametre(existe, "code", code);
+                Instruction._Parametre(existe, "type", (int)Type);
+                Instruction._Parametre(existe, "verif", (int)TypeVerification);
                 if (Convert.ToInt64(existe.ExecuteScalar()) == 0)
                     return code;
             }

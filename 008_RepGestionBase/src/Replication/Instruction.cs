@@ -174,7 +174,7 @@ namespace RepGestionBase.Replication
             cmd.ExecuteNonQuery();
         }
 
-        private static void _Parametre(DbCommand Cmd, string Nom, string Valeur)
+        internal static void _Parametre(DbCommand Cmd, string Nom, object Valeur)
         {
             DbParameter p = Cmd.CreateParameter();
             p.ParameterName = Nom;

@@ -46,7 +46,7 @@ namespace RepGestionBase.Replication
         }
     }
 
-    public class NoReturns
+    public class NoReturns : TemplateObjet.SerializableXml<NoReturns>
     {
         /// <summary>
         /// Un numéro magique et le numéro réel de la ligne qu'il désigne.

@@ -51,14 +51,6 @@ namespace LienSGBDM
             return reponse.StrErr;
         }
 
-        private static NoReturns _Retours(string Xml)
-        {
-            if (string.IsNullOrEmpty(Xml))
-                return new NoReturns();
-            using (StringReader lecteur = new StringReader(Xml))
-                return (NoReturns)new XmlSerializer(typeof(NoReturns)).Deserialize(lecteur);
-        }
-
         public override NoReturns SendToReplicateur(Instructions Instructions, RepPriorities RepPriorities = RepPriorities.DEFAULT, JobTypes JobTypes = JobTypes.User, string[] No_Magasins = null, bool Differee = false)
         {
             RepJob travail = new RepJob(Instructions) { Priority = RepPriorities, JobType = JobTypes, No_Magasins = No_Magasins ?? new string[0] };
@@ -77,7 +69,7 @@ namespace LienSGBDM
                     return new NoReturns();
                 }
             }
-            return _Retours(_Envoyer("OPERATION", Job.ToXml()));
+            return NoReturns.LoadFromXML(_Envoyer("OPERATION", Job.ToXml())) ?? new NoReturns();
         }
 
         public override ContexteTransaction Transaction(bool Reload = true)
@@ -108,7 +100,7 @@ namespace LienSGBDM
                 tx = _Transaction;
                 _Transaction = null;
             }
-            NoReturns retours = _Retours(_Envoyer("TRANSACTION", "COMMIT " + tx.TransactionName));
+            NoReturns retours = NoReturns.LoadFromXML(_Envoyer("TRANSACTION", "COMMIT " + tx.TransactionName)) ?? new NoReturns();
             ContextEventCommitArgs e = new ContextEventCommitArgs(retours);
             tx.OnEvReload(e);
             tx.OnEvCloture(e);
