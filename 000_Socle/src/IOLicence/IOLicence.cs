@@ -1,7 +1,7 @@
 /*
  * Licence du produit : lue dans le dossier réglé (IOLicence.DossierLicence, ou
  * la variable d'environnement GESTION_DOSSIER_LICENCE), fichier licence.xml
- * (identifiant et droits accordés) signé par licence.sig avec la clé publique
+ * (identifiant, droits et options accordés) signé par licence.sig avec la clé publique
  * licence.public.xml (RSA + SHA-256). Aucune clé n'est créée ni écrite ici :
  * sans licence installée ou valide, la licence n'a pas d'identifiant et
  * n'accorde aucun droit.
@@ -37,6 +37,16 @@ namespace IOLicence
         /// </summary>
         public readonly Rights Droits = new Rights();
 
+        private readonly Dictionary<IOLicenceOptions, int> _Options = new Dictionary<IOLicenceOptions, int>();
+
+        /// <summary>
+        /// Nombre accordé par la licence pour l'option (0 sans licence valide ou sans l'option).
+        /// </summary>
+        public int GetOptionNb(IOLicenceOptions Option)
+        {
+            return LicenceID != null && _Options.TryGetValue(Option, out int nb) ? nb : 0;
+        }
+
         /// <summary>
         /// Raison pour laquelle aucune licence n'est active, ou null.
         /// </summary>
@@ -56,6 +66,7 @@ namespace IOLicence
                 Erreur = e.Message;
                 LicenceID = null;
                 Droits.Clear();
+                _Options.Clear();
             }
         }
 
@@ -104,7 +115,22 @@ namespace IOLicence
                     Droits.Add(r);
                 }
             }
+            foreach (XmlElement option in racine.GetElementsByTagName("option"))
+            {
+                if (Enum.TryParse(option.GetAttribute("nom"), out IOLicenceOptions o) && int.TryParse(option.GetAttribute("nb"), out int nb))
+                {
+                    _Options[o] = nb;
+                }
+            }
             LicenceID = id;
         }
+    }
+
+    /// <summary>
+    /// Options de la licence, accordées avec un nombre (postes, services, applications...).
+    /// </summary>
+    public enum IOLicenceOptions
+    {
+        CST_LIC_AutoPilot = 1
     }
 }

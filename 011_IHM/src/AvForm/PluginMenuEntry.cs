@@ -11,7 +11,7 @@ using IOLicence;
 
 namespace AvForm
 {
-    public class PluginMenuEntry
+    public class PluginMenuEntry : PlugIns.PluginEntry
     {
         /// <summary>
         /// Tailles des icônes de la barre d'outils.
