@@ -33,6 +33,15 @@ namespace IOLicence
         public string LicenceID { get; private set; }
 
         /// <summary>
+        /// Nom du titulaire, code client et phrase secrète de la licence (null sans licence valide).
+        /// </summary>
+        public string Name { get; private set; }
+
+        public string CustomerCode { get; private set; }
+
+        public string Passphrase { get; private set; }
+
+        /// <summary>
         /// Droits accordés par la licence (aucun sans licence valide).
         /// </summary>
         public readonly Rights Droits = new Rights();
@@ -122,6 +131,9 @@ namespace IOLicence
                     _Options[o] = nb;
                 }
             }
+            Name = racine.GetAttribute("nom");
+            CustomerCode = racine.GetAttribute("client");
+            Passphrase = racine.GetAttribute("passphrase");
             LicenceID = id;
         }
     }

@@ -32,6 +32,26 @@ namespace LoadResources
         }
 
         /// <summary>
+        /// Version du programme lancé (« 1.2.3.4 »).
+        /// </summary>
+        public static string ProductVersionToString()
+        {
+            return (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version.ToString();
+        }
+
+        /// <summary>
+        /// Durée écrite en heures, minutes et secondes (« 1 h 02 min 03 s », « 4 min 05 s », « 6 s »).
+        /// </summary>
+        public static string FormatDuration(TimeSpan Duree)
+        {
+            if (Duree.TotalHours >= 1)
+                return string.Format("{0} h {1:00} min {2:00} s", (int)Duree.TotalHours, Duree.Minutes, Duree.Seconds);
+            if (Duree.TotalMinutes >= 1)
+                return string.Format("{0} min {1:00} s", Duree.Minutes, Duree.Seconds);
+            return string.Format("{0} s", Duree.Seconds);
+        }
+
+        /// <summary>
         /// Copie de l'image réduite pour tenir dans un carré de Taille pixels (proportions gardées).
         /// </summary>
         public static Image RetailImg(Image Source, int Taille)
@@ -55,6 +75,18 @@ namespace LoadResources
         /// Enregistre l'image dans le flux au format donné (PNG si le format n'a pas de codec
         /// d'enregistrement, ou pour un bitmap) ; sans paramètres, le JPEG est enregistré en qualité 95.
         /// </summary>
+        /// <summary>
+        /// Octets de l'image enregistrée comme HiResSaveImg l'écrit dans un flux.
+        /// </summary>
+        public static byte[] HiResSaveImg(Image Image, ImageFormat Format, EncoderParameters Parametres)
+        {
+            using (MemoryStream flux = new MemoryStream())
+            {
+                HiResSaveImg(Image, Format, flux, Parametres);
+                return flux.ToArray();
+            }
+        }
+
         public static void HiResSaveImg(Image Image, ImageFormat Format, Stream Destination, EncoderParameters Parametres)
         {
             ImageCodecInfo codec = ImageCodecInfo.GetImageEncoders().FirstOrDefault(c => c.FormatID == Format.Guid);

@@ -11,6 +11,11 @@ namespace RepCommon.Constantes
     {
         [Description("Haute")]
         HIGH = 0,
+        /// <summary>
+        /// Enregistrement d'un écran interactif : la haute priorité.
+        /// </summary>
+        [Description("Haute")]
+        Interactif = HIGH,
         [Description("Moyenne")]
         Medium = 1,
         [Description("Normale")]

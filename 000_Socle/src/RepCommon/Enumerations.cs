@@ -76,7 +76,11 @@ namespace RepCommon
     public enum TypeQuarantaine
     {
         NonQuarantaine = 0,
-        Quarantaine = 1
+        Quarantaine = 1,
+        /// <summary>
+        /// Ligne supprimée par l'utilisateur (tâches planifiées) : ni lue ni exécutée.
+        /// </summary>
+        Supprimer = 2
     }
 
     /// <summary>

@@ -68,6 +68,24 @@ namespace RepCommon
             return Date.ToString(_FormatDateHeure, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// Date et heure en temps universel (colonnes des dates d'exécution des tâches).
+        /// </summary>
+        public static string FormatSQLUDateTime(this DateTime Date)
+        {
+            return Date.ToUniversalTime().FormatSQLDateTime();
+        }
+
+        /// <summary>
+        /// Image gardée en base 64 dans une colonne ; un texte vide donne null.
+        /// </summary>
+        public static System.Drawing.Image ImgFromBase64(string Base64)
+        {
+            if (string.IsNullOrEmpty(Base64))
+                return null;
+            return System.Drawing.Image.FromStream(new System.IO.MemoryStream(Convert.FromBase64String(Base64)));
+        }
+
         public static string FormatSQLDecimal(this decimal Valeur)
         {
             return Valeur.ToString(CultureInfo.InvariantCulture);

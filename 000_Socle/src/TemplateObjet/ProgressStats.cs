@@ -97,6 +97,38 @@ namespace TemplateObjet
             }
         }
 
+        public delegate void ChangeGeneralProgressionEventHandler(ProgressStats Stats, int Pourcent);
+
+        /// <summary>
+        /// Avancement général (de 0 à 100, selon l'étape atteinte) à chaque changement d'étape.
+        /// </summary>
+        public event ChangeGeneralProgressionEventHandler ChangeGeneralProgression;
+
+        public ProgressStep this[int Index]
+        {
+            get
+            {
+                lock (_Verrou)
+                {
+                    return _Steps[Index];
+                }
+            }
+        }
+
+        /// <summary>
+        /// Oublie les étapes annoncées.
+        /// </summary>
+        public void ClearSteps()
+        {
+            lock (_Verrou)
+            {
+                _Steps.Clear();
+                CurrentStepIndex = -1;
+                NbToMake = 0;
+                CurrentNbMade = 0;
+            }
+        }
+
         public void AddStep(ProgressStep Step)
         {
             lock (_Verrou)
@@ -116,6 +148,8 @@ namespace TemplateObjet
                 this.NbToMake = NbToMake;
                 CurrentNbMade = 0;
             }
+            int nb = NbSteps;
+            ChangeGeneralProgression?.Invoke(this, nb == 0 ? 0 : Math.Min(100, Index * 100 / nb));
         }
     }
 }

@@ -181,7 +181,7 @@ namespace TemplateObjet
         {
             if (IsCanceled)
             {
-                throw new OperationCanceledException(LoadPack.StringFormat("Traitement «{0}» annulé", Title));
+                throw new CancelException(LoadPack.StringFormat("Traitement «{0}» annulé", Title));
             }
         }
 
@@ -283,6 +283,17 @@ namespace TemplateObjet
             {
                 Parent.Canceling -= _ParentCanceling;
             }
+        }
+    }
+
+    /// <summary>
+    /// Annulation d'un traitement, levée par CancelCheck.
+    /// </summary>
+    public class CancelException : OperationCanceledException
+    {
+        public CancelException(string Message)
+            : base(Message)
+        {
         }
     }
 }

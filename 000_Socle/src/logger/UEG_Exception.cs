@@ -38,6 +38,12 @@ namespace logger
             }
         }
 
+        /// <summary>Erreur dans les fichiers à envoyer d'une tâche planifiée.</summary>
+        public const int ERR16777344 = 16777344;
+
+        /// <summary>Tâche planifiée refusée : licence ou droits insuffisants.</summary>
+        public const int ERR33554581 = 33554581;
+
         public readonly int Code;
 
         public readonly object[] Arguments;

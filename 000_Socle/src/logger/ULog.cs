@@ -167,8 +167,39 @@ namespace logger
             return new ULog(Nom) { _Information = _Information, _LogSystem = _LogSystem, _DebugMode = _DebugMode };
         }
 
+        private int _NbEntries, _NbErreurs, _NbAvertissements;
+
+        /// <summary>Nombre de lignes écrites par ce journal (toutes, et en erreur, en avertissement).</summary>
+        public int NbEntries
+        {
+            get { return _NbEntries; }
+        }
+
+        public bool HasErrors
+        {
+            get { return _NbErreurs > 0; }
+        }
+
+        public bool HasWarning
+        {
+            get { return _NbAvertissements > 0; }
+        }
+
+        /// <summary>
+        /// Ouvre le journal nommé d'un traitement (une tâche), sous celui-ci.
+        /// </summary>
+        public ULog OpenLog(string Nom)
+        {
+            return CreateLogOperation(Nom);
+        }
+
         public void Log(LogLevel Level, string Format, params object[] Args)
         {
+            Interlocked.Increment(ref _NbEntries);
+            if (Level == LogLevel.Error)
+                Interlocked.Increment(ref _NbErreurs);
+            else if (Level == LogLevel.Warning)
+                Interlocked.Increment(ref _NbAvertissements);
             if (Level < NiveauMinimum && !(Level == LogLevel.Debug && _DebugMode))
             {
                 return;

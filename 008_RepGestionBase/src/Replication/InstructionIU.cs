@@ -304,6 +304,11 @@ namespace RepGestionBase.Replication
         {
         }
 
+        public InsUpdateMagic(string Table, Fields Fields, string Numero)
+            : base(Table, Fields, Numero)
+        {
+        }
+
         public InsUpdateMagic(string Table, Field[] Fields, MagicField Numero)
             : base(Table, Fields, "")
         {

@@ -1,6 +1,6 @@
 /*
  * Réglage d'un réplicateur distant (colonne rep_replicateur.repconf, en XML) :
- * son magasin, le filtrage des opérations par magasin et ses types de travaux.
+ * son magasin, le filtrage des opérations par magasin, ses types de travaux et sa passerelle mail.
  */
 using RepCommon.Constantes;
 using TemplateObjet;
@@ -17,5 +17,18 @@ namespace RepClient.Utilitaires
         public bool RepFiltreMagasin;
 
         public JobTypes JobType = JobTypes.Default;
+
+        /// <summary>
+        /// Passerelle mail du service (SMTP) et son compte.
+        /// </summary>
+        public string SmtpHost = "";
+
+        public int SmtpPort = 25;
+
+        public bool SmtpSSL;
+
+        public string SmtpUser = "";
+
+        public string SmtpPassword = "";
     }
 }

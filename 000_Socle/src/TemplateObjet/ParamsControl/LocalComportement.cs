@@ -39,6 +39,11 @@ namespace TemplateObjet.ParamsControl
         /// Nombre de décimales des prix calculés.
         /// </summary>
         public int TailleDecimal = 2;
+
+        /// <summary>
+        /// Taille maximale (en pixels) d'une photo ajoutée à un diaporama.
+        /// </summary>
+        public int DiaporamaInsertPhotoMaxSize = 1024;
     }
 
     /// <summary>

@@ -12,6 +12,16 @@ namespace TemplateObjet.ParamsControl
 
         public bool GetBool(string Nom) => false;
 
+        public int GetInt32(string Nom) => 0;
+
+        public string GetString(string Nom) => "";
+
+        public string Username { get; set; } = "";
+
+        public string No_Magasin { get; set; } = "";
+
+        public IOLicence.IOLicence Licence { get; set; }
+
         public ISystemCache SystemCache => null;
 
         public LocalComportement LocalComportement { get; } = new LocalComportement();

@@ -14,11 +14,9 @@ using RepGestionBase.Utilitaire.IMessage;
 using System.Text.RegularExpressions;
 using NetworkLayer.Utilitaires;
 using RepGestionBase;
-using TemplateObjet.PluginsHandling;
 using System.Data.Common;
 using System.Web;
 using LoadResources;
-using LoadResources.Packs;
 using RepGestionSQL;
 using PlugIns;
 
@@ -170,6 +168,16 @@ namespace norroZo.IMail
         private string _EncodingText = null;
         #endregion
         #region Fonction Statics
+        /// <summary>
+        /// Les gestionnaires d'envoi de norroZo (fichier, mail, FTP, messagerie interne) sont enregistrés au premier usage.
+        /// </summary>
+        static UMessage()
+        {
+            RegisterProcessingHandler(new UMessageFILE());
+            RegisterProcessingHandler(new UMessageMAIL());
+            RegisterProcessingHandler(new UMessageFTP());
+            RegisterProcessingHandler(new UMessageIMSG());
+        }
         /// <summary>
         /// Enregistre un gestionnaire d'envoi de message
         /// </summary>

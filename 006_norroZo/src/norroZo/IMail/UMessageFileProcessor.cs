@@ -33,7 +33,7 @@ namespace norroZo.IMail
                 throw new UnauthorizedAccessException(LoadPack.StringFormat("Le fichier {0} est hors du dossier {1}", name, root));
             return full;
         }
-        public override void Process(ContexteReplicateur ctx, RepGestionBase.Utilitaire.IMessage.UMessage msg, IEnumerable<string> recipients, List<RepGestionBase.Utilitaire.IMessage.UMessage.Bouncing> bouncingList)
+        public override void Process(ContexteReplicateur ctx, UMessage msg, IEnumerable<string> recipients, List<UMessage.Bouncing> bouncingList)
         {
             foreach (string recv in recipients)
             {
@@ -238,7 +238,7 @@ namespace norroZo.IMail
             return true;
         }
 
-        public override void Process(ContexteReplicateur ctx, RepGestionBase.Utilitaire.IMessage.UMessage msg, IEnumerable<string> recipients, List<RepGestionBase.Utilitaire.IMessage.UMessage.Bouncing> bouncingList)
+        public override void Process(ContexteReplicateur ctx, UMessage msg, IEnumerable<string> recipients, List<UMessage.Bouncing> bouncingList)
         {
             int MaxRecipientsPerMessage = 10;
             Queue<string> q = new Queue<string>();
@@ -442,7 +442,7 @@ namespace norroZo.IMail
             return full;
         }
 
-        public override void Process(ContexteReplicateur ctx, RepGestionBase.Utilitaire.IMessage.UMessage msg, IEnumerable<string> recipients, List<RepGestionBase.Utilitaire.IMessage.UMessage.Bouncing> bouncingList)
+        public override void Process(ContexteReplicateur ctx, UMessage msg, IEnumerable<string> recipients, List<UMessage.Bouncing> bouncingList)
         {
             foreach (string recv in recipients)
             {

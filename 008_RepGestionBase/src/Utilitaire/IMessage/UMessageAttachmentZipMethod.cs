@@ -13,6 +13,10 @@ namespace RepGestionBase.Utilitaire.IMessage {
 		/// <summary>
 		/// Zipper le fichier
 		/// </summary>
-		Zip = 2
+		Zip = 2,
+		// Noms que norroZo emploie pour les mêmes choix.
+		UNSPECIFIED = Auto,
+		NO_ZIP = NoCompression,
+		FORCE_ZIP = Zip
 	}
 }

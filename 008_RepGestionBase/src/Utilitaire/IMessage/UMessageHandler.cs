@@ -15,7 +15,13 @@ namespace RepGestionBase.Utilitaire.IMessage
             SmallAttachment = 1,
             BigAttachment = 2,
             SmallBody = 4,
-            BigBody = 8
+            BigBody = 8,
+            /// <summary>Un envoi par destinataire.</summary>
+            ONETOONE = 16,
+            /// <summary>Plusieurs destinataires dans un même envoi.</summary>
+            ONETOMANY = 32,
+            /// <summary>Les pièces jointes sont partagées entre les destinataires.</summary>
+            SHARED = 64
         }
 
         public abstract string ID { get; }
