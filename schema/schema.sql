@@ -602,3 +602,299 @@ CREATE TABLE tvavte (
     taxe1 numeric(7,3) NOT NULL DEFAULT 0,
     pvtttc numeric(15,2) NOT NULL DEFAULT 0
 );
+
+-- NF525 : documents signés (duplicatas, grands totaux, factures) et tables lues par l'archive fiscale (InsArchive)
+-- upper(nombre) : le code d'un grand total en texte (l'archive compare upper(code) à un préfixe de date).
+CREATE FUNCTION upper(bigint) RETURNS text AS 'SELECT $1::text' LANGUAGE sql IMMUTABLE;
+-- array_accum(valeur) : les valeurs dans un tableau.
+CREATE AGGREGATE array_accum (anycompatible) (SFUNC = array_append, STYPE = anycompatiblearray, INITCOND = '{}');
+
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS datecreate date;
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS ouverture timestamp;
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS caisse varchar(16);
+
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS version bigint NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS ticket bigint NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS no_rev_entite bigint;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS no_rev_user bigint;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS no_rev_profil bigint;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS n_ligne integer NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS modeecole boolean NOT NULL DEFAULT false;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS tiketmail boolean;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS tiketclient boolean;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS nomlogiciel varchar(64);
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS no_ligvteann bigint;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS exterieur boolean NOT NULL DEFAULT false;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS pvtht numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS remisettc numeric(15,2);
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS no_carte_compte bigint;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS n_point integer NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS soldepoint integer NOT NULL DEFAULT 0;
+
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS code_ligne integer NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS code varchar(32);
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS no_classification bigint;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS code_tva varchar(8);
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS taxe1 numeric(7,3) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS pv numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS pvuht numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS remise numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS remiseartttc numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS pvtht numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS pvtttc numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS heure timestamp;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS no_rev_user bigint;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS no_libelleproduit bigint;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS garantielegale varchar(64);
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS garantiedure varchar(64);
+
+ALTER TABLE tvavte ADD COLUMN IF NOT EXISTS pvtht numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE tvavte ADD COLUMN IF NOT EXISTS tva numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE tvavte ADD COLUMN IF NOT EXISTS remisettc numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE tvavte ADD COLUMN IF NOT EXISTS remiseartttc numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE tvavte ADD COLUMN IF NOT EXISTS code_ligne integer NOT NULL DEFAULT 0;
+
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS no_rev_reglement bigint;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS taux numeric(15,6) NOT NULL DEFAULT 0;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS valeurdevise numeric(15,2) NOT NULL DEFAULT 0;
+
+ALTER TABLE mvtmagasin ADD COLUMN IF NOT EXISTS datevaleur date;
+
+-- Société (entité), utilisateurs, libellés de produits, règlements et monnaies tels que l'archive les écrit
+CREATE TABLE rev_entite (
+    no_rev_entite bigint PRIMARY KEY,
+    code_entite varchar(32),
+    nom varchar(64),
+    raisonsociale varchar(64),
+    adresse1 varchar(64),
+    adresse2 varchar(64),
+    adresse3 varchar(64),
+    code_postal varchar(16),
+    ville varchar(64),
+    pays varchar(64),
+    siret varchar(32),
+    code_naf varchar(16),
+    tva_intra varchar(32),
+    formejuridique varchar(32),
+    capitalsocial varchar(32),
+    rcs varchar(64),
+    villedugreffe varchar(64),
+    rm varchar(64)
+);
+
+CREATE TABLE rev_user (
+    no_rev_user bigint PRIMARY KEY,
+    code_user bigint,
+    nom varchar(64),
+    prenom varchar(64)
+);
+
+CREATE TABLE libelleproduit (
+    no_libelleproduit bigint PRIMARY KEY,
+    libelle varchar(128),
+    tailleenvente integer NOT NULL DEFAULT 0,
+    unite integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE monnaies (
+    no_monnaies bigint PRIMARY KEY,
+    code_int_a varchar(8)
+);
+
+CREATE TABLE rev_reglement (
+    no_rev_reglement bigint PRIMARY KEY,
+    type_reg varchar(8),
+    libelle varchar(64),
+    no_monnaies bigint,
+    libelledevise varchar(64),
+    flag integer NOT NULL DEFAULT 0
+);
+
+-- Duplicatas (réimpressions) d'un ticket ou d'une facture
+CREATE TABLE duplicata (
+    no_duplicata bigint PRIMARY KEY,
+    no_ligvte bigint,
+    no_facture bigint,
+    ticket bigint NOT NULL DEFAULT 0,
+    type_impression integer NOT NULL DEFAULT 0,
+    no_rev_user bigint,
+    heure timestamp,
+    version bigint,
+    motif varchar(255),
+    signature text
+);
+
+-- Factures : en-tête, liens aux documents facturés, lignes, taxes et règlements
+CREATE TABLE facture (
+    no_facture bigint PRIMARY KEY,
+    codefsoc varchar(16),
+    annee varchar(4),
+    codefacture bigint,
+    sens integer,
+    type integer NOT NULL DEFAULT 0,
+    t_annulation boolean NOT NULL DEFAULT false,
+    no_last_facture bigint,
+    datecreation date,
+    heure timestamp,
+    no_rev_entite bigint,
+    no_rev_profil bigint,
+    no_rev_client bigint,
+    no_membre bigint,
+    ac_nom varchar(64),
+    ac_raisonsociale varchar(64),
+    ac_adresse1 varchar(64),
+    ac_adresse2 varchar(64),
+    ac_adresse3 varchar(64),
+    ac_code_poste varchar(16),
+    ac_ville varchar(64),
+    ac_pays varchar(64),
+    ac_tva_intra varchar(32),
+    ac_siret varchar(32),
+    ac_rcs varchar(64),
+    ecotaxeht numeric(15,2) NOT NULL DEFAULT 0,
+    pvtht numeric(15,2) NOT NULL DEFAULT 0,
+    remisettc numeric(15,2),
+    frais numeric(15,2),
+    tva numeric(15,2),
+    pvtttc numeric(15,2) NOT NULL DEFAULT 0,
+    acompte numeric(15,2),
+    montantnet numeric(15,2),
+    version bigint NOT NULL DEFAULT 0,
+    nomlogiciel varchar(64),
+    typeversion integer,
+    dateexigibilite date,
+    typeservice integer NOT NULL DEFAULT 0,
+    signature text
+);
+
+CREATE TABLE ligvtefacture (
+    no_ligvtefacture bigint PRIMARY KEY,
+    no_facture bigint,
+    no_ligvte bigint
+);
+
+CREATE TABLE mvtmagasinfacture (
+    no_mvtmagasinfacture bigint PRIMARY KEY,
+    no_facture bigint,
+    no_mvtmagasin bigint
+);
+
+CREATE TABLE facturelien (
+    no_facturelien bigint PRIMARY KEY,
+    no_facture bigint
+);
+
+CREATE TABLE facturelig (
+    no_facturelig bigint PRIMARY KEY,
+    no_facturelien bigint,
+    nligne integer NOT NULL DEFAULT 0,
+    code_modele varchar(32),
+    niveau1 varchar(64),
+    niveau2 varchar(64),
+    niveau3 varchar(64),
+    niveau4 varchar(64),
+    taille varchar(16),
+    libelleproduit varchar(128),
+    qt_vte integer NOT NULL DEFAULT 0,
+    unite varchar(16),
+    pvuht numeric(15,2) NOT NULL DEFAULT 0,
+    pvtht numeric(15,2) NOT NULL DEFAULT 0,
+    code_tva varchar(8),
+    taxe1 numeric(7,3) NOT NULL DEFAULT 0,
+    pvuttc numeric(15,2) NOT NULL DEFAULT 0,
+    tva numeric(15,2) NOT NULL DEFAULT 0,
+    pvtttc numeric(15,2) NOT NULL DEFAULT 0,
+    dateliv date,
+    code varchar(32),
+    ecotaxe boolean NOT NULL DEFAULT false,
+    ecotaxeht numeric(15,2) NOT NULL DEFAULT 0,
+    remiseht numeric(15,2) NOT NULL DEFAULT 0,
+    remisettc numeric(15,2) NOT NULL DEFAULT 0,
+    garantielegale varchar(64),
+    garantiedure varchar(64)
+);
+
+CREATE TABLE tvafacture (
+    no_tvafacture bigint PRIMARY KEY,
+    no_facture bigint,
+    code_ligne integer NOT NULL DEFAULT 0,
+    code_tva varchar(8),
+    taxe1 numeric(7,3) NOT NULL DEFAULT 0,
+    pvtht numeric(15,2) NOT NULL DEFAULT 0,
+    tva numeric(15,2) NOT NULL DEFAULT 0,
+    ecotaxeht numeric(15,2) NOT NULL DEFAULT 0,
+    remisettc numeric(15,2) NOT NULL DEFAULT 0,
+    remiseartttc numeric(15,2) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE facturemodreg (
+    no_facturemodreg bigint PRIMARY KEY,
+    no_facturelien bigint,
+    no_modreg bigint,
+    type_reg varchar(8),
+    libelle varchar(64),
+    rg numeric(15,2) NOT NULL DEFAULT 0
+);
+
+-- Grands totaux signés : par ticket, par jour (code AAAAMMJJ suivi du NUR), par mois et par exercice
+-- (code AAAAMM suivi du NUR) ; les colonnes _fac portent ceux des factures.
+CREATE TABLE grandticket (
+    no_ligvte bigint PRIMARY KEY,
+    montantpartaux text,
+    heurecloture timestamp,
+    gt numeric(15,2) NOT NULL DEFAULT 0,
+    gtr numeric(15,2) NOT NULL DEFAULT 0,
+    gtp numeric(15,2) NOT NULL DEFAULT 0,
+    signature text
+);
+
+CREATE TABLE grandtotal (
+    no_grandtotal bigint PRIMARY KEY,
+    code_grandtotal bigint,
+    heurecloture timestamp,
+    version bigint NOT NULL DEFAULT 0,
+    montantpartaux text,
+    gt numeric(15,2) NOT NULL DEFAULT 0,
+    gtr numeric(15,2) NOT NULL DEFAULT 0,
+    gtp numeric(15,2) NOT NULL DEFAULT 0,
+    signature text,
+    montantpartaux_fac text,
+    gt_fac numeric(15,2) NOT NULL DEFAULT 0,
+    gtr_fac numeric(15,2) NOT NULL DEFAULT 0,
+    gtp_fac numeric(15,2) NOT NULL DEFAULT 0,
+    signature_fac text
+);
+
+CREATE TABLE grandtotalperiode (
+    no_grandtotalperiode bigint PRIMARY KEY,
+    code_grandtotalperiode integer,
+    heurecloture timestamp,
+    version bigint NOT NULL DEFAULT 0,
+    montantpartaux text,
+    gt numeric(15,2) NOT NULL DEFAULT 0,
+    gtr numeric(15,2) NOT NULL DEFAULT 0,
+    gtp numeric(15,2) NOT NULL DEFAULT 0,
+    signature text,
+    montantpartaux_fac text,
+    gt_fac numeric(15,2) NOT NULL DEFAULT 0,
+    gtr_fac numeric(15,2) NOT NULL DEFAULT 0,
+    gtp_fac numeric(15,2) NOT NULL DEFAULT 0,
+    signature_fac text
+);
+
+CREATE TABLE grandtotalperiodeexercice (
+    no_grandtotalperiodeexercice bigint PRIMARY KEY,
+    code_grandtotalperiodeexercice integer,
+    heurecloture timestamp,
+    version bigint NOT NULL DEFAULT 0,
+    montantpartaux text,
+    gt numeric(15,2) NOT NULL DEFAULT 0,
+    gtr numeric(15,2) NOT NULL DEFAULT 0,
+    gtp numeric(15,2) NOT NULL DEFAULT 0,
+    signature text,
+    montantpartaux_fac text,
+    gt_fac numeric(15,2) NOT NULL DEFAULT 0,
+    gtr_fac numeric(15,2) NOT NULL DEFAULT 0,
+    gtp_fac numeric(15,2) NOT NULL DEFAULT 0,
+    signature_fac text
+);

@@ -48,10 +48,10 @@ namespace RepGestionBase
             return Taxe.ToString("0.00", CultureInfo.InvariantCulture);
         }
 
-        /// <summary>Un grand total en centimes.</summary>
-        public static string FormatNF525DocumentGrandTotalTicket(long Centimes)
+        /// <summary>Le code d'un grand total (période suivie du NUR), tel quel.</summary>
+        public static string FormatNF525DocumentGrandTotalTicket(long Code)
         {
-            return FormatNF525DocumentDecimal(Centimes / 100m);
+            return Code.ToString(CultureInfo.InvariantCulture);
         }
 
         public static string FormatNF525DocumentGDH(DateTime Date)

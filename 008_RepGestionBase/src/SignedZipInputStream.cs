@@ -56,15 +56,17 @@ namespace RepGestionBase
                 {
                     HashAlgorithm signature = logger.Crypte.CreerAlgorithmeDeHash();
 
-                    if (entry.Name == "signature.txt")
+                    if (string.Equals(entry.Name, "signature.txt", StringComparison.OrdinalIgnoreCase))
                     {
                         using (StreamWriter allHashStream = new StreamWriter(new CryptoStream(Stream.Null, signature, CryptoStreamMode.Write)))
                         using (StreamReader sigReader = new StreamReader(new NonClosingStream(this)))
                         {
+                            int lignes = 0;
                             while (!sigReader.EndOfStream)
                             {
                                 string line = sigReader.ReadLine();
-                                if(sigReader.EndOfStream)
+                                // La dernière ligne signe les précédentes ; seule, elle est la signature de toute l'archive (Signature.txt d'InsArchive).
+                                if(++lignes > 1 && sigReader.EndOfStream)
                                 {
                                     allHashStream.Close();
                                     if (logger.Crypte.VerifierHash(signature.Hash, line))

@@ -51,5 +51,25 @@ namespace Tests.NF525
                 Assert.True(Crypte.Verifier(Signature.GetChaineVenteASigner(ctx, premier), sig1[2]));
             }
         }
+
+        [Fact]
+        public void LesDuplicatasGrandsTotauxEtFacturesSontSignesEtUnGrandTotalModifieNeSeVerifiePlus()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Journee.Remplir(ctx);
+                Func<string, string, string> signature = (table, cle) => ctx.SqlGet<string>("SELECT " + cle + " FROM " + table).Split('\t')[2];
+                Assert.True(Crypte.Verifier(Signature.GetChaineDuplicataASigner(ctx, Journee.No), signature("duplicata", "signature")));
+                Assert.True(Crypte.Verifier(Signature.GetChaineGrandTicketASigner(ctx, Journee.No), signature("grandticket", "signature")));
+                Assert.True(Crypte.Verifier(Signature.GetChaineFactureASigner(ctx, Journee.No), signature("facture", "signature")));
+                Assert.True(Crypte.Verifier(Signature.GetChaineGrandTotalJournalierASigner(ctx, Journee.Jour, 1), signature("grandtotal", "signature")));
+                Assert.True(Crypte.Verifier(Signature.GetChaineGrandTotalJournalierASigner(ctx, Journee.Jour, 1, "_fac"), signature("grandtotal", "signature_fac")));
+                Assert.True(Crypte.Verifier(Signature.GetChaineGrandTotalPeriodeASigner(ctx, Journee.Jour, 1), signature("grandtotalperiode", "signature")));
+                Assert.True(Crypte.Verifier(Signature.GetChaineGrandTotalPeriodeExerciceASigner(ctx, Journee.Jour, 1, "_fac"), signature("grandtotalperiodeexercice", "signature_fac")));
+
+                ctx.SqlExecute("UPDATE grandtotal SET gt = 13");
+                Assert.False(Crypte.Verifier(Signature.GetChaineGrandTotalJournalierASigner(ctx, Journee.Jour, 1), signature("grandtotal", "signature")));
+            }
+        }
     }
 }

@@ -260,6 +260,7 @@ namespace RepGestionBase.Replication
 						}
 						SauvegardeDoc(zipOutputStream, cryptoStream);
 						SauvegardeErreur(zipOutputStream, cryptoStream, erreurs);
+						Directory.CreateDirectory(Path.Combine(ContexteMetier.Daemon.Config.ZonePath, "audit-nf525"));
 						string[] directories = Directory.GetDirectories(Path.Combine(ContexteMetier.Daemon.Config.ZonePath, "audit-nf525"));
 						foreach (string dossier in directories)
 						{
