@@ -602,3 +602,71 @@ CREATE TABLE tvavte (
     taxe1 numeric(7,3) NOT NULL DEFAULT 0,
     pvtttc numeric(15,2) NOT NULL DEFAULT 0
 );
+
+-- 005 Referencier : fiches des fichiers fournisseurs en attente (tmpmodele, le « showroom »),
+-- ce qu'il faut pour les chercher et en créer les modèles (marques, catégories, niveaux des
+-- critères-modèles, grilles, sous-familles du référenceur, alertes de stock des tailles),
+-- et les quantités des détails de commandes que l'export EDI envoie.
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS code_modele varchar(32) NOT NULL DEFAULT '';
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS libelle varchar(64) NOT NULL DEFAULT '';
+ALTER TABLE critmod ADD COLUMN IF NOT EXISTS no_collection bigint NOT NULL DEFAULT 0;
+ALTER TABLE critmod ADD COLUMN IF NOT EXISTS libelle varchar(64) NOT NULL DEFAULT '';
+ALTER TABLE critmod ADD COLUMN IF NOT EXISTS tag varchar(64);
+ALTER TABLE critmod ADD COLUMN IF NOT EXISTS zonage varchar(64);
+ALTER TABLE critmod ADD COLUMN IF NOT EXISTS no_sequencephoto bigint;
+DO $$ BEGIN
+    FOR i IN 1..60 LOOP
+        EXECUTE format('ALTER TABLE modele ADD COLUMN IF NOT EXISTS propriete%s varchar(64)', i);
+    END LOOP;
+    FOR i IN 1..40 LOOP
+        EXECUTE format('ALTER TABLE critmod ADD COLUMN IF NOT EXISTS propriete%s varchar(64)', i);
+    END LOOP;
+    FOR i IN 1..4 LOOP
+        EXECUTE format('CREATE TABLE IF NOT EXISTS categorie%s (no_categorie%s bigint PRIMARY KEY, libelle varchar(64) NOT NULL DEFAULT '''', quarantaine integer NOT NULL DEFAULT 0)', i, i);
+        EXECUTE format('CREATE TABLE IF NOT EXISTS niveau%s (no_niveau%s bigint PRIMARY KEY, libelle varchar(64) NOT NULL DEFAULT '''', quarantaine integer NOT NULL DEFAULT 0)', i, i);
+    END LOOP;
+END $$;
+ALTER TABLE dispotaille ADD COLUMN IF NOT EXISTS stockalerte numeric(15,3);
+ALTER TABLE detcde ADD COLUMN IF NOT EXISTS qt_cde numeric(15,3) NOT NULL DEFAULT 0;
+
+CREATE TABLE IF NOT EXISTS marque (
+    no_marque bigint PRIMARY KEY,
+    libelle varchar(64) NOT NULL DEFAULT '',
+    no_fournisseur bigint,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS grille_taille (
+    no_grille_taille bigint PRIMARY KEY,
+    libelle varchar(64) NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS ref_sous_famille (
+    no_ref_sous_famille bigint PRIMARY KEY,
+    code_sous_famille varchar(32) NOT NULL DEFAULT '',
+    no_sous_famille bigint,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS ref_rfs_modele (
+    no_ref_rfs_modele bigint PRIMARY KEY,
+    no_modele bigint,
+    no_ref_sous_famille bigint,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS tmpmodele (
+    no_tmpmodele bigint PRIMARY KEY,
+    no_modele bigint,
+    no_critmod bigint,
+    no_collection bigint,
+    no_fournisseur bigint,
+    libelle varchar(128) NOT NULL DEFAULT '',
+    datemodification timestamp,
+    datemodele timestamp,
+    modele jsonb,
+    erreur text,
+    auto_importation boolean NOT NULL DEFAULT false,
+    quarantaine integer NOT NULL DEFAULT 0
+);

@@ -51,9 +51,15 @@ namespace RepCommon
     {
         CB = 1,
         CodeBarre = CB,
+        Code_Barre = CB,
+        /// <summary>
+        /// Référence barrée, tirée du code du modèle.
+        /// </summary>
         CCB2 = 2,
+        Code_Modele = CCB2,
         EAN13 = 3,
         EAN_13 = EAN13,
+        Gencod = EAN13,
         EAN8 = 4,
         UPC_A = 5,
         /// <summary>

@@ -144,6 +144,14 @@ namespace RepCommon
             return liste.Length == 0 ? "NULL" : liste.ToString();
         }
 
+        /// <summary>
+        /// Autre nom de GenerationIN (chaque valeur entre apostrophes).
+        /// </summary>
+        public static string GenerationINCote(this IEnumerable Valeurs)
+        {
+            return GenerationIN(Valeurs);
+        }
+
         private static string _Texte(object Valeur)
         {
             if (Valeur is DateTime)

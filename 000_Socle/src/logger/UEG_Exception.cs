@@ -49,6 +49,11 @@ namespace logger
         {
         }
 
+        public UEG_Exception(uint Code, params object[] Arguments)
+            : this(null, unchecked((int)Code), Arguments)
+        {
+        }
+
         public UEG_Exception(Exception Inner, int Code, params object[] Arguments)
             : base(FormatMessage(string.Format("0x{0:X8}", Code), Arguments), Inner)
         {

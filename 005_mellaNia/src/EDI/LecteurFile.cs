@@ -102,7 +102,7 @@ namespace mellaNia.EDI
                     {
                         Dictionary<string, List<string[]>> eclat = new Dictionary<string, List<string[]>>();
                         LecteurNormal ln = new LecteurNormal(NameFile, InfoImportation, TraitmentEntete, IExtracteur, TypeImport);
-                        using (StreamReader sreclatement = new StreamReader(NameFile.Replace(".", "_eclatement."), ln._Encoding()))
+                        using (StreamReader sreclatement = new StreamReader(_Suffixe(NameFile, "_eclatement"), ln._Encoding()))
                         {
                             int SautLigne = Convert.ToInt32(InfoImportation[OptionImportion.SautLigne].Donnee);
                             for (int i = 0; i < SautLigne; i++)
@@ -126,7 +126,7 @@ namespace mellaNia.EDI
                             }
                             sreclatement.Close();
                         }
-                        using (StreamWriter swtmp = new StreamWriter(NameFile.Replace(".", "_tmp."), false, ln._Encoding()))
+                        using (StreamWriter swtmp = new StreamWriter(_Suffixe(NameFile, "_tmp"), false, ln._Encoding()))
                         using (StreamReader sr = new StreamReader(NameFile, ln._Encoding()))
                         {
                             int SautLigne = Convert.ToInt32(InfoImportation[OptionImportion.SautLigne].Donnee);
@@ -154,7 +154,7 @@ namespace mellaNia.EDI
                             sr.Close();
                             swtmp.Close();
                         }
-                        return new LecteurNormal(NameFile.Replace(".", "_tmp."), InfoImportation, TraitmentEntete, IExtracteur, TypeImport);
+                        return new LecteurNormal(_Suffixe(NameFile, "_tmp"), InfoImportation, TraitmentEntete, IExtracteur, TypeImport);
                     }
                     else
                     {
@@ -245,6 +245,14 @@ namespace mellaNia.EDI
                     throw new UEG_Exception(e, TypeErreur.ExtractionChamp_ERR, Ligne);
                 }
             }
+        }
+
+        /// <summary>
+        /// Le nom du fichier suivi du suffixe, avant son extension.
+        /// </summary>
+        private static string _Suffixe(string NameFile, string Suffixe)
+        {
+            return Path.Combine(Path.GetDirectoryName(NameFile), Path.GetFileNameWithoutExtension(NameFile) + Suffixe + Path.GetExtension(NameFile));
         }
 
         public static List<string> AvSplit(string Ligne, TSeparateur Separateur)

@@ -43,14 +43,14 @@ namespace mellaNia.EDI
                         string ChampEntete = _InfoImportation[OptionImportion.Entete].String.Trim().ToLower();
 
                         if (ChampLigne.Length > 0
-                            && Ligne.Length >= ChampLigne.Length
+                            && Ligne.TrimStart('\"').Length >= ChampLigne.Length
                             && Ligne.TrimStart('\"').Substring(0, ChampLigne.Length).ToLower() == ChampLigne)
                         {
                             _ligneLigne = Ligne;
                             continue;
                         }
                         else if (ChampEntete.Length > 0
-                            && Ligne.Length >= ChampEntete.Length
+                            && Ligne.TrimStart('\"').Length >= ChampEntete.Length
                             && Ligne.TrimStart('\"').Substring(0, ChampEntete.Length).ToLower() == ChampEntete)
                         {
                             _ligneEntete = Ligne;

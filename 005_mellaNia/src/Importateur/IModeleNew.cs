@@ -32,11 +32,11 @@ namespace mellaNia.Importateur
             var dirgencod = new List<string>();
             foreach (var item in stModele._Tailles.Values)
             {
-                if (dirgencod.IndexOf(item.Gencod) < 1)
+                if (item.Gencod != "" && dirgencod.IndexOf(item.Gencod) < 0)
                 {
                     dirgencod.Add(item.Gencod);
                 }
-                if (item.GencodBis != "" && dirgencod.IndexOf(item.GencodBis) < 1)
+                if (item.GencodBis != "" && dirgencod.IndexOf(item.GencodBis) < 0)
                 {
                     dirgencod.Add(item.GencodBis);
                 }
@@ -122,10 +122,10 @@ namespace mellaNia.Importateur
                             no_Categorie4 = data.DataReader.GetInt64(3);
                             no_Sous_Famille = data.DataReader.GetInt64(4);
                             no_Modele = data.DataReader.GetInt64(5);
-                            libelle = data.DataReader.GetString(6);
-                            grilleTaille.No = data.DataReader.GetInt64(7);
-                            grilleTaille.LibelleRensaren = data.DataReader.GetString(8);
-                            for (int i = 1; i <= 60; i++) { ProprieteModele[i - 1] = data.DataReader.GetString(8 + i); }
+                            libelle = data.DataReader.GetValue(6) as string;
+                            grilleTaille.No = data.DataReader.GetValue(7) as long?;
+                            grilleTaille.LibelleRensaren = data.DataReader.GetValue(8) as string;
+                            for (int i = 1; i <= 60; i++) { ProprieteModele[i - 1] = data.DataReader.GetValue(8 + i) as string; }
                         }
                     });
 
@@ -138,7 +138,7 @@ namespace mellaNia.Importateur
                     var plsCol = new StringBuilder();
                     for (int i = 1; i <= 40; i++) { plsCol.Append(", c.propriete" + i.ToString()); }
 
-                    sqlCritMod.AppendFormat("SELECT c.no_critmod, c.no_saison, c.no_collection, c.libelle, c.tag, c.zonage{1} FROM critmod AS c LEFT JOIN niveau1 AS n1 USING(no_niveau1) LEFT JOIN niveau2 AS n2 USING(no_niveau2) LEFT JOIN niveau3 AS n3 USING(no_niveau3) LEFT JOIN niveau4 AS n4 USING(no_niveau4) WHERE c.no_modele = '{0}'", stModele.No_Modele, plsCol.ToString(), (_InfoImportation[OptionImportion.ShowroomOnly].TBool == TBool.True ? " and (SELECT count(*) FROM tmpmodele as tm WHERE tm.quarantaine = 0 and tm.no_critmod = m.no_critmod ) > 0)" : ""));
+                    sqlCritMod.AppendFormat("SELECT c.no_critmod, c.no_saison, c.no_collection, c.libelle, c.tag, c.zonage{1} FROM critmod AS c LEFT JOIN niveau1 AS n1 USING(no_niveau1) LEFT JOIN niveau2 AS n2 USING(no_niveau2) LEFT JOIN niveau3 AS n3 USING(no_niveau3) LEFT JOIN niveau4 AS n4 USING(no_niveau4) WHERE c.no_modele = '{0}'{2}", stModele.No_Modele, plsCol.ToString(), (_InfoImportation[OptionImportion.ShowroomOnly].TBool == TBool.True ? " and (SELECT count(*) FROM tmpmodele as tm WHERE tm.quarantaine = 0 and tm.no_critmod = c.no_critmod ) > 0" : ""));
 
                     if (_InfoImportation[OptionImportion.CrontroleNiv1].TBool == TBool.False) { sqlCritMod.AppendFormat(" AND n1.libelle = '{0}' ", RepCommon.StringSQL.AddSlash(stModele.Niveau1?.LibelleFourn ?? "").ToLower()); }
                     if (_InfoImportation[OptionImportion.CrontroleNiv2].TBool == TBool.False) { sqlCritMod.AppendFormat(" AND n2.libelle = '{0}' ", RepCommon.StringSQL.AddSlash(stModele.Niveau2?.LibelleFourn ?? "").ToLower()); }
@@ -215,7 +215,7 @@ namespace mellaNia.Importateur
                 if (noTmpModele == null)
                 {
                     var entreereference = new StringBuilder();
-                    entreereference.AppendFormat(string.Format("lower(t.modele->>'Code_Modele') = '{0}' and t.quarantaine = 0", RepCommon.StringSQL.AddSlash(stModele.Code_Modele ?? "").ToLower()));
+                    entreereference.Append(string.Format("lower(t.modele->>'Code_Modele') = '{0}' and t.quarantaine = 0", RepCommon.StringSQL.AddSlash(stModele.Code_Modele ?? "").ToLower()));
                     if (_AModifier(stModele.Marque.No) && _InfoImportation[OptionImportion.CrontroleMarque].TBool == TBool.False)
                     {
                         entreereference.AppendFormat(" AND (t.modele->'Marque'->>'No') = '{0}'", stModele.Marque.No.GetValueOrDefault());
@@ -238,7 +238,7 @@ namespace mellaNia.Importateur
                     }
                     if (_AModifier(stModele.Classification.No) && _InfoImportation[OptionImportion.CrontroleRFS].TBool == TBool.False)
                     {
-                        entreereference.AppendFormat(" AND (t.modele->'Classication'->>'No') = '{0}'", stModele.Classification.No ?? 16384L);
+                        entreereference.AppendFormat(" AND (t.modele->'Classification'->>'No') = '{0}'", stModele.Classification.No ?? 16384L);
                     }
                     if (_InfoImportation[OptionImportion.CrontroleNiv1].TBool == TBool.False) { entreereference.AppendFormat(" AND lower(t.modele->'Niveau1'->>'LibelleFourn') = '{0}' ", RepCommon.StringSQL.AddSlash(stModele.Niveau1?.LibelleFourn ?? "").ToLower()); }
                     if (_InfoImportation[OptionImportion.CrontroleNiv2].TBool == TBool.False) { entreereference.AppendFormat(" AND lower(t.modele->'Niveau2'->>'LibelleFourn') = '{0}' ", RepCommon.StringSQL.AddSlash(stModele.Niveau2?.LibelleFourn ?? "").ToLower()); }

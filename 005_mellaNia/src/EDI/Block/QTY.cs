@@ -1,0 +1,27 @@
+/*
+ * Segment QTY (EANCOM D96A) : quantité.
+ */
+using System.Text;
+
+namespace mellaNia.EDI.Block
+{
+    class QTY : SegmentEDIFACT
+    {
+        public C186 C186 = new C186();
+
+        public QTY(UNA UNA) : base(UNA) { }
+
+        public override string WriteEDI()
+        {
+            if (_UNA == null)
+                return null;
+
+            StringBuilder edi = new StringBuilder();
+
+            edi.Append("QTY");
+            edi.Append(this.C186.WriteEDI(_UNA));
+
+            return edi.ToString().TrimEnd(_UNA.Separateur, _UNA.SerparateurInterne) + _UNA.FinSegment;
+        }
+    }
+}
