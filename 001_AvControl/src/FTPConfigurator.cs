@@ -59,7 +59,7 @@ namespace AvControl
                 vTextBoxUser.Text = value.User;
                 vTextBoxPath.Repertoire = value.Path;
                 bool bSSL = false;
-                avTypeServeur.SelectedItem = (FtpClient.TypeServeur)FtpClient.LibelleToProtocole(value.Protocol, out bSSL);
+                avTypeServeur.SelectedItem = (FtpClient.TypeServeur)FtpClient.LibelleToProtocole(value.Protocol, ref bSSL);
                 vCheckBoxSSL.Checked = bSSL;
                 vTextBoxHost.Text = value.Host.Trim('/');
                 if (value.Port != FtpClient.PortDefaut((FtpClient.TypeServeur)avTypeServeur.SelectedItem, vCheckBoxSSL.Checked))
@@ -75,7 +75,7 @@ namespace AvControl
 
         private void vButtonCheck_Click(object sender, EventArgs e)
         {
-            if ((FtpClient.TypeServeur)avTypeServeur.SelectedItem != FtpClient.TypeServeur.Google)
+            if ((FtpClient.TypeServeur)avTypeServeur.SelectedItem != FtpClient.TypeServeur.GoogleSheets)
             {
                 VNWURL url = URL;
                 SGBDM.Action(base.FindForm(), (ContexteFrontEnd c) =>
@@ -119,7 +119,7 @@ namespace AvControl
         {
             switch ((FtpClient.TypeServeur)avTypeServeur.SelectedItem)
             {
-                case FtpClient.TypeServeur.FTP:
+                case FtpClient.TypeServeur.FTPPassif:
                 case FtpClient.TypeServeur.SFTP:
                 default:
                     vLabel1.Text = LoadPack.Translate("Adresse FTp");
@@ -137,7 +137,7 @@ namespace AvControl
                     vCheckBoxSSL.Visible = true;
                     vLabel2.Text = "&Nom d'utilisateur :";
                     break;
-                case FtpClient.TypeServeur.Google:
+                case FtpClient.TypeServeur.GoogleSheets:
                     vLabel1.Text = LoadPack.Translate("Nom");
                     vTextBoxHost.Text = "google";
                     vTextBoxHost.Enabled = false;

@@ -65,12 +65,16 @@ namespace RepClient
         /// <summary>Les droits de l'utilisateur connecté.</summary>
         public IOLicence.Rights CurrentRights { get; private set; } = new IOLicence.Rights();
 
+        /// <summary>La licence installée sur le poste, lue à l'ouverture (sans licence : elle n'accorde rien).</summary>
+        public IOLicence.IOLicence CurrentLicence { get; private set; } = new IOLicence.IOLicence();
+
         /// <summary>
         /// Ouvre la liaison avec le service et y connecte l'utilisateur ; un refus lève une exception.
         /// </summary>
         public void Open(ProgressTraitment tt, string Host, string User, string Password, OpenConfig Config, int Port)
         {
             Connect(tt, Host, Port, Config.ignore_certificate);
+            CurrentLicence = new IOLicence.IOLicence();
             if (!Config.LogInEmergencyMode)
             {
                 RepMessage reponse = Send(tt, TALDABEXPacket.BuildQuery(CmdLogin, User + "\n" + Password));

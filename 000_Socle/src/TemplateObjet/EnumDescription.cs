@@ -1,6 +1,7 @@
 /*
  * Descriptions des valeurs d'énumération : le texte de leur attribut [Description]
- * (traduit), sinon leur nom ; et la lecture d'un attribut posé sur une valeur.
+ * (traduit), sinon leur nom ; leur catégorie (attribut [Category]) ; et la lecture d'un
+ * attribut posé sur une valeur.
  */
 using System;
 using System.ComponentModel;
@@ -35,6 +36,23 @@ namespace TemplateObjet
                 return Valeur.ToString();
             }
             return LoadPack.Translate(description.Description);
+        }
+
+        /// <summary>
+        /// Description d'une valeur d'énumération donnée comme objet ; un autre objet donne son texte.
+        /// </summary>
+        public static string ReturnDescription(object Valeur)
+        {
+            return Valeur is Enum valeur ? ReturnDescription(valeur) : Valeur?.ToString() ?? "";
+        }
+
+        /// <summary>
+        /// Catégorie de la valeur : son attribut [Category] traduit, sinon "".
+        /// </summary>
+        public static string ReturnCategory(this Enum Valeur)
+        {
+            var categorie = ReturnAttribute(typeof(CategoryAttribute), Valeur) as CategoryAttribute;
+            return categorie == null ? "" : LoadPack.Translate(categorie.Category);
         }
     }
 }

@@ -175,13 +175,21 @@ namespace TemplateObjet
         }
 
         /// <summary>
-        /// Lève OperationCanceledException si le traitement est annulé.
+        /// Annulation demandée par le programme lui-même (et non par l'utilisateur).
+        /// </summary>
+        public void SystemCancel()
+        {
+            Cancel();
+        }
+
+        /// <summary>
+        /// Lève CancelException si le traitement est annulé.
         /// </summary>
         public void CancelCheck()
         {
             if (IsCanceled)
             {
-                throw new OperationCanceledException(LoadPack.StringFormat("Traitement «{0}» annulé", Title));
+                throw new CancelException(LoadPack.StringFormat("Traitement «{0}» annulé", Title));
             }
         }
 
@@ -283,6 +291,17 @@ namespace TemplateObjet
             {
                 Parent.Canceling -= _ParentCanceling;
             }
+        }
+    }
+
+    /// <summary>
+    /// Un traitement annulé s'arrête par cette exception.
+    /// </summary>
+    public class CancelException : OperationCanceledException
+    {
+        public CancelException(string Message)
+            : base(Message)
+        {
         }
     }
 }

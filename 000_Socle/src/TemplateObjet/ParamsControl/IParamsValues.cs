@@ -1,6 +1,6 @@
 /*
  * Valeurs des paramètres d'un utilisateur (profil) : son filtre de données, son
- * profil, les options booléennes nommées, le cache système (magasins) et le
+ * profil, les options booléennes et textes nommés, le cache système (magasins) et le
  * comportement local de création des articles.
  */
 namespace TemplateObjet.ParamsControl
@@ -21,6 +21,11 @@ namespace TemplateObjet.ParamsControl
         /// Option booléenne nommée (faux si absente).
         /// </summary>
         bool GetBool(string Nom);
+
+        /// <summary>
+        /// Paramètre texte nommé ("" si absent).
+        /// </summary>
+        string GetString(string Nom);
 
         ISystemCache SystemCache { get; }
 

@@ -1,5 +1,5 @@
 /*
- * Paramètres d'un utilisateur sans réglage enregistré : pas de filtre, options à faux,
+ * Paramètres d'un utilisateur sans réglage enregistré : pas de filtre, options à faux, textes vides,
  * comportement local par défaut.
  */
 namespace TemplateObjet.ParamsControl
@@ -11,6 +11,8 @@ namespace TemplateObjet.ParamsControl
         public string No_Profil { get; set; } = "";
 
         public bool GetBool(string Nom) => false;
+
+        public string GetString(string Nom) => "";
 
         public ISystemCache SystemCache => null;
 
