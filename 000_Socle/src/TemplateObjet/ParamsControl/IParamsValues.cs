@@ -1,7 +1,7 @@
 /*
  * Valeurs des paramètres d'un utilisateur (profil) : son filtre de données, son
- * profil, les options booléennes nommées, le cache système (magasins) et le
- * comportement local de création des articles.
+ * profil, son nom, sa licence, les valeurs des paramètres nommés, le cache système
+ * (magasins) et le comportement local de création des articles.
  */
 namespace TemplateObjet.ParamsControl
 {
@@ -16,6 +16,26 @@ namespace TemplateObjet.ParamsControl
         /// Numéro du profil.
         /// </summary>
         string No_Profil { get; }
+
+        /// <summary>
+        /// Nom de l'utilisateur.
+        /// </summary>
+        string Username { get; }
+
+        /// <summary>
+        /// Licence sous laquelle l'utilisateur travaille.
+        /// </summary>
+        IOLicence.IOLicence Licence { get; }
+
+        /// <summary>
+        /// Valeur du paramètre nommé (sa valeur par défaut si elle n'est pas réglée).
+        /// </summary>
+        object GetValue(string Nom);
+
+        /// <summary>
+        /// Valeur du paramètre nommé en texte ("" si absente).
+        /// </summary>
+        string GetString(string Nom);
 
         /// <summary>
         /// Option booléenne nommée (faux si absente).

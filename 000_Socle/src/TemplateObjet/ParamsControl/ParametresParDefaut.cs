@@ -1,6 +1,6 @@
 /*
- * Paramètres d'un utilisateur sans réglage enregistré : pas de filtre, options à faux,
- * comportement local par défaut.
+ * Paramètres d'un utilisateur sans réglage enregistré : pas de filtre ni licence,
+ * valeurs vides, options à faux, comportement local par défaut.
  */
 namespace TemplateObjet.ParamsControl
 {
@@ -9,6 +9,14 @@ namespace TemplateObjet.ParamsControl
         public string XmlFilter => "";
 
         public string No_Profil { get; set; } = "";
+
+        public string Username => "";
+
+        public IOLicence.IOLicence Licence => null;
+
+        public object GetValue(string Nom) => null;
+
+        public string GetString(string Nom) => "";
 
         public bool GetBool(string Nom) => false;
 
