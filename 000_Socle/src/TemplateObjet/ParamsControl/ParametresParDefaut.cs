@@ -1,6 +1,6 @@
 /*
- * Paramètres d'un utilisateur sans réglage enregistré : pas de filtre, options à faux, textes vides,
- * comportement local par défaut.
+ * Paramètres d'un utilisateur sans réglage enregistré : pas de filtre ni licence,
+ * valeurs vides, options à faux, comportement local par défaut.
  */
 namespace TemplateObjet.ParamsControl
 {
@@ -10,9 +10,15 @@ namespace TemplateObjet.ParamsControl
 
         public string No_Profil { get; set; } = "";
 
-        public bool GetBool(string Nom) => false;
+        public string Username => "";
+
+        public IOLicence.IOLicence Licence => null;
+
+        public object GetValue(string Nom) => null;
 
         public string GetString(string Nom) => "";
+
+        public bool GetBool(string Nom) => false;
 
         public ISystemCache SystemCache => null;
 
