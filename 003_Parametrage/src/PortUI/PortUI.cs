@@ -20,10 +20,10 @@ namespace Parametrage.PortUI
     public static class PortUI
     {
         #region OptionPort
-		public static void Param( this Port.TOptionPort b, Form Parent)
+		public static void Param( this global::Port.TOptionPort b, Form Parent)
 		{
 		}
-		public static void Param( this Port.TOptionPrinterDriver b, Form Parent)
+		public static void Param( this global::Port.TOptionPrinterDriver b, Form Parent)
 		{
             SaisieParamDriver p = new SaisieParamDriver(LoadPack.Translate("Choisissez une imprimante à utiliser"));
             List<Tuple<string, object>> l = new List<Tuple<string, object>>();
@@ -52,32 +52,32 @@ namespace Parametrage.PortUI
            
             p.ShowOwned(Parent);
 		}
-        public static void Param(this Port.TOptionIPP b, Form Parent)
+        public static void Param(this global::Port.TOptionIPP b, Form Parent)
         {
             SaisieParamIPP p = new SaisieParamIPP(b);
             p.ApresParentReactive += delegate(Object sender, EventArgs e) { b.OnApresParentReactive(); };
             p.ShowOwned(Parent);
         }
-        public static void Param(this Port.TOptionIP b, Form Parent)
+        public static void Param(this global::Port.TOptionIP b, Form Parent)
         {
             SaisieParamIP p = new SaisieParamIP(b);
             p.ApresParentReactive += delegate(Object sender, EventArgs e) { b.OnApresParentReactive(); };
             p.ShowOwned(Parent);
         }
 
-        public static void Param(this Port.TOptionLPT b, Form Parent)
+        public static void Param(this global::Port.TOptionLPT b, Form Parent)
         {
             SaisieParamLPT p = new SaisieParamLPT(b);
             p.ApresParentReactive += delegate(Object sender, EventArgs e) { b.OnApresParentReactive(); };
             p.ShowOwned(Parent);
         }
-        public static void Param(this Port.TOptionRS232 b, Form Parent)
+        public static void Param(this global::Port.TOptionRS232 b, Form Parent)
         {
             SaisieParamRS232 p = new SaisieParamRS232(b);
             p.ApresParentReactive += delegate(Object sender, EventArgs e) { b.OnApresParentReactive(); };
             p.ShowOwned(Parent);
         }
-        public static void Param(this Port.TOptionUSB b, Form Parent)
+        public static void Param(this global::Port.TOptionUSB b, Form Parent)
         {
             SaisieParamUSB p = new SaisieParamUSB(b);
             p.ApresParentReactive += delegate(Object sender, EventArgs e) { b.OnApresParentReactive(); };

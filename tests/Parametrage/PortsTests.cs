@@ -1,0 +1,89 @@
+using System.Drawing.Printing;
+using System.IO.Ports;
+using System.Linq;
+using System.Windows.Forms;
+using Listes;
+using Parametrage.Controls;
+using Parametrage.PortUI;
+using Port;
+using SPMWindowsForm;
+using Xunit;
+
+namespace Tests.Parametrage
+{
+    /// <summary>
+    /// Les fenêtres de réglage des ports d'impression (sous Xvfb).
+    /// </summary>
+    [Collection("Base")]
+    public class PortsTests
+    {
+        private static T Ouverte<T>() where T : Form
+        {
+            return Application.OpenForms.OfType<T>().Single();
+        }
+
+        private static Control Controle(Form Fenetre, string Nom)
+        {
+            return Fenetre.Controls.Find(Nom, true).Single();
+        }
+
+        private static void Cliquer(Control Fenetre, string Nom)
+        {
+            ((Button)Fenetre.Controls.Find(Nom, true).Single()).PerformClick();
+        }
+
+        [Fact]
+        public void ChaqueTypeDePortOuvreSaFenetreEtRendSesReglages()
+        {
+            using (Form parent = new Form())
+            {
+                parent.Show();
+
+                TOptionIPP ipp = new TOptionIPP();
+                ipp.Param(parent);
+                SaisieParamIPP fenetreIPP = Ouverte<SaisieParamIPP>();
+                Controle(fenetreIPP, "vTextBox1").Text = "pas une adresse";
+                Cliquer(fenetreIPP, "vOk");
+                Assert.False(fenetreIPP.IsDisposed);
+                Controle(fenetreIPP, "vTextBox1").Text = "ipp://127.0.0.1:631/printers/etiquettes";
+                Cliquer(fenetreIPP, "vOk");
+                Assert.Equal("ipp://127.0.0.1:631/printers/etiquettes", ipp.PortName);
+                Assert.True(parent.Enabled);
+
+                TOptionPrinterDriver pilote = new TOptionPrinterDriver();
+                pilote.Param(parent);
+                SaisieParamDriver fenetrePilote = Ouverte<SaisieParamDriver>();
+                Assert.Equal(PrinterSettings.InstalledPrinters.Count, ((BrowseMemKeyValue)Controle(fenetrePilote, "browse")).Liste.Count);
+                Cliquer(fenetrePilote, "vButtonTemplateCancel");
+                Assert.Equal("Aucune", pilote.PrinterName);
+
+                TOptionLPT lpt = new TOptionLPT();
+                lpt.Param(parent);
+                ((ComboBox)Controle(Ouverte<SaisieParamLPT>(), "vComboBoxPort")).SelectedItem = "LPT2";
+                Cliquer(Ouverte<SaisieParamLPT>(), "vOk");
+                Assert.Equal("LPT2", lpt.PortName);
+
+                TOptionUSB usb = new TOptionUSB { DiversUSB = "un pilote disparu" };
+                usb.Param(parent);
+                Cliquer(Ouverte<SaisieParamUSB>(), "vOk");
+                Assert.Equal("Aucun", usb.DiversUSB);
+
+                // Le contrôle d'un paramètre de port ouvre la fenêtre du type réel de son option.
+                ControlParamPort controle = new ControlParamPort { SerialiseurOption = new SerialiseurOption { OptionPort = new TOptionRS232() } };
+                parent.Controls.Add(controle);
+                int validations = 0;
+                controle.EventApresValidation += delegate { validations++; };
+                Cliquer(controle, "vButtonRegler");
+                SaisieParamRS232 fenetreRS232 = Ouverte<SaisieParamRS232>();
+                ((ComboBox)Controle(fenetreRS232, "vComboBoxVitesse")).SelectedItem = 19200;
+                ((ComboBox)Controle(fenetreRS232, "vComboBoxParite")).SelectedItem = Parity.Even;
+                Cliquer(fenetreRS232, "vOk");
+                TOptionRS232 rs232 = (TOptionRS232)controle.SerialiseurOption.OptionPort;
+                Assert.Equal(19200, rs232.Vitesse);
+                Assert.Equal(Parity.Even, rs232.Parite);
+                Assert.Equal(1, validations);
+                Assert.Equal(19200, ((TOptionRS232)SerialiseurOption.Parse(controle.SerialiseurOption.ToString()).OptionPort).Vitesse);
+            }
+        }
+    }
+}
