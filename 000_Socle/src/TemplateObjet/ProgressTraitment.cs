@@ -175,7 +175,15 @@ namespace TemplateObjet
         }
 
         /// <summary>
-        /// Lève OperationCanceledException si le traitement est annulé.
+        /// Annulation demandée par le programme lui-même (et non par l'utilisateur).
+        /// </summary>
+        public void SystemCancel()
+        {
+            Cancel();
+        }
+
+        /// <summary>
+        /// Lève CancelException si le traitement est annulé.
         /// </summary>
         public void CancelCheck()
         {
@@ -287,7 +295,7 @@ namespace TemplateObjet
     }
 
     /// <summary>
-    /// Annulation d'un traitement, levée par CancelCheck.
+    /// Un traitement annulé s'arrête par cette exception.
     /// </summary>
     public class CancelException : OperationCanceledException
     {
