@@ -602,3 +602,40 @@ CREATE TABLE tvavte (
     taxe1 numeric(7,3) NOT NULL DEFAULT 0,
     pvtttc numeric(15,2) NOT NULL DEFAULT 0
 );
+
+-- 003 Parametrage : valeurs des paramètres (communes, par magasin, par magasin et profil, par profil)
+CREATE TABLE IF NOT EXISTS params_base (
+    no_params_base bigint PRIMARY KEY,
+    params_key varchar(255),
+    params_value text,
+    flag integer NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS params_magasin (
+    no_params_magasin bigint PRIMARY KEY,
+    no_magasin bigint,
+    params_key varchar(255),
+    params_value text,
+    flag integer NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS params_magasin_profil (
+    no_params_magasin_profil bigint PRIMARY KEY,
+    no_magasin bigint,
+    no_profil bigint,
+    params_key varchar(255),
+    params_value text,
+    flag integer NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS params_profil (
+    no_params_profil bigint PRIMARY KEY,
+    no_profil bigint,
+    params_key varchar(255),
+    params_value text,
+    flag integer NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);

@@ -3,10 +3,12 @@ using System.IO.Ports;
 using System.Linq;
 using System.Windows.Forms;
 using Listes;
+using norroZo.Parametre;
 using Parametrage.Controls;
 using Parametrage.PortUI;
 using Port;
 using SPMWindowsForm;
+using TemplateObjet.ParamsControl;
 using Xunit;
 
 namespace Tests.Parametrage
@@ -83,6 +85,38 @@ namespace Tests.Parametrage
                 Assert.Equal(Parity.Even, rs232.Parite);
                 Assert.Equal(1, validations);
                 Assert.Equal(19200, ((TOptionRS232)SerialiseurOption.Parse(controle.SerialiseurOption.ToString()).OptionPort).Vitesse);
+            }
+        }
+
+        [Fact]
+        public void LeChoixDImprimanteOffreUnBoutonParImprimanteReglee()
+        {
+            ParamsSet set = new ParamsSet();
+            set.AddParam(new Param("Imprimantes", "ParamsIEltron", "Imprimante", ParamType.TYP_PORT, new SerialiseurOption(), ParamLocation.Local, ""));
+            for (int n = 0; n < IP.NbImprimante; n++)
+            {
+                set.AddParam(new Param("Imprimantes", "ParamsIEltron" + n, "Imprimante", ParamType.TYP_PORT, new SerialiseurOption(), ParamLocation.Local, ""));
+                set.AddParam(new Param("Imprimantes", "ParamsIEltronLibelle" + n, "Libellé", ParamType.UStart, "", ParamLocation.Local, ""));
+            }
+            MetierParametre valeurs = new MetierParametre(set, null, "", "");
+            valeurs.SetValue("ParamsIEltron1", new SerialiseurOption { OptionPort = new TOptionIP { PortName = "socket://127.0.0.1:9100/" } });
+            valeurs.SetValue("ParamsIEltronLibelle1", "Étiquettes");
+            LienSGBDM.SGBDM.Parametres = valeurs;
+            try
+            {
+                using (SelectionImprimantes choix = new SelectionImprimantes())
+                {
+                    choix.Show();
+                    Assert.Equal(new[] { "Défaut", "Étiquettes" }, choix.Controls.OfType<Button>().Select(b => b.Text).OrderBy(t => t));
+                    choix.Controls.OfType<Button>().Single(b => b.Text == "Étiquettes").PerformClick();
+                    Assert.Equal(DialogResult.OK, choix.DialogResult);
+                    Assert.Equal("socket://127.0.0.1:9100/", ((TOptionIP)choix.Port).PortName);
+                    Assert.Equal("Étiquettes", choix.Libelle);
+                }
+            }
+            finally
+            {
+                LienSGBDM.SGBDM.Parametres = new ParametresParDefaut();
             }
         }
     }

@@ -1,5 +1,6 @@
 /*
- * Objet sérialisable en XML : ToXml écrit l'objet, LoadFromXML le relit.
+ * Objet sérialisable en XML : ToXml écrit l'objet, LoadFromXML le relit. Un objet qui
+ * écrit et lit lui-même son XML implémente ISerializerData.
  */
 using System.IO;
 using System.Text;
@@ -10,6 +11,13 @@ namespace TemplateObjet
 {
     public class SerializableXml<T> where T : SerializableXml<T>
     {
+        /// <summary>
+        /// L'objet écrit et lit lui-même son XML (ReadXml, WriteXml).
+        /// </summary>
+        public interface ISerializerData : System.Xml.Serialization.IXmlSerializable
+        {
+        }
+
         /// <summary>
         /// Texte XML de l'objet.
         /// </summary>

@@ -34,7 +34,7 @@ namespace LienSGBDM
 
         public override UCacheStore CacheStore => _Caches;
 
-        public override ParamsSet ParamsSet => new ParamsSet();
+        public override ParamsSet ParamsSet => Parametre.Params.Set;
 
         public override ApiClientsManager APIs => _Apis;
 
