@@ -48,24 +48,9 @@ namespace TemplateObjet.ParamsControl
         int GetInt32(string Nom);
 
         /// <summary>
-        /// Paramètre texte nommé ("" si absent).
-        /// </summary>
-        string GetString(string Nom);
-
-        /// <summary>
-        /// Nom de l'utilisateur du profil.
-        /// </summary>
-        string Username { get; }
-
-        /// <summary>
         /// Numéro du magasin de l'utilisateur.
         /// </summary>
         string No_Magasin { get; }
-
-        /// <summary>
-        /// Licence sous laquelle l'utilisateur travaille.
-        /// </summary>
-        IOLicence.IOLicence Licence { get; }
 
         ISystemCache SystemCache { get; }
 

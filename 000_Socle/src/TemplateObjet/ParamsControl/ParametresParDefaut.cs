@@ -10,10 +10,6 @@ namespace TemplateObjet.ParamsControl
 
         public string No_Profil { get; set; } = "";
 
-        public string Username => "";
-
-        public IOLicence.IOLicence Licence => null;
-
         public object GetValue(string Nom) => null;
 
         public string GetString(string Nom) => "";
@@ -21,8 +17,6 @@ namespace TemplateObjet.ParamsControl
         public bool GetBool(string Nom) => false;
 
         public int GetInt32(string Nom) => 0;
-
-        public string GetString(string Nom) => "";
 
         public string Username { get; set; } = "";
 

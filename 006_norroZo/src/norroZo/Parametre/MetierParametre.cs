@@ -176,6 +176,19 @@ namespace norroZo.Parametre
             return GetValue(Nom) is bool valeur && valeur;
         }
 
+        public int GetInt32(string Nom)
+        {
+            object valeur = GetValue(Nom);
+            try
+            {
+                return valeur == null ? 0 : Convert.ToInt32(valeur);
+            }
+            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException)
+            {
+                return 0;
+            }
+        }
+
         /// <summary>
         /// Change la valeur du paramètre (gardée à la prochaine Sauvegarde).
         /// </summary>
@@ -307,6 +320,8 @@ namespace norroZo.Parametre
         public string XmlFilter => "";
 
         public string No_Profil => _NoProfil;
+
+        public string No_Magasin => NoMagasin;
 
         public string Username { get; set; } = "";
 
