@@ -902,7 +902,8 @@ CREATE TABLE grandtotalperiodeexercice (
 -- 005 Referencier : fiches des fichiers fournisseurs en attente (tmpmodele, le « showroom »),
 -- ce qu'il faut pour les chercher et en créer les modèles (marques, catégories, niveaux des
 -- critères-modèles, grilles, sous-familles du référenceur, alertes de stock des tailles),
--- et les quantités des détails de commandes que l'export EDI envoie.
+-- les quantités des détails de commandes que l'export EDI envoie, et le pays des magasins
+-- (cache système du service).
 ALTER TABLE modele ADD COLUMN IF NOT EXISTS code_modele varchar(32) NOT NULL DEFAULT '';
 ALTER TABLE modele ADD COLUMN IF NOT EXISTS libelle varchar(64) NOT NULL DEFAULT '';
 ALTER TABLE critmod ADD COLUMN IF NOT EXISTS no_collection bigint NOT NULL DEFAULT 0;
@@ -924,6 +925,7 @@ DO $$ BEGIN
 END $$;
 ALTER TABLE dispotaille ADD COLUMN IF NOT EXISTS stockalerte numeric(15,3);
 ALTER TABLE detcde ADD COLUMN IF NOT EXISTS qt_cde numeric(15,3) NOT NULL DEFAULT 0;
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS no_pays bigint NOT NULL DEFAULT 0;
 
 CREATE TABLE IF NOT EXISTS marque (
     no_marque bigint PRIMARY KEY,

@@ -67,6 +67,7 @@ namespace RepDaemon
             this.Reglages = Reglages;
             Logs = new logger.ULog("RepDaemon");
             SqlPool.Configure(Reglages.Base);
+            _Parametres.SystemCache = new CacheSysteme(this);
             _environment = new IOLicenceKeeper(Licence, Reglages.NUR);
             _config = new RepConfig
             {

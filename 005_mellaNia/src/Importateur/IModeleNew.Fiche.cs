@@ -229,7 +229,7 @@ namespace mellaNia.Importateur
         /// </summary>
         private bool _ControlGencod(ContexteMetier ctx, List<string> Gencods, StructureModele st)
         {
-            return ctx.SqlGet<long>("SELECT count(DISTINCT c.code) FROM code AS c JOIN critcode AS cc USING (no_code) WHERE cc.no_critmod = {0} AND c.code = ANY({1})", st.No_CritMod, Gencods.ToArray()) >= Gencods.Count;
+            return ctx.SqlGet<long>("SELECT count(DISTINCT c.code) FROM code AS c JOIN critcode AS cc USING (no_code) WHERE cc.no_critmod = {0} AND c.code IN {1}", st.No_CritMod, Gencods.ToArray()) >= Gencods.Count;
         }
 
         /// <summary>
@@ -323,7 +323,7 @@ namespace mellaNia.Importateur
         {
             if (Grille != null && Grille.No != null)
                 return Grille;
-            long? no = ctx.SqlGet<long?>("SELECT l.no_grille_taille FROM libtaille AS l WHERE l.quarantaine = 0 GROUP BY l.no_grille_taille HAVING array_agg(lower(l.libelle)) @> {0} ORDER BY (SELECT count(*) FROM modele AS m WHERE m.no_grille_taille = l.no_grille_taille AND (m.no_marque = {1} OR m.no_sous_famille = {2})) DESC, count(*) LIMIT 1",
+            long? no = ctx.SqlGet<long?>("SELECT l.no_grille_taille FROM libtaille AS l WHERE l.quarantaine = 0 GROUP BY l.no_grille_taille HAVING array_agg(lower(l.libelle)) @> ARRAY{0} ORDER BY (SELECT count(*) FROM modele AS m WHERE m.no_grille_taille = l.no_grille_taille AND (m.no_marque = {1} OR m.no_sous_famille = {2})) DESC, count(*) LIMIT 1",
                 Tailles.Select(t => t.ToLower()).ToArray(), No_Marque, No_Rfs);
             if (no != null)
                 return new GroupRef { No = no, LibelleRensaren = ctx.SqlGet<string>("SELECT libelle FROM grille_taille WHERE no_grille_taille = {0}", no) ?? "", LibelleFourn = CodeGrille };

@@ -77,7 +77,7 @@ namespace mellaNia.Importateur
             }
             else
             {
-                var gr = string.Format("m.code_modele = '{0}'", stModele.Code_Modele.Replace("'", "''").ToLower());
+                var gr = string.Format("lower(m.code_modele) = '{0}'", stModele.Code_Modele.Replace("'", "''").ToLower());
                 if (_AModifier(stModele.Marque.No) && _InfoImportation[OptionImportion.CrontroleMarque].TBool == TBool.False)
                 {
                     gr += string.Format(" AND m.No_Marque = '{0}'", stModele.Marque.No);

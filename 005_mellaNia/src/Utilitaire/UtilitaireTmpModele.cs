@@ -42,7 +42,7 @@ namespace mellaNia.Utilitaire
                         _ctxTmp.SQLReader("SELECT no_tmpmodele, datemodele, modele " + " FROM tmpmodele" + " WHERE datemodele is not null and tmpmodele.quarantaine = 0" + " ORDER BY datemodele limit 5000", delegate (SQLReaderResult data)
                         {
                             test = true;
-                            int noTmp = data.DataReader.GetInt32(0);
+                            long noTmp = data.DataReader.GetInt64(0);
                             DateTime dateMaj = data.DataReader.GetDateTime(1);
                             if ((DateTime.Now - dateMaj).TotalSeconds > 60)
                             {
@@ -75,11 +75,11 @@ namespace mellaNia.Utilitaire
                                     //on met a jour la base source
                                     ctx.SendToReplicateur(new RepGestionBase.Replication.InsUpdateConditionMagic("tmpmodele", new[] { new RepGestionBase.Replication.Field("datemodele", "%nil%"), new RepGestionBase.Replication.Field("auto_importation", false) }, string.Format("no_tmpmodele = {0} and datemodele <= '{1}'", noTmp, RepCommon.StringSQL.FormatSQLDateTime(dateMaj.AddSeconds(1)))));
                                     //on met le fichier a jour pour faire persister l'erreur
-                                    ctx.SendToReplicateur(new RepGestionBase.Replication.InsUpdateMagic("tmpmodele", new[] { new RepGestionBase.Replication.Field("erreur", resultmaj) }, noTmp));
+                                    ctx.SendToReplicateur(new RepGestionBase.Replication.InsUpdateMagic("tmpmodele", new[] { new RepGestionBase.Replication.Field("erreur", resultmaj) }, noTmp.ToString()));
                                 }
                                 catch (Exception ex)
                                 {
-                                    ctx.Logs.Error("Erreur lors de la mise à jour du modèle temporaire : " + noTmp, ex);
+                                    ctx.Logs.Error(ex, "Erreur lors de la mise à jour du modèle temporaire : " + noTmp);
                                 }
                             }
                             return;

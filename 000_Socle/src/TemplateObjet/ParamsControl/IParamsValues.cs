@@ -1,7 +1,7 @@
 /*
  * Valeurs des paramètres d'un utilisateur (profil) : son filtre de données, son
  * profil, son nom, sa licence, les valeurs des paramètres nommés, le cache système
- * (magasins) et le comportement local de création des articles.
+ * (magasins, profils) et le comportement local de création des articles.
  */
 namespace TemplateObjet.ParamsControl
 {
@@ -63,6 +63,24 @@ namespace TemplateObjet.ParamsControl
     public interface ISystemCache
     {
         IMagasins Magasins { get; }
+
+        IProfils Profils { get; }
+    }
+
+    /// <summary>
+    /// Profils connus, par numéro.
+    /// </summary>
+    public interface IProfils
+    {
+        IProfil GetByNo(string NoProfil);
+    }
+
+    public interface IProfil
+    {
+        /// <summary>
+        /// Nom d'utilisateur du profil.
+        /// </summary>
+        string Nom { get; }
     }
 
     /// <summary>

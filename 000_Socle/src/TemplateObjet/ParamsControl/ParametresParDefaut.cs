@@ -24,7 +24,7 @@ namespace TemplateObjet.ParamsControl
 
         public IOLicence.IOLicence Licence { get; set; }
 
-        public ISystemCache SystemCache => null;
+        public ISystemCache SystemCache { get; set; }
 
         public LocalComportement LocalComportement { get; } = new LocalComportement();
     }

@@ -21,7 +21,7 @@ namespace mellaNia.EDI.Block
             StringBuilder edi = new StringBuilder();
 
             edi.Append("BGM");
-            edi.Append(this.C002.WriteEDI(_UNA));
+            edi.Append(_Composite(this.C002));
             edi.Append(_UNA.Separateur);
             edi.Append(_UNA.FiltreService(this.NumeroDuDocumentOuMessage, 35));
             edi.Append(_UNA.Separateur);

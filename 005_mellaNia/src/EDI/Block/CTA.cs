@@ -22,7 +22,7 @@ namespace mellaNia.EDI.Block
             edi.Append("CTA");
             edi.Append(_UNA.Separateur);
             edi.Append(_UNA.FiltreService(this.FonctionDuContact, 3));
-            edi.Append(this.C056.WriteEDI(_UNA));
+            edi.Append(_Composite(this.C056));
 
             return edi.ToString().TrimEnd(_UNA.Separateur, _UNA.SerparateurInterne) + _UNA.FinSegment;
         }

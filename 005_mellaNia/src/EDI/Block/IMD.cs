@@ -25,7 +25,7 @@ namespace mellaNia.EDI.Block
             edi.Append(_UNA.FiltreService(this.TypeDeDescription, 3));
             edi.Append(_UNA.Separateur);
             edi.Append(_UNA.FiltreService(this.Caracteristique, 3));
-            edi.Append(this.C273.WriteEDI(_UNA));
+            edi.Append(_Composite(this.C273));
 
             return edi.ToString().TrimEnd(_UNA.Separateur, _UNA.SerparateurInterne) + _UNA.FinSegment;
         }

@@ -29,10 +29,10 @@ namespace mellaNia.EDI.Block
             edi.Append("NAD");
             edi.Append(_UNA.Separateur);
             edi.Append(_UNA.FiltreService(this.QualifiantDeLIntervenant, 3));
-            edi.Append(this.C082.WriteEDI(_UNA));
-            edi.Append(this.C058.WriteEDI(_UNA));
-            edi.Append(this.C080.WriteEDI(_UNA));
-            edi.Append(this.C059.WriteEDI(_UNA));
+            edi.Append(_Composite(this.C082));
+            edi.Append(_Composite(this.C058));
+            edi.Append(_Composite(this.C080));
+            edi.Append(_Composite(this.C059));
             edi.Append(_UNA.Separateur);
             edi.Append(_UNA.FiltreService(this.Ville, 35));
             edi.Append(_UNA.Separateur);

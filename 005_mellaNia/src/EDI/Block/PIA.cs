@@ -22,7 +22,7 @@ namespace mellaNia.EDI.Block
             edi.Append("PIA");
             edi.Append(_UNA.Separateur);
             edi.Append(_UNA.FiltreService(this.QualifiantDuProduit, 3));
-            edi.Append(this.C212.WriteEDI(_UNA));
+            edi.Append(_Composite(this.C212));
 
             return edi.ToString().TrimEnd(_UNA.Separateur, _UNA.SerparateurInterne) + _UNA.FinSegment;
         }

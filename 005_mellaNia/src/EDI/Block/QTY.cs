@@ -19,7 +19,7 @@ namespace mellaNia.EDI.Block
             StringBuilder edi = new StringBuilder();
 
             edi.Append("QTY");
-            edi.Append(this.C186.WriteEDI(_UNA));
+            edi.Append(_Composite(this.C186));
 
             return edi.ToString().TrimEnd(_UNA.Separateur, _UNA.SerparateurInterne) + _UNA.FinSegment;
         }

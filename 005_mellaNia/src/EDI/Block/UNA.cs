@@ -130,5 +130,14 @@ namespace mellaNia.EDI.Block
         }
 
         public abstract string WriteEDI();
+
+        /// <summary>
+        /// Le composite écrit ; vide, son seul séparateur, qui garde leur place aux éléments suivants.
+        /// </summary>
+        protected string _Composite(ISegment Composite)
+        {
+            string edi = Composite.WriteEDI(_UNA);
+            return edi == "" ? _UNA.Separateur.ToString() : edi;
+        }
     }
 }

@@ -29,12 +29,12 @@ namespace mellaNia.EDI.Block
             edi.Append(_UNA.FiltreService(this.IdentifiantDeSyntaxe, 4));
             edi.Append(_UNA.SerparateurInterne);
             edi.Append(_UNA.FiltreService(this.NumeroDeVersionDeSyntaxe, 1));
-            edi.Append(this.S002.WriteEDI(_UNA));
-            edi.Append(this.S003.WriteEDI(_UNA));
-            edi.Append(this.S004.WriteEDI(_UNA));
+            edi.Append(_Composite(this.S002));
+            edi.Append(_Composite(this.S003));
+            edi.Append(_Composite(this.S004));
             edi.Append(_UNA.Separateur);
             edi.Append(_UNA.FiltreService(this.ReferenceDeControle, 14));
-            edi.Append(this.S005.WriteEDI(_UNA));
+            edi.Append(_Composite(this.S005));
 
             return edi.ToString().TrimEnd(_UNA.Separateur, _UNA.SerparateurInterne) + _UNA.FinSegment;
         }

@@ -27,14 +27,14 @@ namespace mellaNia.EDI.Block
             edi.Append("UNG");
             edi.Append(_UNA.Separateur);
             edi.Append(_UNA.FiltreService(this.IdentificationDuGroupeFonctionnel, 6));
-            edi.Append(this.S006.WriteEDI(_UNA));
-            edi.Append(this.S007.WriteEDI(_UNA));
-            edi.Append(this.S004.WriteEDI(_UNA));
+            edi.Append(_Composite(this.S006));
+            edi.Append(_Composite(this.S007));
+            edi.Append(_Composite(this.S004));
             edi.Append(_UNA.Separateur);
             edi.Append(_UNA.FiltreService(this.ReferenceDuGroupe, 14));
             edi.Append(_UNA.Separateur);
             edi.Append(_UNA.FiltreService(this.AgenceDeControle, 2));
-            edi.Append(this.S008.WriteEDI(_UNA));
+            edi.Append(_Composite(this.S008));
 
             return edi.ToString().TrimEnd(_UNA.Separateur, _UNA.SerparateurInterne) + _UNA.FinSegment;
         }

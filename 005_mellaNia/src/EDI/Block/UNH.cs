@@ -24,10 +24,10 @@ namespace mellaNia.EDI.Block
             edi.Append("UNH");
             edi.Append(_UNA.Separateur);
             edi.Append(_UNA.FiltreService(this.ReferenceDuMessage, 14));
-            edi.Append(this.S009.WriteEDI(_UNA));
+            edi.Append(_Composite(this.S009));
             edi.Append(_UNA.Separateur);
             edi.Append(_UNA.FiltreService(this.ReferenceDAccesCommune, 35));
-            edi.Append(this.S010.WriteEDI(_UNA));
+            edi.Append(_Composite(this.S010));
 
             return edi.ToString().TrimEnd(_UNA.Separateur, _UNA.SerparateurInterne) + _UNA.FinSegment;
         }
