@@ -602,3 +602,31 @@ CREATE TABLE tvavte (
     taxe1 numeric(7,3) NOT NULL DEFAULT 0,
     pvtttc numeric(15,2) NOT NULL DEFAULT 0
 );
+
+-- Contrôles et fenêtres (001) : droits des profils et de leurs groupes (les numéros de groupe
+-- sont lus comme du texte), sorte de programme du profil (IOLicence.TokenKind), code et nom des
+-- magasins (listes à cocher, recherches), sociétés (fiche ouverte par les applications web)
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS type_prog integer NOT NULL DEFAULT 0;
+
+CREATE TABLE IF NOT EXISTS groupe_profils (
+    no_groupe_profils varchar(32) PRIMARY KEY,
+    groupname varchar(64) NOT NULL DEFAULT '',
+    rights text NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS groupe_profils_composition (
+    no_groupe_profils varchar(32),
+    no_profil bigint,
+    actif boolean NOT NULL DEFAULT true
+);
+
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS code_magasin varchar(16) NOT NULL DEFAULT '';
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS nom varchar(64) NOT NULL DEFAULT '';
+
+CREATE TABLE IF NOT EXISTS societe (
+    no_societe bigint PRIMARY KEY,
+    nom varchar(64) NOT NULL DEFAULT '',
+    ville varchar(64) NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);

@@ -40,8 +40,8 @@ namespace AvControl
 
             LienSGBDM.SGBDM.Action(base.FindForm(), (c) =>
             {
-                liste = _ChargeListe(c, Args);
                 lock (this) _LoadTraitment = c.ProgressTraitment;
+                liste = _ChargeListe(c, Args);
             },
                 delegate(Traitment tx)
                 {

@@ -195,7 +195,7 @@ namespace AvControl
                             var t = rev;
                             // A label starting with %% is a parameter key. For example, "%%Key"
                             // shows the user parameter string for Key.
-                            if (rev != "" && rev.Substring(0, 2) == "%%")
+                            if (rev.StartsWith("%%"))
                                 t = Parametre.CurrentUser.Params.GetString(rev.Substring(2, rev.Length - 2));
 
                             // The second cell keeps the original label, so Value writes back the

@@ -166,7 +166,7 @@ namespace AvControl
                 {
                     foreach (BListViewItem bl in bListView1.Items)
                     {
-                        if ((string)bl.data[1].donnee == s)
+                        if (Convert.ToString(bl.data[1].donnee) == s)
                         {
                             bl.data[0].Check = System.Windows.Forms.CheckState.Checked;
                             break;

@@ -38,6 +38,7 @@ namespace AvControl
                 VLabel label = new VLabel();
                 label.Text = Description;
                 label.Location = new System.Drawing.Point(4, this._Y);
+                label.Width = this.ClientSize.Width - 8;
                 label.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
                 this._Y += 22;
                 this.Controls.Add(label);
@@ -79,7 +80,7 @@ namespace AvControl
             // chosen enum value.
             foreach (Object AEnum in Enum.GetValues(EnumType))
             {
-                this.AddButton(EnumDescription.ReturnDescription(AEnum), this.but_Click, AEnum);
+                this.AddButton(EnumDescription.ReturnDescription(AEnum), null, AEnum);
             }
         }
 

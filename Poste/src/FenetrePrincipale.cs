@@ -1,10 +1,21 @@
 /*
- * La fenêtre principale du poste : son menu mène aux écrans des parties, et sa barre d'état dit
- * l'utilisateur et le service connectés.
+ * La fenêtre principale du poste : son menu mène aux entrées de menu des greffons chargés
+ * (actives si la licence les accorde) et aux écrans des parties que rien d'autre n'ouvre, et sa
+ * barre d'état dit l'utilisateur et le service connectés.
  */
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
+using AvControl;
+using AvForm;
+using IOLicence;
 using LienSGBDM;
 using LoadResources;
+using NetworkLayer.Utilitaires;
+using PlugIns;
+using RepGestionSQL;
+using TemplateObjet;
 
 namespace Poste
 {
@@ -21,11 +32,120 @@ namespace Poste
             ToolStripMenuItem fichier = new ToolStripMenuItem(LoadPack.Translate("Fichier"));
             fichier.DropDownItems.Add(new ToolStripMenuItem(LoadPack.Translate("Quitter"), null, (s, e) => Close()));
             Menu.Items.Add(fichier);
+            Menu.Items.Add(_Greffons());
+            Menu.Items.Add(_Ecrans());
             StatusStrip etat = new StatusStrip();
             etat.Items.Add(LoadPack.StringFormat("{0} sur le service {1}", SGBDM.Replicateur.CurrentUser.Name, SGBDM.Replicateur.CurrentService.NoReplicateur));
             Controls.Add(etat);
             Controls.Add(Menu);
             MainMenuStrip = Menu;
+        }
+
+        /// <summary>
+        /// Les entrées de menu des greffons chargés, par greffon.
+        /// </summary>
+        private ToolStripMenuItem _Greffons()
+        {
+            ToolStripMenuItem greffons = new ToolStripMenuItem(LoadPack.Translate("Greffons"));
+            IOLicence.IOLicence licence = SGBDM.Replicateur.CurrentLicence;
+            foreach (Plugin plugin in PluginManager.DefaultManager)
+            {
+                foreach (PluginMenuEntry entree in plugin.OfType<PluginMenuEntry>().Where(e => e.CallEntry != null))
+                {
+                    greffons.DropDownItems.Add(new ToolStripMenuItem(entree.Title, entree.pIcon, (s, e) => entree.Executer(this))
+                    {
+                        Enabled = plugin.ControlLicence(licence) && entree.ControlLicence(licence)
+                    });
+                }
+            }
+            greffons.Enabled = greffons.DropDownItems.Count > 0;
+            return greffons;
+        }
+
+        /// <summary>
+        /// Les écrans d'AvControl (001) que rien d'autre n'ouvre.
+        /// </summary>
+        private ToolStripMenuItem _Ecrans()
+        {
+            ToolStripMenuItem outils = new ToolStripMenuItem(LoadPack.Translate("Outils"));
+            _Ajouter(outils, "Droits des profils", () => new FenetreDroits());
+            _Ajouter(outils, "Connexion à un serveur de fichiers", () => _Hote("Connexion à un serveur de fichiers", new FTPConfigurator()));
+            _Ajouter(outils, "Priorité des magasins", () =>
+            {
+                ControlList2 liste = new ControlList2(LoadPack.Translate("Magasins"));
+                liste.Value = string.Concat(_Magasins().Select(m => "-" + m.Key + "|" + m.Value + "\n"));
+                liste.ActiveSorting();
+                return _Hote("Priorité des magasins", liste);
+            });
+            _Ajouter(outils, "Choix de droits", () => _Hote("Choix de droits", new ControlListSansOrdre(LoadPack.Translate("Droits"), Enum.GetValues(typeof(CSTRights)))));
+            _Ajouter(outils, "Composition du menu des greffons", () =>
+            {
+                ControlList liste = new ControlList(LoadPack.Translate("Entrées"), PluginManager.DefaultManager.SelectMany(p => p).OfType<PluginMenuEntry>().Where(e => e.CallEntry != null).ToArray());
+                liste.ActiveSorting();
+                return _Hote("Composition du menu des greffons", liste);
+            });
+            _Ajouter(outils, "Type de serveur de fichiers", () =>
+            {
+                VMultiButton choix = new VMultiButton(LoadPack.Translate("Type de serveur de fichiers"), LoadPack.Translate("Choisissez le type du serveur"));
+                choix.BuildFromEnum(typeof(FtpClient.TypeServeur));
+                return choix;
+            });
+            _Ajouter(outils, "Magasins d'un transfert", () => new VMagTransfertChooser());
+            _Ajouter(outils, "Stock en direct", () => new FenetreStockEnDirect());
+            ToolStripMenuItem web = new ToolStripMenuItem(LoadPack.Translate("Applications web"));
+            _Ajouter(web, "Compagnon", () => new WebAppCompagnon());
+            _Ajouter(web, "Tâches du compagnon", () => new WebAppTask());
+            _Ajouter(web, "Entrée par codes-barres", () => new WebAppEntreeBar());
+            _Ajouter(web, "Inventaire par codes-barres", () => new WebAppInvBar());
+            _Ajouter(web, "Sortie par codes-barres", () => new WebAppSortieBar());
+            _Ajouter(web, "Rayonnage", () => new WebAppRayonnage());
+            _Ajouter(web, "Vitrine", () => new WebAppShowroom());
+            _Ajouter(web, "Vitrine CCV", () => new WebAppShowroomCCV());
+            _Ajouter(web, "Système", () => new WebAppSysteme());
+            outils.DropDownItems.Add(web);
+            return outils;
+        }
+
+        private void _Ajouter(ToolStripMenuItem Menu, string Titre, Func<Form> Fenetre)
+        {
+            Menu.DropDownItems.Add(new ToolStripMenuItem(LoadPack.Translate(Titre), null, (s, e) =>
+            {
+                Form fenetre = Fenetre();
+                if (fenetre is VForm)
+                    ((VForm)fenetre).ShowOwned(this);
+                else
+                    fenetre.Show(this);
+            }));
+        }
+
+        /// <summary>
+        /// Une fenêtre qui montre le contrôle.
+        /// </summary>
+        private static Form _Hote(string Titre, Control Controle)
+        {
+            Form hote = new VForm { Text = LoadPack.Translate(Titre), ClientSize = Controle.Size };
+            Controle.Dock = DockStyle.Fill;
+            hote.Controls.Add(Controle);
+            return hote;
+        }
+
+        /// <summary>
+        /// Codes et noms des magasins hors quarantaine, par code.
+        /// </summary>
+        private static List<KeyValuePair<string, string>> _Magasins()
+        {
+            List<KeyValuePair<string, string>> magasins = new List<KeyValuePair<string, string>>();
+            using (ProgressTraitment tt = new ProgressTraitment(LString.From("Lecture des magasins"), null, null))
+            using (SQLDirectReader lecteur = new SQLDirectReader(SGBDM.ListeConnexions, "SELECT code_magasin, nom FROM magasin WHERE quarantaine = 0 ORDER BY code_magasin"))
+            {
+                lecteur.DatasTraitment += (SQLDirectReader Reader, SQLReaderResult Resultat) =>
+                {
+                    while (Resultat.DataReader.Read())
+                        magasins.Add(new KeyValuePair<string, string>(Resultat.DataReader.GetString(0), Resultat.DataReader.GetString(1)));
+                };
+                lecteur.Execute(tt);
+            }
+            return magasins;
         }
     }
 }

@@ -1,6 +1,7 @@
 /*
  * Le poste client : il se connecte au service de réplication (utilisateur et mot de passe donnés en
- * arguments ou demandés) et à la base, puis ouvre la fenêtre principale. Un refus de connexion est
+ * arguments ou demandés) et à la base, charge les greffons de son dossier, puis ouvre la fenêtre
+ * principale. Un refus de connexion est
  * dit à l'utilisateur et le programme sort avec le code 1.
  *
  * Arguments : --hote H --port P --base CHAINE --utilisateur U --motdepasse M (tous facultatifs ;
@@ -52,6 +53,7 @@ namespace Poste
                 return 1;
             }
 
+            PlugIns.PluginManager.DefaultManager.Charger(AppDomain.CurrentDomain.BaseDirectory);
             try
             {
                 Application.Run(new FenetrePrincipale());

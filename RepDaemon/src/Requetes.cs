@@ -67,12 +67,15 @@ namespace RepDaemon
 
         public override TALDABEXPacket ExecuteQuery(TALDABEXSlot slot, ProgressTraitment tt, TALDABEXPacket ReceivedPacket, object[] args)
         {
-            string noProfil = null;
+            string noProfil = null, droits = "";
             using (ContexteReplicateur ctx = Contexte(slot, tt))
-                ctx.SqlForEach("SELECT no_profil, COALESCE(password, '') FROM profil WHERE utilisateur = {0} AND quarantaine = 0", r =>
+                ctx.SqlForEach("SELECT no_profil, COALESCE(password, ''), COALESCE(rights, '') FROM profil WHERE utilisateur = {0} AND quarantaine = 0", r =>
                 {
                     if (r.GetString(1) == (string)args[1])
+                    {
                         noProfil = r.GetString(0);
+                        droits = r.GetString(2);
+                    }
                 }, args[0]);
             if (noProfil == null)
             {
@@ -83,6 +86,8 @@ namespace RepDaemon
             session.Connecte = true;
             session.Utilisateur = (string)args[0];
             session.NoProfil = noProfil;
+            // Le profil 16384 (administrateur) a tous les droits ; les autres, ceux de profil.rights.
+            session.Droits = noProfil == "16384" ? new IOLicence.Rights(true) : IOLicence.Rights.FromString(droits, false);
             slot.SlotName = session.Utilisateur;
             ServiceReplication service = Service(slot);
             InfosSession infos = new InfosSession();

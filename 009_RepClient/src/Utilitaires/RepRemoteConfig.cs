@@ -1,6 +1,7 @@
 /*
  * Réglage d'un réplicateur distant (colonne rep_replicateur.repconf, en XML) :
- * son magasin, le filtrage des opérations par magasin et ses types de travaux.
+ * son magasin, le filtrage des opérations par magasin, ses types de travaux et son
+ * serveur de courrier (SMTP).
  */
 using RepCommon.Constantes;
 using TemplateObjet;
@@ -17,5 +18,13 @@ namespace RepClient.Utilitaires
         public bool RepFiltreMagasin;
 
         public JobTypes JobType = JobTypes.Default;
+
+        public string SmtpHost = "";
+
+        public int SmtpPort = 25;
+
+        public string SmtpUser = "";
+
+        public string SmtpPassword = "";
     }
 }

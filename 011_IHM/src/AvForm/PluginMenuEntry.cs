@@ -1,5 +1,6 @@
 /*
- * Entrée de menu d'un plugin : son titre, son icône (pIcon), les droits de
+ * Entrée de menu d'un plugin : son titre, son icône (pIcon), la fenêtre qu'elle
+ * ouvre (CallEntry, nommée « plugin|type » comme les tâches cron), les droits de
  * licence qu'elle demande (ControlLicence), le tri par titre et les tailles
  * d'icônes de la barre d'outils.
  */
@@ -7,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Windows.Forms;
 using IOLicence;
 
 namespace AvForm
@@ -44,13 +46,42 @@ namespace AvForm
         /// </summary>
         public readonly Image pIcon;
 
+        /// <summary>
+        /// Classe de la fenêtre que l'entrée ouvre (null : un groupe, qui n'ouvre rien).
+        /// </summary>
+        public readonly Type CallEntry;
+
         private readonly CSTRights[] _DroitsNecessaires;
 
         public PluginMenuEntry(string Title, Image pIcon, params CSTRights[] DroitsNecessaires)
+            : this(Title, pIcon, null, DroitsNecessaires)
+        {
+        }
+
+        public PluginMenuEntry(string Title, Image pIcon, Type CallEntry, params CSTRights[] DroitsNecessaires)
         {
             this.Title = Title ?? "";
             this.pIcon = pIcon;
+            this.CallEntry = CallEntry;
             _DroitsNecessaires = DroitsNecessaires ?? new CSTRights[0];
+        }
+
+        /// <summary>
+        /// Nom de l'entrée : « plugin|type de la fenêtre ».
+        /// </summary>
+        public string Name => (Plugin?.Name ?? "") + "|" + CallEntry?.FullName;
+
+        /// <summary>
+        /// Ouvre la fenêtre de l'entrée, possédée par Proprietaire.
+        /// </summary>
+        public Form Executer(Form Proprietaire)
+        {
+            Form fenetre = (Form)Activator.CreateInstance(CallEntry);
+            if (fenetre is VForm)
+                ((VForm)fenetre).ShowOwned(Proprietaire);
+            else
+                fenetre.Show(Proprietaire);
+            return fenetre;
         }
 
         /// <summary>
