@@ -1003,3 +1003,53 @@ CREATE TABLE IF NOT EXISTS params_profil (
     flag integer NOT NULL DEFAULT 0,
     quarantaine integer NOT NULL DEFAULT 0
 );
+
+-- 003 Parametrage : tables de référence que les éditeurs de paramètres cherchent par leur code
+CREATE TABLE IF NOT EXISTS saison (
+    no_saison bigint PRIMARY KEY,
+    code_saison varchar(32) NOT NULL DEFAULT '',
+    libelle varchar(64) NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS etiquette (
+    no_etiquette bigint PRIMARY KEY,
+    code_etiquette varchar(32) NOT NULL DEFAULT '',
+    libelle varchar(64) NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS client_etiquette (
+    no_client_etiquette bigint PRIMARY KEY,
+    code_client_etiquette varchar(32) NOT NULL DEFAULT '',
+    libelle varchar(64) NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS clavier_tactile (
+    no_clavier_tactile bigint PRIMARY KEY,
+    code_clavier_tactile varchar(32) NOT NULL DEFAULT '',
+    libelle varchar(64) NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS document_modele (
+    no_document_modele bigint PRIMARY KEY,
+    code_document_modele varchar(32) NOT NULL DEFAULT '',
+    libelle varchar(64) NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS plan_achat (
+    no_plan_achat bigint PRIMARY KEY,
+    code_plan_achat varchar(32) NOT NULL DEFAULT '',
+    libelle varchar(64) NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS site_internet (
+    no_site_internet bigint PRIMARY KEY,
+    code_site_internet varchar(32) NOT NULL DEFAULT '',
+    libelle varchar(64) NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);

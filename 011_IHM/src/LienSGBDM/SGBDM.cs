@@ -13,7 +13,7 @@ namespace LienSGBDM
     public static partial class SGBDM
     {
         /// <summary>La liaison avec le service de réplication.</summary>
-        public static RepStream Replicateur { get; private set; } = new RepStream();
+        public static LiaisonReplicateur Replicateur { get; private set; } = new LiaisonReplicateur();
 
         /// <summary>Les connexions directes à la base, pour les lectures.</summary>
         public static SqlConnectionsPool ListeConnexions { get; private set; } = new SqlConnectionsPool();
@@ -26,7 +26,7 @@ namespace LienSGBDM
         /// </summary>
         public static void Connecter(ProgressTraitment tt, string Hote, int Port, string Utilisateur, string MotDePasse, string Base)
         {
-            RepStream liaison = new RepStream();
+            LiaisonReplicateur liaison = new LiaisonReplicateur();
             liaison.Open(tt, Hote, Utilisateur, MotDePasse, new OpenConfig(), Port);
             SqlConnectionsPool pool = new SqlConnectionsPool();
             pool.Configure(Base);
