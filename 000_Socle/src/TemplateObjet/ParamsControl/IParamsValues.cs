@@ -42,6 +42,16 @@ namespace TemplateObjet.ParamsControl
         /// </summary>
         bool GetBool(string Nom);
 
+        /// <summary>
+        /// Paramètre entier nommé (0 si absent).
+        /// </summary>
+        int GetInt32(string Nom);
+
+        /// <summary>
+        /// Numéro du magasin de l'utilisateur.
+        /// </summary>
+        string No_Magasin { get; }
+
         ISystemCache SystemCache { get; }
 
         LocalComportement LocalComportement { get; }
