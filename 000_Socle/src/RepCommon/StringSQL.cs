@@ -68,6 +68,24 @@ namespace RepCommon
             return Date.ToString(_FormatDateHeure, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// Date et heure en temps universel (colonnes des dates d'exécution des tâches).
+        /// </summary>
+        public static string FormatSQLUDateTime(this DateTime Date)
+        {
+            return Date.ToUniversalTime().FormatSQLDateTime();
+        }
+
+        /// <summary>
+        /// Image gardée en base 64 dans une colonne ; un texte vide donne null.
+        /// </summary>
+        public static System.Drawing.Image ImgFromBase64(string Base64)
+        {
+            if (string.IsNullOrEmpty(Base64))
+                return null;
+            return System.Drawing.Image.FromStream(new System.IO.MemoryStream(Convert.FromBase64String(Base64)));
+        }
+
         public static string FormatSQLDecimal(this decimal Valeur)
         {
             return Valeur.ToString(CultureInfo.InvariantCulture);
@@ -142,6 +160,14 @@ namespace RepCommon
                 }
             }
             return liste.Length == 0 ? "NULL" : liste.ToString();
+        }
+
+        /// <summary>
+        /// Autre nom de GenerationIN (chaque valeur entre apostrophes).
+        /// </summary>
+        public static string GenerationINCote(this IEnumerable Valeurs)
+        {
+            return GenerationIN(Valeurs);
         }
 
         private static string _Texte(object Valeur)

@@ -10,15 +10,19 @@ namespace TemplateObjet.ParamsControl
 
         public string No_Profil { get; set; } = "";
 
-        public string Username => "";
-
-        public IOLicence.IOLicence Licence => null;
-
         public object GetValue(string Nom) => null;
 
         public string GetString(string Nom) => "";
 
         public bool GetBool(string Nom) => false;
+
+        public int GetInt32(string Nom) => 0;
+
+        public string Username { get; set; } = "";
+
+        public string No_Magasin { get; set; } = "";
+
+        public IOLicence.IOLicence Licence { get; set; }
 
         public ISystemCache SystemCache => null;
 
