@@ -1003,3 +1003,85 @@ CREATE TABLE IF NOT EXISTS params_profil (
     flag integer NOT NULL DEFAULT 0,
     quarantaine integer NOT NULL DEFAULT 0
 );
+
+-- norroZo (006) : tâches planifiées, messagerie interne, droits des groupes de profils, diaporamas
+-- Une tâche : son plan (minutes heures jours mois années jours-de-semaine, « * » pour tous),
+-- l'entrée de plugin qui l'exécute (« plugin|type »), ses arguments et ses dates (en UTC).
+CREATE TABLE crontab (
+    no_crontab bigint PRIMARY KEY,
+    no_profil bigint,
+    no_rep_replicateur bigint,
+    libelle varchar(255) NOT NULL DEFAULT '',
+    minutes varchar(255) NOT NULL DEFAULT '*',
+    heures varchar(255) NOT NULL DEFAULT '*',
+    jom varchar(255) NOT NULL DEFAULT '*',
+    mois varchar(255) NOT NULL DEFAULT '*',
+    annee varchar(255) NOT NULL DEFAULT '*',
+    jos varchar(255) NOT NULL DEFAULT '*',
+    operation varchar(255) NOT NULL DEFAULT '',
+    args text NOT NULL DEFAULT '',
+    options integer NOT NULL DEFAULT 0,
+    send_report_to text NOT NULL DEFAULT '',
+    nextexecution timestamp,
+    lastexecution timestamp,
+    lastexecution_we timestamp,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS email varchar(255) NOT NULL DEFAULT '';
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS type_prog integer NOT NULL DEFAULT 0;
+-- Informations système que le profil reçoit dans sa messagerie (1 alertes, 2 erreurs de programmation).
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS infosyst integer NOT NULL DEFAULT 0;
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS nom varchar(64) NOT NULL DEFAULT '';
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS mail1 varchar(255) NOT NULL DEFAULT '';
+
+CREATE TABLE IF NOT EXISTS groupe_profils (
+    no_groupe_profils bigint PRIMARY KEY,
+    nom varchar(64) NOT NULL DEFAULT '',
+    rights text NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS groupe_profils_composition (
+    no_groupe_profils_composition bigint PRIMARY KEY,
+    no_groupe_profils bigint,
+    no_profil bigint
+);
+
+-- Messagerie interne : un message par boîte (« recu » d'un destinataire, « envoye » de l'expéditeur).
+CREATE TABLE messagerie (
+    no_messagerie bigint PRIMARY KEY,
+    no_profil bigint,
+    boite varchar(8) NOT NULL DEFAULT 'recu',
+    expediteur varchar(255) NOT NULL DEFAULT '',
+    destinataires text NOT NULL DEFAULT '',
+    sujet varchar(255) NOT NULL DEFAULT '',
+    corps text NOT NULL DEFAULT '',
+    datemsg timestamp,
+    lu integer NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+-- Diaporamas : une suite ordonnée (index) de photos ; une photo garde son image en base 64
+-- tant que le service ne l'a pas rangée en fichier dans sa zone (medias/photos).
+CREATE TABLE sequencephoto (
+    no_sequencephoto bigint PRIMARY KEY,
+    nom varchar(255) NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE listesequencephoto (
+    no_sequencephoto bigint,
+    no_photo bigint,
+    index integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE photo (
+    no_photo bigint PRIMARY KEY,
+    data text NOT NULL DEFAULT '',
+    md5 varchar(32) NOT NULL DEFAULT '',
+    size integer NOT NULL DEFAULT 0,
+    imageformat varchar(32) NOT NULL DEFAULT '',
+    typemedia integer,
+    quarantaine integer NOT NULL DEFAULT 0
+);

@@ -22,7 +22,7 @@ namespace RepMetier
         Auto = 0,
         /// <summary>Les lignes sont écrites par le métier lui-même (AutoFields) : l'enregistrement générique n'écrit que leurs tables filles.</summary>
         InsModify = 1,
-        /// <summary>Seules les lignes marquées SetCreation sont écrites, par insertion (OnCreateInstructionForManual) ; jamais mises à jour.</summary>
+        /// <summary>Seules les lignes marquées SetCreation sont insérées (OnCreateInstructionForManual) ; les lignes lues modifiées sont mises à jour, jamais supprimées.</summary>
         InsertOnly = 2
     }
 

@@ -354,7 +354,7 @@ namespace RepMetier
                 Instructions.Add(RefTable.OnCreateInstructionForManual(this, RefTable.Table, champs));
                 ContexteDeSauvegarde._Inserees.Add(this);
             }
-            else if (ecrite && !IsCreation() && RefTable.TypeInsWrite == TypeInsWrite.Auto)
+            else if (ecrite && !IsCreation() && RefTable.TypeInsWrite != TypeInsWrite.InsModify)
             {
                 Fields champs = AutoFields(ContexteDeSauvegarde, false);
                 if (_Mere != null)
