@@ -1035,17 +1035,21 @@ ALTER TABLE profil ADD COLUMN IF NOT EXISTS infosyst integer NOT NULL DEFAULT 0;
 ALTER TABLE magasin ADD COLUMN IF NOT EXISTS nom varchar(64) NOT NULL DEFAULT '';
 ALTER TABLE magasin ADD COLUMN IF NOT EXISTS mail1 varchar(255) NOT NULL DEFAULT '';
 
+-- Les numéros de groupe sont lus comme du texte (001 et 003 : GetString) ; le nom du groupe se
+-- lit nom (006) ou groupname (003).
 CREATE TABLE IF NOT EXISTS groupe_profils (
-    no_groupe_profils bigint PRIMARY KEY,
+    no_groupe_profils varchar(32) PRIMARY KEY,
     nom varchar(64) NOT NULL DEFAULT '',
+    groupname varchar(64) NOT NULL DEFAULT '',
     rights text NOT NULL DEFAULT '',
     quarantaine integer NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS groupe_profils_composition (
     no_groupe_profils_composition bigint PRIMARY KEY,
-    no_groupe_profils bigint,
-    no_profil bigint
+    no_groupe_profils varchar(32),
+    no_profil bigint,
+    actif boolean NOT NULL DEFAULT true
 );
 
 -- Messagerie interne : un message par boîte (« recu » d'un destinataire, « envoye » de l'expéditeur).
@@ -1136,26 +1140,10 @@ CREATE TABLE IF NOT EXISTS site_internet (
     quarantaine integer NOT NULL DEFAULT 0
 );
 
--- Contrôles et fenêtres (001) : droits des profils et de leurs groupes (les numéros de groupe
--- sont lus comme du texte), sorte de programme du profil (IOLicence.TokenKind), code et nom des
--- magasins (listes à cocher, recherches), sociétés (fiche ouverte par les applications web)
-ALTER TABLE profil ADD COLUMN IF NOT EXISTS type_prog integer NOT NULL DEFAULT 0;
-
-CREATE TABLE IF NOT EXISTS groupe_profils (
-    no_groupe_profils varchar(32) PRIMARY KEY,
-    groupname varchar(64) NOT NULL DEFAULT '',
-    rights text NOT NULL DEFAULT '',
-    quarantaine integer NOT NULL DEFAULT 0
-);
-
-CREATE TABLE IF NOT EXISTS groupe_profils_composition (
-    no_groupe_profils varchar(32),
-    no_profil bigint,
-    actif boolean NOT NULL DEFAULT true
-);
-
+-- Contrôles et fenêtres (001) : droits des profils (profil.type_prog et les groupes de profils
+-- sont plus haut, avec norroZo), code des magasins (listes à cocher, recherches), sociétés
+-- (fiche ouverte par les applications web)
 ALTER TABLE magasin ADD COLUMN IF NOT EXISTS code_magasin varchar(16) NOT NULL DEFAULT '';
-ALTER TABLE magasin ADD COLUMN IF NOT EXISTS nom varchar(64) NOT NULL DEFAULT '';
 
 CREATE TABLE IF NOT EXISTS societe (
     no_societe bigint PRIMARY KEY,

@@ -24,7 +24,7 @@ namespace Tests.Controles
                 using (var ctx = poste.Service.Contexte())
                     ctx.SqlExecute("DELETE FROM groupe_profils_composition; DELETE FROM groupe_profils; DELETE FROM profil WHERE no_profil IN (900001, 900002); " +
                                    "INSERT INTO profil (no_profil, utilisateur, password, rights, type_prog) VALUES (900001, 'caisse', 'x', 'RC_ESPECES;sys_ModRights', 2), (900002, 'modele', 'x', 'MODIF_REMISE', 2); " +
-                                   "INSERT INTO groupe_profils (no_groupe_profils, groupname, rights) VALUES ('g1', 'Caisses', 'RC_PRIVE'); INSERT INTO groupe_profils_composition (no_groupe_profils, no_profil) VALUES ('g1', 900001)");
+                                   "INSERT INTO groupe_profils (no_groupe_profils, groupname, rights) VALUES ('g1', 'Caisses', 'RC_PRIVE'); INSERT INTO groupe_profils_composition (no_groupe_profils_composition, no_groupe_profils, no_profil) VALUES (1, 'g1', 900001)");
                 FenetreDroits fenetre = poste.Ouvrir<FenetreDroits>("Outils", "Droits des profils");
                 ListeAvecBouton arbre = PosteOuvert.Controle<ListeAvecBouton>(fenetre.Droits, "bListViewRights");
                 fenetre.Profil.Text = "caisse";
