@@ -113,7 +113,7 @@ namespace Tests.Referencier
 
                 long critmod = ctx.SqlGet<long>("SELECT c.no_critmod FROM critmod c JOIN modele m USING (no_modele) JOIN niveau1 n USING (no_niveau1) WHERE m.code_modele = 'P500' AND n.libelle = 'Vert' AND c.no_collection = {0}", Collection);
                 Assert.Equal(new[] { "M 3000000000080 2.000", "S 3000000000073" }, ctx.SqlList<string>("SELECT concat_ws(' ', t.libelle, c.code, d.stockalerte) FROM critcode cc JOIN code c USING (no_code) JOIN libtaille t USING (no_libtaille) JOIN dispotaille d ON d.no_critmod = cc.no_critmod AND d.no_libtaille = cc.no_libtaille WHERE cc.no_critmod = {0} ORDER BY 1", critmod));
-                Assert.Equal(new[] { "9  false", "16393 Fiche sans code modèle ou sans taille false" }, ctx.SqlList<string>("SELECT concat_ws(' ', no_tmpmodele, erreur, datemodele, auto_importation) FROM tmpmodele ORDER BY no_tmpmodele"));
+                Assert.Equal(new[] { "9  f", "16393 Fiche sans code modèle ou sans taille f" }, ctx.SqlList<string>("SELECT concat_ws(' ', no_tmpmodele, erreur, datemodele, auto_importation) FROM tmpmodele ORDER BY no_tmpmodele"));
                 Assert.Equal(1L, ctx.SqlGet<long>("SELECT count(*) FROM messagerie WHERE no_profil = {0} AND boite = 'recu'", Alerte));
             }
         }

@@ -32,6 +32,7 @@ namespace Tests.Referencier
         {
             RepDaemon.ServiceReplication service = Base.Service();
             using (ContexteReplicateur ctx = service.Contexte())
+            try
             {
                 ctx.SqlExecute("DELETE FROM detcde; DELETE FROM ligcde; DELETE FROM entcde; DELETE FROM critcode WHERE no_critmod = {0}; DELETE FROM code WHERE no_code = {1}", Critmod, Code);
                 ctx.SqlExecute("DELETE FROM article WHERE no_article = {0}; DELETE FROM libtaille WHERE no_libtaille = {1}; DELETE FROM critmod WHERE no_critmod = {2}; DELETE FROM modele WHERE no_modele = {3}; DELETE FROM magasin WHERE no_magasin = {4}", Article, Taille, Critmod, Modele, Magasin);
@@ -58,6 +59,11 @@ namespace Tests.Referencier
                     "CTA+OC+:" + new string('A', 35) + "'", "NAD+SU+3020000000002::9'", "LIN+1++3000000000097:EN'", "PIA+1+E100:SA'", "IMD+F+98+M'", "QTY+21:4'",
                     "UNS+S'", "UNT+12+1'", "UNZ+1+" + reference + "'"
                 }, lignes.Skip(2));
+            }
+            finally
+            {
+                // un magasin de plus changerait les duplications d'articles des autres tests
+                ctx.SqlExecute("DELETE FROM magasin WHERE no_magasin = {0}", Magasin);
             }
         }
 

@@ -402,7 +402,7 @@ namespace mellaNia.Importateur
                     foreach (string gencod in new[] { t.Gencod, t.GencodBis }.Where(g => !string.IsNullOrEmpty(g)).Distinct())
                     {
                         if (ctx.SqlGet<long>("SELECT count(*) FROM code AS c JOIN critcode AS cc USING (no_code) WHERE c.code = {0} AND cc.no_critmod = {1} AND cc.no_libtaille = {2}", gencod, critmod, tailles[t.Taille]) == 0)
-                            ctx.SendToReplicateur(new InstGencodMagic(new Fields(new Field[] { new MagicField("no_code"), new Field("code", gencod), new Field("type", (int)TTypeDeCode.Gencod) }), new MagicField("no_critmod", critmod.ToString(), 0u), tailles[t.Taille]));
+                            ctx.SendToReplicateur(new InstGencodMagic(new Fields(new Field[] { new MagicField("no_code"), new Field("code", gencod), new Field("type", (int)TTypeDeCode.EAN13) }), new MagicField("no_critmod", critmod.ToString(), 0u), tailles[t.Taille]));
                     }
                     if (ctx.SqlGet<long>("SELECT count(*) FROM dispotaille WHERE no_critmod = {0} AND no_libtaille = {1}", critmod, tailles[t.Taille]) == 0)
                         _Inserer(ctx, "dispotaille", new Field("no_critmod", critmod), new Field("no_libtaille", tailles[t.Taille]));

@@ -121,7 +121,7 @@ namespace mellaNia.TacheCron
                 quantite.C186.QualifiantDeQuantite = "21";
                 quantite.C186.Quantite = r.Get<decimal>(3).ToString("0.###", CultureInfo.InvariantCulture);
                 segments.AddRange(new SegmentEDIFACT[] { lin, pia, taille, quantite });
-            }, Commande.Item1, (int)TTypeDeCode.Gencod);
+            }, Commande.Item1, (int)TTypeDeCode.EAN13);
             segments.Add(new UNS(una));
             segments.Add(new UNT(una) { NombreDeSegments = (segments.Count + 1).ToString(), ReferenceDuMessage = Reference });
             return segments.Select(s => s.WriteEDI());
