@@ -1,8 +1,9 @@
 /*
  * Le service de réplication : le démon concret qui sert les postes et les outils sur sa base.
- * Il démarre (clé de signature, valeurs internes, segmentation, cartes de réplication, statistiques), écoute,
- * tient la session de chaque liaison, pousse les notifications aux sessions visées, et exécute
- * sa file de travaux (RepQueuedWork) à leur date.
+ * Il démarre (clé de signature, valeurs internes, segmentation, cartes de réplication, statistiques,
+ * plugins), écoute, tient la session de chaque liaison, pousse les notifications aux sessions visées,
+ * exécute sa file de travaux (RepQueuedWork) à leur date et, chaque minute, ses tâches planifiées
+ * (table crontab) arrivées à échéance. Ses messages (SendUMessage) partent par les envois de norroZo.
  */
 using System;
 using System.Collections.Generic;
@@ -23,6 +24,9 @@ using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionBase.Replication.Utilities;
 using RepGestionBase.Utilitaire.IMessage;
+using norroZo.IMail;
+using norroZo.Utilitaire;
+using PlugIns;
 using TemplateObjet;
 using TemplateObjet.ParamsControl;
 
@@ -102,9 +106,11 @@ namespace RepDaemon
                 _NbReplicateurs = Math.Max(1, ctx.SqlGet<int>("SELECT count(*) FROM rep_replicateur WHERE quarantaine = 0"));
                 RefreshDbStatsAsync(ctx).Wait();
             }
+            PluginManager.DefaultManager.Charger(AppDomain.CurrentDomain.BaseDirectory);
             _Connecte = true;
             Start();
             new Thread(_FileTravaux) { Name = "travaux", IsBackground = true }.Start();
+            new Thread(_Planificateur) { Name = "cron", IsBackground = true }.Start();
             Logs.Info(LoadPack.StringFormat("Service {0} (NUR {1}) démarré sur le port {2}", Reglages.NoReplicateur, Reglages.NUR, ListeningPort));
         }
 
@@ -147,9 +153,64 @@ namespace RepDaemon
 
         public override ParamsSet ParamsSet => new ParamsSet();
 
+        /// <summary>Envoie un message unifié (l'expéditeur donné remplace le profil de l'utilisateur).</summary>
         public override void SendUMessage(ContexteMetier ctx, string subject, string msgBody, string[] destinataires, string targetDirectory = null, UMessageAttachment[] Attachements = null, string expediteur = null)
         {
-            ctx.Logs.Info(LoadPack.StringFormat("Message «{0}» pour {1} non envoyé : la messagerie n'est pas dans ce service", subject, string.Join(", ", destinataires ?? new string[0])));
+            UMessage message = new UMessage { Subject = subject, BigBody = msgBody, TargetDirectory = targetDirectory };
+            message.AddRecipients(destinataires);
+            foreach (UMessageAttachment piece in Attachements ?? new UMessageAttachment[0])
+                if (piece != null)
+                    message.AddAttachment(piece);
+            message.Send(ctx, expediteur);
+        }
+
+        private void _Planificateur()
+        {
+            try
+            {
+                while (true)
+                {
+                    CoreTraitment.CancelableSleep((60 - DateTime.Now.Second) * 1000);
+                    ExecuterTachesCron();
+                }
+            }
+            catch (CancelException)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Exécute, l'une après l'autre, les tâches planifiées du service (ou sans service désigné) dont la prochaine exécution est passée ;
+        /// rend leur nombre. Chaque tâche enregistre ses dates d'exécution et envoie son rapport.
+        /// </summary>
+        public int ExecuterTachesCron()
+        {
+            int nb = 0;
+            using (ProgressTraitment tt = CreateTraitment(LString.From("Tâches planifiées"), "cron"))
+            using (ContexteReplicateur ctx = CreateContext(tt))
+            {
+                try
+                {
+                    foreach (long no in ctx.SqlList<long>("SELECT no_crontab FROM crontab WHERE quarantaine = 0 AND (no_rep_replicateur = {0} OR no_rep_replicateur IS NULL) AND (nextexecution IS NULL OR nextexecution <= {1}) ORDER BY nextexecution", Reglages.NoReplicateur, DateTime.UtcNow))
+                    {
+                        try
+                        {
+                            CronTache tache = CronTache.CreateFromDefinition(CronTache.LoadDefinitionAsync(ctx, no).GetAwaiter().GetResult());
+                            nb++;
+                            tache.Run(ctx, LoadPack.StringFormat("le service n°{0}", Reglages.NoReplicateur));
+                        }
+                        catch (Exception e)
+                        {
+                            ctx.Logs.Error(e, "Tâche planifiée n°{0}", no);
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    ctx.Logs.Error(e, "Lecture des tâches planifiées");
+                }
+            }
+            return nb;
         }
 
         /// <summary>Met un travail en file : il s'exécutera à sa date, tout de suite si elle est passée.</summary>

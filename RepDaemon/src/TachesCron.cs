@@ -1,0 +1,122 @@
+/*
+ * Le plugin « RepDaemon » : les tâches planifiées du service lui-même, que chaque service
+ * reçoit à sa création (CronTache.CreateCronTaskForNewRep) : purge du dossier temporaire,
+ * recherche de mises à jour, remise en exploitation des opérations en erreur, maintenance
+ * de la base.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using IOLicence;
+using LoadResources;
+using norroZo.Utilitaire;
+using PlugIns;
+using RepCommon;
+using RepCommon.Utilitaires;
+using RepGestionBase;
+using RepGestionBase.Replication;
+
+namespace RepDaemon
+{
+    public class PluginRepDaemon : Plugin
+    {
+        protected override string GetName()
+        {
+            return "RepDaemon";
+        }
+
+        protected override PluginEntry[] GetEntries()
+        {
+            string groupe = LoadPack.Translate("Service de réplication");
+            return new PluginEntry[]
+            {
+                new PluginCronTache(LoadPack.Translate("Purge du répertoire temporaire"), typeof(TachesCron.PurgeTempFiles), null, groupe, new CSTRights[0]),
+                new PluginCronTache(LoadPack.Translate("Recherche de mises à jour"), typeof(TachesCron.SearchUpdate), null, groupe, new CSTRights[0]),
+                new PluginCronTache(LoadPack.Translate("Remise en exploitation des opérations râtées"), typeof(TachesCron.RepostOperations), null, groupe, new CSTRights[0]),
+                new PluginCronTache(LoadPack.Translate("Maintenance de la base"), typeof(TachesCron.BDDMaintenance), null, groupe, new CSTRights[0])
+            };
+        }
+    }
+}
+
+namespace RepDaemon.TachesCron
+{
+    /// <summary>
+    /// Supprime du dossier temporaire du service les fichiers et dossiers de plus d'un jour.
+    /// </summary>
+    public class PurgeTempFiles : CronTache
+    {
+        protected override void Run(ContexteReplicateur ctx, CronTacheRunOutArgs OutArgs)
+        {
+            DateTime limite = DateTime.Now.AddDays(-1);
+            int nb = 0;
+            DirectoryInfo dossier = new DirectoryInfo(ctx.TmpExePath);
+            if (dossier.Exists)
+                foreach (FileSystemInfo element in dossier.GetFileSystemInfos())
+                {
+                    ctx.ProgressTraitment.CancelCheck();
+                    if (element.LastWriteTime >= limite)
+                        continue;
+                    if (element is DirectoryInfo)
+                        ((DirectoryInfo)element).Delete(true);
+                    else
+                        element.Delete();
+                    nb++;
+                }
+            OutArgs.Message = LoadPack.StringFormat("{0} élément(s) supprimé(s) de {1}", nb, ctx.TmpExePath);
+        }
+    }
+
+    /// <summary>
+    /// Demande au service de planifier sa mise à jour ; ce service ne se met pas à jour lui-même.
+    /// </summary>
+    public class SearchUpdate : CronTache
+    {
+        protected override void Run(ContexteReplicateur ctx, CronTacheRunOutArgs OutArgs)
+        {
+            ctx.Daemon.PlanUpdate(new ParamMajRensaren { DatePrevue = DateTime.Now }, ctx.ProgressTraitment);
+        }
+    }
+
+    /// <summary>
+    /// Rejoue les opérations enregistrées en erreur ; celles qui échouent encore restent en erreur.
+    /// </summary>
+    public class RepostOperations : CronTache
+    {
+        protected override void Run(ContexteReplicateur ctx, CronTacheRunOutArgs OutArgs)
+        {
+            int reussies = 0;
+            List<string> erreurs = new List<string>();
+            foreach (long id in ctx.SqlList<long>("SELECT op_id FROM operations WHERE flag & {0} <> 0 ORDER BY pk_id", (int)OperationFlag.Error))
+            {
+                RepJob job = RepJob.LoadFromBase(ctx.ProgressTraitment, ctx.SqlConnection, (ulong)id);
+                job.F = OperationFlag.NonDefini;
+                ctx.SqlExecute("DELETE FROM operations WHERE op_id = {0} AND flag & {1} <> 0", id, (int)OperationFlag.Error);
+                try
+                {
+                    new Operation(job).TraitementOperation(ctx);
+                    reussies++;
+                }
+                catch (Exception e)
+                {
+                    job.StoreWithError(ctx.ProgressTraitment, ctx.RepEnvironment, ctx.SqlConnection, e);
+                    erreurs.Add(LoadPack.StringFormat("Opération {0} : {1}", job, e.Message));
+                }
+            }
+            OutArgs.IsError = erreurs.Count > 0;
+            OutArgs.Message = LoadPack.StringFormat("{0} opération(s) rejouée(s)", reussies) + (erreurs.Count > 0 ? "\n" + string.Join("\n", erreurs) : "");
+        }
+    }
+
+    /// <summary>
+    /// Nettoie et analyse la base (VACUUM ANALYZE).
+    /// </summary>
+    public class BDDMaintenance : CronTache
+    {
+        protected override void Run(ContexteReplicateur ctx, CronTacheRunOutArgs OutArgs)
+        {
+            using (ctx.LogDoing("Maintenance de la base"))
+                ctx.SqlExecute("VACUUM ANALYZE");
+        }
+    }
+}
