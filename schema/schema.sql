@@ -1135,3 +1135,24 @@ CREATE TABLE IF NOT EXISTS site_internet (
     libelle varchar(64) NOT NULL DEFAULT '',
     quarantaine integer NOT NULL DEFAULT 0
 );
+
+-- 003 Parametrage : services de réplication vus de la console (nom, parent, certificat, actions,
+-- marques d'envoi et de réception, synchronisations) et jetons répartis entre eux
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS complete_name varchar(255) NOT NULL DEFAULT '';
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS no_replicateur_maitre bigint;
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS no_groupe_magasins_cli bigint;
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS pem_certificate text NOT NULL DEFAULT '';
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS extraconf text NOT NULL DEFAULT '';
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS action integer NOT NULL DEFAULT 0;
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS snd_mark_medium timestamp NOT NULL DEFAULT '2000-01-01';
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS rcv_mark_medium timestamp NOT NULL DEFAULT '2000-01-01';
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS snd_mark_all timestamp NOT NULL DEFAULT '2000-01-01';
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS rcv_mark_all timestamp NOT NULL DEFAULT '2000-01-01';
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS last_synchro timestamp NOT NULL DEFAULT '2000-01-01';
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS synchro_a_faire timestamp;
+
+CREATE TABLE IF NOT EXISTS rep_token (
+    no_rep_token bigint PRIMARY KEY,
+    no_rep_replicateur bigint,
+    type integer NOT NULL DEFAULT 0
+);

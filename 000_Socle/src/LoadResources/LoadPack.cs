@@ -1,9 +1,12 @@
 /*
  * Ressources localisées : la culture courante, la traduction des textes
- * (le texte source sert de traduction tant qu'aucun pack n'en fournit) et les
- * chaînes localisables différées (LString).
+ * (le texte source sert de traduction tant qu'aucun pack n'en fournit), les durées
+ * approchées, le nom de l'éditeur du programme et les chaînes localisables différées
+ * (LString).
  */
+using System;
 using System.Globalization;
+using System.Reflection;
 
 namespace LoadResources
 {
@@ -28,6 +31,28 @@ namespace LoadResources
         public static string StringFormat(string Format, params object[] Args)
         {
             return string.Format(CurrentCulture, Translate(Format), Args);
+        }
+
+        /// <summary>
+        /// Durée approchée à l'unité la plus grande : « 45 secondes », « 3 minutes », « 2 heures », « 4 jours ».
+        /// </summary>
+        public static string FormatApproxDuration(TimeSpan Duree)
+        {
+            if (Duree.TotalMinutes < 1)
+                return StringFormat("{0} secondes", (int)Duree.TotalSeconds);
+            if (Duree.TotalHours < 1)
+                return StringFormat("{0} minutes", (int)Duree.TotalMinutes);
+            if (Duree.TotalDays < 1)
+                return StringFormat("{0} heures", (int)Duree.TotalHours);
+            return StringFormat("{0} jours", (int)Duree.TotalDays);
+        }
+
+        /// <summary>
+        /// Éditeur du programme lancé (son attribut AssemblyCompany), "" s'il n'en a pas.
+        /// </summary>
+        public static string PublisherName
+        {
+            get { return Assembly.GetEntryAssembly()?.GetCustomAttribute<AssemblyCompanyAttribute>()?.Company ?? ""; }
         }
     }
 

@@ -36,6 +36,11 @@ namespace RepGestionSQL
         public DbURL DbURL { get; private set; }
 
         /// <summary>
+        /// Le pool a une base (il est configuré).
+        /// </summary>
+        public bool Connected => DbURL != null;
+
+        /// <summary>
         /// Nombre de requêtes comptées par CountQuery.
         /// </summary>
         public long NbRequetes
