@@ -34,6 +34,7 @@ namespace Poste
             Menu.Items.Add(fichier);
             Menu.Items.Add(_Greffons());
             Menu.Items.Add(_Ecrans());
+            Menu.Items.Add(_Parametrage());
             StatusStrip etat = new StatusStrip();
             etat.Items.Add(LoadPack.StringFormat("{0} sur le service {1}", SGBDM.Replicateur.CurrentUser.Name, SGBDM.Replicateur.CurrentService.NoReplicateur));
             Controls.Add(etat);
@@ -146,6 +147,35 @@ namespace Poste
                 lecteur.Execute(tt);
             }
             return magasins;
+        }
+
+        /// <summary>
+        /// Les écrans de paramétrage (003) : paramètres, thèmes, ports d'impression.
+        /// </summary>
+        private ToolStripMenuItem _Parametrage()
+        {
+            ToolStripMenuItem parametrage = new ToolStripMenuItem(LoadPack.Translate("Paramétrage"));
+            _Ajouter(parametrage, "Paramètres du logiciel", () => new Parametrage.WinParams());
+            parametrage.DropDownItems.Add(new ToolStripMenuItem(LoadPack.Translate("Enregistrer le thème..."), null, (s, e) =>
+            {
+                using (SaveFileDialog choix = new SaveFileDialog { Filter = LoadPack.Translate("Thème") + "|*.xml", AddExtension = true })
+                    if (choix.ShowDialog(this) == DialogResult.OK)
+                        Parametrage.ThemesFichier.Enregistrer(choix.FileName);
+            }));
+            parametrage.DropDownItems.Add(new ToolStripMenuItem(LoadPack.Translate("Appliquer un thème..."), null, (s, e) =>
+            {
+                using (OpenFileDialog choix = new OpenFileDialog { Filter = LoadPack.Translate("Thème") + "|*.xml" })
+                    if (choix.ShowDialog(this) == DialogResult.OK)
+                        Parametrage.ThemesFichier.Appliquer(choix.FileName, this);
+            }));
+            _Ajouter(parametrage, "Port d'impression", () =>
+            {
+                Parametrage.Controls.ControlParamPort port = new Parametrage.Controls.ControlParamPort { Info = LoadPack.Translate("Port"), Size = new System.Drawing.Size(260, 48) };
+                port.AfficheDonnee();
+                return _Hote("Port d'impression", port);
+            });
+            _Ajouter(parametrage, "Choix d'une imprimante d'étiquettes", () => new Parametrage.PortUI.SelectionImprimantes());
+            return parametrage;
         }
     }
 }

@@ -1,7 +1,7 @@
 /*
  * Le poste client : il se connecte au service de réplication (utilisateur et mot de passe donnés en
- * arguments ou demandés) et à la base, charge les greffons de son dossier, puis ouvre la fenêtre
- * principale. Un refus de connexion est
+ * arguments ou demandés) et à la base, charge les greffons de son dossier et les paramètres de
+ * l'utilisateur, puis ouvre la fenêtre principale. Un refus de connexion est
  * dit à l'utilisateur et le programme sort avec le code 1.
  *
  * Arguments : --hote H --port P --base CHAINE --utilisateur U --motdepasse M (tous facultatifs ;
@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using LienSGBDM;
 using LoadResources;
+using norroZo.Parametre;
 using TemplateObjet;
 
 namespace Poste
@@ -54,6 +55,7 @@ namespace Poste
             }
 
             PlugIns.PluginManager.DefaultManager.Charger(AppDomain.CurrentDomain.BaseDirectory);
+            ChargerParametres();
             try
             {
                 Application.Run(new FenetrePrincipale());
@@ -63,6 +65,20 @@ namespace Poste
                 SGBDM.Deconnecter();
             }
             return 0;
+        }
+
+        /// <summary>
+        /// Les paramètres de l'utilisateur connecté, pour le magasin du service (s'il en tient un).
+        /// </summary>
+        public static void ChargerParametres()
+        {
+            string magasin = SGBDM.Replicateur.LinkState.HasFlag(SGBDM.Dialogue.State.Store) ? SGBDM.Replicateur.CurrentService.NoMagasin : "";
+            using (ContexteFrontEnd c = new ContexteFrontEnd(new ProgressTraitment(LString.From("Paramètres"), null, null)))
+            {
+                MetierParametre parametres = MetierParametre.LoadFromAllMagasinProfil(c, SGBDM.Replicateur.CurrentLicence, Parametre.Params.Set, magasin, SGBDM.Replicateur.CurrentUser.No_Profil);
+                parametres.Username = SGBDM.Replicateur.CurrentUser.Name;
+                SGBDM.Parametres = parametres;
+            }
         }
     }
 }

@@ -29,6 +29,11 @@ namespace Tests.Parametrage
             return Fenetre.Controls.Find(Nom, true).Single();
         }
 
+        internal static ToolStripItem Menu(Poste.FenetrePrincipale Principale, string Titre)
+        {
+            return Principale.Menu.Items.Cast<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.Cast<ToolStripItem>()).Single(i => i.Text == Titre);
+        }
+
         private static void Cliquer(Control Fenetre, string Nom)
         {
             ((Button)Fenetre.Controls.Find(Nom, true).Single()).PerformClick();
@@ -70,21 +75,27 @@ namespace Tests.Parametrage
                 Cliquer(Ouverte<SaisieParamUSB>(), "vOk");
                 Assert.Equal("Aucun", usb.DiversUSB);
 
-                // Le contrôle d'un paramètre de port ouvre la fenêtre du type réel de son option.
-                ControlParamPort controle = new ControlParamPort { SerialiseurOption = new SerialiseurOption { OptionPort = new TOptionRS232() } };
-                parent.Controls.Add(controle);
-                int validations = 0;
-                controle.EventApresValidation += delegate { validations++; };
-                Cliquer(controle, "vButtonRegler");
-                SaisieParamRS232 fenetreRS232 = Ouverte<SaisieParamRS232>();
-                ((ComboBox)Controle(fenetreRS232, "vComboBoxVitesse")).SelectedItem = 19200;
-                ((ComboBox)Controle(fenetreRS232, "vComboBoxParite")).SelectedItem = Parity.Even;
-                Cliquer(fenetreRS232, "vOk");
-                TOptionRS232 rs232 = (TOptionRS232)controle.SerialiseurOption.OptionPort;
-                Assert.Equal(19200, rs232.Vitesse);
-                Assert.Equal(Parity.Even, rs232.Parite);
-                Assert.Equal(1, validations);
-                Assert.Equal(19200, ((TOptionRS232)SerialiseurOption.Parse(controle.SerialiseurOption.ToString()).OptionPort).Vitesse);
+                // Depuis la fenêtre principale : le contrôle d'un port ouvre la fenêtre du type choisi.
+                using (Poste.FenetrePrincipale principale = new Poste.FenetrePrincipale())
+                {
+                    principale.Show();
+                    Menu(principale, "Port d'impression").PerformClick();
+                    ControlParamPort controle = Application.OpenForms.Cast<Form>().SelectMany(f => f.Controls.OfType<ControlParamPort>()).Single();
+                    int validations = 0;
+                    controle.EventApresValidation += delegate { validations++; };
+                    ComboBox type = (ComboBox)controle.Controls.Find("vComboType", true).Single();
+                    type.SelectedItem = TypeDePort.RS232;
+                    typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(type, new object[] { System.EventArgs.Empty });
+                    SaisieParamRS232 fenetreRS232 = Ouverte<SaisieParamRS232>();
+                    ((ComboBox)Controle(fenetreRS232, "vComboBoxVitesse")).SelectedItem = 19200;
+                    ((ComboBox)Controle(fenetreRS232, "vComboBoxParite")).SelectedItem = Parity.Even;
+                    Cliquer(fenetreRS232, "vOk");
+                    TOptionRS232 rs232 = (TOptionRS232)controle.SerialiseurOption.OptionPort;
+                    Assert.Equal(19200, rs232.Vitesse);
+                    Assert.Equal(Parity.Even, rs232.Parite);
+                    Assert.Equal(2, validations);
+                        Assert.Equal(19200, ((TOptionRS232)SerialiseurOption.Parse(controle.SerialiseurOption.ToString()).OptionPort).Vitesse);
+                }
             }
         }
 
@@ -104,9 +115,11 @@ namespace Tests.Parametrage
             LienSGBDM.SGBDM.Parametres = valeurs;
             try
             {
-                using (SelectionImprimantes choix = new SelectionImprimantes())
+                using (Poste.FenetrePrincipale principale = new Poste.FenetrePrincipale())
                 {
-                    choix.Show();
+                    principale.Show();
+                    Menu(principale, "Choix d'une imprimante d'étiquettes").PerformClick();
+                    SelectionImprimantes choix = Ouverte<SelectionImprimantes>();
                     Assert.Equal(new[] { "Défaut", "Étiquettes" }, choix.Controls.OfType<Button>().Select(b => b.Text).OrderBy(t => t));
                     choix.Controls.OfType<Button>().Single(b => b.Text == "Étiquettes").PerformClick();
                     Assert.Equal(DialogResult.OK, choix.DialogResult);

@@ -54,7 +54,7 @@ namespace Tests.PosteClient
                 Application.DoEvents();
                 Assert.True(fenetre.Visible);
                 ToolStripMenuItem[] menus = fenetre.Menu.Items.Cast<ToolStripMenuItem>().ToArray();
-                Assert.Equal(new[] { "Fichier", "Greffons", "Outils" }, menus.Select(m => m.Text));
+                Assert.Equal(new[] { "Fichier", "Greffons", "Outils", "Paramétrage" }, menus.Select(m => m.Text));
                 // Sans licence installée, les entrées des greffons sont listées mais inactives.
                 ToolStripItem[] greffons = menus[1].DropDownItems.Cast<ToolStripItem>().ToArray();
                 Assert.Contains(greffons, i => i.Text == "Fenêtre A" && !i.Enabled);

@@ -58,7 +58,7 @@ namespace Parametrage.Controls
 
         void autoConfigure_EvAppliquer(object sender, EventArgs e)
         {
-            this.AutoConfig = (Param.AutoConfigureHandler)((object[])Definition.Configuration)[0];
+            this.AutoConfig = (Definition.Configuration as object[])?[0] as Param.AutoConfigureHandler;
             if (this.AutoConfig != null)
             {
                 Dictionary<string, object> param = new Dictionary<string, object>();

@@ -42,7 +42,7 @@ namespace Parametrage.PortUI
             {
                 // For n = 2 this reads ParamsIEltron2, and the button label comes from
                 // ParamsIEltronLibelle2.
-                TOptionPort P = ((SerialiseurOption)values.GetValue("ParamsIEltron" + n.ToString())).OptionPort;
+                TOptionPort P = (values.GetValue("ParamsIEltron" + n.ToString()) as SerialiseurOption)?.OptionPort;
                 if (P != null && P.TypeDePort != TypeDePort.Aucun)
                 {
                     VButton B = new VButton();
@@ -60,8 +60,8 @@ namespace Parametrage.PortUI
             BD.Text = "Défaut";
             BD.Height = 60;
             BD.Font = new Font("Microsoft Sans Serif", 16);
-            // The default button is added even when its port type is Aucun.
-            BD.Tag = ((SerialiseurOption)values.GetValue("ParamsIEltron")).OptionPort;
+            // The default button is added even when its port type is Aucun (or no printer slot is declared).
+            BD.Tag = (values.GetValue("ParamsIEltron") as SerialiseurOption)?.OptionPort;
             BD.Click += new System.EventHandler(B_Click);
             this.Controls.Add(BD);
         }
