@@ -65,8 +65,8 @@ namespace WebView
             _Journal.Items.Add("→ " + Message);
         }
 
-        /// <summary>Recharge la page.</summary>
-        public override void Refresh()
+        /// <summary>Recharge la page (Control.Refresh, que Windows Forms appelle lui-même, ne fait que redessiner).</summary>
+        public new void Refresh()
         {
             base.Refresh();
             Rechargements++;

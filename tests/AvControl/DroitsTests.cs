@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Windows.Forms;
 using AvControl;
@@ -52,6 +53,18 @@ namespace Tests.Controles
                 using (var ctx = poste.Service.Contexte())
                     Assert.True(Rights.FromString(ctx.SqlGet<string>("SELECT rights FROM profil WHERE no_profil = 900001"), true).SetEquals(new[] { CSTRights.AUCUN, CSTRights.ACCES }));
             }
+        }
+
+        [Fact]
+        public void LesDroitsSEcriventEnTexteEtSansLicenceRienNEstAccorde()
+        {
+            Rights droits = Rights.FromString("RC_ESPECES; MODIF_REMISE;inconnu", false);
+            Assert.True(droits.SetEquals(new[] { CSTRights.RC_ESPECES, CSTRights.MODIF_REMISE }));
+            Assert.Equal("MODIF_REMISE;RC_ESPECES", droits.SaveToString());
+            Assert.Throws<FormatException>(() => Rights.FromString("inconnu", true));
+            Assert.Equal("*", new Rights(true).SaveToString());
+            Assert.True(Rights.FromString("*", true).ContainsAll(CSTRights.sys_ModRights, CSTRights.RC_PRIVE));
+            Assert.Empty(OriginalToken.GetMasterRights(new IOLicence.IOLicence(), TokenKind.Rensaren));
         }
     }
 }

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Listes;
 using Xunit;
@@ -48,6 +50,35 @@ namespace Tests.IHM
             Assert.Equal(CheckState.Checked, liste.Items[1].data[0].Check);
             Assert.Equal(1, liste.Selected);
             Assert.True(liste.SelectValide());
+            fenetre.Close();
+        }
+
+        private class Magasin
+        {
+            public string Nom = "";
+
+            public override string ToString() => Nom;
+        }
+
+        [Fact]
+        public void UneListeEnMemoireSeChargeHorsDuFilDeLInterface()
+        {
+            BrowseMem<Magasin> liste = new BrowseMem<Magasin> { Width = 300, Height = 200 };
+            liste.Columns.AddRange(new[] { new BColumnHeader { Text = "Magasin", Width = 200 } });
+            Form fenetre = new Form();
+            fenetre.Controls.Add(liste);
+            fenetre.Show();
+
+            Thread fil = new Thread(() =>
+            {
+                liste.Liste = new List<Magasin> { new Magasin { Nom = "Paris" }, new Magasin { Nom = "Lyon" } };
+                liste.GeneListe();
+            });
+            fil.Start();
+            while (fil.IsAlive)
+                Application.DoEvents();
+            Assert.Equal(new[] { "Paris", "Lyon" }, Enumerable.Range(0, liste.Items.Count).Select(i => liste.Items[i].data[0].donnee.ToString()));
+            Assert.Equal("Lyon", ((Magasin)liste.Items[1].data[1].donnee).Nom);
             fenetre.Close();
         }
     }
