@@ -57,6 +57,11 @@ namespace IOLicence
         }
 
         /// <summary>
+        /// Nombre de services de réplication accordés (0 sans licence valide).
+        /// </summary>
+        public int Replicateurs => GetOptionNb(IOLicenceOptions.CST_LIC_Replicateurs);
+
+        /// <summary>
         /// Raison pour laquelle aucune licence n'est active, ou null.
         /// </summary>
         public string Erreur { get; private set; }
@@ -143,6 +148,7 @@ namespace IOLicence
     /// </summary>
     public enum IOLicenceOptions
     {
-        CST_LIC_AutoPilot = 1
+        CST_LIC_AutoPilot = 1,
+        CST_LIC_Replicateurs = 2
     }
 }

@@ -33,6 +33,7 @@ namespace RepCommon.Constantes
     public enum JobTypes
     {
         UNKNOW = 0,
+        None = UNKNOW,
         Default = 1,
         User = 2,
         /// <summary>
@@ -42,6 +43,19 @@ namespace RepCommon.Constantes
         /// <summary>
         /// Travail d'un magasin.
         /// </summary>
-        JobTypeMagasin = 8
+        JobTypeMagasin = 8,
+        /// <summary>
+        /// Travail court (commande de contrôle d'un service).
+        /// </summary>
+        Short = 16,
+        /// <summary>
+        /// Commandes : travaux qu'un service reçoit quand il filtre par type.
+        /// </summary>
+        Orders = 32,
+        /// <summary>
+        /// Inventaires : travaux qu'un service reçoit quand il filtre par type.
+        /// </summary>
+        Inventories = 64,
+        All = Orders | Inventories
     }
 }

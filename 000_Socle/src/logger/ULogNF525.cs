@@ -1,6 +1,7 @@
 /*
  * Journal d'audit NF525 : les événements fiscaux numérotés (20 archivage de
- * période, 30 archivage d'exercice, 90 défaut d'intégrité, fonctions éditeur)
+ * période, 30 archivage d'exercice, 90 défaut d'intégrité, 126 et 127 ajout et suppression
+ * d'un point de vente, fonctions éditeur)
  * écrits dans les fichiers d'audit du système de journaux, et repris dans le journal.
  */
 using System;
@@ -49,6 +50,16 @@ namespace logger
         public void Audit90_DefautIntegrite(string Texte)
         {
             _Audit(90, "DefautIntegrite", Texte);
+        }
+
+        public void Audit126_AjoutPointDeVente(string Texte)
+        {
+            _Audit(126, "AjoutPointDeVente", Texte);
+        }
+
+        public void Audit127_SuppressionPointDeVente(string Texte)
+        {
+            _Audit(127, "SuppressionPointDeVente", Texte);
         }
 
         public void AuditFonctionEditeur(FonctionEditeurAuditNF525 Fonction, string Texte)

@@ -224,7 +224,7 @@ namespace Parametrage.Replication
             string certData = "";
             if (_LoadedCertif != null)
             {
-                _LoadedCertif.PrivateKey = null;
+                if (_LoadedCertif.HasPrivateKey) _LoadedCertif.PrivateKey = null;
                 certData = Convert.ToBase64String(_LoadedCertif.Export(X509ContentType.Cert));
             }
             Fields val = new Fields();
@@ -486,8 +486,8 @@ namespace Parametrage.Replication
             ((AvAbstractRecherche)avRechFileGroupeMagasinsCli).Choix = SqlDatas[10];
             try
             {
-                X509Certificate2 val = new X509Certificate2();
-                val.Import(Convert.FromBase64String(SqlDatas[6]));
+                // Mono's certificates are immutable: Import is refused there, the constructor reads the same data.
+                X509Certificate2 val = new X509Certificate2(Convert.FromBase64String(SqlDatas[6]));
                 _LoadedCertif = val;
             }
             catch

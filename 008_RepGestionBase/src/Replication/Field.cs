@@ -172,9 +172,19 @@ namespace RepGestionBase.Replication
     }
 
     /// <summary>
+    /// Liste de champs où l'on ajoute un champ ou plusieurs.
+    /// </summary>
+    public interface TChamps<T>
+    {
+        void Add(T Champ);
+
+        void Add(IEnumerable<T> Champs);
+    }
+
+    /// <summary>
     /// Liste de champs, un par nom de champ : ajouter un champ déjà présent le remplace.
     /// </summary>
-    public class Fields : IEnumerable<Field>
+    public class Fields : IEnumerable<Field>, TChamps<Field>
     {
         private readonly List<Field> _Liste = new List<Field>();
 

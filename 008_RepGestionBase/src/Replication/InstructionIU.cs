@@ -138,7 +138,8 @@ namespace RepGestionBase.Replication
                 if (sql.Length > 0)
                     sql.Append(", ");
                 UField u = f as UField;
-                sql.Append(f.Champ).Append(" = ").Append(u != null ? u.Expression(_Valeur(u.Value)) : _ValeurChamp(f, true));
+                // Un opérande numérique s'écrit tel quel, comme UField.SafeValue le rend (« ~1 » est une expression, pas une valeur).
+                sql.Append(f.Champ).Append(" = ").Append(u != null ? u.Expression(u.IsNumeric && u.Value != Field.Nil ? u.Value : _Valeur(u.Value)) : _ValeurChamp(f, true));
             }
             return sql.ToString();
         }

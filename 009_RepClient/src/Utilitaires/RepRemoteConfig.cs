@@ -1,6 +1,8 @@
 /*
  * Réglage d'un réplicateur distant (colonne rep_replicateur.repconf, en XML) :
- * son magasin, le filtrage des opérations par magasin, ses types de travaux et sa passerelle mail.
+ * son magasin, le filtrage des opérations par magasin, ses types de travaux, sa passerelle mail,
+ * son nom, ses délais et limites (journaux, reconnexion, opérations, connexions, mots de passe),
+ * sa mise à jour automatique, la compression, le relais pour la synchronisation et sa charge.
  */
 using RepCommon.Constantes;
 using TemplateObjet;
@@ -30,5 +32,47 @@ namespace RepClient.Utilitaires
         public string SmtpUser = "";
 
         public string SmtpPassword = "";
+
+        /// <summary>
+        /// Nom du service.
+        /// </summary>
+        public string RepAlias = "";
+
+        public bool AutoUpdate;
+
+        public bool EnableZipping;
+
+        /// <summary>
+        /// Délais (jours, secondes) et limites du service.
+        /// </summary>
+        public int LogKeepInDays = 365;
+
+        public int SyncReconnectWait = 30;
+
+        public int OperationTimeout = 300;
+
+        public int LoginTimeOut = 30;
+
+        public int BadPasswordDelay = 5;
+
+        public int BadPasswordAccepted = 3;
+
+        public int IdleTimeOut = 600;
+
+        public int MaxConcurrentOperationsDispatch = 4;
+
+        public int MaxSqlConnections { get; set; } = 20;
+
+        /// <summary>
+        /// Passer par le relais (proxy) pour la synchronisation quand il y en a un, sauf sur le réseau local si désactivé.
+        /// </summary>
+        public bool UseProxyForSyncIfAvailable;
+
+        public bool DisableProxyForSyncOnLAN;
+
+        /// <summary>
+        /// Part (10 à 100 %) de la charge de réplication.
+        /// </summary>
+        public int ChargeReplication = 100;
     }
 }

@@ -84,6 +84,11 @@ namespace Listes
             GeneListeNonThread();
         }
 
+        protected override void Refaire()
+        {
+            GeneListe();
+        }
+
         /// <summary>
         /// Reconstruit les lignes depuis Liste sur le thread appelant, en gardant la ligne
         /// choisie si son objet est toujours là.

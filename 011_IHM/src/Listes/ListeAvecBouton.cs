@@ -2,8 +2,10 @@
  * Liste liée à ses boutons Créer, Modifier, Sélectionner, Supprimer (et
  * Cloner) : les boutons qui portent sur une ligne ne sont actifs que si une
  * ligne est choisie, et Créer, Modifier, Supprimer lèvent EventCreation,
- * EventModification, EventSuppression. La liste est remplie par le délégué
- * ThreadStart (GeneListeNonThread), puis ApresConstructionListe est levé.
+ * EventModification, EventSuppression ; si la demande n'est pas annulée et qu'une
+ * fiche de saisie est nommée (TypeFormSaisie), elle s'ouvre sur une nouvelle ligne ou
+ * la ligne choisie, ou supprime celle-ci, puis la liste est refaite. La liste est
+ * remplie par le délégué ThreadStart (GeneListeNonThread), puis ApresConstructionListe est levé.
  */
 using System;
 using System.ComponentModel;
@@ -34,7 +36,7 @@ namespace Listes
         public TThreadStart ThreadStart { get; set; }
 
         /// <summary>
-        /// Forme de saisie des lignes (nom de type qualifié par l'assemblage), gardée pour le concepteur.
+        /// Fiche de saisie des lignes (nom de type qualifié par l'assemblage d'un TemplateRecord.RecordSQLObject), "" : aucune.
         /// </summary>
         public string TypeFormSaisie { get; set; } = "";
 
@@ -119,22 +121,43 @@ namespace Listes
             return args;
         }
 
+        /// <summary>
+        /// Refait la liste après un enregistrement de sa fiche de saisie.
+        /// </summary>
+        protected virtual void Refaire()
+        {
+            GeneListeNonThread();
+        }
+
         void _BCreer_Click(object sender, EventArgs e)
         {
+            BrowseEventDataArgs args = ArgumentsDemande();
             if (EventCreation != null)
-                EventCreation(this, ArgumentsDemande());
+                EventCreation(this, args);
+            if (!args.Cancel && TypeFormSaisie != "")
+                TemplateRecord.RecordSQLObject.Ouvrir(TypeFormSaisie, "", FindForm(), Refaire);
         }
 
         void _BModifier_Click(object sender, EventArgs e)
         {
-            if (SelectValide() && EventModification != null)
-                EventModification(this, ArgumentsDemande());
+            if (!SelectValide())
+                return;
+            BrowseEventDataArgs args = ArgumentsDemande();
+            if (EventModification != null)
+                EventModification(this, args);
+            if (!args.Cancel && TypeFormSaisie != "")
+                TemplateRecord.RecordSQLObject.Ouvrir(TypeFormSaisie, Convert.ToString(args.ChampDeSelection), FindForm(), Refaire);
         }
 
         void _BSupprimer_Click(object sender, EventArgs e)
         {
-            if (SelectValide() && EventSuppression != null)
-                EventSuppression(this, ArgumentsDemande());
+            if (!SelectValide())
+                return;
+            BrowseEventDataArgs args = ArgumentsDemande();
+            if (EventSuppression != null)
+                EventSuppression(this, args);
+            if (!args.Cancel && TypeFormSaisie != "")
+                TemplateRecord.RecordSQLObject.Creer(TypeFormSaisie).Supprimer(FindForm(), Convert.ToString(args.ChampDeSelection), Convert.ToString(args.Quarantaines.Length > 0 ? args.Quarantaines[0] : "0"), r => Refaire());
         }
 
         /// <summary>
