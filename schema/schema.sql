@@ -1174,3 +1174,32 @@ CREATE TABLE IF NOT EXISTS rep_token (
     no_rep_replicateur bigint,
     type integer NOT NULL DEFAULT 0
 );
+
+-- 003 Parametrage, applications externes : les accès des appareils et des prestataires
+-- (applications, options en JSON, jumelage), ce que la fiche d'un profil montre de son
+-- magasin (ville, rang, société), et les caissiers et classifications que choisit le Méta-central
+CREATE TABLE IF NOT EXISTS app_access (
+    no_app_access bigint PRIMARY KEY,
+    title varchar(255) NOT NULL DEFAULT '',
+    apps_id text NOT NULL DEFAULT '',
+    guid varchar(64),
+    suspended integer NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0,
+    pin_code varchar(16),
+    test_mode integer NOT NULL DEFAULT 0,
+    launcher_mode integer NOT NULL DEFAULT 0,
+    no_profil bigint NOT NULL DEFAULT 0,
+    no_rep_replicateur bigint NOT NULL DEFAULT 0,
+    options text NOT NULL DEFAULT ''
+);
+
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS ville varchar(64) NOT NULL DEFAULT '';
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS ordre integer NOT NULL DEFAULT 0;
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS no_societe bigint;
+
+CREATE TABLE IF NOT EXISTS caissier (
+    no_caissier bigint PRIMARY KEY,
+    code_caissier varchar(16) NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0
+);
+ALTER TABLE classification ADD COLUMN IF NOT EXISTS t_coderef varchar(32) NOT NULL DEFAULT '';

@@ -60,6 +60,14 @@ su postgres -c "$PGBIN/createdb -h 127.0.0.1 -p 5433 gestion"
 su postgres -c "psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p 5433 -d gestion -f $(pwd)/schema/schema.sql"
 export PG_TEST_CONNECTION="Host=127.0.0.1;Port=5433;Username=postgres;Database=gestion"
 
+# Service central (stubs/ApiRensaren) : HTTPS sur 127.0.0.1:8443, son certificat fait ici
+openssl req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=127.0.0.1 -keyout "$RUN/api.key" -out "$RUN/api.crt" 2> /dev/null
+python3 stubs/ApiRensaren/serveur.py 127.0.0.1 8443 "$RUN/api.crt" "$RUN/api.key" &
+PIDS+=($!)
+export GESTION_API_CENTRALE="https://127.0.0.1:8443/api/Core"
+GESTION_API_CENTRALE_EMPREINTE=$(openssl x509 -in "$RUN/api.crt" -noout -fingerprint -sha1 | cut -d= -f2 | tr -d :)
+export GESTION_API_CENTRALE_EMPREINTE
+
 dotnet build Gestion.slnx -nologo -v q -m:1
 set +e
 xvfb-run -a dotnet test tests/Tests.csproj --no-build -nologo 2>&1 | tee "$RUN/test.log"

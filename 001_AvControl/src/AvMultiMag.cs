@@ -1,7 +1,8 @@
 /*
  * Liste des magasins à cocher : GeneListe la charge de la base (hors quarantaine, restreinte par
- * le filtre lié s'il y en a un) en tâche de fond puis lève BrowseGenerated ; les magasins cochés
- * se lisent et se posent par leurs numéros ou par leurs codes.
+ * le filtre lié s'il y en a un) en tâche de fond puis lève BrowseGenerated (à l'affichage, si
+ * personne ne l'a demandée avant) ; les magasins cochés se lisent et se posent par leurs
+ * numéros ou par leurs codes.
  */
 using System;
 using System.Collections.Generic;
@@ -21,6 +22,7 @@ namespace AvControl
     {
         private readonly ListeAvecBouton bListViewMags = new ListeAvecBouton { Dock = DockStyle.Fill };
         private List<BListViewItem> _Lignes = new List<BListViewItem>();
+        private bool _Demandee;
 
         /// <summary>
         /// Après chaque chargement de la liste, sur le fil de l'interface.
@@ -52,6 +54,7 @@ namespace AvControl
         /// </summary>
         public void GeneListe()
         {
+            _Demandee = true;
             string sql = "SELECT m.no_magasin, COALESCE(m.code_magasin, ''), COALESCE(m.nom, '') FROM magasin AS m WHERE m.quarantaine = 0";
             if (LiaisonFiltre != null)
             {
@@ -83,6 +86,13 @@ namespace AvControl
                 BrowseGenerated?.Invoke(this, EventArgs.Empty);
             };
             traitment.BeginExecute(FindForm());
+        }
+
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            if (!_Demandee && !DesignMode && LienSGBDM.SGBDM.ListeConnexions.Connected)
+                GeneListe();
         }
 
         private IEnumerable<BListViewItem> _Cochees => _Lignes.Where(l => l.data[0].Check == CheckState.Checked);
@@ -117,20 +127,20 @@ namespace AvControl
         }
 
         /// <summary>
-        /// Coche les magasins de ces codes ; Ajouter faux : décoche les autres.
+        /// Coche les magasins de ces codes (numériques) ; Ajouter faux : décoche les autres.
         /// </summary>
-        public void LoadListCodeMags(List<string> Codes, bool Ajouter)
+        public void LoadListCodeMags(List<int> Codes, bool Ajouter)
         {
-            HashSet<string> codes = new HashSet<string>(Codes, StringComparer.OrdinalIgnoreCase);
-            _Cocher(l => codes.Contains((string)l.data[0].donnee), Ajouter);
+            HashSet<string> codes = new HashSet<string>(Codes.Select(c => c.ToString()));
+            _Cocher(l => codes.Contains(((string)l.data[0].donnee).Trim()), Ajouter);
         }
 
         /// <summary>
-        /// Codes des magasins cochés.
+        /// Codes (numériques) des magasins cochés ; un code qui n'est pas un nombre est laissé.
         /// </summary>
-        public IEnumerable<string> GetListCodeMags()
+        public IEnumerable<int> GetListCodeMags()
         {
-            return _Cochees.Select(l => (string)l.data[0].donnee).ToList();
+            return _Cochees.Select(l => int.TryParse((string)l.data[0].donnee, out int code) ? (int?)code : null).Where(c => c != null).Select(c => c.Value).ToList();
         }
 
         /// <summary>

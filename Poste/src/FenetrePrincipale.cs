@@ -64,7 +64,7 @@ namespace Poste
         }
 
         /// <summary>
-        /// Les écrans d'AvControl (001) que rien d'autre n'ouvre.
+        /// Les écrans d'AvControl (001) que rien d'autre n'ouvre, et les applications externes (003).
         /// </summary>
         private ToolStripMenuItem _Ecrans()
         {
@@ -93,6 +93,8 @@ namespace Poste
             });
             _Ajouter(outils, "Magasins d'un transfert", () => new VMagTransfertChooser());
             _Ajouter(outils, "Stock en direct", () => new FenetreStockEnDirect());
+            _Ajouter(outils, "Gestion des appareils", () => new Parametrage.AppAccess.AppManager());
+            _Ajouter(outils, "Jumelage avec un service", () => new Parametrage.AppAccess.AppBind());
             ToolStripMenuItem web = new ToolStripMenuItem(LoadPack.Translate("Applications web"));
             _Ajouter(web, "Compagnon", () => new WebAppCompagnon());
             _Ajouter(web, "Tâches du compagnon", () => new WebAppTask());

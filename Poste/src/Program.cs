@@ -77,6 +77,7 @@ namespace Poste
             {
                 MetierParametre parametres = MetierParametre.LoadFromAllMagasinProfil(c, SGBDM.Replicateur.CurrentLicence, Parametre.Params.Set, magasin, SGBDM.Replicateur.CurrentUser.No_Profil);
                 parametres.Username = SGBDM.Replicateur.CurrentUser.Name;
+                parametres.SystemCache = new CacheSystemeFrontEnd();
                 SGBDM.Parametres = parametres;
             }
         }

@@ -1,6 +1,6 @@
 /*
  * Cache système du service : les profils et les magasins de la base, lus par leur numéro
- * quand on les demande.
+ * quand on les demande (un magasin : MagasinLu).
  */
 using LoadResources;
 using RepGestionBase;
@@ -14,11 +14,6 @@ namespace RepDaemon
         private class Profil : IProfil
         {
             public string Nom { get; set; }
-        }
-
-        private class Magasin : IMagasin
-        {
-            public long NoPays { get; set; }
         }
 
         private readonly ServiceReplication _Service;
@@ -48,7 +43,7 @@ namespace RepDaemon
 
         IMagasin IMagasins.GetByNo(string NoMagasin)
         {
-            return new Magasin { NoPays = _Lire<long>("SELECT no_pays FROM magasin WHERE no_magasin = {0}", NoMagasin) };
+            return MagasinLu.De(_Lire<string[]>(MagasinLu.Sql, NoMagasin));
         }
     }
 }

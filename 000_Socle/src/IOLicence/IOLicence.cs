@@ -48,12 +48,22 @@ namespace IOLicence
 
         private readonly Dictionary<IOLicenceOptions, int> _Options = new Dictionary<IOLicenceOptions, int>();
 
+        private readonly Dictionary<string, int> _Specifiques = new Dictionary<string, int>();
+
         /// <summary>
         /// Nombre accordé par la licence pour l'option (0 sans licence valide ou sans l'option).
         /// </summary>
         public int GetOptionNb(IOLicenceOptions Option)
         {
             return LicenceID != null && _Options.TryGetValue(Option, out int nb) ? nb : 0;
+        }
+
+        /// <summary>
+        /// Nombre accordé par une option particulière de la licence, nommée (0 sans licence valide ou sans l'option).
+        /// </summary>
+        public int OptionsSpecifics(string Option)
+        {
+            return LicenceID != null && _Specifiques.TryGetValue(Option, out int nb) ? nb : 0;
         }
 
         /// <summary>
@@ -76,6 +86,7 @@ namespace IOLicence
                 LicenceID = null;
                 Droits.Clear();
                 _Options.Clear();
+                _Specifiques.Clear();
             }
         }
 
@@ -129,6 +140,10 @@ namespace IOLicence
                 if (Enum.TryParse(option.GetAttribute("nom"), out IOLicenceOptions o) && int.TryParse(option.GetAttribute("nb"), out int nb))
                 {
                     _Options[o] = nb;
+                }
+                else if (int.TryParse(option.GetAttribute("nb"), out nb))
+                {
+                    _Specifiques[option.GetAttribute("nom")] = nb;
                 }
             }
             Name = racine.GetAttribute("nom");

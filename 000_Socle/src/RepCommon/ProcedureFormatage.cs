@@ -3,6 +3,7 @@
  * de tête, un code barre groupé comme sous ses barres ; un masque ('#' pour un
  * chiffre, les autres caractères recopiés) remplace la présentation par défaut.
  */
+using System.Linq;
 using System.Text;
 using TemplateObjet.ParamsControl;
 
@@ -49,6 +50,15 @@ namespace RepCommon
             }
             string sansZeros = Code.TrimStart('0');
             return sansZeros == "" ? Code : sansZeros;
+        }
+
+        /// <summary>
+        /// Magasin présenté à l'utilisateur : Values = { rang, code, nom, ville, société } donne « code - nom (ville, société) ».
+        /// </summary>
+        public static string PMagasin(IParamsValues Params, IDonneeTransform Donnee, object[] Values)
+        {
+            string lieu = string.Join(", ", new[] { Values[3], Values[4] }.Select(v => (v ?? "").ToString()).Where(v => v != ""));
+            return Values[1] + " - " + Values[2] + (lieu == "" ? "" : " (" + lieu + ")");
         }
 
         /// <summary>

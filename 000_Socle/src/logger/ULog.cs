@@ -246,6 +246,14 @@ namespace logger
             Log(LogLevel.Warning, "{0}{1}", Format == null ? "" : LoadResources.LoadPack.StringFormat(Format, Args) + " : ", Erreur);
         }
 
+        /// <summary>
+        /// Ligne d'erreur ; sans arguments, le texte est écrit tel quel.
+        /// </summary>
+        public void Error(string Format, params object[] Args)
+        {
+            Log(LogLevel.Error, Format, Args);
+        }
+
         public void Error(Exception Erreur)
         {
             Log(LogLevel.Error, "{0}", Erreur);

@@ -92,7 +92,7 @@ namespace Parametrage.AppAccess
 							textBoxEntry,
 							"Vous devez renseigner l'adresse du service !",
 							"Si vous ne le connaissez pas, contactez le support informatique.",
-							HotSpot.VCtrlHotSpotMode.PUISE);
+							AvForm.HotSpot.VCtrlHotSpotMode.PUISE);
 					}
 					else
 					{
@@ -128,7 +128,7 @@ namespace Parametrage.AppAccess
 							textBoxEntry,
 							"Vous devez renseigner un code PIN !",
 							"Le code PIN est affiché sur le panneau de l'administrateur qui a autorisé votre connexion !",
-							HotSpot.VCtrlHotSpotMode.PUISE);
+							AvForm.HotSpot.VCtrlHotSpotMode.PUISE);
 					}
 					else
 					{

@@ -100,5 +100,41 @@ namespace TemplateObjet.ParamsControl
         /// Numéro du pays du magasin.
         /// </summary>
         long NoPays { get; }
+
+        string Code { get; }
+
+        string Nom { get; }
+
+        string Ville { get; }
+
+        /// <summary>
+        /// Rang du magasin dans les listes.
+        /// </summary>
+        int OrdreMagasin { get; }
+
+        string NomSociete { get; }
+    }
+
+    /// <summary>
+    /// Un magasin lu en base par Sql ({0} : son numéro), dont la ligne est un tableau de textes.
+    /// </summary>
+    public class MagasinLu : IMagasin
+    {
+        public const string Sql = "SELECT ARRAY[m.no_pays::text, m.code_magasin, m.nom, m.ville, m.ordre::text, COALESCE(s.nom, '')] FROM magasin AS m LEFT JOIN societe AS s USING (no_societe) WHERE m.no_magasin = {0}";
+
+        public long NoPays { get; set; }
+        public string Code { get; set; }
+        public string Nom { get; set; }
+        public string Ville { get; set; }
+        public int OrdreMagasin { get; set; }
+        public string NomSociete { get; set; }
+
+        /// <summary>
+        /// Le magasin de cette ligne (sans ligne : un magasin vide, de pays 0).
+        /// </summary>
+        public static MagasinLu De(string[] Ligne)
+        {
+            return Ligne == null ? new MagasinLu { Code = "", Nom = "", Ville = "", NomSociete = "" } : new MagasinLu { NoPays = long.Parse(Ligne[0]), Code = Ligne[1], Nom = Ligne[2], Ville = Ligne[3], OrdreMagasin = int.Parse(Ligne[4]), NomSociete = Ligne[5] };
+        }
     }
 }

@@ -13,7 +13,7 @@ using AvControl;
 using AvForm;
 using AvTextBox;
 using Filters;
-using norroZo.MetaCentral;
+using static norroZo.MetaCentral;
 using RepCommon;
 using ZalvarenControl;
 

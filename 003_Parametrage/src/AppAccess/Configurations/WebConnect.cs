@@ -165,7 +165,7 @@ namespace Parametrage.AppAccess.Configurations
                 cfg.XMLFilter = null;
             }
 
-            options.Add(CfgKey, cfg);
+            options[CfgKey] = cfg;
             return true;
         }
 
