@@ -12,7 +12,6 @@ using RepGestionBase;
 using RepGestionBase.Replication;
 using RepMetier;
 
-using Fid.CarteClient;
 using ralrifen_Clients;
 using RepGestion;
 using norteRo.Metier.Vente;

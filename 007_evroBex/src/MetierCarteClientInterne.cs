@@ -10,7 +10,6 @@ using ralrifen_Clients;
 using norteRo.Metier.Vente;
 using RepGestion;
 using Filters;
-using PlugIns.EV4;
 
 namespace evroBex
 {

@@ -611,7 +611,7 @@ namespace evroBex
 					return (string)(_DetVte["typeensemble"] ?? "");
 				}
 			}
-			public void SetIsPromoEnsemble(bool value, string TypeEnsemble)
+			public void SetIsPromoEnsemble(bool value, string TypeEnsemble = "")
 			{
 				if (MetierDebit._Annulation) return;
 				_DetVte["ensemble"] = value;

@@ -1,11 +1,4 @@
-using MU3.Memoire;
-using norteRo.Metier.Enums;
 using norteRo.QueVeuxTu;
-using norteRo.Services;
-using norteRo.Variables;
-using evroBex.Services.Abstractions;
-using evroBex.Services.Declencheurs;
-using evroBex.Widgets;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;
@@ -15,36 +8,17 @@ using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
 using TemplateObjet.API;
-using TemplateObjet.Controles;
 using System.Text;
 using TemplateObjet;
-using TemplateObjet.Constructeur;
 using TemplateObjet.ParamsControl;
 using RepCommon;
 using norroZo;
-using RepGestionBase.Controles;
-using RepMetier.Extensions;
-using RepBases.API;
 using System.Linq.Expressions;
-using WebService;
-using WebServiceCore.Services.V3.API;
-using evroBex.Metier;
-using evroBex.API.Metier;
-using norteRo.Enums;
-using WebServicePTA.API;
-using WebServicePTA.API.PTA;
 using Filters;
-using WebServicePTA.Client;
 using PlugIns;
 using norteRo;
 using norteRo.Metier.Vente;
 using ralrifen_Clients;
-using ralrifen_Adresses.Metier;
-using RepBases;
-using RepGestionBase.Constructeur;
-using norteRo.Service;
-using RepGestionSQLREST;
-using TemplateObjet.Constructeur.Contrôles;
 
 namespace evroBex
 {
@@ -139,7 +113,7 @@ namespace evroBex
 
                     Inst.ModeBonus = 0;
                     decimal Param = 0;
-                    if (MetierDebit.IsFidActive(out Param))
+                    if (MetierDebit.IsFidActive(ref Param))
                     {
                         Inst.N_Point = MetierDebit.N_Point;
                         Inst.N_Passage = MetierDebit.N_Passage;
@@ -148,7 +122,7 @@ namespace evroBex
                         Inst.CptBonus = 1;
                         Inst.MontantCadeaux = MetierDebit.MontantCadeaux;
                     }
-                    else if (MetierDebit.IsFidDesActive(out Param))
+                    else if (MetierDebit.IsFidDesActive(ref Param))
                     {
                         Inst.N_Point = MetierDebit.N_Point;
                         Inst.N_Passage = MetierDebit.TmpN_Passage;
@@ -542,7 +516,7 @@ namespace evroBex
 
                         var cpcarte = this._ModReg.GetTable("cp_carte");
 
-                        if (cpcarte != null && !cpcarte.IsCreation)
+                        if (cpcarte != null && !cpcarte.IsCreation())
                             _ModReg["metiercpcarte"] = MetierCPCarte.CreateCPCarte(cpcarte);
                     }
 

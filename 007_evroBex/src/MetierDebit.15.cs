@@ -20,7 +20,6 @@ namespace evroBex
     using RepMetier;
     using RepGestionBase;
     using RepGestionSQL;
-    using RepGestionSQL.Encours;
     using TemplateObjet;
     using norroZo;
     using norteRo;    

@@ -179,7 +179,9 @@ namespace evroBex
         {
             Inconnue = 0,
             Oui = 1,
-            Non = 2
+            Active = Oui,
+            Non = 2,
+            Desactive = Non
         }
 
     }

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 
 using RepMetier;
-using Fid.CarteClient;
 using RepCommon;
 using ralrifen_Clients;
 

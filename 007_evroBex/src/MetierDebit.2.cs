@@ -3,7 +3,6 @@ using ralrifen_Clients;
 using norteRo;
 using norteRo.Metier.Vente;
 using norteRo.QueVeuxTu;
-using norteRo.QueVeuxTu.EDITIONS;
 using RepCommon;
 using RepGestionBase;
 using RepGestionBase.Replication;
@@ -14,7 +13,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using TemplateObjet.AccessData;
 
 namespace evroBex
 {
@@ -418,7 +416,7 @@ namespace evroBex
                 }
 
                 //reset des règlements cadeaux
-                if (m.TypeReglement == TypeRegelement.Bon_cadeaux)
+                if (m.TypeReglement == ComportementReglement.Bon_cadeaux)
                 {
                     lock (m)
                     {

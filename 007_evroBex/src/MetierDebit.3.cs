@@ -12,8 +12,6 @@ using norroZo;
 using norteRo.QueVeuxTu;
 using norteRo.Metier.Vente;
 using Filters.Extractor;
-using norteRo.Fonctions;
-using RepGestionBase.Metier;
 using norteRo;
 using System.Windows.Forms;
 

@@ -1,14 +1,10 @@
 using logger;
 using LoadResources;
 using norteRo;
-using norteRo.Metier.Articles;
-using norteRo.Metier.Magasins;
 using norteRo.Metier.Vente;
 using norteRo.QueVeuxTu;
 using RepCommon;
-using RepCommon.Multilingue;
 using RepGestionBase;
-using RepGestionBase.Exceptions;
 using RepGestionBase.Replication;
 using RepGestionSQL;
 using RepMetier;
@@ -272,7 +268,7 @@ namespace evroBex
                     mrrg.TagValide = false;
                 }
 
-                mrrg.EvRg += new EventHandler(this.RfCalcul);
+                mrrg.EvRg += new EventHandler(RfCalcul);
                 #endregion
 
                 #region Recherche ou création du RG LGA
@@ -294,7 +290,7 @@ namespace evroBex
                 {
                     foreach (ModReg mr in GetModRegs(true))
                     {
-                        if (mr.TypeReglement == TypeReglement.CarteCreditsSoldes && mr.Rg > 0)
+                        if (mr.TypeReglement == ComportementReglement.CartiIndividulle && mr.Rg > 0)
                         {
                             //On retire la valeur du mode de règlement aes de la valeur de la carte
                             mr._ModReg["correction"] = -mrAES.Rg;
@@ -869,7 +865,7 @@ namespace evroBex
                         #endregion
 
                         #region [MCP] Création du num CP carte pour le mode de règlement CPCarte
-                        if (mr.TypeReglement == TypeReglement.CPCarte)
+                        if (mr.TypeReglement == ComportementReglement.ChargementCarteP)
                         {
                             MetierCPCarte imrck = mr.MetierCPCarte;
                             if (mr.IsCreationCPCarte)
@@ -931,7 +927,7 @@ namespace evroBex
                                 }, imrck.GetPrincipalMagicField("no_cp_carte")));
                             }
                         }
-                        else if (mr.TypeReglement == TypeReglement.CarteUtilisee)
+                        else if (mr.TypeReglement == ComportementReglement.PayementCarteP)
                         {
                             // On passe la carte précédemment utilisée à verrouillée
                             MetierCPCarte imrck = mr.MetierCPCarte;
@@ -976,7 +972,7 @@ namespace evroBex
                     #endregion
 
                     #region Point flottant suppression
-                    e.ContexteMetier.SQLReader(String.Format("SELECT point FROM cartepointflottant WHERE no_ligvte = {0}", Convert.ToString(_LigVte["autoannule_no_ligvte"])), delegate (SQLReaderResult Data)
+                    e.ContexteMetier.SQLReader(String.Format("SELECT point FROM cartepointflottant WHERE no_ligvte = {0}", Convert.ToString((object)_LigVte["autoannule_no_ligvte"])), delegate (SQLReaderResult Data)
                     {
                         Data.DataReader.GetInt32(0);
                         Ins.Add(new InstQuanrantaineWithCondition("cartepointflottant", "cartepointflottant.no_ligvte = {0}", TypeQuarantaine.INCOMPLETE, new Field[] { new Field("no_ligvte", Convert.ToString(_LigVte["autoannule_no_ligvte"])) }, false));

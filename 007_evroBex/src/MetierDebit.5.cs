@@ -12,11 +12,9 @@ using RepGestionBase.Replication;
 using RepMetier;
 using RepGestionSQL;
 using TemplateObjet.API;
-using TemplateObjet.API.Input;
 using System.Windows.Forms;
 using ralrifen_Clients;
 using Parametre;
-using TemplateObjet.Visuels.Inputs.Selectors;
 using logger;
 
 namespace evroBex

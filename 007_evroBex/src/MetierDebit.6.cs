@@ -9,24 +9,14 @@ using LoadResources;
 using logger;
 using RepMetier;
 using RepCommon;
-using RepCommon.Infos;
-using RepCommon.Arguments;
-using RepCommon.Extensions;
 using RepCommon.Constantes;
 
 
 using TemplateObjet;
-using TemplateObjet.Snippets;
-using TemplateObjet.TpoRef;
-using TemplateObjet.Substitutions;
-using TemplateObjet.Arguments;
 
-using TemplateObjet.FormatColonnes;
 using TemplateObjet.ParamsControl;
 
 using RepGestionBase;
-using RepGestionBase.SQL;
-using RepGestionBase.NoCda;
 using RepGestionBase.Replication;
 
 using RepGestionSQL;
@@ -35,29 +25,8 @@ using ralrifen_Clients;
 
 using norteRo;
 using norteRo.QueVeuxTu;
-using norteRo.Constantes;
 
-using norroZo.SousFamille;
-using norroZo.Ventes;
 using norroZo;
-using norroZo.TG2D;
-using norroZo.Gammes;
-using norroZo.AchatVente;
-using norroZo.CodesBarres;
-using norroZo.ArticleDocument;
-using norroZo.SoumisTVA;
-using norroZo.Calendriers;
-using norroZo.Divers;
-using norroZo.Calendrier;
-using norroZo.TarifSoumisTaux;
-using iOLicence;
-using norroZo.SoumisTaux;
-using norroZo.Diaporama;
-using norroZo.Document;
-using norroZo.VideCaisse;
-using norroZo.Action;
-using norroZo.Divers.Parametres.ProgrammerFonction;
-using norroZo.PartJour;
 
 namespace evroBex
 {		

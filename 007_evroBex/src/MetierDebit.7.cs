@@ -27,7 +27,6 @@ using norroZo;
 using ralrifen_Clients;
 
 using RepMetier;
-using RepMetier.Interfaces;
 using LoadResources;
 #endregion
 

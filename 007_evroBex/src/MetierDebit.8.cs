@@ -8,26 +8,20 @@
  * refine the choice. AddModReg refreshes the tax refund and loyalty lines before it reuses or
  * creates a line. Seller data is cached in the day-level _DicVendeur, which every sale shares.
  */
-using RepHelper_GestionBase.Helper;
 using norteRo;
-using norteRo.Metier.Articles;
 using norteRo.Metier.Vente;
 using norteRo.QueVeuxTu;
-using evroBex.Metier.RetourArticle;
 using IOLicence;
 using RepCommon;
 using RepGestionBase;
 using RepGestionBase.Replication;
 using RepGestionSQL;
-using Systeme;
-using TemplateObjet.ObjetsGraphiques.Zone;
 using TemplateObjet.ParamsControl;
 using logger;
 using RepMetier;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WebServiceCore.SoupInterop;
 
 namespace evroBex
 {

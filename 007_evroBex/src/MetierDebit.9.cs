@@ -15,22 +15,20 @@ using System.ComponentModel;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using ralrifen_Clients.MetierClient;
-using norroZo.MetaCentral;
+using ralrifen_Clients;
+using norroZo;
+using static norroZo.MetaCentral;
 using norteRo.Metier.Vente;
 using RepCommon;
 using RepCommon.Constantes;
 using TemplateObjet;
 using RepGestionBase;
 using RepMetier;
-using TemplateObjet.Command;
 using norteRo;
 using logger;
 using TemplateObjet.ParamsControl;
 using RepGestionSQL;
 using RepGestionBase.Replication;
-using WebServiceCore.Server;
-using WebServiceCore.Command;
 
 namespace evroBex
 {
@@ -503,7 +501,7 @@ ORDER BY mo.no_modreg", data =>
                                 classification = MetaComportement.NoClassification;
                             // Both AddDetail calls read d.Qte.Value, so a line without a quantity
                             // throws InvalidOperationException and the whole import fails.
-                            detail = debit.AddDetail(ContexteMetier, classification: classification, qte: d.Qte.Value);
+                            detail = debit.AddDetail(ContexteMetier, No_Sous_Famille: classification, Qte: d.Qte.Value);
                         }
                         if (d.PVT != null && d.Qte != null)
                         {

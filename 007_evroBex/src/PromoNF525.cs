@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using norteRo.Metier.Stock;
 using RepCommon;
 using RepGestionBase;
 using RepMetier;

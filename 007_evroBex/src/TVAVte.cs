@@ -8,7 +8,7 @@ using RepCommon;
 using System;
 using RepMetier;
 using RepGestionBase;
-using Fid.CarteClient;
+using RepGestion;
 
 namespace evroBex
 {

@@ -36,6 +36,9 @@ namespace RepMetier
         /// <summary>L'enregistrement se fait dans une transaction du contexte.</summary>
         public bool TransactionClient { get; set; }
 
+        /// <summary>Les opérations de l'enregistrement vont au magasin de la sauvegarde (ContexteDeSauvegarde.SetMagasin).</summary>
+        public bool SegmentationMagasin { get; set; }
+
         public RepPriorities RepPriorities { get; set; } = RepPriorities.DEFAULT;
 
         public JobTypes JobTypes { get; set; } = JobTypes.User;
@@ -46,12 +49,15 @@ namespace RepMetier
         public event EventHandler<ContexteMetierForLoadEventArgs> EvAvantLoad;
         public event EventHandler<ContexteMetierForLoadEventArgs> EvApresLoad;
         public event EventHandler<ContexteMetierEventArgs> EvAvantSauvegarde;
+        /// <summary>Dans la transaction, avant l'envoi des instructions du métier.</summary>
+        public event EventHandler<ContexteMetierNoReturnsEnTransactionEventArgs> EvAvantSauvegardeBlock;
         public event EventHandler<ContexteMetierNoReturnsEnTransactionEventArgs> EvApresSauvegardeAvantCommit;
         public event EventHandler<ContexteMetierNoReturnsEventArgs> EvApresSauvegarde;
 
         protected readonly ContexteCMetier _ContexteCMetier;
         private TClassTable[] _Racines;
         private ChampWhere[] _Conditions;
+        private ContexteMetier _Contexte;
 
         protected CMetier()
         {
@@ -61,6 +67,71 @@ namespace RepMetier
 
         /// <summary>Les tables racines du métier, neuves.</summary>
         protected abstract TClassTable[] NewClass(TClassTable Parent, ContexteCMetier ContexteCMetier);
+
+        /// <summary>La racine du métier à cette position.</summary>
+        internal TClassTable _Racine(int Position)
+        {
+            return _Racines[Position];
+        }
+
+        /// <summary>Le métier porte la ligne donnée (lue par un autre métier) comme racine.</summary>
+        protected void SetRacines(params TClassTable[] Racines)
+        {
+            _Racines = Racines;
+        }
+
+        /// <summary>Journal du dernier contexte qui a lu ou enregistré le métier.</summary>
+        public logger.ULog Logs
+        {
+            get { return _Contexte?.Logs ?? logger.ULog.AppLog; }
+        }
+
+        /// <summary>La racine principale n'est pas en base.</summary>
+        public bool IsCreation()
+        {
+            return _Racines[0].IsCreation();
+        }
+
+        /// <summary>Champ magique de la racine principale (son numéro à trouver, ou connu).</summary>
+        public MagicField GetPrincipalMagicField(string Champ)
+        {
+            return _Racines[0].GetMagicField(Champ);
+        }
+
+        /// <summary>Le métier s'enregistrera comme un nouveau (copie) : ses lignes écrites deviennent nouvelles.</summary>
+        public virtual void CloneNew()
+        {
+            foreach (TClassTable racine in _Racines)
+                racine.CloneNew();
+        }
+
+        /// <summary>Référence du métier (numéro de sa racine principale).</summary>
+        public virtual string RetourRef()
+        {
+            return Convert.ToString(_Racines[0][_Racines[0].RefTable.ChampCle]);
+        }
+
+        /// <summary>Vrai sans erreur ; les codes trouvés sinon.</summary>
+        public bool CheckData(ContexteMetier ContexteMetier, out List<int> Erreurs)
+        {
+            Erreurs = ListCheckData(ContexteMetier);
+            return Erreurs.Count == 0;
+        }
+
+        /// <summary>Texte du code d'erreur donné dans l'attribut ErreurAttribut de ListCheckData (« n : texte »).</summary>
+        public string DescriptionError(int Code)
+        {
+            var methode = GetType().GetMethod("ListCheckData", new[] { typeof(ContexteMetier) });
+            var attribut = (ErreurAttribut)Attribute.GetCustomAttribute(methode, typeof(ErreurAttribut));
+            if (attribut != null)
+                foreach (string ligne in attribut.Description.Split('\n'))
+                {
+                    string[] parties = ligne.Split(new[] { ':' }, 2);
+                    if (parties.Length == 2 && parties[0].Trim() == Code.ToString())
+                        return parties[1].Trim();
+                }
+            return Code.ToString();
+        }
 
         /// <summary>Codes des erreurs qui empêchent l'enregistrement ; aucun par défaut.</summary>
         public virtual List<int> ListCheckData(ContexteMetier ContexteMetier)
@@ -81,6 +152,7 @@ namespace RepMetier
         {
             lock (MutexRead)
             {
+                _Contexte = ContexteMetier;
                 _Conditions = Conditions;
                 ContexteDeLecture lecture = new ContexteDeLecture(ContexteMetier, Conditions);
                 ContexteMetierForLoadEventArgs e = new ContexteMetierForLoadEventArgs(lecture);
@@ -89,7 +161,11 @@ namespace RepMetier
                 foreach (TClassTable racine in _Racines)
                 {
                     string condition = lecture.Condition(racine.RefTable.Alias);
-                    if (condition != "")
+                    if (condition == "")
+                        continue;
+                    if (racine is TClassTables)
+                        ((TClassTables)racine)._LireListe(lecture, condition);
+                    else
                         racine._Lire(lecture, condition, new object[0]);
                 }
                 EvApresLoad?.Invoke(this, e);
@@ -104,6 +180,7 @@ namespace RepMetier
         {
             lock (MutexRead)
             {
+                _Contexte = ContexteMetier;
                 List<int> erreurs = ListCheckData(ContexteMetier);
                 if (erreurs.Count > 0)
                     throw new LException("Enregistrement refusé, données incorrectes : {0}", string.Join(", ", erreurs));
@@ -119,18 +196,20 @@ namespace RepMetier
                     ContexteMetier.Transaction();
                 try
                 {
+                    EvAvantSauvegardeBlock?.Invoke(this, new ContexteMetierNoReturnsEnTransactionEventArgs(sauvegarde, retours));
+                    string[] magasins = SegmentationMagasin && sauvegarde.Magasin != null ? new[] { sauvegarde.Magasin.ToString() } : null;
                     Instructions bloc = new Instructions();
                     foreach (Instruction instruction in instructions)
                     {
                         if (bloc.Count > 0 && ConditionCoupureInstruction(bloc, instruction, TailleBlockInstructions))
                         {
-                            retours.Add(ContexteMetier.SendToReplicateur(bloc, RepPriorities, JobTypes));
+                            retours.Add(ContexteMetier.SendToReplicateur(bloc, RepPriorities, JobTypes, magasins));
                             bloc = new Instructions();
                         }
                         bloc.Add(instruction);
                     }
                     if (bloc.Count > 0)
-                        retours.Add(ContexteMetier.SendToReplicateur(bloc, RepPriorities, JobTypes));
+                        retours.Add(ContexteMetier.SendToReplicateur(bloc, RepPriorities, JobTypes, magasins));
                     EvApresSauvegardeAvantCommit?.Invoke(this, new ContexteMetierNoReturnsEnTransactionEventArgs(sauvegarde, retours));
                     if (TransactionClient)
                         retours.Add(ContexteMetier.Commit());
@@ -160,6 +239,12 @@ namespace RepMetier
         public MetierData(TClassTable TClassTable)
         {
             _TClassTable = TClassTable;
+        }
+
+        /// <summary>La ligne qui porte les données.</summary>
+        public TClassTable ParentClassTable
+        {
+            get { return _TClassTable; }
         }
 
         public object this[string Champ]

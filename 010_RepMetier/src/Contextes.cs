@@ -87,6 +87,14 @@ namespace RepMetier
         /// <summary>Lignes insérées par l'enregistrement.</summary>
         internal readonly List<TClassTable> _Inserees = new List<TClassTable>();
 
+        /// <summary>Magasin auquel vont les opérations (métier à segmentation par magasin).</summary>
+        public long? Magasin { get; private set; }
+
+        public void SetMagasin(long Magasin)
+        {
+            this.Magasin = Magasin;
+        }
+
         public ContexteDeSauvegarde(ContexteMetier ContexteMetier)
         {
             this.ContexteMetier = ContexteMetier;

@@ -29,10 +29,18 @@ namespace RepMetier
                 _Acces[champ] = TypeRW;
         }
 
+        /// <summary>Accès de tous les champs non forcés un par un ensuite.</summary>
+        public void ForceAll(TypeRW TypeRW)
+        {
+            _Tous = TypeRW;
+        }
+
+        private TypeRW? _Tous;
+
         internal TypeRW? Acces(string Champ)
         {
             TypeRW acces;
-            return _Acces.TryGetValue(Champ, out acces) ? acces : (TypeRW?)null;
+            return _Acces.TryGetValue(Champ, out acces) ? acces : _Tous;
         }
     }
 
@@ -56,6 +64,11 @@ namespace RepMetier
         private bool _Lue;
         private bool _Creation;
         private bool _Supprimer;
+        private TypeRW? _TypeRW;
+        private readonly List<AutoCalCul> _AutoCalculs = new List<AutoCalCul>();
+
+        /// <summary>Ligne d'un autre métier que celle-ci représente (LienTClassTable) : ses valeurs et son numéro.</summary>
+        private TClassTable _Lien;
 
         public TClassTable(TClassTable Parent, TRefTable RefTable)
             : this(Parent, RefTable, Parent?._ContexteCMetier)
@@ -79,15 +92,72 @@ namespace RepMetier
 
         #region Valeurs
 
-        /// <summary>Valeur d'un champ ; null quand il est vide ou inconnu.</summary>
-        public object this[string Champ]
+        /// <summary>
+        /// Valeur d'un champ ; null quand il est vide ou inconnu. Dynamique : le métier la convertit
+        /// au type qu'il attend (un numeric lu se prend en int, un entier en long...).
+        /// </summary>
+        public dynamic this[string Champ]
         {
             get
             {
+                if (_Lien != null)
+                    return _Lien[Champ];
                 object valeur;
-                return _Valeurs.TryGetValue(Champ, out valeur) ? valeur : null;
+                return _Valeurs.TryGetValue(Champ, out valeur) && !(valeur is MagicField) ? valeur : null;
             }
-            set { _Valeurs[Champ] = value; }
+            set
+            {
+                if (_Lien != null)
+                    _Lien[Champ] = value;
+                else
+                    _Valeurs[Champ] = (object)value;
+            }
+        }
+
+        /// <summary>Le champ prend le numéro d'une ligne nouvelle désignée par son champ magique.</summary>
+        public void SetMagicField(string Champ, MagicField Magic)
+        {
+            _Valeurs[Champ] = Magic;
+        }
+
+        public bool IsMagicField(string Champ)
+        {
+            object valeur;
+            return _Valeurs.TryGetValue(Champ, out valeur) && valeur is MagicField;
+        }
+
+        /// <summary>Valeur du champ lue en base (null pour une ligne nouvelle).</summary>
+        public dynamic GetOldValue(string Champ)
+        {
+            object valeur;
+            return _Lue && _Lues.TryGetValue(Champ, out valeur) ? valeur : null;
+        }
+
+        /// <summary>Les valeurs posées sont celles de la ligne en base (lue par le métier lui-même).</summary>
+        public void SetLectureAll()
+        {
+            _Lues = new Dictionary<string, object>(_Valeurs, StringComparer.OrdinalIgnoreCase);
+            _Lue = true;
+            _Creation = false;
+        }
+
+        /// <summary>Calcul fait par le service à l'insertion de la ligne (numérotation...).</summary>
+        public void AddAutoCalcul(AutoCalCul AutoCalCul)
+        {
+            _AutoCalculs.Add(AutoCalCul);
+        }
+
+        /// <summary>Accès de la ligne : celui de sa référence, sauf réglé pour elle.</summary>
+        public TypeRW TypeRW
+        {
+            get { return _TypeRW ?? RefTable.TypeRW; }
+            set { _TypeRW = value; }
+        }
+
+        /// <summary>La ligne a son numéro interne (elle est en base, ou désigne une ligne en base).</summary>
+        public bool IsPrimaryKey
+        {
+            get { return this[RefTable.ChampCle] != null; }
         }
 
         /// <summary>Valeur d'un champ tant que la ligne n'est pas lue (valeur initiale d'une ligne nouvelle).</summary>
@@ -114,17 +184,17 @@ namespace RepMetier
                 return (force.Value & TypeRW.Write) != 0;
             if (string.Equals(Champ, RefTable.ChampCle, StringComparison.OrdinalIgnoreCase) || string.Equals(Champ, "quarantaine", StringComparison.OrdinalIgnoreCase))
                 return false;
-            return (RefTable.TypeRW & TypeRW.Write) != 0;
+            return (TypeRW & TypeRW.Write) != 0;
         }
 
         #endregion
 
         #region Tables filles
 
-        /// <summary>Table fille unique de cet alias, ou null.</summary>
+        /// <summary>Table fille unique de cet alias (sinon la liste de cet alias), ou null.</summary>
         public TClassTable GetTable(string Alias)
         {
-            return _Filles.FirstOrDefault(f => !(f is TClassTables) && f.RefTable.Alias == Alias);
+            return _Filles.FirstOrDefault(f => !(f is TClassTables) && f.RefTable.Alias == Alias) ?? GetTables(Alias);
         }
 
         /// <summary>Liste fille de cet alias, ou null.</summary>
@@ -145,6 +215,40 @@ namespace RepMetier
                 Table._Parent = this;
                 _Filles.Insert(position, Table);
             }
+        }
+
+        public void SetTableIndependantRead(string Alias, TClassTable Table)
+        {
+            SetTableWrite(Alias, Table);
+        }
+
+        /// <summary>Cette table représente la ligne racine d'un autre métier : la ligne mère prendra son numéro.</summary>
+        public void LienTClassTable(CMetier Metier, int Racine, TypeRW TypeRW)
+        {
+            LienTClassTable(Metier._Racine(Racine));
+            this.TypeRW = TypeRW;
+        }
+
+        public void LienTClassTable(CMetier Metier, TypeMetier Racine, TypeRW TypeRW)
+        {
+            LienTClassTable(Metier, (int)Racine, TypeRW);
+        }
+
+        /// <summary>Cette table représente la ligne donnée (lue ailleurs) : mêmes valeurs, même numéro.</summary>
+        public void LienTClassTable(TClassTable Ligne)
+        {
+            _Lien = Ligne;
+        }
+
+        /// <summary>Le champ de la ligne racine d'un autre métier prend le numéro de cette ligne (magique si elle est nouvelle).</summary>
+        public void LienTClassTable(string Champ, CMetier Metier, int Racine)
+        {
+            TClassTable racine = Metier._Racine(Racine);
+            MagicField magique = GetMagicField(RefTable.ChampCle);
+            if (magique != null && magique.IsRef())
+                racine.SetMagicField(Champ, new MagicField(Champ, "", magique.MagicID));
+            else
+                racine[Champ] = this[RefTable.ChampCle];
         }
 
         #endregion
@@ -176,6 +280,18 @@ namespace RepMetier
                 return;
             _Filles.Remove(ligne);
             _Filles.Insert(Math.Max(0, Math.Min(Position, _Filles.Count)), ligne);
+        }
+
+        /// <summary>Range les lignes de la liste.</summary>
+        public void Sort(Comparison<TClassTable> Comparaison)
+        {
+            _Filles.Sort(Comparaison);
+        }
+
+        /// <summary>La ligne de la liste qui a ce numéro interne, ou null.</summary>
+        public TClassTable GetNo(long No)
+        {
+            return _Filles.FirstOrDefault(f => f[f.RefTable.ChampCle] != null && (long)f[f.RefTable.ChampCle] == No);
         }
 
         public IEnumerator<TClassTable> GetEnumerator()
@@ -218,29 +334,56 @@ namespace RepMetier
             _Valeurs.Remove(RefTable.ChampCle);
         }
 
+        /// <summary>
+        /// La ligne et ses filles écrites deviendront des lignes nouvelles (copie) ; les lignes
+        /// seulement lues restent des références.
+        /// </summary>
+        public void CloneNew()
+        {
+            if (!(this is TClassTables) && (TypeRW & TypeRW.Write) != 0)
+                SetCreation();
+            foreach (TClassTable fille in _Filles)
+                fille.CloneNew();
+        }
+
         /// <summary>La ligne n'est pas en base (nouvelle, ou à créer de nouveau).</summary>
         public bool IsCreation()
         {
+            if (_Lien != null)
+                return _Lien.IsCreation();
             return !_Lue || _Creation;
         }
 
-        /// <summary>La ligne sera insérée à l'enregistrement.</summary>
+        /// <summary>
+        /// La ligne sera insérée à l'enregistrement : nouvelle, écrite, sans numéro (une ligne nouvelle qui a
+        /// déjà son numéro désigne une ligne en base) et non liée à la ligne d'un autre métier.
+        /// </summary>
         internal bool _Insere
         {
             get
             {
-                return IsCreation() && !_Supprimer && (RefTable.TypeRW & TypeRW.Write) != 0
+                return _Lien == null && IsCreation() && !_Supprimer && (TypeRW & TypeRW.Write) != 0 && this[RefTable.ChampCle] == null
                     && (RefTable.TypeInsWrite != TypeInsWrite.InsertOnly || _Creation);
             }
         }
 
         /// <summary>
-        /// Champ magique qui désigne la ligne nouvelle (son numéro interne) ou la fille unique nouvelle liée par ce champ ; null sinon.
+        /// Champ magique qui désigne la ligne (son numéro interne, à trouver si elle est nouvelle) ou la fille
+        /// unique nouvelle liée par ce champ, ou qui a été posé sur ce champ ; null sinon.
         /// </summary>
         public MagicField GetMagicField(string Champ)
         {
+            object pose;
+            if (_Valeurs.TryGetValue(Champ, out pose) && pose is MagicField)
+                return (MagicField)pose;
+            if (_Lien != null && string.Equals(Champ, RefTable.ChampCle, StringComparison.OrdinalIgnoreCase))
+                return _Lien.GetMagicField(_Lien.RefTable.ChampCle);
             if (string.Equals(Champ, RefTable.ChampCle, StringComparison.OrdinalIgnoreCase))
+            {
+                if (this[Champ] != null)
+                    return new MagicField(Champ, Field.Format(this[Champ]), MagicNumber);
                 return IsCreation() ? new MagicField(Champ, "", MagicNumber) : null;
+            }
             TClassTable fille = _FillesUniques().FirstOrDefault(f => string.Equals(f.RefTable.ChampLien, Champ, StringComparison.OrdinalIgnoreCase));
             return fille != null && fille._Insere ? new MagicField(Champ, "", fille.MagicNumber) : null;
         }
@@ -312,15 +455,31 @@ namespace RepMetier
         public Fields AutoFields(ContexteDeSauvegarde ContexteDeSauvegarde, bool Tous)
         {
             Fields champs = new Fields();
+            RepGestionSQL.BaseSchema.DescriptionTable colonnes = ContexteDeSauvegarde.ContexteMetier.Pool?.BaseSchema[RefTable.Table];
+            // Seules les colonnes de la table s'écrivent (une table que le schéma ne connaît pas écrit tout).
+            Func<string, bool> colonne = c => colonnes == null || colonnes[RefTable.ChampCle] == null || colonnes[c] != null;
             foreach (KeyValuePair<string, object> kv in _Valeurs)
-                if (_Ecrit(kv.Key) && (Tous ? kv.Value != null : GetIsModifDonnee(kv.Key)))
+            {
+                if (!_Ecrit(kv.Key) || !colonne(kv.Key))
+                    continue;
+                if (kv.Value is MagicField)
+                    champs.Add(new MagicField(kv.Key, ((MagicField)kv.Value).Value, ((MagicField)kv.Value).MagicID));
+                else if (Tous ? kv.Value != null : GetIsModifDonnee(kv.Key))
                     champs.Add(new Field(kv.Key, kv.Value));
+            }
             TClassTable mere = _Mere;
             if (mere != null)
                 champs.Add(mere.GetMagicField(mere.RefTable.ChampCle) ?? new Field(mere.RefTable.ChampCle, mere[mere.RefTable.ChampCle]));
             foreach (TClassTable fille in _FillesUniques())
-                if (fille._Insere)
-                    champs.Add(new MagicField(fille.RefTable.ChampLien, "", fille.MagicNumber));
+            {
+                string lien = fille.RefTable.ChampLien;
+                if (!colonne(lien))
+                    continue;
+                if (fille._Insere || (fille._Lien != null && fille._Lien._Insere))
+                    champs.Add(new MagicField(lien, "", (fille._Lien ?? fille).MagicNumber));
+                else if (fille[fille.RefTable.ChampCle] != null && (Tous || champs.ReturnObject(lien) == null) && !Equals(fille[fille.RefTable.ChampCle], GetOldValue(lien)))
+                    champs.Add(new Field(lien, fille[fille.RefTable.ChampCle]));
+            }
             return champs;
         }
 
@@ -335,7 +494,7 @@ namespace RepMetier
                     ligne._Ecrire(ContexteDeSauvegarde, Instructions);
                 return;
             }
-            bool ecrite = (RefTable.TypeRW & TypeRW.Write) != 0;
+            bool ecrite = (TypeRW & TypeRW.Write) != 0 && _Lien == null;
             if (_Supprimer)
             {
                 if (ecrite && !IsCreation() && RefTable.TypeInsWrite == TypeInsWrite.Auto)
@@ -351,7 +510,11 @@ namespace RepMetier
             {
                 Fields champs = AutoFields(ContexteDeSauvegarde, true);
                 champs.Add(new MagicField(RefTable.ChampCle, "", MagicNumber));
-                Instructions.Add(RefTable.OnCreateInstructionForManual(this, RefTable.Table, champs));
+                Instruction insertion = RefTable.OnCreateInstructionForManual(this, RefTable.Table, champs);
+                if (insertion is InstructionInsert)
+                    foreach (AutoCalCul calcul in _AutoCalculs)
+                        ((InstructionInsert)insertion).AutoCalCuls.Add(calcul);
+                Instructions.Add(insertion);
                 ContexteDeSauvegarde._Inserees.Add(this);
             }
             else if (ecrite && !IsCreation() && RefTable.TypeInsWrite != TypeInsWrite.InsModify)
@@ -412,6 +575,22 @@ namespace RepMetier
         {
         }
 
+        /// <summary>Liste racine d'un métier (sans ligne mère) ou sous la ligne donnée.</summary>
+        public TClassTables(TClassTable Parent, TRefTable RefTable, CMetier.ContexteCMetier ContexteCMetier)
+            : base(Parent, RefTable, ContexteCMetier)
+        {
+        }
+
+        /// <summary>Enlève une ligne de la liste : une ligne nouvelle disparaît, une ligne en base sera supprimée.</summary>
+        public void Remove(TClassTable Ligne)
+        {
+            if (Ligne.IsCreation())
+                _Filles.Remove(Ligne);
+            else
+                Ligne.Delete();
+        }
+
+
         /// <summary>Ajoute une ligne nouvelle à la liste.</summary>
         public TClassTable AddNewClassTable()
         {
@@ -431,6 +610,14 @@ namespace RepMetier
                 return;
             string champ = _Parent.RefTable.ChampCle;
             foreach (Dictionary<string, object> ligne in Lecture.Lignes(RefTable, RefTable.Alias + "." + champ + " = {0}", new[] { NoMere }, false))
+                AddNewClassTable()._ChargerLigne(Lecture, ligne);
+        }
+
+        /// <summary>Liste racine : les lignes qui remplissent la condition de son alias.</summary>
+        internal void _LireListe(ContexteDeLecture Lecture, string Condition)
+        {
+            _Filles.Clear();
+            foreach (Dictionary<string, object> ligne in Lecture.Lignes(RefTable, Condition, new object[0], false))
                 AddNewClassTable()._ChargerLigne(Lecture, ligne);
         }
     }

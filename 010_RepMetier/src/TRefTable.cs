@@ -39,6 +39,13 @@ namespace RepMetier
             this.TypeRW = TypeRW;
         }
 
+        /// <summary>La table sous un autre nom que le sien (une même table plusieurs fois sous une ligne).</summary>
+        public TRefTable(string Table, string Alias)
+            : this(Table)
+        {
+            this.Alias = Alias;
+        }
+
         /// <summary>Numéro interne de la table : no_ suivi de son nom.</summary>
         public virtual string ChampCle
         {

@@ -17,27 +17,15 @@ namespace Tests.NF525
     /// <summary>
     /// Archives fiscales : InsArchive écrit l'archive signée d'une journée, d'un mois ou d'un exercice dans la zone
     /// du service ; la vérification de l'archive et SignedZipInputStream refusent une archive modifiée.
-    /// La documentation de l'archive est lue dans l'assemblage piu-Ventes ; tant que les tests ne l'ont pas,
-    /// il est remplacé par celui des tests, qui embarque la même ressource.
+    /// La documentation de l'archive est lue dans l'assemblage piu-Ventes.
     /// </summary>
     [Collection("Base")]
     public class ArchiveTests : IDisposable
     {
         private readonly ServiceReplication _Service = Base.ServiceDemarre();
 
-        private static Assembly _PiuVentes(object Sender, ResolveEventArgs Args)
-        {
-            return new AssemblyName(Args.Name).Name == "piu-Ventes" ? typeof(ArchiveTests).Assembly : null;
-        }
-
-        public ArchiveTests()
-        {
-            AppDomain.CurrentDomain.AssemblyResolve += _PiuVentes;
-        }
-
         public void Dispose()
         {
-            AppDomain.CurrentDomain.AssemblyResolve -= _PiuVentes;
             _Service.Arreter();
         }
 

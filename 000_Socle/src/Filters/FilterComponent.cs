@@ -17,8 +17,21 @@ using TemplateObjet.ParamsControl;
 
 namespace Filters.Extractor
 {
-    public static class Filter
+    /// <summary>
+    /// Valeurs choisies pour un critère, et leur sens commun (inclusion s'il y a une valeur incluse).
+    /// </summary>
+    public class Filter
     {
+        public FilterMode SaveMode;
+
+        public readonly System.Collections.Concurrent.ConcurrentDictionary<string, FilterMode> Datas;
+
+        public Filter(System.Collections.Concurrent.ConcurrentDictionary<string, FilterMode> Datas)
+        {
+            this.Datas = Datas;
+            SaveMode = System.Linq.Enumerable.Any(Datas.Values, m => m == FilterMode.Include) ? FilterMode.Include : FilterMode.Exclude;
+        }
+
         /// <summary>
         /// Sens d'une valeur de filtre.
         /// </summary>
@@ -153,6 +166,15 @@ namespace Filters
         {
             _Requete = From ?? "";
             _Invalider();
+        }
+
+        /// <summary>
+        /// Valeurs choisies pour un critère, ou null s'il n'en a pas.
+        /// </summary>
+        public Filter GetRawFilter(string Cle)
+        {
+            FilterData donnees;
+            return RAWFilter.TryGetValue(Cle, out donnees) ? new Filter(donnees.Datas) : null;
         }
 
         /// <summary>
@@ -384,6 +406,18 @@ namespace Filters
             this.UserParams = UserParams;
             RegisterAllFilters();
             XMLFilter = XmlFilter;
+        }
+
+        /// <summary>
+        /// Filtre d'un contexte métier, sur la requête donnée.
+        /// </summary>
+        public UserFilterComponent(IContexteMetier Contexte, string XmlFilter, string Query = "")
+            : this(Contexte.PoolPrimaire, Contexte.UserParams, XmlFilter)
+        {
+            if (Query != "")
+            {
+                FilterQuery(Query);
+            }
         }
     }
 }

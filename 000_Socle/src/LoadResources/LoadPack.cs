@@ -29,6 +29,14 @@ namespace LoadResources
         {
             return string.Format(CurrentCulture, Translate(Format), Args);
         }
+
+        /// <summary>
+        /// Traduit un format puis le remplit de ses arguments selon le format donné (monnaie...).
+        /// </summary>
+        public static string StringFormat(System.IFormatProvider Format, string Texte, params object[] Args)
+        {
+            return string.Format(Format, Translate(Texte), Args);
+        }
     }
 
     /// <summary>

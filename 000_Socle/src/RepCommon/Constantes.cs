@@ -26,7 +26,19 @@ namespace RepCommon.Constantes
         [Description("Normale")]
         DEFAULT = Normal,
         [Description("Basse")]
-        LowPriority = 3
+        LowPriority = 3,
+        /// <summary>
+        /// Envois des métiers (tickets) : la normale.
+        /// </summary>
+        [Description("Normale")]
+        Generic = Normal,
+        [Description("Haute")]
+        RepP02_HauteMaison = HIGH,
+        /// <summary>
+        /// Envoi d'un poste client vers son service : la normale.
+        /// </summary>
+        [Description("Normale")]
+        CLIENT_TO_SERVEUR = Normal
     }
 
     [Flags]
@@ -42,6 +54,23 @@ namespace RepCommon.Constantes
         /// <summary>
         /// Travail d'un magasin.
         /// </summary>
-        JobTypeMagasin = 8
+        JobTypeMagasin = 8,
+        Magasin = JobTypeMagasin,
+        /// <summary>
+        /// Mise à jour simple de lignes.
+        /// </summary>
+        SimpleUpdate = 16,
+        /// <summary>
+        /// Modification d'un document existant.
+        /// </summary>
+        MODIFICATION = 32,
+        /// <summary>
+        /// Travail d'une transaction de poste client.
+        /// </summary>
+        RepTypeTransactions = 64,
+        /// <summary>
+        /// Mise à jour par lot (stocks des ventes).
+        /// </summary>
+        EXPORT = 128
     }
 }

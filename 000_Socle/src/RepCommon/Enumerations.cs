@@ -82,11 +82,23 @@ namespace RepCommon
     public enum TypeQuarantaine
     {
         NonQuarantaine = 0,
+        NORMAL = NonQuarantaine,
+        Non = NonQuarantaine,
+        Valide = NonQuarantaine,
+        ARien = NonQuarantaine,
         Quarantaine = 1,
         /// <summary>
         /// Ligne supprimée par l'utilisateur (tâches planifiées) : ni lue ni exécutée.
         /// </summary>
-        Supprimer = 2
+        Supprimer = 2,
+        /// <summary>
+        /// Ligne annulée (bon, suivi de service, points d'un ticket annulé).
+        /// </summary>
+        INCOMPLETE = 3,
+        /// <summary>
+        /// Ligne de vente facturée ou bloquée : hors des promotions.
+        /// </summary>
+        FactureOuBlocker = 4
     }
 
     /// <summary>

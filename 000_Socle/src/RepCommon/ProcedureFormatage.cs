@@ -2,7 +2,12 @@
  * Présentation des codes à l'utilisateur : un code de document sans ses zéros
  * de tête, un code barre groupé comme sous ses barres ; un masque ('#' pour un
  * chiffre, les autres caractères recopiés) remplace la présentation par défaut.
+ * Un numéro de ticket se montre « service-identifiant » et se relit ; un magasin
+ * par son code et son libellé (les colonnes ChampSqlMagasin d'une requête), une
+ * sous-famille par son code et son libellé.
  */
+using System;
+using System.Globalization;
 using System.Text;
 using TemplateObjet.ParamsControl;
 
@@ -49,6 +54,61 @@ namespace RepCommon
             }
             string sansZeros = Code.TrimStart('0');
             return sansZeros == "" ? Code : sansZeros;
+        }
+
+        public static string PCode(IParamsValues Params, string Masque, long Code)
+        {
+            return PCode(Params, Masque, Code.ToString(CultureInfo.InvariantCulture));
+        }
+
+        /// <summary>
+        /// Numéro interne d'un document présenté « service-identifiant » ("" sans numéro).
+        /// </summary>
+        public static string PFormatNF525DocumentNoInterne(IParamsValues Params, string Masque, long? No)
+        {
+            return No == null ? "" : string.Format(CultureInfo.InvariantCulture, "{0}-{1}", No.Value & 16383, No.Value >> 14);
+        }
+
+        /// <summary>
+        /// Numéro interne relu de sa présentation « service-identifiant » (ou du numéro lui-même).
+        /// </summary>
+        public static long PCodeRevert(string Code)
+        {
+            string[] parties = (Code ?? "").Trim().Split('-');
+            if (parties.Length == 2)
+            {
+                return (long.Parse(parties[1], CultureInfo.InvariantCulture) << 14) | long.Parse(parties[0], CultureInfo.InvariantCulture);
+            }
+            return long.Parse(Code.Trim(), CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Nombre de colonnes que ChampSqlMagasin met dans une requête.
+        /// </summary>
+        public const int NbSqlField_Magasin = 2;
+
+        /// <summary>
+        /// Colonnes d'un magasin (code, libellé) de la table désignée par son alias.
+        /// </summary>
+        public static string ChampSqlMagasin(string Alias)
+        {
+            return string.Format("{0}.code_magasin, {0}.libelle", Alias);
+        }
+
+        /// <summary>
+        /// Magasin présenté à partir des colonnes de ChampSqlMagasin : « code - libellé ».
+        /// </summary>
+        public static string PMagasin(IParamsValues Params, IDonneeTransform Donnee, object[] Values)
+        {
+            return string.Format("{0} - {1}", Convert.ToString(Values[0], CultureInfo.InvariantCulture), Convert.ToString(Values[1], CultureInfo.InvariantCulture)).Trim(' ', '-');
+        }
+
+        /// <summary>
+        /// Sous-famille présentée : son code et son libellé.
+        /// </summary>
+        public static string PSousFamille(IParamsValues Params, string Masque, string Code, string Libelle)
+        {
+            return ((Code ?? "").Trim() + " " + (Libelle ?? "").Trim()).Trim();
         }
 
         /// <summary>

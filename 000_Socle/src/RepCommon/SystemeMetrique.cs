@@ -11,7 +11,9 @@ namespace RepCommon
     public enum SystemeMetrique
     {
         AUCUN = 0,
-        Aucun = AUCUN
+        Aucun = AUCUN,
+        /// <summary>Vente à la pièce.</summary>
+        avPIECE = 1
     }
 
     /// <summary>
@@ -29,6 +31,18 @@ namespace RepCommon
         public static string Qte(SystemeMetrique Systeme, decimal Quantite, int Taille)
         {
             return (Quantite * Taille).ToString(CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Quantité affichée sur une ligne de vente : la quantité et, hors vente à la pièce, sa mesure et son symbole.
+        /// </summary>
+        public static string AfficheQte(SystemeMetrique Systeme, int Quantite, int Taille)
+        {
+            if (Systeme == SystemeMetrique.AUCUN || Systeme == SystemeMetrique.avPIECE)
+            {
+                return Quantite.ToString(CultureInfo.InvariantCulture);
+            }
+            return string.Format(CultureInfo.InvariantCulture, "{0} {1}", Qte(Systeme, Quantite, Taille), SymboleMetrique(Systeme)).Trim();
         }
 
         /// <summary>

@@ -3,7 +3,8 @@
  * (PKCS#1 v1.5). Les clés ne sont ni créées ni écrites ici : la clé privée
  * (signature.prive.xml) et la clé publique (signature.public.xml), au format XML
  * de RSA, sont lues dans le dossier donné par le réglage DossierCles (ou la
- * variable d'environnement GESTION_DOSSIER_CLES).
+ * variable d'environnement GESTION_DOSSIER_CLES). Le code clé d'un ticket reprend
+ * quatre caractères de sa signature.
  */
 using System;
 using System.IO;
@@ -44,6 +45,22 @@ namespace logger
             var rsa = new RSACryptoServiceProvider();
             rsa.FromXmlString(File.ReadAllText(chemin));
             return rsa;
+        }
+
+        /// <summary>
+        /// Code imprimé sur un ticket : les caractères 3, 7, 13 et 19 de sa signature.
+        /// </summary>
+        public static string CodeCleDebit(string Signature)
+        {
+            var code = new StringBuilder();
+            foreach (int position in new[] { 3, 7, 13, 19 })
+            {
+                if (Signature != null && Signature.Length >= position)
+                {
+                    code.Append(Signature[position - 1]);
+                }
+            }
+            return code.ToString();
         }
 
         /// <summary>

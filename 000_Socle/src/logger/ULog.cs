@@ -246,6 +246,11 @@ namespace logger
             Log(LogLevel.Warning, "{0}{1}", Format == null ? "" : LoadResources.LoadPack.StringFormat(Format, Args) + " : ", Erreur);
         }
 
+        public void Error(string Format, params object[] Args)
+        {
+            Log(LogLevel.Error, Format, Args);
+        }
+
         public void Error(Exception Erreur)
         {
             Log(LogLevel.Error, "{0}", Erreur);

@@ -1,6 +1,8 @@
 /*
  * Journal d'audit NF525 : les événements fiscaux numérotés (20 archivage de
- * période, 30 archivage d'exercice, 90 défaut d'intégrité, fonctions éditeur)
+ * période, 30 archivage d'exercice, 90 défaut d'intégrité, 190 annulation d'un
+ * ticket, 320 à 420 abandon, annulation ou article offert d'une vente, changement
+ * de règlement, fonctions éditeur)
  * écrits dans les fichiers d'audit du système de journaux, et repris dans le journal.
  */
 using System;
@@ -12,7 +14,10 @@ namespace logger
     /// </summary>
     public enum FonctionEditeurAuditNF525
     {
-        A140_E_RetourBon = 140
+        A140_E_RetourBon = 140,
+        ajouterVenteEnAttente = 141,
+        recupererVente = 142,
+        Import1 = 143
     }
 
     public class ULogNF525
@@ -49,6 +54,31 @@ namespace logger
         public void Audit90_DefautIntegrite(string Texte)
         {
             _Audit(90, "DefautIntegrite", Texte);
+        }
+
+        public void Audit190_AnnulationComptableTicket(string Texte)
+        {
+            _Audit(190, "AnnulationComptableTicket", Texte);
+        }
+
+        public void Audit320_Abandonvente(string Texte)
+        {
+            _Audit(320, "Abandonvente", Texte);
+        }
+
+        public void Audit323_AnnulationArticle(string Vente, string Texte)
+        {
+            _Audit(323, "AnnulationArticle", Vente + " " + Texte);
+        }
+
+        public void Audit328_PassageArticleOfferte(string Vente, string Texte)
+        {
+            _Audit(328, "PassageArticleOfferte", Vente + " " + Texte);
+        }
+
+        public void Audit420_ChangementModeReg(string Document, string Modifications, string Justification)
+        {
+            _Audit(420, "ChangementModeReg", Document + " " + Modifications + (string.IsNullOrEmpty(Justification) ? "" : " " + Justification));
         }
 
         public void AuditFonctionEditeur(FonctionEditeurAuditNF525 Fonction, string Texte)

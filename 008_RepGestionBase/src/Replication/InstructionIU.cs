@@ -205,7 +205,7 @@ namespace RepGestionBase.Replication
         {
         }
 
-        public InsInsertMagic(string Table, Field[] Fields)
+        public InsInsertMagic(string Table, params Field[] Fields)
             : base(Table, Fields)
         {
         }
@@ -316,6 +316,16 @@ namespace RepGestionBase.Replication
         }
 
         public InsUpdateMagic(string Table, Field Field, MagicField Numero)
+            : this(Table, new Field[] { Field }, Numero)
+        {
+        }
+
+        public InsUpdateMagic(string Table, Field[] Fields, long? Numero)
+            : this(Table, Fields, Numero == null ? null : Numero.Value.ToString(CultureInfo.InvariantCulture))
+        {
+        }
+
+        public InsUpdateMagic(string Table, Field Field, long? Numero)
             : this(Table, new Field[] { Field }, Numero)
         {
         }

@@ -1,8 +1,11 @@
 /*
  * Outils de texte : test numérique, remplacement d'un ensemble de caractères, mise en
- * forme (majuscules) et contrôle d'une adresse mail.
+ * forme (majuscules), contrôle d'une adresse mail, prénoms composés, assemblage des
+ * parties non vides d'un libellé, code barre présenté et texte placé dans une requête.
  */
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -33,7 +36,7 @@ namespace TemplateObjet.API
         /// <summary>
         /// Texte affiché : première lettre en majuscule, espaces superflus ôtés.
         /// </summary>
-        public static string Style(string Texte)
+        public static string Style(this string Texte)
         {
             Texte = Regex.Replace((Texte ?? "").Trim(), @"\s+", " ");
             return Texte.Length == 0 ? Texte : char.ToUpper(Texte[0]) + Texte.Substring(1);
@@ -65,6 +68,51 @@ namespace TemplateObjet.API
                 }
             }
             return resultat.ToString();
+        }
+
+        /// <summary>
+        /// Prénom présenté : chaque partie (séparée par un espace ou un tiret) en majuscule puis minuscules.
+        /// </summary>
+        public static string StylePrenom(string Prenom)
+        {
+            var resultat = new StringBuilder((Prenom ?? "").Trim().ToLower());
+            for (int i = 0; i < resultat.Length; i++)
+            {
+                if (i == 0 || resultat[i - 1] == ' ' || resultat[i - 1] == '-')
+                {
+                    resultat[i] = char.ToUpper(resultat[i], CultureInfo.CurrentCulture);
+                }
+            }
+            return resultat.ToString();
+        }
+
+        /// <summary>
+        /// Les parties non vides, sans espaces autour, séparées par un espace.
+        /// </summary>
+        public static string SansChaineVide(params string[] Parties)
+        {
+            return string.Join(" ", Parties.Where(p => !string.IsNullOrWhiteSpace(p)).Select(p => p.Trim()));
+        }
+
+        public static string SansChaineVide(List<string> Parties)
+        {
+            return SansChaineVide(Parties.ToArray());
+        }
+
+        /// <summary>
+        /// Code barre présenté comme sous ses barres.
+        /// </summary>
+        public static string FormatageCodeBarre(string Code)
+        {
+            return RepCommon.ProcedureFormatage.PCodeBarreHumains(null, null, Code);
+        }
+
+        /// <summary>
+        /// Texte à placer entre apostrophes dans une requête : l'apostrophe est doublée.
+        /// </summary>
+        public static string SqlEscape(string Texte)
+        {
+            return (Texte ?? "").Replace("'", "''");
         }
     }
 }

@@ -17,6 +17,14 @@ namespace TemplateObjet.API
         {
             return string.Format("<a href=\"ulog://{0}\">{1}</a>", HttpUtility.HtmlAttributeEncode(Log.CtxLogId), HttpUtility.HtmlEncode(Log.Name));
         }
+
+        /// <summary>
+        /// Le résumé du journal rendu par un traitement.
+        /// </summary>
+        public static ULogInfo GetUlogInfo(logger.ULog Log)
+        {
+            return new ULogInfo { Nom = Log.Name, CtxLogId = Log.CtxLogId };
+        }
     }
 
     public static class Md5Hash

@@ -1,7 +1,7 @@
 /*
  * Valeurs des paramètres d'un utilisateur (profil) : son filtre de données, son
- * profil, son nom, sa licence, les valeurs des paramètres nommés, le cache système
- * (magasins) et le comportement local de création des articles.
+ * profil, son nom, sa licence, les valeurs des paramètres nommés (booléens, entiers,
+ * dates), la date limite de saisie, le cache système (magasins) et le comportement local.
  */
 namespace TemplateObjet.ParamsControl
 {
@@ -52,6 +52,16 @@ namespace TemplateObjet.ParamsControl
         /// </summary>
         string No_Magasin { get; }
 
+        /// <summary>
+        /// Paramètre date nommé.
+        /// </summary>
+        System.DateTime GetDateTime(string Nom);
+
+        /// <summary>
+        /// Date avant laquelle l'utilisateur ne saisit plus de ventes.
+        /// </summary>
+        System.DateTime LimitDate { get; }
+
         ISystemCache SystemCache { get; }
 
         LocalComportement LocalComportement { get; }
@@ -82,5 +92,9 @@ namespace TemplateObjet.ParamsControl
         /// Numéro du pays du magasin.
         /// </summary>
         long NoPays { get; }
+
+        string Code { get; }
+
+        string Nom { get; }
     }
 }

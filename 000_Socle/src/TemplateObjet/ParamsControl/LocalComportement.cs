@@ -1,7 +1,8 @@
 /*
  * Comportement local de la création d'articles : plans d'achat en temps réel,
  * génération des codes (masques, scripts de gencod), des articles, prix et
- * tailles, prix catalogue, monnaie par défaut et arrondi.
+ * tailles, prix catalogue, monnaie par défaut et arrondi ; taxe par défaut,
+ * collection des régularisations et options de la vente en caisse.
  */
 using System.Collections.Generic;
 using TemplateObjet.ParamsControl.TypeParametre;
@@ -44,6 +45,25 @@ namespace TemplateObjet.ParamsControl
         /// Taille maximale (en pixels) d'une photo ajoutée à un diaporama.
         /// </summary>
         public int DiaporamaInsertPhotoMaxSize = 1024;
+
+        /// <summary>
+        /// Groupe de taxes par défaut (numéro) des lignes sans article.
+        /// </summary>
+        public string TaxeDefault = "16384";
+
+        /// <summary>
+        /// Collection par défaut des transferts de régularisation (libellé, numéro).
+        /// </summary>
+        public string CollectionDefaut = "";
+
+        public long NoCollectionDefaut;
+
+        /// <summary>
+        /// Les mouvements recalculent les coefficients de tous les articles.
+        /// </summary>
+        public bool OptionsCoefAll;
+
+        public OptionVente OptionVente = new OptionVente();
     }
 
     /// <summary>

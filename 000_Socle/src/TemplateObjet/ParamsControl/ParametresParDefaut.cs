@@ -1,6 +1,7 @@
 /*
  * Paramètres d'un utilisateur sans réglage enregistré : pas de filtre ni licence,
- * valeurs vides, options à faux, comportement local par défaut.
+ * valeurs vides ou nulles, options à faux, saisie ouverte depuis 2000, comportement
+ * local par défaut.
  */
 namespace TemplateObjet.ParamsControl
 {
@@ -23,6 +24,10 @@ namespace TemplateObjet.ParamsControl
         public string No_Magasin { get; set; } = "";
 
         public IOLicence.IOLicence Licence { get; set; }
+
+        public System.DateTime GetDateTime(string Nom) => System.DateTime.MinValue;
+
+        public System.DateTime LimitDate { get; set; } = new System.DateTime(2000, 1, 1);
 
         public ISystemCache SystemCache => null;
 

@@ -190,6 +190,39 @@ namespace norroZo.Parametre
         }
 
         /// <summary>
+        /// Paramètre date (sa valeur, son texte relu, sinon DateTime.MinValue).
+        /// </summary>
+        public DateTime GetDateTime(string Nom)
+        {
+            object valeur = GetValue(Nom);
+            if (valeur is DateTime date)
+            {
+                return date;
+            }
+            return DateTime.TryParse(Convert.ToString(valeur, System.Globalization.CultureInfo.InvariantCulture), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out date) ? date : DateTime.MinValue;
+        }
+
+        /// <summary>
+        /// Date avant laquelle l'utilisateur ne saisit plus de ventes (paramètre ParamLimitDate, 2000 sans réglage).
+        /// </summary>
+        public DateTime LimitDate
+        {
+            get
+            {
+                DateTime limite = GetDateTime("ParamLimitDate");
+                return limite == DateTime.MinValue ? new DateTime(2000, 1, 1) : limite;
+            }
+        }
+
+        /// <summary>
+        /// Date de fin de l'exercice de référence des mises à jour des ventes (paramètre ParamDateExercice de l'utilisateur du contexte).
+        /// </summary>
+        public static DateTime DateExercice(ContexteMetier ContexteMetier)
+        {
+            return ContexteMetier.UserParams.GetDateTime("ParamDateExercice");
+        }
+
+        /// <summary>
         /// Change la valeur du paramètre (gardée à la prochaine Sauvegarde).
         /// </summary>
         public void SetValue(string Nom, object Valeur)
