@@ -1172,3 +1172,364 @@ CREATE TABLE IF NOT EXISTS rep_token (
     no_rep_replicateur bigint,
     type integer NOT NULL DEFAULT 0
 );
+
+-- 007 Ventes (piu-Ventes) : le ticket (ligvte, detvte, modreg, tvavte) tel que MetierDebit le lit et
+-- l'écrit, la journée de vente (entvte), les taxes par groupe, les modes de règlement et leurs révisions,
+-- les monnaies, les bons, les cartes clients et leurs types, les cartes prépayées, les promotions,
+-- la remise en banque à l'aveugle, les soldes (returnsolde...), les tâches des ventes internet.
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS n_debit bigint;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS heureutc timestamp;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS t_dateinsert timestamp DEFAULT now();
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS no_vendeur bigint;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS libelle varchar(255);
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS message varchar(255);
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS code_postal varchar(16);
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS flag integer NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS maj integer NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS n_article integer NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS n_passage integer NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS cptbonus integer NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS carteindex integer NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS montant_cadeaux numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS vente numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS tmpn_article integer NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS tmpn_passage integer NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS tmpn_point integer NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS tmpcptbonus integer NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS tmpmontantcadeaux numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS tmpvente numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS pointflottant integer NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS ecotaxeht numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS ecotaxettc numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS remiseht numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS typeventeinternet integer;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS tag varchar(64);
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS tagmeta varchar(64);
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS keytlr bigint;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS autoannulation boolean;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS autoannule_no_ligvte bigint;
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS no_ligvtemodif bigint;
+
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS no_sous_famille bigint;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS no_vendeur bigint;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS no_collection bigint;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS libelle varchar(255);
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS pvt numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS pa numeric(15,4);
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS remiseht numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS remiseartht numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS remisecarte numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS remiseautoart numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS remiseautoru numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS remisere numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS ecotaxeht numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS ecotaxettc numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS taxe1_1 numeric(7,3) NOT NULL DEFAULT 1;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS taxe1_2 numeric(7,3) NOT NULL DEFAULT 1;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS taxe2 numeric(7,3) NOT NULL DEFAULT 1;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS tva numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS valeur_taxe1_1 numeric(15,2);
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS valeur_taxe1_2 numeric(15,2);
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS statutvte integer NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS defectueux boolean NOT NULL DEFAULT false;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS pointcadeaux integer NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS maj integer NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS flag integer NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS pvs numeric(15,2);
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS pvs_a numeric(15,2);
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS pvs_p numeric(15,2);
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS pvsauto numeric(15,2);
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS issoldeauto boolean;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS infovte text;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS optioncartecomportement1 integer;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS optioncartecomportement2 integer;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS optioncartecomportement3 integer;
+ALTER TABLE detvte ADD COLUMN IF NOT EXISTS optioncartecomportement4 integer;
+
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS no_monnaies bigint;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS no_cp_carte bigint;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS no_si_entcdecli bigint;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS rght numeric(15,2);
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS date_dif date;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS transacid varchar(128);
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS tagvalide boolean;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS desactivation boolean;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS tagdetaxe varchar(128);
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS verroutpe boolean;
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS correction numeric(15,2);
+ALTER TABLE modreg ADD COLUMN IF NOT EXISTS infovte text;
+
+ALTER TABLE tvavte ADD COLUMN IF NOT EXISTS remiseht numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE tvavte ADD COLUMN IF NOT EXISTS remiseartht numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE tvavte ADD COLUMN IF NOT EXISTS ecotaxeht numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE tvavte ADD COLUMN IF NOT EXISTS ecotaxettc numeric(15,2) NOT NULL DEFAULT 0;
+
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS no_magasin bigint;
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS cloture boolean NOT NULL DEFAULT false;
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS findejournee boolean NOT NULL DEFAULT false;
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS modeecole boolean NOT NULL DEFAULT false;
+ALTER TABLE entvte ADD COLUMN IF NOT EXISTS heurecloture timestamp;
+
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS enpvht boolean NOT NULL DEFAULT false;
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS pays varchar(8) NOT NULL DEFAULT 'FR';
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS no_rev_entite bigint;
+
+ALTER TABLE monnaies ADD COLUMN IF NOT EXISTS parite numeric(15,6) NOT NULL DEFAULT 1;
+ALTER TABLE monnaies ADD COLUMN IF NOT EXISTS symbole varchar(8);
+ALTER TABLE monnaies ADD COLUMN IF NOT EXISTS libelle varchar(64);
+
+-- Un mode de règlement pointe sa révision (libellés et comportement tels qu'un règlement les copie).
+ALTER TABLE reglement ADD COLUMN IF NOT EXISTS no_rev_reglement bigint;
+ALTER TABLE reglement ADD COLUMN IF NOT EXISTS no_monnaies bigint;
+ALTER TABLE reglement ADD COLUMN IF NOT EXISTS libelle varchar(64);
+ALTER TABLE reglement ADD COLUMN IF NOT EXISTS flag integer NOT NULL DEFAULT 0;
+ALTER TABLE reglement ADD COLUMN IF NOT EXISTS remiseaveugle boolean NOT NULL DEFAULT false;
+ALTER TABLE rev_reglement ADD COLUMN IF NOT EXISTS libellecourt varchar(16);
+
+ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS no_rev_user bigint;
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS no_rev_user bigint;
+ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint;
+ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS code_rfs varchar(16);
+ALTER TABLE sous_famille ADD COLUMN IF NOT EXISTS libelle varchar(64);
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS no_groupe_taxe bigint;
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS ecotaxeht numeric(15,2);
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS flag integer NOT NULL DEFAULT 0;
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS unite integer NOT NULL DEFAULT 0;
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS tailleenvente integer NOT NULL DEFAULT 1;
+ALTER TABLE article ADD COLUMN IF NOT EXISTS derniere_date_vte date;
+ALTER TABLE article ADD COLUMN IF NOT EXISTS t_lastmodif timestamp;
+ALTER TABLE collection ADD COLUMN IF NOT EXISTS libelle varchar(64);
+
+-- Groupes de taxes : multiplicateurs (1.2 pour 20 %) et code de TVA (1 : A...).
+CREATE TABLE groupe_taxe (
+    no_groupe_taxe bigint PRIMARY KEY,
+    taxe1 numeric(7,3) NOT NULL DEFAULT 1,
+    taxe1_1 numeric(7,3),
+    taxe1_2 numeric(7,3),
+    taxe2 numeric(7,3),
+    code_tva integer NOT NULL DEFAULT 1,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+ALTER TABLE bon ADD COLUMN IF NOT EXISTS type_bon integer NOT NULL DEFAULT 0;
+ALTER TABLE bon ADD COLUMN IF NOT EXISTS montant numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE bon ADD COLUMN IF NOT EXISTS p100 numeric(7,2);
+ALTER TABLE bon ADD COLUMN IF NOT EXISTS pluscher boolean NOT NULL DEFAULT false;
+ALTER TABLE bon ADD COLUMN IF NOT EXISTS seuil numeric(15,2) NOT NULL DEFAULT 0;
+ALTER TABLE bon ADD COLUMN IF NOT EXISTS date_emis date;
+ALTER TABLE bon ADD COLUMN IF NOT EXISTS libelle varchar(128);
+ALTER TABLE bon ADD COLUMN IF NOT EXISTS no_membre bigint;
+ALTER TABLE bon ADD COLUMN IF NOT EXISTS no_monnaies bigint;
+ALTER TABLE bon ADD COLUMN IF NOT EXISTS no_ligvte bigint;
+ALTER TABLE bon ADD COLUMN IF NOT EXISTS no_modreg bigint;
+ALTER TABLE bon ADD COLUMN IF NOT EXISTS no_si_entcdecli bigint;
+ALTER TABLE bon ADD COLUMN IF NOT EXISTS flag integer NOT NULL DEFAULT 0;
+ALTER TABLE bon ADD COLUMN IF NOT EXISTS typerb integer NOT NULL DEFAULT 0;
+ALTER TABLE bon ADD COLUMN IF NOT EXISTS infotva text;
+
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS ident varchar(32);
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS nom varchar(64);
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS prenom varchar(64);
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS adresse1 varchar(64);
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS adresse2 varchar(64);
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS adresse3 varchar(64);
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS codepostal varchar(16);
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS ville varchar(64);
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS pays varchar(64);
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS province varchar(64);
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS tel1 varchar(32);
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS tel2 varchar(32);
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS mail1 varchar(128);
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS okmail boolean NOT NULL DEFAULT false;
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS sexe varchar(8);
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS datecomptedepart date;
+ALTER TABLE membre ADD COLUMN IF NOT EXISTS comptedepart numeric(15,2);
+ALTER TABLE carte ADD COLUMN IF NOT EXISTS carteindex integer NOT NULL DEFAULT 0;
+ALTER TABLE carte ADD COLUMN IF NOT EXISTS premise numeric(7,2) NOT NULL DEFAULT 0;
+ALTER TABLE carte ADD COLUMN IF NOT EXISTS t_lastmodif timestamp;
+
+-- Clés extérieures des membres (Méta-Central), types de cartes clients et leurs magasins
+CREATE TABLE cachemembre (
+    no_cachemembre bigint PRIMARY KEY,
+    no_membre bigint,
+    prefix varchar(32),
+    cle varchar(64)
+);
+
+CREATE TABLE typecarte (
+    no_typecarte bigint PRIMARY KEY,
+    libelle varchar(64),
+    options text,
+    no_typecarte1 bigint,
+    no_typecarte2 bigint,
+    no_typecarte3 bigint,
+    no_critmod bigint,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE typecartemagasin (
+    no_typecarte bigint,
+    no_magasin bigint
+);
+
+-- Cartes prépayées et leur paramétrage (options en XML, magasins)
+CREATE TABLE cp_param (
+    no_cp_param bigint PRIMARY KEY,
+    no_critmod bigint,
+    optioncp text,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE cp_magasin (
+    no_cp_param bigint,
+    no_magasin bigint
+);
+
+CREATE TABLE cp_carte (
+    no_cp_carte bigint PRIMARY KEY,
+    no_cp_param bigint,
+    no_code bigint,
+    no_membre bigint,
+    valeur numeric(15,2) NOT NULL DEFAULT 0,
+    valeuroff numeric(15,2),
+    date_emit date,
+    date_depart date,
+    date_validite date,
+    vendue boolean NOT NULL DEFAULT false,
+    verrou boolean NOT NULL DEFAULT false,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+-- Chèque automatique de fin de ticket (réglages en XML, par magasin), tâches des ventes internet,
+-- suivis des services vendus, articles repris (freepry), liens des règlements aux lignes et aux commandes
+CREATE TABLE paramchauto (
+    no_paramchauto bigint PRIMARY KEY,
+    no_magasin bigint,
+    optionchauto text,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE tache (
+    no_tache bigint PRIMARY KEY,
+    no_ligvte bigint,
+    no_magasin bigint,
+    libelle varchar(255),
+    datemodif timestamp,
+    typeent integer NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE ts_suivis (
+    no_ts_suivis bigint PRIMARY KEY,
+    no_detvte bigint,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE freepry (
+    no_freepry bigint PRIMARY KEY,
+    cptvte integer NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE lienmodregdetvte (
+    no_lienmodregdetvte bigint PRIMARY KEY,
+    no_modreg bigint,
+    no_detvte bigint
+);
+
+CREATE TABLE ligvtelien (
+    no_ligvtelien bigint PRIMARY KEY,
+    no_ligvte bigint,
+    no_detvte bigint
+);
+
+CREATE TABLE si_lienvte (
+    no_si_lienvte bigint PRIMARY KEY,
+    no_ligvte bigint,
+    no_si_entcdecli bigint
+);
+
+-- Promotions : groupes (remise, prix fixe, dernier article, tous, seuil), unités (quantité, filtre des
+-- articles en XML), plans datés et leurs magasins
+CREATE TABLE lotplan (
+    no_lotplan bigint PRIMARY KEY,
+    datedebut date,
+    datefin date
+);
+
+CREATE TABLE lotplanmagasin (
+    no_lotplan bigint,
+    no_magasin bigint
+);
+
+CREATE TABLE promogroup (
+    no_promogroup bigint PRIMARY KEY,
+    no_lotplan bigint,
+    libelle varchar(64) NOT NULL DEFAULT '',
+    pourcentage numeric(7,2) NOT NULL DEFAULT 0,
+    vterfs boolean NOT NULL DEFAULT false,
+    solde boolean NOT NULL DEFAULT false,
+    isnonlimite boolean NOT NULL DEFAULT false,
+    isfixe boolean NOT NULL DEFAULT false,
+    pvfixe numeric(15,2) NOT NULL DEFAULT 0,
+    isdernier boolean NOT NULL DEFAULT false,
+    isroundeuro boolean NOT NULL DEFAULT false,
+    remisemontant boolean,
+    montantbase numeric(15,2),
+    montantremise numeric(15,2),
+    tousles boolean
+);
+
+CREATE TABLE promounite (
+    no_promounite bigint PRIMARY KEY,
+    no_promogroup bigint,
+    qte integer NOT NULL DEFAULT 1,
+    filtrexml text NOT NULL DEFAULT ''
+);
+
+-- Remise en banque à l'aveugle : le montant compté par mode de règlement et journée ; fonds de caisse
+CREATE TABLE remiseaveugle (
+    no_remiseaveugle bigint PRIMARY KEY,
+    no_reglement bigint,
+    no_entvte bigint,
+    montant numeric(15,2) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE gestioncaisse (
+    no_gestioncaisse bigint PRIMARY KEY,
+    no_entvte bigint,
+    no_monnaies bigint,
+    fondcaisse numeric(15,2) NOT NULL DEFAULT 0,
+    remiseespece numeric(15,2) NOT NULL DEFAULT 0
+);
+
+-- Mouvements de transfert et d'ajustement créés par la mise à jour des ventes
+ALTER TABLE entmvt ADD COLUMN IF NOT EXISTS no_magasin_dest bigint;
+ALTER TABLE entmvt ADD COLUMN IF NOT EXISTS commentaire varchar(255);
+ALTER TABLE detmvt ADD COLUMN IF NOT EXISTS qte numeric(15,3) NOT NULL DEFAULT 0;
+
+-- Soldes et promotions datés d'une opération de soldes, et les prix soldés d'un article à une date :
+-- returnsolde le prix de l'opération en cours (soldes ou promotion), returnprochainsolde celui de la
+-- prochaine, returnanciensolde celui de la dernière finie ; 0 sans prix.
+ALTER TABLE soldeentete ADD COLUMN IF NOT EXISTS datedebut date;
+ALTER TABLE soldeentete ADD COLUMN IF NOT EXISTS datefin date;
+ALTER TABLE soldeentete ADD COLUMN IF NOT EXISTS promo boolean NOT NULL DEFAULT false;
+
+CREATE FUNCTION returnsolde(bigint, date, boolean, boolean, boolean, boolean, text) RETURNS numeric
+    LANGUAGE sql STABLE AS $$
+    SELECT COALESCE((SELECT min(p.pvs1) FROM soldeprix AS p LEFT JOIN soldemagasin AS m USING(no_soldemagasin) LEFT JOIN soldeentete AS e USING(no_soldeentete)
+        WHERE p.no_article = $1 AND p.quarantaine = 0 AND ((e.promo AND $4) OR (NOT e.promo AND $3))
+        AND (e.datedebut IS NULL OR e.datedebut <= $2) AND (e.datefin IS NULL OR e.datefin >= $2)), 0) $$;
+
+CREATE FUNCTION returnprochainsolde(bigint, date, boolean, boolean, boolean, boolean) RETURNS numeric
+    LANGUAGE sql STABLE AS $$
+    SELECT COALESCE((SELECT p.pvs1 FROM soldeprix AS p LEFT JOIN soldemagasin AS m USING(no_soldemagasin) LEFT JOIN soldeentete AS e USING(no_soldeentete)
+        WHERE p.no_article = $1 AND p.quarantaine = 0 AND ((e.promo AND $4) OR (NOT e.promo AND $3)) AND e.datedebut > $2
+        ORDER BY e.datedebut LIMIT 1), 0) $$;
+
+CREATE FUNCTION returnanciensolde(bigint, date, boolean, boolean, boolean, boolean) RETURNS numeric
+    LANGUAGE sql STABLE AS $$
+    SELECT COALESCE((SELECT p.pvs1 FROM soldeprix AS p LEFT JOIN soldemagasin AS m USING(no_soldemagasin) LEFT JOIN soldeentete AS e USING(no_soldeentete)
+        WHERE p.no_article = $1 AND p.quarantaine = 0 AND ((e.promo AND $4) OR (NOT e.promo AND $3)) AND e.datefin < $2
+        ORDER BY e.datefin DESC LIMIT 1), 0) $$;

@@ -74,7 +74,8 @@ namespace RepGestionBase.Replication
 
         /// <summary>
         /// Résout les numéros magiques : le numéro interne (calculé s'il est absent ou à résoudre, ou imposé par Valeur)
-        /// quand CleInterne est posé, et les champs qui désignent des lignes déjà écrites dans l'opération quand AutresChamps l'est.
+        /// quand CleInterne est posé, et les champs qui désignent des lignes déjà écrites dans l'opération quand AutresChamps
+        /// l'est (le numéro interne aussi sans CleInterne, quand la ligne désignée est déjà écrite).
         /// </summary>
         public void GetUpdateMagicField(Operation Operation, bool CleInterne, object Valeur, bool AutresChamps)
         {
@@ -99,11 +100,12 @@ namespace RepGestionBase.Replication
                 {
                     MagicField m = f as MagicField;
                     NoReturns.IDRetour r;
-                    if (m == null || string.Equals(f.Champ, champCle, StringComparison.OrdinalIgnoreCase))
+                    bool cle = string.Equals(f.Champ, champCle, StringComparison.OrdinalIgnoreCase);
+                    if (m == null || (cle && CleInterne))
                         continue;
                     if (espace._DicMagic.TryGetValue(m.MagicID, out r))
                         m.Value = r.Valeur;
-                    else if (m.IsRef())
+                    else if (m.IsRef() && !cle)
                         throw new InvalidOperationException(LoadResources.LoadPack.StringFormat("Le champ {0} de {1} désigne une ligne inconnue (magique {2})", f.Champ, _Table, m.MagicID));
                 }
             }

@@ -125,8 +125,7 @@ namespace RepGestionBase.Replication
         protected internal override void _WriteSql(Operation Operation, double Version, NoReturns NoReturns)
         {
             _InitEnvironement(Operation);
-            GetUpdateMagicField(Operation, false, null, true);
-            string no = _Fields.ReturnObject("no_detvte").Value;
+            string no = _Fields.ValeurChampWithMagicMap(Operation, "no_detvte");
             DbCommand cmd = _Commande(string.Format("SELECT d.no_article, d.qt_vte, d.maj, COALESCE(d.no_sous_famille, 0), e.date_vte FROM detvte AS d LEFT JOIN ligvte AS l USING(no_ligvte) LEFT JOIN entvte AS e USING(no_entvte) WHERE d.no_detvte = {0}", _Valeur(no)));
             object article = null, qte = null, date = null;
             int maj = 0;
