@@ -49,6 +49,11 @@ CONF
 PIDS+=($!)
 export FTP_TEST_URL="pftp://anonymous:test@127.0.0.1:2121/pub"
 
+# SMTP : puits aiosmtpd (Debian python3-aiosmtpd), les mails reçus rangés dans la Maildir mail/
+/usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$RUN/mail" &
+PIDS+=($!)
+export SMTP_TEST_HOTE="127.0.0.1:2525" SMTP_TEST_DOSSIER="$RUN/mail"
+
 # PostgreSQL : une base jetable sur 127.0.0.1:5433, le schéma chargé
 PGBIN=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
 mkdir -p "$RUN/pg" "$RUN/pgrun"

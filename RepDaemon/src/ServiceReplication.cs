@@ -81,6 +81,8 @@ namespace RepDaemon
                 RemoteConfiguration = new RepRemoteConfig { NoMagasin = Reglages.NoMagasin }
             };
             Env.NoReplicateur = Reglages.NoReplicateur.ToString();
+            _Parametres.No_Magasin = Reglages.NoMagasin;
+            _Parametres.Licence = Licence;
             ListenAddress = IPAddress.Parse(Reglages.Adresse);
             ListenPort = Reglages.Port;
             Crypting = Reglages.Cryptage;
@@ -95,6 +97,7 @@ namespace RepDaemon
         {
             Directory.CreateDirectory(Config.ZonePath);
             Directory.CreateDirectory(Config.TmpExePath);
+            Directory.CreateDirectory(Path.Combine(Config.ZonePath, "spool", "umessage"));
             _CleDeSignature();
             ProgressTraitment tt = CreateTraitment(LString.From("Démarrage"), "init");
             using (ContexteReplicateur ctx = CreateContext(tt))
@@ -104,6 +107,12 @@ namespace RepDaemon
                 LocalReplicationMap = RepMap.BuildFromBase(ctx);
                 LocalOldOpsReplicationMap = RepMap.CreateFromString(GetInternalValue(InternalDataTypes.CLEANED_REPMAP, ""));
                 _NbReplicateurs = Math.Max(1, ctx.SqlGet<int>("SELECT count(*) FROM rep_replicateur WHERE quarantaine = 0"));
+                RepRemoteConfig conf = RepRemoteConfig.LoadFromXML(ctx.SqlGet<string>("SELECT repconf FROM rep_replicateur WHERE no_rep_replicateur = {0}", Reglages.NoReplicateur));
+                if (conf != null)
+                {
+                    conf.NoMagasin = Reglages.NoMagasin;
+                    Config.RemoteConfiguration = conf;
+                }
                 RefreshDbStatsAsync(ctx).Wait();
             }
             PluginManager.DefaultManager.Charger(AppDomain.CurrentDomain.BaseDirectory);

@@ -68,7 +68,8 @@ namespace NetworkLayer.Utilitaires
             int barre = reste.IndexOf('/');
             if (barre >= 0)
             {
-                result.Path = reste.Substring(barre + 1);
+                // Le chemin d'une adresse file:// est absolu : il garde sa barre de tête.
+                result.Path = reste.Substring(result.Protocol == "file" ? barre : barre + 1);
                 reste = reste.Substring(0, barre);
             }
 

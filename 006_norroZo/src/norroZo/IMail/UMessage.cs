@@ -677,7 +677,7 @@ namespace norroZo.IMail
                 __vua.DataFilename = "spool/umessage/" + Guid.NewGuid().ToString();
                 ctx.SendFilesToReplicateur(__ua.DataFilename, __vua.DataFilename);
 
-                msgSend.AddAttachment(__vua);
+                msgSend.AddAttachment(__vua, "", UMessageAttachmentZipMethod.NO_ZIP);
 
                 if (__vua.DeleteAfterSent)
                     System.IO.File.Delete(__ua.DataFilename);
@@ -691,7 +691,7 @@ namespace norroZo.IMail
                 __vua.DataFilename = "spool/umessage/" + Guid.NewGuid().ToString();
                 ctx.SendFilesToReplicateur(__ua.DataFilename, __vua.DataFilename);
 
-                msgSend.AddLinkedResource(__vua);
+                msgSend.AddLinkedResource(__vua, "", UMessageAttachmentZipMethod.NO_ZIP);
 
                 if(__vua.DeleteAfterSent)
                     System.IO.File.Delete(__ua.DataFilename);
@@ -1005,7 +1005,7 @@ namespace norroZo.IMail
                 return;
 
             MetierMsg errorMsg = new MetierMsg("Rensaren", LoadPack.Translate("Erreur d'envoi"));
-            if (_SystemName != null && _SystemName != "")
+            if ((_SystemName != null && _SystemName != "") || _Sender == "" || _Sender == null)
                 errorMsg.AddDestinataireNos(MetierMsg.GetProfilsForSystemAlert(ctx, TypeInfoSyst.SystemAlerts, new List<string>()));
             else
                 errorMsg.AddDestinataireNos(new string[] { _Sender });

@@ -160,6 +160,7 @@ namespace norroZo.IMail
                     if (msg.From == null) throw new Exception(LoadPack.Translate("Aucune adresse d'expédition définie pour le système !?"));
                 }
                 int retransmit = 3;
+                for (bool envoye = false; !envoye; )
                 try
                 {
                     System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient(cfg.SmtpHost, cfg.SmtpPort);
@@ -202,7 +203,7 @@ namespace norroZo.IMail
                     }
                     if (err != null)
                         throw err;
-                    
+                    envoye = true;
                 } catch (System.IO.IOException ex)
                 {
                     if (retransmit >0)
@@ -258,7 +259,7 @@ namespace norroZo.IMail
                         }
                         try
                         {
-                            RepRemoteConfig cfg = ctx.Daemon.Config.RemoteConfiguration;
+                            RepRemoteConfig cfg = RepRemoteConfig.LoadFromXML(ctx.Daemon.Config.RemoteConfiguration.ToXml());
                             bool urlConfig = false;
                             if (msg.FTP_URL != null && msg.FTP_URL.Host != null && msg.FTP_URL.Host != "")
                                 if (msg.FTP_URL.Protocol == "email" || msg.FTP_URL.Protocol == "emails")

@@ -526,13 +526,10 @@ namespace norroZo.Utilitaire
 								path += Path.DirectorySeparatorChar;
 						}
 
-						for (int i = 0; i < ResultsFiles.Length; i++)
+						foreach (string fichier in allfiles)
 						{
-							if (ResultsFiles[i] != "")
-							{
-								System.IO.File.Delete(path + new System.IO.FileInfo(allfiles[i]).Name);
-								System.IO.File.Move(allfiles[i], path + new System.IO.FileInfo(allfiles[i]).Name);
-							}
+							System.IO.File.Delete(path + new System.IO.FileInfo(fichier).Name);
+							System.IO.File.Move(fichier, path + new System.IO.FileInfo(fichier).Name);
 						}
 						break;
 
@@ -564,13 +561,10 @@ namespace norroZo.Utilitaire
 						}
 						break;
 					case "imsg":
-						UMessageAttachment[] attachments = new UMessageAttachment[ResultsFiles.Length];
+						UMessageAttachment[] attachments = new UMessageAttachment[allfiles.Length];
 
-						for (int i = 0; i < ResultsFiles.Length; i++)
-						{
-							if (ResultsFiles[i] != "")
-								attachments[i] = UMessageAttachment.CreateFromFile(allfiles[i], new System.IO.FileInfo(allfiles[i]).Name);
-						}
+						for (int i = 0; i < allfiles.Length; i++)
+							attachments[i] = UMessageAttachment.CreateFromFile(allfiles[i], new System.IO.FileInfo(allfiles[i]).Name);
 
 						ctx.Daemon.SendUMessage(ctx, Subject, Body, Destinataires.Split(';'), LoadPack.Translate("Rapports de tâches"), attachments, LoadPack.Translate("Robot de tâche automatisées"));
 
@@ -705,7 +699,7 @@ namespace norroZo.Utilitaire
 				t.PluginEntryName = "RepDaemon|RepDaemon.TachesCron.SearchUpdate";
 				t.Flags |= CronTabOptions.SystemTask | CronTabOptions.SendOnlyWhenError;
 				t.SendReportTo = User;
-				t.ExecutionPlan = "0 6 * 1 * *";
+				t.ExecutionPlan = "0 6 * * * 1";
 				t.NoProfil = No_Profil;
 				t.Libelle = LoadResources.LoadPack.Translate("Recherche de mises à jour");
 				instructions.Add(t.InstructionSave());
@@ -717,11 +711,12 @@ namespace norroZo.Utilitaire
 			t.ExecutionPlan = "0 22 * * * *";
 			t.NoProfil = No_Profil;
 			t.Libelle = LoadResources.LoadPack.Translate("Remise en exploitation des opérations râtées");
+			instructions.Add(t.InstructionSave());
 
 			t = new CronTache();
 			t.PluginEntryName = "RepDaemon|RepDaemon.TachesCron.BDDMaintenance";
 			t.Flags |= CronTabOptions.SystemTask | CronTabOptions.SendOnlyWhenError;
-			t.ExecutionPlan = "0 7 * 1 * *";
+			t.ExecutionPlan = "0 7 * * * 1";
 			t.NoProfil = No_Profil;
 			t.Libelle = LoadResources.LoadPack.Translate("Maintenance hebdomadaire de la base");
 			instructions.Add(t.InstructionSave());

@@ -1,0 +1,108 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using LoadResources;
+using norroZo.IMail;
+using RepGestionBase;
+using RepGestionBase.Utilitaire.IMessage;
+using Tests.RepGestionBase;
+using Xunit;
+
+namespace Tests.norroZo
+{
+    /// <summary>
+    /// Les messages unifiés envoyés par le service : dossier, mail (au puits SMTP de la commande de test), messagerie interne.
+    /// </summary>
+    [Collection("Base")]
+    public class MessagesTests : IDisposable
+    {
+        private readonly RepDaemon.ServiceReplication _Service = Base.ServiceDemarre();
+        private readonly string _Boite = Environment.GetEnvironmentVariable("SMTP_TEST_DOSSIER");
+
+        public MessagesTests()
+        {
+            string smtp = Environment.GetEnvironmentVariable("SMTP_TEST_HOTE");
+            Assert.False(string.IsNullOrEmpty(smtp) || string.IsNullOrEmpty(_Boite), "SMTP_TEST_HOTE n'est pas défini : lancer les tests par la commande du README");
+            _Service.Config.RemoteConfiguration.SmtpHost = smtp.Split(':')[0];
+            _Service.Config.RemoteConfiguration.SmtpPort = int.Parse(smtp.Split(':')[1]);
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                ctx.SqlExecute("DELETE FROM messagerie; DELETE FROM magasin WHERE no_magasin = 0");
+                ctx.SqlExecute("INSERT INTO magasin (no_magasin, nom, mail1) VALUES (0, 'boutique', 'boutique@exemple.fr')");
+                ctx.SqlExecute("UPDATE profil SET infosyst = 1 WHERE no_profil = 16384");
+            }
+        }
+
+        public void Dispose()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+                ctx.SqlExecute("DELETE FROM magasin WHERE no_magasin = 0");
+            _Service.Arreter();
+        }
+
+        private string _Courrier(string Sujet)
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                string mail = Directory.GetFiles(Path.Combine(_Boite, "new")).Select(File.ReadAllText).FirstOrDefault(m => m.Contains(Sujet));
+                if (mail != null)
+                    return mail;
+                Thread.Sleep(100);
+            }
+            return null;
+        }
+
+        [Fact]
+        public void UnMessagePartEnDossierEnMailEtEnMessagerieInterne()
+        {
+            string dossier = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            string piece = Path.GetTempFileName();
+            File.WriteAllText(piece, "le rapport");
+            string sujet = "Rapport " + Guid.NewGuid().ToString("N");
+            using (ContexteReplicateur ctx = _Service.Contexte())
+                _Service.SendUMessage(ctx, sujet + " {y}", "<p>Bonjour</p>", new[] { "file://" + dossier, "client@exemple.fr", "admin" }, null, new[] { UMessageAttachment.CreateFromFile(piece, "rapport.txt") }, "Robot");
+
+            Assert.Equal("le rapport", File.ReadAllText(Path.Combine(dossier, "rapport.txt")));
+            string mail = _Courrier(sujet);
+            Assert.NotNull(mail);
+            Assert.Contains("boutique@exemple.fr", mail);
+            Assert.Contains("rapport.txt", mail);
+            using (ContexteReplicateur ctx = _Service.Contexte())
+                Assert.Equal(sujet + " " + DateTime.Now.Year, ctx.SqlGet<string>("SELECT sujet FROM messagerie WHERE no_profil = 16384"));
+            Directory.Delete(dossier, true);
+        }
+
+        [Fact]
+        public void UnMessageMisEnFileEstEnvoyeParLeService()
+        {
+            string sujet = "File " + Guid.NewGuid().ToString("N");
+            UMessage message = new UMessage { Subject = sujet, BigBody = "<p>Bonjour</p>", SystemName = "Robot" };
+            message.AddRecipients("client@exemple.fr;admin");
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                ctx.EnqueueWork(message);
+                // La messagerie interne est servie à la mise en file, le mail par la file.
+                Assert.Equal(sujet, ctx.SqlGet<string>("SELECT sujet FROM messagerie WHERE no_profil = 16384"));
+            }
+            Assert.NotNull(_Courrier(sujet));
+        }
+
+        [Fact]
+        public void UnMailRefuseEstReessayeApresSonDelai()
+        {
+            _Service.Config.RemoteConfiguration.SmtpPort = 1;
+            UMessage message = new UMessage { Subject = "Relance", BigBody = "<p>Bonjour</p>", SystemName = "Robot" };
+            message.AddRecipient("client@exemple.fr");
+
+            message.Run(_Service.CreateTraitment(LString.From("test"), "test"), _Service, DateTime.Now);
+
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                string avis = ctx.SqlGet<string>("SELECT corps FROM messagerie WHERE no_profil = 16384 AND sujet = 'Problème temporaire d''envoi'");
+                Assert.Contains("client@exemple.fr", avis);
+                Assert.Contains(LoadPack.FormatDuration(TimeSpan.FromMinutes(10)), avis);
+            }
+        }
+    }
+}
