@@ -902,7 +902,8 @@ CREATE TABLE grandtotalperiodeexercice (
 -- 005 Referencier : fiches des fichiers fournisseurs en attente (tmpmodele, le « showroom »),
 -- ce qu'il faut pour les chercher et en créer les modèles (marques, catégories, niveaux des
 -- critères-modèles, grilles, sous-familles du référenceur, alertes de stock des tailles),
--- et les quantités des détails de commandes que l'export EDI envoie.
+-- les quantités des détails de commandes que l'export EDI envoie, et le pays des magasins
+-- (cache système du service).
 ALTER TABLE modele ADD COLUMN IF NOT EXISTS code_modele varchar(32) NOT NULL DEFAULT '';
 ALTER TABLE modele ADD COLUMN IF NOT EXISTS libelle varchar(64) NOT NULL DEFAULT '';
 ALTER TABLE critmod ADD COLUMN IF NOT EXISTS no_collection bigint NOT NULL DEFAULT 0;
@@ -924,6 +925,7 @@ DO $$ BEGIN
 END $$;
 ALTER TABLE dispotaille ADD COLUMN IF NOT EXISTS stockalerte numeric(15,3);
 ALTER TABLE detcde ADD COLUMN IF NOT EXISTS qt_cde numeric(15,3) NOT NULL DEFAULT 0;
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS no_pays bigint NOT NULL DEFAULT 0;
 
 CREATE TABLE IF NOT EXISTS marque (
     no_marque bigint PRIMARY KEY,
@@ -1150,4 +1152,25 @@ CREATE TABLE IF NOT EXISTS societe (
     nom varchar(64) NOT NULL DEFAULT '',
     ville varchar(64) NOT NULL DEFAULT '',
     quarantaine integer NOT NULL DEFAULT 0
+);
+
+-- 003 Parametrage : services de réplication vus de la console (nom, parent, certificat, actions,
+-- marques d'envoi et de réception, synchronisations) et jetons répartis entre eux
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS complete_name varchar(255) NOT NULL DEFAULT '';
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS no_replicateur_maitre bigint;
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS no_groupe_magasins_cli bigint;
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS pem_certificate text NOT NULL DEFAULT '';
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS extraconf text NOT NULL DEFAULT '';
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS action integer NOT NULL DEFAULT 0;
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS snd_mark_medium timestamp NOT NULL DEFAULT '2000-01-01';
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS rcv_mark_medium timestamp NOT NULL DEFAULT '2000-01-01';
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS snd_mark_all timestamp NOT NULL DEFAULT '2000-01-01';
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS rcv_mark_all timestamp NOT NULL DEFAULT '2000-01-01';
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS last_synchro timestamp NOT NULL DEFAULT '2000-01-01';
+ALTER TABLE rep_replicateur ADD COLUMN IF NOT EXISTS synchro_a_faire timestamp;
+
+CREATE TABLE IF NOT EXISTS rep_token (
+    no_rep_token bigint PRIMARY KEY,
+    no_rep_replicateur bigint,
+    type integer NOT NULL DEFAULT 0
 );
