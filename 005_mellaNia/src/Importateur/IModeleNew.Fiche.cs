@@ -229,7 +229,7 @@ namespace mellaNia.Importateur
         /// </summary>
         private bool _ControlGencod(ContexteMetier ctx, List<string> Gencods, StructureModele st)
         {
-            return ctx.SqlGet<long>("SELECT count(DISTINCT c.code) FROM code AS c JOIN critcode AS cc USING (no_code) WHERE cc.no_critmod = {0} AND c.code = ANY({1})", st.No_CritMod, Gencods.ToArray()) >= Gencods.Count;
+            return ctx.SqlGet<long>("SELECT count(DISTINCT c.code) FROM code AS c JOIN critcode AS cc USING (no_code) WHERE cc.no_critmod = {0} AND c.code IN {1}", st.No_CritMod, Gencods.ToArray()) >= Gencods.Count;
         }
 
         /// <summary>
@@ -323,7 +323,7 @@ namespace mellaNia.Importateur
         {
             if (Grille != null && Grille.No != null)
                 return Grille;
-            long? no = ctx.SqlGet<long?>("SELECT l.no_grille_taille FROM libtaille AS l WHERE l.quarantaine = 0 GROUP BY l.no_grille_taille HAVING array_agg(lower(l.libelle)) @> {0} ORDER BY (SELECT count(*) FROM modele AS m WHERE m.no_grille_taille = l.no_grille_taille AND (m.no_marque = {1} OR m.no_sous_famille = {2})) DESC, count(*) LIMIT 1",
+            long? no = ctx.SqlGet<long?>("SELECT l.no_grille_taille FROM libtaille AS l WHERE l.quarantaine = 0 GROUP BY l.no_grille_taille HAVING array_agg(lower(l.libelle)) @> ARRAY{0} ORDER BY (SELECT count(*) FROM modele AS m WHERE m.no_grille_taille = l.no_grille_taille AND (m.no_marque = {1} OR m.no_sous_famille = {2})) DESC, count(*) LIMIT 1",
                 Tailles.Select(t => t.ToLower()).ToArray(), No_Marque, No_Rfs);
             if (no != null)
                 return new GroupRef { No = no, LibelleRensaren = ctx.SqlGet<string>("SELECT libelle FROM grille_taille WHERE no_grille_taille = {0}", no) ?? "", LibelleFourn = CodeGrille };
@@ -402,7 +402,7 @@ namespace mellaNia.Importateur
                     foreach (string gencod in new[] { t.Gencod, t.GencodBis }.Where(g => !string.IsNullOrEmpty(g)).Distinct())
                     {
                         if (ctx.SqlGet<long>("SELECT count(*) FROM code AS c JOIN critcode AS cc USING (no_code) WHERE c.code = {0} AND cc.no_critmod = {1} AND cc.no_libtaille = {2}", gencod, critmod, tailles[t.Taille]) == 0)
-                            ctx.SendToReplicateur(new InstGencodMagic(new Fields(new Field[] { new MagicField("no_code"), new Field("code", gencod), new Field("type", (int)TTypeDeCode.Gencod) }), new MagicField("no_critmod", critmod.ToString(), 0u), tailles[t.Taille]));
+                            ctx.SendToReplicateur(new InstGencodMagic(new Fields(new Field[] { new MagicField("no_code"), new Field("code", gencod), new Field("type", (int)TTypeDeCode.EAN13) }), new MagicField("no_critmod", critmod.ToString(), 0u), tailles[t.Taille]));
                     }
                     if (ctx.SqlGet<long>("SELECT count(*) FROM dispotaille WHERE no_critmod = {0} AND no_libtaille = {1}", critmod, tailles[t.Taille]) == 0)
                         _Inserer(ctx, "dispotaille", new Field("no_critmod", critmod), new Field("no_libtaille", tailles[t.Taille]));

@@ -1,7 +1,8 @@
 /*
  * Valeurs des paramètres d'un utilisateur (profil) : son filtre de données, son
  * profil, son nom, sa licence, les valeurs des paramètres nommés (booléens, entiers,
- * dates), la date limite de saisie, le cache système (magasins) et le comportement local.
+ * dates), la date limite de saisie, le cache système (magasins, profils) et le
+ * comportement local.
  */
 namespace TemplateObjet.ParamsControl
 {
@@ -73,6 +74,24 @@ namespace TemplateObjet.ParamsControl
     public interface ISystemCache
     {
         IMagasins Magasins { get; }
+
+        IProfils Profils { get; }
+    }
+
+    /// <summary>
+    /// Profils connus, par numéro.
+    /// </summary>
+    public interface IProfils
+    {
+        IProfil GetByNo(string NoProfil);
+    }
+
+    public interface IProfil
+    {
+        /// <summary>
+        /// Nom d'utilisateur du profil.
+        /// </summary>
+        string Nom { get; }
     }
 
     /// <summary>

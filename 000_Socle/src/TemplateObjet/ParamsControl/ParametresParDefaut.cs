@@ -29,7 +29,7 @@ namespace TemplateObjet.ParamsControl
 
         public System.DateTime LimitDate { get; set; } = new System.DateTime(2000, 1, 1);
 
-        public ISystemCache SystemCache => null;
+        public ISystemCache SystemCache { get; set; }
 
         public LocalComportement LocalComportement { get; } = new LocalComportement();
     }
