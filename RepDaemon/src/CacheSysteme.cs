@@ -1,6 +1,6 @@
 /*
- * Cache système du service : les profils et les magasins de la base, lus par leur numéro
- * quand on les demande.
+ * Cache système du service : les profils et les magasins de la base (pays, code, libellé),
+ * lus par leur numéro quand on les demande.
  */
 using LoadResources;
 using RepGestionBase;
@@ -19,6 +19,10 @@ namespace RepDaemon
         private class Magasin : IMagasin
         {
             public long NoPays { get; set; }
+
+            public string Code { get; set; }
+
+            public string Nom { get; set; }
         }
 
         private readonly ServiceReplication _Service;
@@ -48,7 +52,12 @@ namespace RepDaemon
 
         IMagasin IMagasins.GetByNo(string NoMagasin)
         {
-            return new Magasin { NoPays = _Lire<long>("SELECT no_pays FROM magasin WHERE no_magasin = {0}", NoMagasin) };
+            return new Magasin
+            {
+                NoPays = _Lire<long>("SELECT no_pays FROM magasin WHERE no_magasin = {0}", NoMagasin),
+                Code = _Lire<string>("SELECT code_magasin FROM magasin WHERE no_magasin = {0}", NoMagasin),
+                Nom = _Lire<string>("SELECT libelle FROM magasin WHERE no_magasin = {0}", NoMagasin)
+            };
         }
     }
 }
