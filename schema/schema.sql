@@ -1082,6 +1082,15 @@ CREATE TABLE listesequencephoto (
     index integer NOT NULL DEFAULT 0
 );
 
+-- Méta-central : la clé extérieure (keytlr) et l'étiquette « licence+numéro » (tagmeta) des lignes synchronisées.
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS tagmeta varchar(64);
+ALTER TABLE ligvte ADD COLUMN IF NOT EXISTS keytlr bigint;
+ALTER TABLE entcde ADD COLUMN IF NOT EXISTS tagmeta varchar(64);
+ALTER TABLE entmvt ADD COLUMN IF NOT EXISTS tagmeta varchar(64);
+ALTER TABLE mvtmagasin ADD COLUMN IF NOT EXISTS tagmeta varchar(64);
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS tagmeta varchar(64);
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS keytlr bigint;
+
 CREATE TABLE photo (
     no_photo bigint PRIMARY KEY,
     data text NOT NULL DEFAULT '',

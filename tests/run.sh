@@ -54,6 +54,15 @@ export FTP_TEST_URL="pftp://anonymous:test@127.0.0.1:2121/pub"
 PIDS+=($!)
 export SMTP_TEST_HOTE="127.0.0.1:2525" SMTP_TEST_DOSSIER="$RUN/mail"
 
+# Remplaçants (stubs/) : le service SMS Rensaren Mailing (un compte d'essai) et l'API des photos du superviseur
+/usr/bin/python3 stubs/RensarenMailing/serveur.py 127.0.0.1:5380 ESSAI:essai:100:50 &
+PIDS+=($!)
+export RENSAREN_MAILING_URL="http://127.0.0.1:5380/"
+mkdir -p "$RUN/medias"
+/usr/bin/python3 stubs/MediasSuperviseur/serveur.py 127.0.0.1:5381 "$RUN/medias" &
+PIDS+=($!)
+export MEDIAS_TEST_URL="http://127.0.0.1:5381/" MEDIAS_TEST_DOSSIER="$RUN/medias"
+
 # PostgreSQL : une base jetable sur 127.0.0.1:5433, le schéma chargé
 PGBIN=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
 mkdir -p "$RUN/pg" "$RUN/pgrun"

@@ -1,7 +1,7 @@
 /*
  * Réglages du service de réplication, lus d'un fichier XML : la base PostgreSQL, l'adresse et le
  * port d'écoute, le dossier de zone, le numéro unique du service (NUR), son numéro de service et
- * son magasin, le proxy, et les règles de la liaison.
+ * son magasin, le proxy, le service superviseur, et les règles de la liaison.
  */
 using System;
 using System.IO;
@@ -29,6 +29,9 @@ namespace RepDaemon
         public string NoMagasin = "0";
 
         public string Proxy = "";
+
+        /// <summary>Adresse (http://hôte:port/) du service superviseur, d'où un service qui n'est pas tête de réseau télécharge les photos.</summary>
+        public string Superviseur = "";
 
         /// <summary>Service de tête de réseau.</summary>
         public bool TeteDeReseau;

@@ -84,6 +84,7 @@ namespace RepDaemon
             Env.NoReplicateur = Reglages.NoReplicateur.ToString();
             _Parametres.No_Magasin = Reglages.NoMagasin;
             _Parametres.Licence = Licence;
+            _Apis.GetApi<ClientFiles>().BaseURL = Reglages.Superviseur;
             ListenAddress = IPAddress.Parse(Reglages.Adresse);
             ListenPort = Reglages.Port;
             Crypting = Reglages.Cryptage;

@@ -1,4 +1,7 @@
+using System;
 using System.Drawing;
+using System.IO;
+using RepCommon;
 using System.Drawing.Imaging;
 using System.Linq;
 using norroZo.Utilitaire;
@@ -20,6 +23,67 @@ namespace Tests.norroZo
             using (Graphics g = Graphics.FromImage(b))
                 g.Clear(Couleur);
             return b;
+        }
+
+        private static RepDaemon.ServiceReplication _Service(bool TeteDeReseau, string Superviseur)
+        {
+            RepDaemon.Reglages reglages = Base.Reglages();
+            reglages.Zone = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            reglages.TeteDeReseau = TeteDeReseau;
+            reglages.Superviseur = Superviseur;
+            RepDaemon.ServiceReplication service = RepDaemon.Program.Creer(reglages);
+            service.Demarrer();
+            return service;
+        }
+
+        [Fact]
+        public void UnePhotoSeLitDeLaBaseOuDuSuperviseurPuisSeRetaille()
+        {
+            string superviseur = Environment.GetEnvironmentVariable("MEDIAS_TEST_URL"), medias = Environment.GetEnvironmentVariable("MEDIAS_TEST_DOSSIER");
+            Assert.False(string.IsNullOrEmpty(superviseur) || string.IsNullOrEmpty(medias), "MEDIAS_TEST_URL n'est pas défini : lancer les tests par la commande du README");
+            byte[] png;
+            using (Bitmap image = new Bitmap(300, 200))
+            using (MemoryStream flux = new MemoryStream())
+            {
+                image.Save(flux, ImageFormat.Png);
+                png = flux.ToArray();
+            }
+            Base.ServiceDemarre().Arreter();
+
+            // Tête de réseau : l'original vient de la base (qui ne le garde plus), la vignette en est tirée.
+            RepDaemon.ServiceReplication tete = _Service(true, "");
+            try
+            {
+                using (ContexteReplicateur ctx = tete.Contexte())
+                {
+                    ctx.SqlExecute("DELETE FROM photo WHERE no_photo IN (16385, 16386)");
+                    ctx.SqlExecute("INSERT INTO photo (no_photo, data) VALUES (16385, {0}), (16386, '')", Convert.ToBase64String(png));
+                    string vignette = MetierSequencePhoto.GetPhotoFile(ctx, 16385, PhotoSize.SIZE_64x64);
+                    Assert.StartsWith(Path.Combine(tete.Config.ZonePath, "web-cache", "medias", "photos", "64x64"), vignette);
+                    using (Image image = Image.FromFile(vignette))
+                        Assert.Equal(64, image.Width);
+                    Assert.NotNull(MetierSequencePhoto.CheckPhotoFileExists(tete, 16385, PhotoSize.SIZE_ORIGINAL));
+                    Assert.Equal("", ctx.SqlGet<string>("SELECT data FROM photo WHERE no_photo = 16385"));
+                    Assert.Equal(vignette, MetierSequencePhoto.GetPhotoFile(ctx, 16385, PhotoSize.SIZE_64x64));
+                }
+            }
+            finally
+            {
+                tete.Arreter();
+            }
+
+            // Un autre service télécharge la photo du superviseur.
+            File.WriteAllBytes(Path.Combine(medias, "16386.png"), png);
+            RepDaemon.ServiceReplication magasin = _Service(false, superviseur);
+            try
+            {
+                using (ContexteReplicateur ctx = magasin.Contexte())
+                    Assert.Equal(png, File.ReadAllBytes(MetierSequencePhoto.GetPhotoFile(ctx, 16386, PhotoSize.SIZE_128x128)));
+            }
+            finally
+            {
+                magasin.Arreter();
+            }
         }
 
         [Fact]
@@ -59,6 +123,11 @@ namespace Tests.norroZo
                     Assert.Equal(new[] { photos[1] }, apres.GetNoPhotos(global::RepCommon.TypeMedia.None).ToArray());
                     Assert.Equal(1, ctx.SqlGet<long>("SELECT count(*) FROM listesequencephoto WHERE no_sequencephoto = {0}", no));
                     Assert.Equal((int)global::RepCommon.TypeMedia.Web, ctx.SqlGet<int>("SELECT typemedia FROM photo WHERE no_photo = {0}", photos[1]));
+
+                    MetierSequencePhoto copie = apres.Clone();
+                    copie.Sauvegarde(ctx);
+                    Assert.NotEqual(no, copie.GetSequencePhotoNoSequencePhoto());
+                    Assert.Equal(1, MetierSequencePhoto.LoadFromSequencePhoto(ctx, copie.GetSequencePhotoNoSequencePhoto()).CountPhoto());
                 }
             }
             finally

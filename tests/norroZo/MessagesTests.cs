@@ -3,9 +3,11 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using LoadResources;
+using NetworkLayer.Utilitaires;
 using norroZo.IMail;
 using RepGestionBase;
 using RepGestionBase.Utilitaire.IMessage;
+using TemplateObjet;
 using Tests.RepGestionBase;
 using Xunit;
 
@@ -71,6 +73,26 @@ namespace Tests.norroZo
             using (ContexteReplicateur ctx = _Service.Contexte())
                 Assert.Equal(sujet + " " + DateTime.Now.Year, ctx.SqlGet<string>("SELECT sujet FROM messagerie WHERE no_profil = 16384"));
             Directory.Delete(dossier, true);
+        }
+
+        [Fact]
+        public void UnMessageDeposeSesPiecesSurUnServeurFtp()
+        {
+            VNWURL url = VNWURL.FromString(Environment.GetEnvironmentVariable("FTP_TEST_URL"));
+            Assert.False(url.Host == "", "FTP_TEST_URL n'est pas défini : lancer les tests par la commande du README");
+            string piece = Path.GetTempFileName();
+            File.WriteAllText(piece, "inventaire");
+            string nom = "inv" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".csv";
+            using (ContexteReplicateur ctx = _Service.Contexte())
+                _Service.SendUMessage(ctx, "Inventaire", "", new[] { url.ToString() }, null, new[] { UMessageAttachment.CreateFromFile(piece, nom) }, "Robot");
+
+            FtpClient client = new FtpClient(new VNWURL()) { URL = url };
+            using (ProgressTraitment tt = new ProgressTraitment(LString.From("test ftp"), null, null))
+            {
+                client.Login(tt);
+                Assert.Equal(10, client.GetFileSize(tt, nom));
+                client.Close();
+            }
         }
 
         [Fact]

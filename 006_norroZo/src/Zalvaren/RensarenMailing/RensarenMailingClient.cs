@@ -170,13 +170,13 @@ namespace Zalvaren.RensarenMailing
 
         public Task<Account> GetAccountAsync(string code, CancellationToken cancellationToken = default(CancellationToken))
         {
-            return SendAsync<Account>(HttpMethod.Get, "accounts/" + Uri.EscapeDataString(code), null, cancellationToken);
+            return SendAsync<Account>(HttpMethod.Get, "accounts/" + Uri.EscapeDataString(code ?? ""), null, cancellationToken);
         }
 
         /// <summary>Relevé HTML du compte sur la période.</summary>
         public async Task<byte[]> GetAccountStatementReportAsHTMLAsync(string code, DateTimeOffset? dateFrom, DateTimeOffset? dateTo, CancellationToken cancellationToken = default(CancellationToken))
         {
-            HttpContent contenu = await SendAsync(HttpMethod.Get, "accounts/" + Uri.EscapeDataString(code) + "/statement.html" + Query("dateFrom", dateFrom, "dateTo", dateTo), null, cancellationToken).ConfigureAwait(false);
+            HttpContent contenu = await SendAsync(HttpMethod.Get, "accounts/" + Uri.EscapeDataString(code ?? "") + "/statement.html" + Query("dateFrom", dateFrom, "dateTo", dateTo), null, cancellationToken).ConfigureAwait(false);
             return await contenu.ReadAsByteArrayAsync().ConfigureAwait(false);
         }
     }

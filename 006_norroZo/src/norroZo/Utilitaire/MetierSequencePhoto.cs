@@ -191,6 +191,7 @@ namespace norroZo.Utilitaire
 		{
 			var filename = Path.Combine(GetPhotoPathFor(system, noPhoto, photoSize), noPhoto + fileExtension);
 			DeletePhotoFiles(system, noPhoto);
+			AssureDirectoryExists(Path.GetDirectoryName(filename));
 
 			_FetchPhotoMutex.Wait();
 			try
@@ -305,7 +306,7 @@ namespace norroZo.Utilitaire
 					return filename;
 
 				// Crop Original File Exists
-				if (photoSize != PhotoSize.SIZE_ORIGINAL)
+				if (resolvedPhotoSize != PhotoSize.SIZE_ORIGINAL)
 				{
 					var imgOriginal = CheckPhotoFileExists(ctx.Daemon, noPhoto, PhotoSize.SIZE_ORIGINAL);
 					if (imgOriginal != null)
@@ -331,7 +332,7 @@ namespace norroZo.Utilitaire
 					var imgOriginal = await _RetrieveFromDbAsync(ctx, noPhoto).ConfigureAwait(false);
 					if (imgOriginal != null)
 					{
-						if (photoSize != PhotoSize.SIZE_ORIGINAL)
+						if (resolvedPhotoSize != PhotoSize.SIZE_ORIGINAL)
 						{
 							try
 							{
@@ -575,6 +576,7 @@ namespace norroZo.Utilitaire
 			EvApresLoad += (sender, e) =>
 			{
 				_CacheCountPhoto = -1;
+				_PhotoLoaded = true;
 				_ReloadPhotos(e.ContexteMetier);
 			};
 
@@ -1250,7 +1252,7 @@ namespace norroZo.Utilitaire
 			{
 				get
 				{
-					return (TypeMedia?)_Photo["typemedia"];
+					return (TypeMedia?)(int?)_Photo["typemedia"];
 				}
 				set
 				{
@@ -1345,8 +1347,10 @@ namespace norroZo.Utilitaire
 			{
 				get
 				{
-					if (this["imageformat"] == null)
+					if (this["imageformat"] == null || this["imageformat"] as string == "")
 						return System.Drawing.Imaging.ImageFormat.Jpeg;
+					else if (this["imageformat"] is string)
+						return (System.Drawing.Imaging.ImageFormat)new ImageFormatConverter().ConvertFromString((string)this["imageformat"]);
 					else
 						return (System.Drawing.Imaging.ImageFormat)this["imageformat"];
 				}
