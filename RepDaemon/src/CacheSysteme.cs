@@ -1,6 +1,6 @@
 /*
- * Cache système du service : les profils et les magasins de la base, lus par leur numéro
- * quand on les demande (un magasin : MagasinLu).
+ * Cache système du service : les profils et les magasins de la base (pays, code, libellé),
+ * lus par leur numéro quand on les demande.
  */
 using LoadResources;
 using RepGestionBase;

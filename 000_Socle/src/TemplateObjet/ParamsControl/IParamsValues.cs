@@ -1,7 +1,8 @@
 /*
  * Valeurs des paramètres d'un utilisateur (profil) : son filtre de données, son
- * profil, son nom, sa licence, les valeurs des paramètres nommés, le cache système
- * (magasins, profils) et le comportement local de création des articles.
+ * profil, son nom, sa licence, les valeurs des paramètres nommés (booléens, entiers,
+ * dates), la date limite de saisie, le cache système (magasins, profils) et le
+ * comportement local.
  */
 namespace TemplateObjet.ParamsControl
 {
@@ -51,6 +52,16 @@ namespace TemplateObjet.ParamsControl
         /// Numéro du magasin de l'utilisateur.
         /// </summary>
         string No_Magasin { get; }
+
+        /// <summary>
+        /// Paramètre date nommé.
+        /// </summary>
+        System.DateTime GetDateTime(string Nom);
+
+        /// <summary>
+        /// Date avant laquelle l'utilisateur ne saisit plus de ventes.
+        /// </summary>
+        System.DateTime LimitDate { get; }
 
         ISystemCache SystemCache { get; }
 
@@ -120,7 +131,7 @@ namespace TemplateObjet.ParamsControl
     /// </summary>
     public class MagasinLu : IMagasin
     {
-        public const string Sql = "SELECT ARRAY[m.no_pays::text, m.code_magasin, m.nom, m.ville, m.ordre::text, COALESCE(s.nom, '')] FROM magasin AS m LEFT JOIN societe AS s USING (no_societe) WHERE m.no_magasin = {0}";
+        public const string Sql = "SELECT ARRAY[m.no_pays::text, m.code_magasin, m.libelle, m.ville, m.ordre::text, COALESCE(s.nom, '')] FROM magasin AS m LEFT JOIN societe AS s USING (no_societe) WHERE m.no_magasin = {0}";
 
         public long NoPays { get; set; }
         public string Code { get; set; }
