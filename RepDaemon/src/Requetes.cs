@@ -2,8 +2,8 @@
  * Les requêtes que sert le service : la connexion d'un utilisateur (LOGIN, vérifiée sur la table
  * profil), les requêtes en direct (LIVEQUERY), l'application d'une opération envoyée par un poste
  * (OPERATION, le travail en XML, réponse : les retours en XML) et les transactions des postes
- * (TRANSACTION BEGIN, ADD, COMMIT, ROLLBACK), et les commandes de contrôle (CTRLREP GETREPSSTATUS,
- * qui pousse l'état du service par la notification GREPSTAT). Hors LOGIN, une requête demande
+ * (TRANSACTION BEGIN, ADD, COMMIT, ROLLBACK), les travaux mis dans sa file (WORK), et les commandes
+ * de contrôle (CTRLREP GETREPSSTATUS, qui pousse l'état du service par la notification GREPSTAT). Hors LOGIN, une requête demande
  * une session connectée.
  */
 using System;
@@ -153,6 +153,25 @@ namespace RepDaemon
                 default:
                     return TALDABEXPacket.BuildResponse((int)ErrorCodes.BadArgs, commande[0]);
             }
+        }
+    }
+
+    /// <summary>
+    /// Travail qu'un poste met dans la file du service : sa date d'exécution (vide : tout de suite) sur la
+    /// première ligne, puis le travail en XML (RepQueuedWork.ToXml).
+    /// </summary>
+    public class RequeteTravail : Requete
+    {
+        public override string GetQueryCmd() => "WORK";
+
+        public override TALDABEXPacket ExecuteQuery(TALDABEXSlot slot, ProgressTraitment tt, TALDABEXPacket ReceivedPacket, object[] args)
+        {
+            string[] parties = ReceivedPacket.Data.Split(new[] { '\n' }, 2);
+            DateTime date = parties[0].Trim() == "" ? default(DateTime) : DateTime.Parse(parties[0], System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind);
+            RepCommon.RepQueuedWork travail = RepCommon.RepQueuedWork.LoadFromXMLWithError(parties[1]);
+            using (ContexteReplicateur ctx = Contexte(slot, tt))
+                Service(slot).EnqueueWork(ctx, travail, date);
+            return Ok("");
         }
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using LienSGBDM;
 using LoadResources;
 using NetworkLayer.Utilitaires;
 using norroZo.IMail;
@@ -108,6 +109,26 @@ namespace Tests.norroZo
                 Assert.Equal(sujet, ctx.SqlGet<string>("SELECT sujet FROM messagerie WHERE no_profil = 16384"));
             }
             Assert.NotNull(_Courrier(sujet));
+        }
+
+        [Fact]
+        public void UnMessageDUnPosteEstMisDansLaFileDuService()
+        {
+            string sujet = "Poste " + Guid.NewGuid().ToString("N");
+            SGBDM.Connecter(new ProgressTraitment(LString.From("poste"), null, null), "127.0.0.1", _Service.ListeningPort, "admin", "secret", Base.Reglages().Base);
+            try
+            {
+                UMessage message = new UMessage { Subject = sujet, BigBody = "<p>Bonjour</p>" };
+                message.AddRecipient("admin");
+                using (ContexteFrontEnd poste = new ContexteFrontEnd(new ProgressTraitment(LString.From("poste"), null, null)))
+                    message.Send(poste);
+            }
+            finally
+            {
+                SGBDM.Deconnecter();
+            }
+            using (ContexteReplicateur ctx = _Service.Contexte())
+                Assert.Equal(sujet, ctx.SqlGet<string>("SELECT sujet FROM messagerie WHERE no_profil = 16384 AND boite = 'recu'"));
         }
 
         [Fact]

@@ -87,6 +87,8 @@ namespace RepCommon
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(Xml);
             Type type = Type.GetType(doc.DocumentElement.GetAttribute("work-type"), true);
+            if (!typeof(RepQueuedWork).IsAssignableFrom(type))
+                throw new InvalidOperationException(type.FullName + " n'est pas un travail");
             using (StringReader lecteur = new StringReader(Xml))
                 return (RepQueuedWork)XmlSerialiseurs.Pour(type).Deserialize(lecteur);
         }

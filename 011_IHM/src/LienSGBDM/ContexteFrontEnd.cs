@@ -119,10 +119,10 @@ namespace LienSGBDM
                 _Envoyer("TRANSACTION", "ROLLBACK " + tx.TransactionName);
         }
 
-        /// <summary>La file de travaux est celle du service : un poste n'y met rien lui-même.</summary>
+        /// <summary>La file de travaux est celle du service : le travail lui est envoyé (requête WORK).</summary>
         public override void EnqueueWork(RepQueuedWork Work, DateTime executionDate = default(DateTime))
         {
-            throw new NotSupportedException(LoadResources.LoadPack.Translate("Un poste ne met pas de travail dans la file du service"));
+            _Envoyer("WORK", (executionDate == default(DateTime) ? "" : executionDate.ToString("o", System.Globalization.CultureInfo.InvariantCulture)) + "\n" + Work.ToXml());
         }
 
         public override string SendFilesToReplicateur(Stream data, string filename_to = null)
