@@ -1573,3 +1573,4 @@ CREATE TABLE IF NOT EXISTS caissier (
     quarantaine integer NOT NULL DEFAULT 0
 );
 ALTER TABLE classification ADD COLUMN IF NOT EXISTS t_coderef varchar(32) NOT NULL DEFAULT '';
+ALTER TABLE classification ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;

@@ -107,7 +107,7 @@ namespace Parametrage.AppAccess
 						{
 							HttpWebRequest request = WebRequest.CreateHttp(new Uri(new Uri(_ServiceURL), "/api/Core"));
 							request.ServerCertificateValidationCallback = CustomCertificateValidation;
-							request.GetResponse(); // seulement pour déclencher la validation SSL !
+							request.GetResponse().Close(); // seulement pour déclencher la validation SSL !
 						}).
 						OnNoError(tt =>
 						{
