@@ -511,11 +511,11 @@ namespace evroBex
                                 decimal a_Tot = Total;
                                 for (int i = CptIndices - 1; i >= 0; i--)
                                 {
-                                    var Ind = PossForPos2[i];
+                                    var Ind = Indices[i];
                                     if (a_Tot - Ind.PV * Ind.Qte >= PUnite.Parent.MontantBase)
                                     {
                                         a_Tot = a_Tot - Ind.PV * Ind.Qte;
-                                        SortirPromo.Add(PossForPos2[i]);
+                                        SortirPromo.Add(Indices[i]);
                                     }
                                 }
                                 break;
@@ -997,7 +997,7 @@ namespace evroBex
         sealed class PEncours
         {
             private decimal _TotalBonus;
-            private decimal _MoinsChere;
+            private decimal _MoinsChere = new decimal(-1, -1, -1, false, 0);
 
             public PEncours()
             {
@@ -1010,7 +1010,6 @@ namespace evroBex
 
             public void AddIndice(PossibleGroup.Indice[] Indices)
             {
-                _MoinsChere = new decimal(-1, -1, -1, false, 0);
                 this.Indices.AddRange(Indices);
                 foreach (var i in Indices)
                 {

@@ -252,5 +252,16 @@ namespace RepMetier
             get { return _TClassTable[Champ]; }
             set { _TClassTable[Champ] = value; }
         }
+
+        /// <summary>Chaque lecture pose une donnée nouvelle sur la ligne : deux données de la même ligne sont égales.</summary>
+        public override bool Equals(object obj)
+        {
+            return obj is MetierData d && d.GetType() == GetType() && ReferenceEquals(d._TClassTable, _TClassTable);
+        }
+
+        public override int GetHashCode()
+        {
+            return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(_TClassTable);
+        }
     }
 }
