@@ -20,8 +20,8 @@ namespace RepCommon
         public List<long> NoMagasins;
         public List<long> NoMagasinsClients;
         public long NoSite;
-        public int? CodeCaisse;
-        public int? CodeCaissier;
+        public int CodeCaisse;
+        public int CodeCaissier;
         public bool QueProduitsPublies;
         public bool ImportClients;
         public bool ExportClients;
