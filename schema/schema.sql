@@ -1573,3 +1573,8 @@ CREATE TABLE IF NOT EXISTS caissier (
     quarantaine integer NOT NULL DEFAULT 0
 );
 ALTER TABLE classification ADD COLUMN IF NOT EXISTS t_coderef varchar(32) NOT NULL DEFAULT '';
+
+-- 007 Journée de vente (promotions, remise en banque à l'aveugle, mise à jour des ventes, clôture) :
+-- la caisse d'une journée est un texte que le contrôle à l'aveugle prend modulo 100 (caisse % 100).
+CREATE FUNCTION caisse_modulo(varchar, integer) RETURNS integer AS 'SELECT $1::integer % $2' LANGUAGE sql IMMUTABLE;
+CREATE OPERATOR % (LEFTARG = varchar, RIGHTARG = integer, FUNCTION = caisse_modulo);

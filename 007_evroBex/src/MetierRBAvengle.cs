@@ -185,9 +185,9 @@ FULL JOIN remiseaveugle AS ra ON(ra.no_reglement = r.no_reglement AND ra.no_entv
                 {
                     classe["montant"] = 0.0M;
                 }
-                classe["mr_rg"] = data.DataReader.GetDecimal(3);
+                classe["mr_rg"] = data.DataReader.IsDBNull(3) ? 0.0M : data.DataReader.GetDecimal(3);
                 classe["mr_libelle"] = data.DataReader.GetString(5);
-                classe["flag"] = data.DataReader.GetInt32(6);
+                classe["flag"] = (ComportementReglement)data.DataReader.GetInt32(6);
 
                 if (!data.DataReader.IsDBNull(7))
                 {

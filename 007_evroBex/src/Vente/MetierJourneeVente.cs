@@ -412,6 +412,14 @@ namespace evroBex
             }
         }
 
+        /// <summary>Le contrôle de la remise en banque à l'aveugle de la journée : un montant à compter par mode de règlement.</summary>
+        public MetierRBAvengle LoadRBAvengle(ContexteMetier ContexteMetier)
+        {
+            MetierRBAvengle rb = new MetierRBAvengle();
+            rb.LoadRBAvengle(ContexteMetier, this);
+            return rb;
+        }
+
         #endregion
 
         #region Journée
