@@ -1359,6 +1359,7 @@ ALTER TABLE membre ADD COLUMN IF NOT EXISTS comptedepart numeric(15,2);
 ALTER TABLE carte ADD COLUMN IF NOT EXISTS carteindex integer NOT NULL DEFAULT 0;
 ALTER TABLE carte ADD COLUMN IF NOT EXISTS premise numeric(7,2) NOT NULL DEFAULT 0;
 ALTER TABLE carte ADD COLUMN IF NOT EXISTS t_lastmodif timestamp;
+ALTER TABLE cartepointflottant ADD COLUMN IF NOT EXISTS no_ligvte bigint;
 
 -- Clés extérieures des membres (Méta-Central), types de cartes clients et leurs magasins
 CREATE TABLE cachemembre (

@@ -187,16 +187,22 @@ namespace RepMetier
 
                 ContexteDeSauvegarde sauvegarde = new ContexteDeSauvegarde(ContexteMetier);
                 EvAvantSauvegarde?.Invoke(this, new ContexteMetierEventArgs(ContexteMetier));
-                List<Instruction> instructions = new List<Instruction>();
-                foreach (TClassTable racine in _Racines)
-                    racine._Ecrire(sauvegarde, instructions);
-
                 NoReturns retours = new NoReturns();
                 if (TransactionClient)
-                    ContexteMetier.Transaction();
+                {
+                    // Dans une transaction ouverte par l'appelant, les numéros arrivent à sa validation.
+                    ContexteMetier.Transaction().EvReload += (sender, e) =>
+                    {
+                        foreach (TClassTable racine in _Racines)
+                            racine._Enregistree(e.NoReturns);
+                    };
+                }
                 try
                 {
                     EvAvantSauvegardeBlock?.Invoke(this, new ContexteMetierNoReturnsEnTransactionEventArgs(sauvegarde, retours));
+                    List<Instruction> instructions = new List<Instruction>();
+                    foreach (TClassTable racine in _Racines)
+                        racine._Ecrire(sauvegarde, instructions);
                     string[] magasins = SegmentationMagasin && sauvegarde.Magasin != null ? new[] { sauvegarde.Magasin.ToString() } : null;
                     Instructions bloc = new Instructions();
                     foreach (Instruction instruction in instructions)

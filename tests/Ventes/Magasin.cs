@@ -1,4 +1,7 @@
 using System;
+using evroBex;
+using norteRo.QueVeuxTu;
+using RepCommon;
 using RepGestionBase;
 using TemplateObjet.ParamsControl;
 
@@ -6,7 +9,8 @@ namespace Tests.Ventes
 {
     /// <summary>
     /// Un magasin de vente sur la base de test : monnaie, taxe à 20 %, deux articles avec leur code,
-    /// les espèces, un caissier ; le profil du contexte est celui de l'administrateur.
+    /// les modes de règlement (espèces, chèque, avoir, remises de fidélité), un caissier ; le profil du
+    /// contexte est celui de l'administrateur. Vente : un ticket de ces deux articles réglé en espèces.
     /// </summary>
     public static class Magasin
     {
@@ -38,11 +42,41 @@ namespace Tests.Ventes
                 INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, pva, stock) VALUES ({0}, {0}, {0}, {0}, 30, 10), ({1}, {1}, {0}, {0}, 45.5, 10);
                 INSERT INTO code (no_code, code, type) VALUES ({0}, '{2}', 1), ({1}, '{3}', 1);
                 INSERT INTO critcode (no_critmod, no_libtaille, no_code) VALUES ({0}, {0}, {0}), ({1}, {0}, {1});
-                INSERT INTO rev_reglement (no_rev_reglement, type_reg, libelle, libellecourt, no_monnaies, flag) VALUES ({0}, 'es', 'Espèces', 'Esp', {0}, {4});
-                INSERT INTO reglement (no_reglement, no_rev_reglement, type_reg, libelle, no_monnaies, flag) VALUES ({0}, {0}, 'es', 'Espèces', {0}, {4});
+                INSERT INTO rev_reglement (no_rev_reglement, type_reg, libelle, libellecourt, no_monnaies, flag) SELECT n, t, l, t, {0}, f FROM ({5}) AS r(n, t, l, f);
+                INSERT INTO reglement (no_reglement, no_rev_reglement, type_reg, libelle, no_monnaies, flag) SELECT n, n, t, l, {0}, f FROM ({5}) AS r(n, t, l, f);
                 INSERT INTO rev_user (no_rev_user, code_user, nom, prenom) VALUES ({0}, 7, 'Martin', 'Léa');
                 INSERT INTO vendeur (no_vendeur, code_vendeur, nom, prenom, no_rev_user) VALUES ({0}, '7', 'Martin', 'Léa', {0})",
-                No, No + 16384, Code1, Code2, (int)(RepCommon.ComportementReglement.Espece | RepCommon.ComportementReglement.Valider)));
+                No, No + 16384, Code1, Code2, (int)(ComportementReglement.Espece | ComportementReglement.Valider), _Reglements()));
+        }
+
+        /// <summary>Les modes de règlement : numéro, code, libellé, comportement.</summary>
+        private static string _Reglements()
+        {
+            object[][] r =
+            {
+                new object[] { "es", "Espèces", ComportementReglement.Espece },
+                new object[] { "ch", "Chèque", ComportementReglement.Cheque },
+                new object[] { "av", "Avoir", ComportementReglement.Avoir },
+                new object[] { "rf", "Remise fidélité", ComportementReglement.RemiseCarteClient | ComportementReglement.RemiseAuto },
+                new object[] { "ru", "Remise unique", ComportementReglement.RUCarteClient | ComportementReglement.RemiseAuto },
+                new object[] { "rb", "Remise", ComportementReglement.REMISE | ComportementReglement.AcceptRemise }
+            };
+            string[] lignes = new string[r.Length];
+            for (int i = 0; i < r.Length; i++)
+                lignes[i] = string.Format("SELECT {0}::bigint, '{1}', '{2}', {3}", No + 16384 * i, r[i][0], r[i][1], (int)((ComportementReglement)r[i][2] | ComportementReglement.Valider));
+            return string.Join(" UNION ALL ", lignes);
+        }
+
+        /// <summary>Le ticket de vente des deux articles (2 × 30 et 45,50) réglé en espèces, enregistré.</summary>
+        public static MetierDebit Vente(ContexteReplicateur Ctx)
+        {
+            MetierJourneeVente journee = MetierJourneeVente.AutoCreateVente(Ctx, Jour, No, 1, true, true);
+            MetierDebit debit = journee.CreateDebit(Ctx, Vendeur, false);
+            debit.AddDetail(Ctx, Code1, TAction.Vente, 2);
+            debit.AddDetail(Ctx, Code2, TAction.Vente, 1);
+            debit.AddModReg("es", debit.GetTotalDetail());
+            debit.Sauvegarde(Ctx);
+            return debit;
         }
     }
 }

@@ -1,6 +1,6 @@
 /*
- * Facture d'un ticket (table facture, une ligne par facture éditée sur un ticket) :
- * retrouvée par son ticket, et annulée quand le ticket l'est.
+ * Facture d'un ticket (table facture, liée aux tickets par ligvtefacture) : la dernière
+ * facture non annulée du ticket, annulée (t_annulation) quand le ticket l'est.
  */
 using System;
 using RepGestionBase;
@@ -25,7 +25,7 @@ namespace evroBex
         public static MetierFacture ModifyFromNoLigVte(ContexteMetier ContexteMetier, string No_LigVte)
         {
             MetierFacture facture = new MetierFacture();
-            facture.Load(ContexteMetier, new ChampWhere("facture", string.Format("facture.no_facture = (SELECT max(no_facture) FROM facture WHERE no_ligvte = {0} AND quarantaine = 0)", Convert.ToInt64(No_LigVte))));
+            facture.Load(ContexteMetier, new ChampWhere("facture", string.Format("facture.no_facture = (SELECT max(lf.no_facture) FROM ligvtefacture AS lf JOIN facture AS f USING(no_facture) WHERE lf.no_ligvte = {0} AND NOT f.t_annulation)", Convert.ToInt64(No_LigVte))));
             return facture;
         }
 
@@ -35,11 +35,11 @@ namespace evroBex
         }
 
         /// <summary>
-        /// Met la facture en quarantaine par le réplicateur.
+        /// Annule la facture par le réplicateur.
         /// </summary>
         public void AnnulationFacture(ContexteMetier ContexteMetier, bool Differee)
         {
-            ContexteMetier.SendToReplicateur(new InstructionQuarantaine("facture", Convert.ToString(GetFactureNoLastFacture()), RepCommon.TypeQuarantaine.Quarantaine), RepPriorities, RepCommon.Constantes.JobTypes.SimpleUpdate, null, Differee);
+            ContexteMetier.SendToReplicateur(new InsUpdateMagic("facture", new Field("t_annulation", true), GetFactureNoLastFacture()), RepPriorities, RepCommon.Constantes.JobTypes.SimpleUpdate, null, Differee);
         }
     }
 }
