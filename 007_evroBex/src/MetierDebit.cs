@@ -47,7 +47,7 @@ namespace evroBex
 					// Seeds the counter once per process from the higher of the largest key in
 					// ligvte and the last key saved in maxtable. For example, 40 in ligvte and 55
 					// in maxtable seed 55.
-					MetierDebit._keytlr = new long?(Convert.ToInt32(ContexteMetier.SQLReader("SELECT max(keytlr) FROM (SELECT max(COALESCE(keytlr, 0)) as keytlr FROM ligvte UNION SELECT max_no_interne::integer as keytlr FROM maxtable WHERE nomtable = 'keytlrligvte') as r")));
+					MetierDebit._keytlr = new long?(Convert.ToInt64(ContexteMetier.SQLReader("SELECT max(keytlr) FROM (SELECT max(COALESCE(keytlr, 0)) as keytlr FROM ligvte UNION SELECT max_no_interne::integer as keytlr FROM maxtable WHERE nomtable = 'keytlrligvte') as r")));
 				}
 				// The oldest rows come first, by insert time or by heure when insert time is null.
 				List<long> noLigVtes = ContexteMetier.SqlList<long>("SELECT no_ligvte FROM ligvte WHERE keytlr is null ORDER BY COALESCE(t_dateinsert, heure)  limit 1000", new object[0]);
@@ -196,7 +196,7 @@ namespace evroBex
 			result.DateValeur = rg.Date_Dif;
 			result.Devise = rg.LibelleDevise;
 			result.Libelle = rg.LibelleLongReg;
-			result.CodeBarre = rg.DataReg[0].ToString();
+			result.CodeBarre = rg.DataReg[0]?.ToString();
 			result.NoReglement = new long?(rg.No_Reglement);
 			return result;
 		}

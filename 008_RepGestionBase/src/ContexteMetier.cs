@@ -169,13 +169,13 @@ namespace RepGestionBase
                         iTemp.Add(Instruction);
                         if (iTemp.Count >= Max)
                         {
-                            NoReturns.Add(SendToReplicateur(iTemp, RepPriorities, RepCommon.Constantes.JobTypes.UNKNOW, No_Magasins, Differee));
+                            NoReturns.Add(SendToReplicateur(iTemp, RepPriorities, JobTypes, No_Magasins, Differee));
                             iTemp = new Replication.Instructions();
                         }
                     }
                     if (iTemp.Count > 0)
                     {
-                        NoReturns.Add(SendToReplicateur(iTemp, RepPriorities, RepCommon.Constantes.JobTypes.UNKNOW, No_Magasins, Differee));
+                        NoReturns.Add(SendToReplicateur(iTemp, RepPriorities, JobTypes, No_Magasins, Differee));
                         iTemp = new Replication.Instructions();
                     }
                     NoReturns.Add(Commit());
@@ -189,7 +189,7 @@ namespace RepGestionBase
             }
             else
             {
-                return SendToReplicateur(Instructions, RepPriorities, RepCommon.Constantes.JobTypes.UNKNOW, No_Magasins, Differee);
+                return SendToReplicateur(Instructions, RepPriorities, JobTypes, No_Magasins, Differee);
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using evroBex;
+using norteRo.QueVeuxTu;
 using RepDaemon;
 using RepGestionBase;
 using Tests.RepGestionBase;
@@ -67,6 +68,62 @@ namespace Tests.Ventes
                 Assert.True(ctx.SqlGet<bool>("SELECT annulation FROM ligvte WHERE no_ligvte = {0}", no2));
                 Assert.Equal(105.5m, ctx.SqlGet<decimal>("SELECT pvtttc FROM ligvte WHERE no_ligvtemodif = {0}", no2));
                 Assert.Equal(-105.5m, ctx.SqlGet<decimal>("SELECT pvtttc FROM ligvte WHERE no_ligvteann = {0}", no2));
+            }
+        }
+
+        [Fact]
+        public void LesAidesDuTicketImprimeEtSonImagePourLApi()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx);
+                ctx.UserParams.LocalComportement.OptionVente.OpenTiroirListeReglement = "ch ES";
+                MetierJourneeVente journee = MetierJourneeVente.AutoCreateVente(ctx, Magasin.Jour, Magasin.No, 1, true, true);
+                MetierDebit debit = journee.CreateDebit(ctx, Magasin.Vendeur, false);
+                debit.AddDetail(ctx, Magasin.Code1, TAction.Vente, 2);
+                debit.AddDetail(ctx, Magasin.Code2, TAction.Vente, 1);
+                debit.AddModReg("es", 50m);
+
+                MetierDebit.TicketApi api = debit.GetTicketApi(ctx);
+                Assert.Equal(2, api.Details.Count);
+                Assert.Equal(60m, api.Details[0].PVT);
+                Assert.Equal(7, api.Details[0].CodeVendeur);
+                Assert.Equal(50m, api.Reglement.Single().Rg);
+                Assert.False(api.IsSauve);
+                Assert.True(debit.IsOpenTiroir());
+
+                debit.AddModReg("es", 105.5m);
+                Assert.Equal(105.5m, debit.GetModRegs().Single().Rg);
+                Assert.True(debit.GetTicketApi(ctx).IsSauve);
+                debit.Sauvegarde(ctx);
+
+                MetierDebit relu = MetierDebit.LoadLigVte(ctx, debit.GetLigVteNoLigVte().Value);
+                string info = relu.InfoVente().ToString();
+                Assert.Contains("|" + Magasin.Code1 + "|", info);
+                Assert.Contains("|ES|", info);
+                Assert.Equal(17.58m, relu.GetTVAVtes().Single().TVA);
+                string signature = ctx.SqlGet<string>("SELECT signature FROM ligvte WHERE no_ligvte = {0}", debit.GetLigVteNoLigVte());
+                Assert.Equal(logger.Crypte.CodeCleDebit(signature.Split('\t')[2]), relu.GetCodeCleDebit());
+                relu.ImpressionEmail(ctx, true);
+                Assert.True(ctx.SqlGet<bool>("SELECT tiketmail FROM ligvte WHERE no_ligvte = {0}", debit.GetLigVteNoLigVte()));
+                relu.CompteTicket();
+                relu.CompteTicket();
+                Assert.Equal(2, relu.GetLigVteTicket());
+            }
+        }
+
+        [Fact]
+        public void LesTicketsPrennentUnNumeroTlrParLotJusquAZero()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx);
+                Magasin.Vente(ctx);
+                Magasin.Vente(ctx);
+                Assert.Equal(2, MetierDebit.CalculTLRKey(ctx));
+                Assert.Equal(0, MetierDebit.CalculTLRKey(ctx));
+                Assert.Equal(2, ctx.SqlGet<long>("SELECT count(DISTINCT keytlr) FROM ligvte"));
+                Assert.Equal(ctx.SqlGet<long>("SELECT max(keytlr) FROM ligvte"), ctx.SqlGet<long>("SELECT max_no_interne FROM maxtable WHERE nomtable = 'keytlrligvte'"));
             }
         }
     }
