@@ -16,15 +16,6 @@ namespace RepDaemon
             public string Nom { get; set; }
         }
 
-        private class Magasin : IMagasin
-        {
-            public long NoPays { get; set; }
-
-            public string Code { get; set; }
-
-            public string Nom { get; set; }
-        }
-
         private readonly ServiceReplication _Service;
 
         public CacheSysteme(ServiceReplication Service)
@@ -52,12 +43,7 @@ namespace RepDaemon
 
         IMagasin IMagasins.GetByNo(string NoMagasin)
         {
-            return new Magasin
-            {
-                NoPays = _Lire<long>("SELECT no_pays FROM magasin WHERE no_magasin = {0}", NoMagasin),
-                Code = _Lire<string>("SELECT code_magasin FROM magasin WHERE no_magasin = {0}", NoMagasin),
-                Nom = _Lire<string>("SELECT libelle FROM magasin WHERE no_magasin = {0}", NoMagasin)
-            };
+            return MagasinLu.De(_Lire<string[]>(MagasinLu.Sql, NoMagasin));
         }
     }
 }

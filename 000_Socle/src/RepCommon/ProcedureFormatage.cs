@@ -96,10 +96,13 @@ namespace RepCommon
         }
 
         /// <summary>
-        /// Magasin présenté à partir des colonnes de ChampSqlMagasin : « code - libellé ».
+        /// Magasin présenté à partir des colonnes de ChampSqlMagasin : « code - libellé » ; Values peut
+        /// aussi être { rang, code, nom, ville, société } (le magasin d'un cache).
         /// </summary>
         public static string PMagasin(IParamsValues Params, IDonneeTransform Donnee, object[] Values)
         {
+            if (Values.Length > NbSqlField_Magasin)
+                Values = new[] { Values[1], Values[2] };
             return string.Format("{0} - {1}", Convert.ToString(Values[0], CultureInfo.InvariantCulture), Convert.ToString(Values[1], CultureInfo.InvariantCulture)).Trim(' ', '-');
         }
 
