@@ -9,7 +9,7 @@ namespace Tests.Ventes
 {
     /// <summary>
     /// Un magasin de vente sur la base de test : monnaie, taxe à 20 %, deux articles avec leur code,
-    /// les modes de règlement (espèces, chèque, avoir, remises de fidélité), un caissier ; le profil du
+    /// les espèces (ou tous les modes de règlement : chèque, avoir, remises de fidélité), un caissier ; le profil du
     /// contexte est celui de l'administrateur. Vente : un ticket de ces deux articles réglé en espèces.
     /// </summary>
     public static class Magasin
@@ -24,7 +24,7 @@ namespace Tests.Ventes
             "monnaies", "magasin", "rev_entite", "groupe_taxe", "sous_famille", "modele", "critmod", "libtaille", "article", "code", "critcode", "collection",
             "reglement", "rev_reglement", "vendeur", "rev_user", "maxtable" };
 
-        public static void Remplir(ContexteReplicateur Ctx)
+        public static void Remplir(ContexteReplicateur Ctx, bool TousLesReglements = false)
         {
             ((ParametresParDefaut)Ctx.UserParams).No_Profil = "16384";
             Ctx.SqlExecute("DELETE FROM " + string.Join("; DELETE FROM ", _Tables));
@@ -46,11 +46,11 @@ namespace Tests.Ventes
                 INSERT INTO reglement (no_reglement, no_rev_reglement, type_reg, libelle, no_monnaies, flag) SELECT n, n, t, l, {0}, f FROM ({5}) AS r(n, t, l, f);
                 INSERT INTO rev_user (no_rev_user, code_user, nom, prenom) VALUES ({0}, 7, 'Martin', 'Léa');
                 INSERT INTO vendeur (no_vendeur, code_vendeur, nom, prenom, no_rev_user) VALUES ({0}, '7', 'Martin', 'Léa', {0})",
-                No, No + 16384, Code1, Code2, (int)(ComportementReglement.Espece | ComportementReglement.Valider), _Reglements()));
+                No, No + 16384, Code1, Code2, (int)(ComportementReglement.Espece | ComportementReglement.Valider), _Reglements(TousLesReglements ? 6 : 1)));
         }
 
-        /// <summary>Les modes de règlement : numéro, code, libellé, comportement.</summary>
-        private static string _Reglements()
+        /// <summary>Les modes de règlement (les espèces seules, ou tous) : numéro, code, libellé, comportement.</summary>
+        private static string _Reglements(int Nb)
         {
             object[][] r =
             {
@@ -61,8 +61,8 @@ namespace Tests.Ventes
                 new object[] { "ru", "Remise unique", ComportementReglement.RUCarteClient | ComportementReglement.RemiseAuto },
                 new object[] { "rb", "Remise", ComportementReglement.REMISE | ComportementReglement.AcceptRemise }
             };
-            string[] lignes = new string[r.Length];
-            for (int i = 0; i < r.Length; i++)
+            string[] lignes = new string[Nb];
+            for (int i = 0; i < Nb; i++)
                 lignes[i] = string.Format("SELECT {0}::bigint, '{1}', '{2}', {3}", No + 16384 * i, r[i][0], r[i][1], (int)((ComportementReglement)r[i][2] | ComportementReglement.Valider));
             return string.Join(" UNION ALL ", lignes);
         }

@@ -28,7 +28,7 @@ namespace Tests.Ventes
         {
             using (ContexteReplicateur ctx = _Service.Contexte())
             {
-                Magasin.Remplir(ctx);
+                Magasin.Remplir(ctx, true);
                 long no = Magasin.Vente(ctx).GetLigVteNoLigVte().Value;
                 ctx.SqlExecute("UPDATE ligvte SET tag = 'web-12', tagmeta = 'meta-12' WHERE no_ligvte = {0}", no);
 
@@ -49,7 +49,7 @@ namespace Tests.Ventes
         {
             using (ContexteReplicateur ctx = _Service.Contexte())
             {
-                Magasin.Remplir(ctx);
+                Magasin.Remplir(ctx, true);
                 MetierDebit debit = Magasin.Vente(ctx);
                 long no = debit.GetLigVteNoLigVte().Value;
 
@@ -76,7 +76,7 @@ namespace Tests.Ventes
         {
             using (ContexteReplicateur ctx = _Service.Contexte())
             {
-                Magasin.Remplir(ctx);
+                Magasin.Remplir(ctx, true);
                 ctx.UserParams.LocalComportement.OptionVente.OpenTiroirListeReglement = "ch ES";
                 MetierJourneeVente journee = MetierJourneeVente.AutoCreateVente(ctx, Magasin.Jour, Magasin.No, 1, true, true);
                 MetierDebit debit = journee.CreateDebit(ctx, Magasin.Vendeur, false);
@@ -117,7 +117,7 @@ namespace Tests.Ventes
         {
             using (ContexteReplicateur ctx = _Service.Contexte())
             {
-                Magasin.Remplir(ctx);
+                Magasin.Remplir(ctx, true);
                 Magasin.Vente(ctx);
                 Magasin.Vente(ctx);
                 Assert.Equal(2, MetierDebit.CalculTLRKey(ctx));
