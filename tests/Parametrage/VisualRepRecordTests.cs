@@ -58,6 +58,7 @@ namespace Tests.Parametrage
         {
             using (var ctx = _Service.Contexte())
             {
+                ctx.SqlExecute("DELETE FROM crontab");
                 ctx.SqlExecute("INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES (16385, '7', 'Centre') ON CONFLICT (no_magasin) DO UPDATE SET code_magasin = '7'");
             }
             X509Certificate2 certificat = new X509Certificate2(Convert.FromBase64String(Certificat));
@@ -99,7 +100,7 @@ namespace Tests.Parametrage
                         no = ctx.SqlGet<string>("SELECT no_rep_replicateur::text FROM rep_replicateur WHERE url = 'rep2.local' AND port = 7011 AND no_magasin = 16385 AND no_replicateur_maitre = 1 AND complete_name = 'entrepôt' AND pem_certificate <> ''");
                         Assert.NotNull(no);
                         Assert.Contains("<RepAlias>Entrepôt</RepAlias>", ctx.SqlGet<string>("SELECT repconf FROM rep_replicateur WHERE no_rep_replicateur::text = {0}", no));
-                        Assert.Equal(2, ctx.SqlQueryScalar<long>("SELECT count(*) FROM crontab WHERE operation LIKE 'RepDaemon|%'"));
+                        Assert.Equal(2, ctx.SqlQueryScalar<long>("SELECT count(*) FROM crontab WHERE libelle IN ('purge du répertoire temporaire', 'maintenance hebdomadaire de la base')"));
                     }
 
                     enregistree = false;

@@ -34,6 +34,14 @@ namespace LoadResources
         }
 
         /// <summary>
+        /// Traduit un format puis le remplit de ses arguments selon le format donné (monnaie...).
+        /// </summary>
+        public static string StringFormat(System.IFormatProvider Format, string Texte, params object[] Args)
+        {
+            return string.Format(Format, Translate(Texte), Args);
+        }
+
+        /// <summary>
         /// Durée approchée à l'unité la plus grande : « 45 secondes », « 3 minutes », « 2 heures », « 4 jours ».
         /// </summary>
         public static string FormatApproxDuration(TimeSpan Duree)

@@ -26,7 +26,19 @@ namespace RepCommon.Constantes
         [Description("Normale")]
         DEFAULT = Normal,
         [Description("Basse")]
-        LowPriority = 3
+        LowPriority = 3,
+        /// <summary>
+        /// Envois des métiers (tickets) : la normale.
+        /// </summary>
+        [Description("Normale")]
+        Generic = Normal,
+        [Description("Haute")]
+        RepP02_HauteMaison = HIGH,
+        /// <summary>
+        /// Envoi d'un poste client vers son service : la normale.
+        /// </summary>
+        [Description("Normale")]
+        CLIENT_TO_SERVEUR = Normal
     }
 
     [Flags]
@@ -44,18 +56,35 @@ namespace RepCommon.Constantes
         /// Travail d'un magasin.
         /// </summary>
         JobTypeMagasin = 8,
+        Magasin = JobTypeMagasin,
+        /// <summary>
+        /// Mise à jour simple de lignes.
+        /// </summary>
+        SimpleUpdate = 16,
+        /// <summary>
+        /// Modification d'un document existant.
+        /// </summary>
+        MODIFICATION = 32,
+        /// <summary>
+        /// Travail d'une transaction de poste client.
+        /// </summary>
+        RepTypeTransactions = 64,
+        /// <summary>
+        /// Mise à jour par lot (stocks des ventes).
+        /// </summary>
+        EXPORT = 128,
         /// <summary>
         /// Travail court (commande de contrôle d'un service).
         /// </summary>
-        Short = 16,
+        Short = 256,
         /// <summary>
         /// Commandes : travaux qu'un service reçoit quand il filtre par type.
         /// </summary>
-        Orders = 32,
+        Orders = 512,
         /// <summary>
         /// Inventaires : travaux qu'un service reçoit quand il filtre par type.
         /// </summary>
-        Inventories = 64,
+        Inventories = 1024,
         All = Orders | Inventories
     }
 }

@@ -131,6 +131,14 @@ namespace TemplateObjet
         /// </summary>
         public string EtapeEnCours { get; private set; }
 
+        /// <summary>
+        /// Traitement titré, dans son parent s'il en a un, au journal de celui-ci.
+        /// </summary>
+        public ProgressTraitment(string Title, ProgressTraitment Parent = null)
+            : this(LString.From(Title), Parent, null)
+        {
+        }
+
         public ProgressTraitment(LString Title, ProgressTraitment Parent, ULog Logs)
         {
             this.Title = Title?.ToString() ?? "";
