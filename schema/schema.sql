@@ -1575,6 +1575,9 @@ CREATE TABLE IF NOT EXISTS caissier (
 ALTER TABLE classification ADD COLUMN IF NOT EXISTS t_coderef varchar(32) NOT NULL DEFAULT '';
 
 -- 007 Journée de vente (promotions, remise en banque à l'aveugle, mise à jour des ventes, clôture) :
--- la caisse d'une journée est un texte que le contrôle à l'aveugle prend modulo 100 (caisse % 100).
+-- la caisse d'une journée est un texte que le contrôle à l'aveugle prend modulo 100 (caisse % 100) ;
+-- le code d'un magasin est un texte que la correction des stocks et les ventes comparent à un nombre.
 CREATE FUNCTION caisse_modulo(varchar, integer) RETURNS integer AS 'SELECT $1::integer % $2' LANGUAGE sql IMMUTABLE;
 CREATE OPERATOR % (LEFTARG = varchar, RIGHTARG = integer, FUNCTION = caisse_modulo);
+CREATE FUNCTION code_egal(text, integer) RETURNS boolean AS 'SELECT $1 = $2::text' LANGUAGE sql IMMUTABLE;
+CREATE OPERATOR = (LEFTARG = text, RIGHTARG = integer, FUNCTION = code_egal);

@@ -200,10 +200,10 @@ namespace evroBex
                 sql = string.Format("SELECT a.no_critmod, a.no_libtaille, a.no_article, a.no_magasin, a.stock, ma.code_magasin " +
                     "FROM article AS a LEFT JOIN magasin AS ma ON(a.no_magasin = ma.no_magasin) " +
                     "WHERE a.no_libtaille IN " +
-                    "(SELECT DISTINCT no_libtaille FROM article WHERE article.stock < 0 and article.no_magasin IN({0})) " +
+                    "(SELECT DISTINCT no_libtaille FROM article WHERE article.stock < 0 and article.no_magasin IN({0}) and COALESCE(article.derniere_date_vte, article.t_lastmodif::date, '{2}') <= '{2}') " +
                     "AND " +
                     " a.no_critmod IN " +
-                    " (SELECT DISTINCT no_critmod FROM article WHERE article.stock < 0 and article.no_magasin IN({0})) " +
+                    " (SELECT DISTINCT no_critmod FROM article WHERE article.stock < 0 and article.no_magasin IN({0}) and COALESCE(article.derniere_date_vte, article.t_lastmodif::date, '{2}') <= '{2}') " +
                     "AND " +
                     " a.no_magasin IN(SELECT no_magasin FROM magasin WHERE code_magasin IN({1}))" +
                     " and a.stock > 0 " +
@@ -294,6 +294,7 @@ namespace evroBex
                                     diff = infoTra.Stock;
                                 }
                                 qty -= diff;
+                                infoTra.Stock -= diff;
                                 MetierMvt.LigneTra.CTailles taille;
                                 if (!dicLignes.ContainsKey(keyL))
                                 {

@@ -2,7 +2,8 @@
  * Le plugin « RepDaemon » : les tâches planifiées du service lui-même, que chaque service
  * reçoit à sa création (CronTache.CreateCronTaskForNewRep) : purge du dossier temporaire,
  * recherche de mises à jour, remise en exploitation des opérations en erreur, maintenance
- * de la base.
+ * de la base ; et la mise à jour des ventes avec la clôture des journées (MAJJourneeNF525 de
+ * piu-Ventes), réglée par la tâche.
  */
 using System;
 using System.Collections.Generic;
@@ -15,6 +16,7 @@ using RepCommon;
 using RepCommon.Utilitaires;
 using RepGestionBase;
 using RepGestionBase.Replication;
+using evroBex;
 
 namespace RepDaemon
 {
@@ -33,7 +35,8 @@ namespace RepDaemon
                 new PluginCronTache(LoadPack.Translate("Purge du répertoire temporaire"), typeof(TachesCron.PurgeTempFiles), null, groupe, new CSTRights[0]),
                 new PluginCronTache(LoadPack.Translate("Recherche de mises à jour"), typeof(TachesCron.SearchUpdate), null, groupe, new CSTRights[0]),
                 new PluginCronTache(LoadPack.Translate("Remise en exploitation des opérations râtées"), typeof(TachesCron.RepostOperations), null, groupe, new CSTRights[0]),
-                new PluginCronTache(LoadPack.Translate("Maintenance de la base"), typeof(TachesCron.BDDMaintenance), null, groupe, new CSTRights[0])
+                new PluginCronTache(LoadPack.Translate("Maintenance de la base"), typeof(TachesCron.BDDMaintenance), null, groupe, new CSTRights[0]),
+                new PluginCronTache(LoadPack.Translate("Mise à jour des ventes et clôture"), typeof(TachesCron.MAJVentes), "RepCommon.ParameCaisse, piu-Ventes", groupe, new CSTRights[0])
             };
         }
     }
@@ -117,6 +120,19 @@ namespace RepDaemon.TachesCron
         {
             using (ctx.LogDoing("Maintenance de la base"))
                 ctx.SqlExecute("VACUUM ANALYZE");
+        }
+    }
+
+    /// <summary>
+    /// Met à jour le stock par les ventes de la période, clôture les journées et corrige les stocks négatifs,
+    /// selon les réglages de la tâche (ParameCaisse en XML).
+    /// </summary>
+    public class MAJVentes : CronTache
+    {
+        protected override void Run(ContexteReplicateur ctx, CronTacheRunOutArgs OutArgs)
+        {
+            ParameCaisse args = (ParameCaisse)TemplateObjet.Serialization.XmlSerialiseurs.Pour(typeof(ParameCaisse)).Deserialize(new StringReader(Config));
+            new MAJJourneeNF525(args).MettreAJour(ctx);
         }
     }
 }

@@ -1,8 +1,8 @@
 /*
  * Transferts de stock entre magasins (mouvements entmvt/ligmvt/detmvt) créés par lot, et
- * ajustement des stocks négatifs laissés par les ventes (MetierEntrer). Un transfert sort
- * les quantités de l'article du magasin émetteur et les entre sur le même article (critère-
- * modèle et taille) du magasin récepteur ; un ajustement ramène à zéro le stock négatif des
+ * ajustement des stocks négatifs laissés par les ventes (MetierEntrer). Un transfert entre
+ * les quantités sur l'article du magasin récepteur et les sort du même article (critère-
+ * modèle et taille) du magasin émetteur ; un ajustement ramène à zéro le stock négatif des
  * articles vendus sur la période.
  */
 using System;
@@ -39,7 +39,7 @@ namespace norteRo.Metier.Mouvement
             MODE_BATCH = 2
         }
 
-        /// <summary>Une ligne de transfert : un critère-modèle d'un magasin émetteur vers un récepteur, ses quantités par article émetteur.</summary>
+        /// <summary>Une ligne de transfert : un critère-modèle d'un magasin émetteur vers un récepteur, ses quantités par article récepteur.</summary>
         public class LigneTra
         {
             public class CTailles
@@ -100,14 +100,16 @@ namespace norteRo.Metier.Mouvement
                         new Field("qt_liv", ligne.Tailles.Values.Sum(t => t.Qte)), new MagicField("no_ligmvt", "", lig)));
                     foreach (KeyValuePair<string, LigneTra.CTailles> taille in ligne.Tailles)
                     {
-                        mvt._Instructions.Add(new InsInsertMagic("detmvt", new MagicField("no_ligmvt", "", lig), new Field("no_article", taille.Key), new Field("qte", taille.Value.Qte)));
-                        mvt._Instructions.Add(new InsUpdateMagic("article", new Field[] { new UField("stock", taille.Value.Qte, "-") }, taille.Key));
-                        long? recu = ContexteReplicateur.SqlGet<long?>("SELECT no_article FROM article WHERE no_magasin = {0} AND no_critmod = {1} AND no_libtaille = {2} AND quarantaine = 0 LIMIT 1",
-                            ligne.No_MagasinR, ligne.No_CritMod, taille.Value.No_LibTaille);
-                        if (recu != null)
-                            mvt._Instructions.Add(new InsUpdateMagic("article", new Field[] { new UField("stock", taille.Value.Qte, "+") }, recu));
-                        else
-                            Log?.Warning("Article du magasin {0} absent pour le critère-modèle {1} (taille {2}) : entrée non faite", ligne.No_MagasinR, ligne.No_CritMod, taille.Value.No_LibTaille);
+                        long? emis = ContexteReplicateur.SqlGet<long?>("SELECT no_article FROM article WHERE no_magasin = {0} AND no_critmod = {1} AND no_libtaille = {2} AND quarantaine = 0 LIMIT 1",
+                            ligne.No_MagasinE, ligne.No_CritMod, taille.Value.No_LibTaille);
+                        if (emis == null)
+                        {
+                            Log?.Warning("Article du magasin {0} absent pour le critère-modèle {1} (taille {2}) : sortie non faite", ligne.No_MagasinE, ligne.No_CritMod, taille.Value.No_LibTaille);
+                            continue;
+                        }
+                        mvt._Instructions.Add(new InsInsertMagic("detmvt", new MagicField("no_ligmvt", "", lig), new Field("no_article", emis), new Field("qte", taille.Value.Qte)));
+                        mvt._Instructions.Add(new InsUpdateMagic("article", new Field[] { new UField("stock", taille.Value.Qte, "-") }, emis));
+                        mvt._Instructions.Add(new InsUpdateMagic("article", new Field[] { new UField("stock", taille.Value.Qte, "+") }, taille.Key));
                     }
                 }
                 if ((PolitiqueDeSaisie & PolitiqueDeSaisie.ENREGISTRER) != 0)
