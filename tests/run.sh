@@ -57,7 +57,6 @@ export SMTP_TEST_HOTE="127.0.0.1:2525" SMTP_TEST_DOSSIER="$RUN/mail"
 # Remplaçants (stubs/) : le service SMS Rensaren Mailing (un compte d'essai) et l'API des photos du superviseur
 /usr/bin/python3 stubs/RensarenMailing/serveur.py 127.0.0.1:5380 ESSAI:essai:100:50 &
 PIDS+=($!)
-export RENSAREN_MAILING_URL="http://127.0.0.1:5380/"
 mkdir -p "$RUN/medias"
 /usr/bin/python3 stubs/MediasSuperviseur/serveur.py 127.0.0.1:5381 "$RUN/medias" &
 PIDS+=($!)

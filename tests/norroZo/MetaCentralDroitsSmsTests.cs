@@ -74,7 +74,6 @@ namespace Tests.norroZo
         [Fact]
         public void SansLicenceLeServiceSmsRefuseLeCompte()
         {
-            Assert.False(string.IsNullOrEmpty(Environment.GetEnvironmentVariable("RENSAREN_MAILING_URL")), "RENSAREN_MAILING_URL n'est pas défini : lancer les tests par la commande du README");
             using (ContexteReplicateur ctx = _Service.Contexte())
             {
                 SendSMS sms = new SendSMS(ctx);

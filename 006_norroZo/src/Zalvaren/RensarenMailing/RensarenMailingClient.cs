@@ -2,7 +2,7 @@
  * Client REST du service d'envoi de SMS Rensaren Mailing (comptes, campagnes) sur HttpClient
  * et Newtonsoft.Json : solde d'un compte, relevé HTML, création, planification et annulation
  * d'une campagne, historique, liste CSV des numéros en erreur. L'adresse du service est
- * BaseUrl (par défaut la variable RENSAREN_MAILING_URL, sinon http://127.0.0.1:5380/).
+ * BaseUrl (par défaut le réglage RensarenMailingUrl de norroZo, http://127.0.0.1:5380/).
  */
 namespace Zalvaren.RensarenMailing
 {
@@ -113,7 +113,7 @@ namespace Zalvaren.RensarenMailing
     /// </summary>
     public abstract class RensarenMailingClientBase
     {
-        public static string DefaultBaseUrl = Environment.GetEnvironmentVariable("RENSAREN_MAILING_URL") ?? "http://127.0.0.1:5380/";
+        public static string DefaultBaseUrl = norroZo.Properties.Settings.Default.RensarenMailingUrl;
 
         private readonly HttpClient _httpClient;
 
