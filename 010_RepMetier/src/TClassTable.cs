@@ -404,12 +404,14 @@ namespace RepMetier
         #region Lecture
 
         /// <summary>
-        /// Lit la ligne de la table qui remplit la condition de son alias, puis ses tables filles.
+        /// Lit la ligne de la table qui remplit la condition de son alias, puis ses tables filles ;
+        /// une fille unique lue donne son numéro à sa mère.
         /// </summary>
         public void Read(ContexteMetier ContexteMetier, params ChampWhere[] Conditions)
         {
             ContexteDeLecture lecture = new ContexteDeLecture(ContexteMetier, Conditions);
-            _Lire(lecture, lecture.Condition(RefTable.Alias), new object[0]);
+            if (_Lire(lecture, lecture.Condition(RefTable.Alias), new object[0]) && _Parent != null && !(_Parent is TClassTables) && RefTable.ChampLien != null)
+                _Parent[RefTable.ChampLien] = this[RefTable.ChampCle];
         }
 
         /// <summary>Lit la ligne (la première qui remplit la condition) et ses filles ; faux si aucune.</summary>
@@ -477,7 +479,7 @@ namespace RepMetier
                     continue;
                 if (fille._Insere || (fille._Lien != null && fille._Lien._Insere))
                     champs.Add(new MagicField(lien, "", (fille._Lien ?? fille).MagicNumber));
-                else if (fille[fille.RefTable.ChampCle] != null && (Tous || champs.ReturnObject(lien) == null) && !Equals(fille[fille.RefTable.ChampCle], GetOldValue(lien)))
+                else if (fille[fille.RefTable.ChampCle] != null && champs.ReturnObject(lien) == null && !Equals(fille[fille.RefTable.ChampCle], GetOldValue(lien)))
                     champs.Add(new Field(lien, fille[fille.RefTable.ChampCle]));
             }
             return champs;

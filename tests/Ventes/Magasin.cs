@@ -40,7 +40,7 @@ namespace Tests.Ventes
                 INSERT INTO critmod (no_critmod, no_modele, no_collection, libelle) VALUES ({0}, {0}, {0}, 'Bleu'), ({1}, {1}, {0}, 'Noir');
                 INSERT INTO libtaille (no_libtaille, libelle, ordre) VALUES ({0}, 'M', 1);
                 INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille, pva, stock) VALUES ({0}, {0}, {0}, {0}, 30, 10), ({1}, {1}, {0}, {0}, 45.5, 10);
-                INSERT INTO code (no_code, code, type) VALUES ({0}, '{2}', 1), ({1}, '{3}', 1);
+                INSERT INTO code (no_code, code, type) VALUES ({0}, '{2}', 0), ({1}, '{3}', 0);
                 INSERT INTO critcode (no_critmod, no_libtaille, no_code) VALUES ({0}, {0}, {0}), ({1}, {0}, {1});
                 INSERT INTO rev_reglement (no_rev_reglement, type_reg, libelle, libellecourt, no_monnaies, flag) SELECT n, t, l, t, {0}, f FROM ({5}) AS r(n, t, l, f);
                 INSERT INTO reglement (no_reglement, no_rev_reglement, type_reg, libelle, no_monnaies, flag) SELECT n, n, t, l, {0}, f FROM ({5}) AS r(n, t, l, f);
