@@ -1574,6 +1574,7 @@ CREATE TABLE IF NOT EXISTS caissier (
     quarantaine integer NOT NULL DEFAULT 0
 );
 ALTER TABLE classification ADD COLUMN IF NOT EXISTS t_coderef varchar(32) NOT NULL DEFAULT '';
+ALTER TABLE classification ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
 
 -- 007 Journée de vente (promotions, remise en banque à l'aveugle, mise à jour des ventes, clôture) :
 -- la caisse d'une journée est un texte que le contrôle à l'aveugle prend modulo 100 (caisse % 100).
