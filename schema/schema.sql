@@ -1359,6 +1359,7 @@ ALTER TABLE membre ADD COLUMN IF NOT EXISTS comptedepart numeric(15,2);
 ALTER TABLE carte ADD COLUMN IF NOT EXISTS carteindex integer NOT NULL DEFAULT 0;
 ALTER TABLE carte ADD COLUMN IF NOT EXISTS premise numeric(7,2) NOT NULL DEFAULT 0;
 ALTER TABLE carte ADD COLUMN IF NOT EXISTS t_lastmodif timestamp;
+ALTER TABLE cartepointflottant ADD COLUMN IF NOT EXISTS no_ligvte bigint;
 
 -- Clés extérieures des membres (Méta-Central), types de cartes clients et leurs magasins
 CREATE TABLE cachemembre (
@@ -1573,3 +1574,9 @@ CREATE TABLE IF NOT EXISTS caissier (
     quarantaine integer NOT NULL DEFAULT 0
 );
 ALTER TABLE classification ADD COLUMN IF NOT EXISTS t_coderef varchar(32) NOT NULL DEFAULT '';
+ALTER TABLE classification ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
+
+-- 007 Journée de vente (promotions, remise en banque à l'aveugle, mise à jour des ventes, clôture) :
+-- la caisse d'une journée est un texte que le contrôle à l'aveugle prend modulo 100 (caisse % 100).
+CREATE FUNCTION caisse_modulo(varchar, integer) RETURNS integer AS 'SELECT $1::integer % $2' LANGUAGE sql IMMUTABLE;
+CREATE OPERATOR % (LEFTARG = varchar, RIGHTARG = integer, FUNCTION = caisse_modulo);
