@@ -59,7 +59,7 @@ namespace Tests.Ventes
                 new object[] { "av", "Avoir", ComportementReglement.Avoir },
                 new object[] { "rf", "Remise fidélité", ComportementReglement.RemiseCarteClient | ComportementReglement.RemiseAuto },
                 new object[] { "ru", "Remise unique", ComportementReglement.RUCarteClient | ComportementReglement.RemiseAuto },
-                new object[] { "rb", "Remise", ComportementReglement.REMISE | ComportementReglement.AcceptRemise }
+                new object[] { "rb", "Remise", ComportementReglement.RemiseAchat | ComportementReglement.AcceptRemise }
             };
             string[] lignes = new string[Nb];
             for (int i = 0; i < Nb; i++)

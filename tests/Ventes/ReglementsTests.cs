@@ -1,0 +1,85 @@
+using System;
+using System.Linq;
+using evroBex;
+using IOLicence;
+using norteRo.QueVeuxTu;
+using RepCommon;
+using RepDaemon;
+using RepGestionBase;
+using Tests.RepGestionBase;
+using Xunit;
+
+namespace Tests.Ventes
+{
+    /// <summary>
+    /// Les règlements d'un ticket : par code, par comportement (un même mode garde une ligne), rendu de monnaie à part, retrait ; l'équilibre et les
+    /// contrôles du ticket ; la remise manuelle en pourcentage et le droit qu'elle demande au-delà du plafond.
+    /// </summary>
+    [Collection("Base")]
+    public class ReglementsTests : IDisposable
+    {
+        private readonly ServiceReplication _Service = Base.ServiceDemarre();
+
+        public void Dispose()
+        {
+            _Service.Arreter();
+        }
+
+        private static MetierDebit _Ticket(ContexteReplicateur Ctx)
+        {
+            MetierJourneeVente journee = MetierJourneeVente.AutoCreateVente(Ctx, Magasin.Jour, Magasin.No, 1, true, true);
+            return journee.CreateDebit(Ctx, Magasin.Vendeur, false);
+        }
+
+        [Fact]
+        public void LesReglementsSAjoutentParModeEtLeTicketSEquilibre()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx, true);
+                MetierDebit debit = _Ticket(ctx);
+                Assert.Equal(new[] { 3 }, debit.ListCheckData(ctx));
+                debit.AddDetail(ctx, Magasin.Code1, TAction.Vente, 2);
+                debit.AddDetail(ctx, Magasin.Code2, TAction.Vente, 1);
+
+                Assert.Null(debit.AddModReg("xx", 10m));
+                MetierDebit.ModReg cheque = debit.AddModReg("ch", 50m);
+                debit.AddModReg(ComportementReglement.Espece, 40m);
+                debit.AddModReg("es", 60m); // remplace les 40 en espèces
+                Assert.Equal(2, debit.GetModRegs().Count);
+                Assert.False(debit.IsEquilibrer());
+                Assert.Equal(new[] { 2 }, debit.ListCheckData(ctx));
+
+                debit.AddModReg("es", -4.5m);
+                Assert.Equal(3, debit.GetModRegs().Count);
+                Assert.True(debit.IsEquilibrer());
+                Assert.Empty(debit.ListCheckData(ctx));
+
+                debit.Remove(cheque);
+                Assert.Equal(55.5m, debit.GetTotalReg());
+            }
+        }
+
+        [Fact]
+        public void UneRemiseManuelleAuDelaDuPlafondDemandeUnDroit()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx, true);
+                ctx.UserParams.LocalComportement.OptionVente.BP100Remise = true;
+                ctx.UserParams.LocalComportement.OptionVente.P100Remise = 15;
+                MetierDebit debit = _Ticket(ctx);
+                debit.AddDetail(ctx, Magasin.Code1, TAction.Vente, 2);
+                debit.AddDetail(ctx, Magasin.Code2, TAction.Vente, 1);
+
+                MetierDebit.ModReg remise = debit.AddModReg("rb", null, 10m);
+                Assert.Equal(10.55m, remise.Rg);
+                Assert.DoesNotContain(debit.GetDroit(), d => d.P100Remise != -1);
+
+                remise.SetP100Remise(0.2m);
+                Assert.Equal(21.1m, remise.Rg);
+                Assert.Equal(20m, debit.GetDroit().Single(d => d.P100Remise != -1).P100Remise);
+            }
+        }
+    }
+}
