@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using evroBex;
+using LoadResources;
+using ralrifen_Clients;
+using RepCommon;
+using RepDaemon;
+using RepGestionBase;
+using Tests.RepGestionBase;
+using Xunit;
+
+namespace Tests.Ventes
+{
+    /// <summary>
+    /// Commandes du site marchand (WebConnect) : une commande devient un ticket enregistré avec son client, se
+    /// retrouve par sa référence extérieure, n'est pas importée deux fois ; un règlement réservé à la caisse est refusé.
+    /// </summary>
+    [Collection("Base")]
+    public class WebConnectTests : IDisposable
+    {
+        private readonly ServiceReplication _Service = Base.ServiceDemarre();
+
+        public void Dispose()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+                Journee.Vider(ctx);
+            _Service.Arreter();
+        }
+
+        private static readonly WebConnectConfig _Config = new WebConnectConfig { Nom = "site", Prefix = "WEB", NoMagasin = Magasin.No, CodeCaisse = 90, CodeCaissier = 7 };
+
+        private static MetierDebit.WebConnectVenteUpdateable _Commande(string Reglement)
+        {
+            return new MetierDebit.WebConnectVenteUpdateable
+            {
+                RefExt = "C-1001",
+                Details = new List<MetierDebit.WebConnectDetailVente> { new MetierDebit.WebConnectDetailVente { SKU = Magasin.Code1, Qte = 2 } },
+                Reglements = new List<MetierDebit.WebConnectReglement> { new MetierDebit.WebConnectReglement { Code = Reglement, Montant = 60, TransactionId = "T-77" } },
+                Client = new MetierClient.WebConnectClientMinimal { Mail = "lea@exemple.fr", Nom = "Durand", Prenom = "Léa", Ville = "Lyon" }
+            };
+        }
+
+        [Fact]
+        public void UneCommandeDevientUnTicketEnregistreAvecSonClientEtSeRetrouve()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx, true);
+                MetierDebit.WebConnectVenteUpdateable commande = _Commande("es");
+
+                long no = commande.CreateMetierDebit(ctx, _Config, true).GetLigVteNoLigVte().Value;
+
+                Assert.Equal("WEB-C-1001", ctx.SqlGet<string>("SELECT tag FROM ligvte WHERE no_ligvte = {0}", no));
+                Assert.Equal("90", ctx.SqlGet<string>("SELECT e.caisse FROM ligvte AS l JOIN entvte AS e USING(no_entvte) WHERE l.no_ligvte = {0}", no));
+                Assert.Equal(60m, ctx.SqlGet<decimal>("SELECT pvtttc FROM ligvte WHERE no_ligvte = {0}", no));
+                Assert.Equal("T-77", ctx.SqlGet<string>("SELECT transacid FROM modreg WHERE no_ligvte = {0}", no));
+                Assert.Equal("Durand", ctx.SqlGet<string>("SELECT nom FROM membre WHERE mail1 = 'lea@exemple.fr'"));
+                Assert.Equal("es", commande.Reglements[0].Code);
+
+                Assert.Equal(no, new MetierDebit.WebConnectVenteId { RefExt = "C-1001" }.GetMetierDebit(ctx, "WEB").GetLigVteNoLigVte());
+                Assert.Equal(no, new MetierDebit.WebConnectVenteId { NoTicket = no }.GetMetierDebit(ctx, "WEB").GetLigVteNoLigVte());
+                Assert.Equal(no, _Commande("es").CreateMetierDebit(ctx, _Config, true).GetLigVteNoLigVte());
+                Assert.Equal(1, ctx.SqlGet<long>("SELECT count(*) FROM ligvte"));
+            }
+        }
+
+        [Fact]
+        public void UnReglementReserveALaCaisseEstRefuse()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx);
+                Assert.Throws<LException>(() => _Commande("rf").CreateMetierDebit(ctx, _Config, true));
+                Assert.Equal(0, ctx.SqlGet<long>("SELECT count(*) FROM ligvte"));
+            }
+        }
+    }
+}
