@@ -30,7 +30,7 @@ namespace Tests.Parametrage
             _Service.Arreter();
         }
 
-        internal static void Attendre(Func<bool> Condition)
+        internal static void Attendre(Func<bool> Condition, Func<string> Etat = null)
         {
             DateTime limite = DateTime.Now.AddSeconds(20);
             while (!Condition() && DateTime.Now < limite)
@@ -38,7 +38,7 @@ namespace Tests.Parametrage
                 Application.DoEvents();
                 Thread.Sleep(20);
             }
-            Assert.True(Condition());
+            Assert.True(Condition(), Etat?.Invoke());
         }
 
         private static void Cliquer(Form Fenetre, string Nom)

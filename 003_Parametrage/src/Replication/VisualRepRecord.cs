@@ -486,8 +486,10 @@ namespace Parametrage.Replication
             ((AvAbstractRecherche)avRechFileGroupeMagasinsCli).Choix = SqlDatas[10];
             try
             {
-                // Mono's certificates are immutable: Import is refused there, the constructor reads the same data.
+                // Mono's certificates are immutable: Import is refused there, the constructor reads the same
+                // data (and takes no data without complaint until the certificate is read: Thumbprint checks it).
                 X509Certificate2 val = new X509Certificate2(Convert.FromBase64String(SqlDatas[6]));
+                _ = val.Thumbprint;
                 _LoadedCertif = val;
             }
             catch

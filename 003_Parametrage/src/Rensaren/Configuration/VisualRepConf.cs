@@ -187,7 +187,7 @@ namespace Rensaren.Configuration
 
 			services_Query.Execute(CalculTraitment);
 
-			var crontabs_Query = new SQLDirectReader(SGBDM.ListeConnexions, "SELECT no_rep_replicateur, libelle, p.utilisateur, minutes, heures, jom, mois, annee, jos, operation, args, options, lastexecution, nextexecution FROM crontab LEFT JOIN profil p USING(no_profil) JOIN magasin AS m USING(no_magasin) LEFT JOIN societe USING(no_societe) LEFT JOIN rep_replicateur AS r USING(no_rep_replicateur)  WHERE p.quarantaine = 0 and m.quarantaine = 0 and societe.quarantaine = 0 and r.quarantaine = 0");
+			var crontabs_Query = new SQLDirectReader(SGBDM.ListeConnexions, "SELECT no_rep_replicateur, crontab.libelle, p.utilisateur, minutes, heures, jom, mois, annee, jos, operation, args, options, lastexecution, nextexecution FROM crontab LEFT JOIN profil p USING(no_profil) JOIN magasin AS m USING(no_magasin) LEFT JOIN societe USING(no_societe) LEFT JOIN rep_replicateur AS r USING(no_rep_replicateur)  WHERE p.quarantaine = 0 and m.quarantaine = 0 and societe.quarantaine = 0 and r.quarantaine = 0");
 
 			crontabs_Query.DatasTraitment += delegate (SQLDirectReader Reader, SQLReaderResult SqlDataResult)
 			{
@@ -625,6 +625,7 @@ namespace Rensaren.Configuration
                 if (item.Parent != null)
                 {
                     vButtonResync.Enabled = faireActif;
+                    vButtonRepair.Enabled = faireActif;
                     if (((int)item.Actions & (int)RepActions.ArretTotal) == (int)RepActions.ArretTotal)
                     {
                         vButtonAuthorize.Enabled = gererActif;
