@@ -154,10 +154,10 @@ namespace RepMetier
             set { _TypeRW = value; }
         }
 
-        /// <summary>La ligne a son numéro interne (elle est en base, ou désigne une ligne en base).</summary>
+        /// <summary>La ligne a son propre numéro interne (elle est en base) ; une table liée à la ligne d'un autre métier n'en a pas.</summary>
         public bool IsPrimaryKey
         {
-            get { return this[RefTable.ChampCle] != null; }
+            get { return _Lien == null && this[RefTable.ChampCle] != null; }
         }
 
         /// <summary>Valeur d'un champ tant que la ligne n'est pas lue (valeur initiale d'une ligne nouvelle).</summary>
@@ -191,9 +191,11 @@ namespace RepMetier
 
         #region Tables filles
 
-        /// <summary>Table fille unique de cet alias (sinon la liste de cet alias), ou null.</summary>
+        /// <summary>Table fille unique de cet alias (sinon la liste de cet alias), ou null ; une table liée donne celles de la ligne qu'elle représente.</summary>
         public TClassTable GetTable(string Alias)
         {
+            if (_Lien != null && _Lien.GetTable(Alias) != null)
+                return _Lien.GetTable(Alias);
             return _Filles.FirstOrDefault(f => !(f is TClassTables) && f.RefTable.Alias == Alias) ?? GetTables(Alias);
         }
 

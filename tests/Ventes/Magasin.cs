@@ -56,7 +56,7 @@ namespace Tests.Ventes
             {
                 new object[] { "es", "Espèces", ComportementReglement.Espece },
                 new object[] { "ch", "Chèque", ComportementReglement.Cheque },
-                new object[] { "av", "Avoir", ComportementReglement.Avoir },
+                new object[] { "ra", "Avoir", ComportementReglement.Avoir },
                 new object[] { "rf", "Remise fidélité", ComportementReglement.RemiseCarteClient | ComportementReglement.RemiseAuto },
                 new object[] { "ru", "Remise unique", ComportementReglement.RUCarteClient | ComportementReglement.RemiseAuto },
                 new object[] { "rb", "Remise", ComportementReglement.RemiseAchat | ComportementReglement.AcceptRemise }
