@@ -1577,6 +1577,62 @@ ALTER TABLE classification ADD COLUMN IF NOT EXISTS t_coderef varchar(32) NOT NU
 ALTER TABLE classification ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;
 
 -- 007 Journée de vente (promotions, remise en banque à l'aveugle, mise à jour des ventes, clôture) :
--- la caisse d'une journée est un texte que le contrôle à l'aveugle prend modulo 100 (caisse % 100).
+-- la caisse d'une journée est un texte que le contrôle à l'aveugle prend modulo 100 (caisse % 100) ;
+-- le code d'un magasin est un texte que la correction des stocks et les ventes comparent à un nombre.
 CREATE FUNCTION caisse_modulo(varchar, integer) RETURNS integer AS 'SELECT $1::integer % $2' LANGUAGE sql IMMUTABLE;
 CREATE OPERATOR % (LEFTARG = varchar, RIGHTARG = integer, FUNCTION = caisse_modulo);
+CREATE FUNCTION code_egal(text, integer) RETURNS boolean AS 'SELECT $1 = $2::text' LANGUAGE sql IMMUTABLE;
+CREATE OPERATOR = (LEFTARG = text, RIGHTARG = integer, FUNCTION = code_egal);
+
+
+-- 003 Parametrage : colonnes que l'export et l'import du schéma de réplication lisent et écrivent
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS no_societe bigint;
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS no_pays bigint;
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS no_monnaies bigint;
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS no_double_monnaie bigint;
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS code_magasin varchar(16) NOT NULL DEFAULT '';
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS nom varchar(64) NOT NULL DEFAULT '';
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS adresse1 varchar(64) NOT NULL DEFAULT '';
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS adresse2 varchar(64) NOT NULL DEFAULT '';
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS adresse3 varchar(64) NOT NULL DEFAULT '';
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS code_postal varchar(16) NOT NULL DEFAULT '';
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS ville varchar(64) NOT NULL DEFAULT '';
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS tel1 varchar(32) NOT NULL DEFAULT '';
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS tel2 varchar(32) NOT NULL DEFAULT '';
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS tel3 varchar(32) NOT NULL DEFAULT '';
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS fax varchar(32) NOT NULL DEFAULT '';
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS mail1 varchar(255) NOT NULL DEFAULT '';
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS web1 varchar(255) NOT NULL DEFAULT '';
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS flag integer NOT NULL DEFAULT 0;
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS jourouverture varchar(32) NOT NULL DEFAULT '';
+ALTER TABLE societe ADD COLUMN IF NOT EXISTS no_pays bigint;
+ALTER TABLE societe ADD COLUMN IF NOT EXISTS no_sequencephoto bigint;
+ALTER TABLE societe ADD COLUMN IF NOT EXISTS adresse1 varchar(64) NOT NULL DEFAULT '';
+ALTER TABLE societe ADD COLUMN IF NOT EXISTS adresse2 varchar(64) NOT NULL DEFAULT '';
+ALTER TABLE societe ADD COLUMN IF NOT EXISTS adresse3 varchar(64) NOT NULL DEFAULT '';
+ALTER TABLE societe ADD COLUMN IF NOT EXISTS code_postal varchar(16) NOT NULL DEFAULT '';
+ALTER TABLE societe ADD COLUMN IF NOT EXISTS tel1 varchar(32) NOT NULL DEFAULT '';
+ALTER TABLE societe ADD COLUMN IF NOT EXISTS fax varchar(32) NOT NULL DEFAULT '';
+ALTER TABLE societe ADD COLUMN IF NOT EXISTS date_exercice timestamp;
+ALTER TABLE societe ADD COLUMN IF NOT EXISTS siret varchar(32) NOT NULL DEFAULT '';
+ALTER TABLE societe ADD COLUMN IF NOT EXISTS ordrecheque varchar(64) NOT NULL DEFAULT '';
+ALTER TABLE societe ADD COLUMN IF NOT EXISTS mail1 varchar(255) NOT NULL DEFAULT '';
+ALTER TABLE societe ADD COLUMN IF NOT EXISTS web1 varchar(255) NOT NULL DEFAULT '';
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS no_sequencephoto bigint;
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS sqlpoint text NOT NULL DEFAULT '';
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS startprog varchar(255) NOT NULL DEFAULT '';
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS icon varchar(255) NOT NULL DEFAULT '';
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS flag integer NOT NULL DEFAULT 0;
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS tel varchar(32) NOT NULL DEFAULT '';
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS poste varchar(32) NOT NULL DEFAULT '';
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS work integer NOT NULL DEFAULT 0;
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS workhourstart timestamp;
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS workhourend timestamp;
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS workstrdays varchar(64) NOT NULL DEFAULT '';
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS workstrmonths varchar(64) NOT NULL DEFAULT '';
+ALTER TABLE profil ADD COLUMN IF NOT EXISTS outside_allowed integer NOT NULL DEFAULT 0;
+ALTER TABLE monnaies ADD COLUMN IF NOT EXISTS nom varchar(64) NOT NULL DEFAULT '';
+ALTER TABLE monnaies ADD COLUMN IF NOT EXISTS symbole varchar(8) NOT NULL DEFAULT '';
+ALTER TABLE monnaies ADD COLUMN IF NOT EXISTS code_int varchar(8) NOT NULL DEFAULT '';
+ALTER TABLE monnaies ADD COLUMN IF NOT EXISTS flag integer NOT NULL DEFAULT 0;
+ALTER TABLE monnaies ADD COLUMN IF NOT EXISTS quarantaine integer NOT NULL DEFAULT 0;

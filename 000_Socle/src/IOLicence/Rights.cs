@@ -243,6 +243,11 @@ namespace IOLicence
             return Droits.All(Contains);
         }
 
+        public bool ContainsAtLeastOne(params CSTRights[] Droits)
+        {
+            return Droits.Any(Contains);
+        }
+
         public void LogicalOr(Rights Droits)
         {
             UnionWith(Droits);

@@ -88,11 +88,11 @@ namespace RepCommon
         public const int NbSqlField_Magasin = 2;
 
         /// <summary>
-        /// Colonnes d'un magasin (code, libellé) de la table désignée par son alias.
+        /// Colonnes d'un magasin (code, libellé) de la table désignée par son alias (le premier donné).
         /// </summary>
-        public static string ChampSqlMagasin(string Alias)
+        public static string ChampSqlMagasin(params string[] Alias)
         {
-            return string.Format("{0}.code_magasin, {0}.libelle", Alias);
+            return string.Format("{0}.code_magasin, {0}.libelle", Alias[0]);
         }
 
         /// <summary>
