@@ -66,11 +66,11 @@ namespace evroBex
         DEBIT_REQUISTRANSACTIONCLIENT = 0x01000102
     }
 
-    /// <summary>Quarantaine d'un bon (colonne bon.quarantaine).</summary>
+    /// <summary>Quarantaine d'un bon (colonne bon.quarantaine) : un bon en quarantaine n'est plus soumis au client.</summary>
     public enum BonQuarantaine
     {
-        NonSoumis = 0,
-        Soumis = 1
+        Soumis = 0,
+        NonSoumis = 1
     }
 
     /// <summary>Chèque automatique de fin de ticket : rien, remise en montant, pourcentage porté par le bon, pourcentage du ticket.</summary>

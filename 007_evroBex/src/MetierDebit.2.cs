@@ -286,7 +286,7 @@ namespace evroBex
 
             List<MetierCarteClient> Cartes = this.LoadFromCarteClient(ContexteMetier, No_FamilleClient, No_Membre, No_Carte, CodeCarte, Mail);
 
-            MetierCarteClient.TriDesCartes(ContexteMetier,Cartes, out CarteMagasin,out CarteValide, out AutreCarte, this._MetierJourneeVente.GetEntVteNoMagasin(), this._MetierJourneeVente.GetEntVteDateVte());
+            MetierCarteClient.TriDesCartes(ContexteMetier,Cartes, out CarteValide,out CarteMagasin, out AutreCarte, this._MetierJourneeVente.GetEntVteNoMagasin(), this._MetierJourneeVente.GetEntVteDateVte());
 
             if (CarteMagasin.Count >= 1)
             {

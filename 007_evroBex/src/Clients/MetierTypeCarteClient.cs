@@ -54,11 +54,12 @@ namespace ralrifen_Clients
             long?[] niveaux = new long?[4];
             ContexteMetier.SqlForEach("SELECT options, no_typecarte1, no_typecarte2, no_typecarte3 FROM typecarte WHERE no_typecarte = {0}", r =>
             {
-                type = new MetierTypeCarteClient(No_TypeCarte, Options.LoadFromXML(r.IsDBNull(0) ? null : r.GetString(0)),
-                    new HashSet<long>(ContexteMetier.SqlList<long>("SELECT no_magasin FROM typecartemagasin WHERE no_typecarte = {0}", No_TypeCarte)));
+                type = new MetierTypeCarteClient(No_TypeCarte, Options.LoadFromXML(r.IsDBNull(0) ? null : r.GetString(0)), new HashSet<long>());
                 for (int i = 1; i <= 3; i++)
                     niveaux[i] = r.IsDBNull(i) ? (long?)null : r.GetInt64(i);
             }, No_TypeCarte);
+            if (type != null)
+                type._Magasins.UnionWith(ContexteMetier.SqlList<long>("SELECT no_magasin FROM typecartemagasin WHERE no_typecarte = {0}", No_TypeCarte));
             if (type != null)
                 for (int i = 1; i <= 3; i++)
                     if (niveaux[i] != null && niveaux[i] != No_TypeCarte)

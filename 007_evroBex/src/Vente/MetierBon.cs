@@ -130,7 +130,7 @@ namespace norteRo.Metier.Vente
         public DateTime GetBonDateEmis() { return (DateTime)_Bon["date_emis"]; }
         public DateTime? GetBonDateValidite() { return (DateTime?)_Bon["date_validite"]; }
         public decimal GetBonMontant() { return (decimal?)_Bon["montant"] ?? 0m; }
-        public decimal? GetBonP100() { return (decimal?)_Bon["p100"]; }
+        public decimal? GetBonP100() { return (decimal?)_Bon["pourcentage"]; }
         public bool GetBonPlusCher() { return (bool?)_Bon["pluscher"] ?? false; }
         public decimal GetSeuil() { return (decimal?)_Bon["seuil"] ?? 0m; }
         public int GetBonFlag() { return (int?)_Bon["flag"] ?? 0; }
@@ -161,7 +161,7 @@ namespace norteRo.Metier.Vente
         public void SetBonDateEmis(ContexteMetier ContexteMetier, DateTime DateEmis) { _Bon["date_emis"] = DateEmis.Date; }
         public void SetBonDateValidite(DateTime? DateValidite) { _Bon["date_validite"] = DateValidite; }
         public void SetBonMontant(decimal Montant) { _Bon["montant"] = Montant; }
-        public void SetBonP100(decimal P100) { _Bon["p100"] = P100; }
+        public void SetBonP100(decimal P100) { _Bon["pourcentage"] = P100; }
         public void SetBonPourcentage(decimal Pourcentage) { SetBonP100(Pourcentage); }
         public void SetBonPlusCher(bool PlusCher) { _Bon["pluscher"] = PlusCher; }
         public void SetSeuil(decimal Seuil) { _Bon["seuil"] = Seuil; }

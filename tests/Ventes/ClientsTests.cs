@@ -1,0 +1,62 @@
+using System;
+using System.Linq;
+using evroBex;
+using norteRo.QueVeuxTu;
+using RepDaemon;
+using RepGestionBase;
+using Tests.RepGestionBase;
+using Xunit;
+
+namespace Tests.Ventes
+{
+    /// <summary>
+    /// Le client d'un ticket : sa carte (celle du magasin d'abord), puis ce que la caisse lit de lui : ses bons,
+    /// ses tickets récents, ses cartes prépayées.
+    /// </summary>
+    [Collection("Base")]
+    public class ClientsTests : IDisposable
+    {
+        private readonly ServiceReplication _Service = Base.ServiceDemarre();
+
+        public void Dispose()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+                ctx.SqlExecute("DELETE FROM membre; DELETE FROM carte; DELETE FROM typecarte; DELETE FROM typecartemagasin; DELETE FROM bon; DELETE FROM codecarte");
+            _Service.Arreter();
+        }
+
+        [Fact]
+        public void LaCarteDuMagasinEstPriseEtLeClientSeLit()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx, true);
+                long membre = Magasin.No, autre = Magasin.No + 16384;
+                ctx.SqlExecute(@"DELETE FROM membre; DELETE FROM carte; DELETE FROM typecarte; DELETE FROM typecartemagasin; DELETE FROM bon; DELETE FROM codecarte;
+                    INSERT INTO membre (no_membre, nom, prenom) VALUES ({0}, 'Durand', 'Paul');
+                    INSERT INTO typecarte (no_typecarte, libelle) VALUES ({0}, 'Ailleurs'), ({1}, 'Paris');
+                    INSERT INTO typecartemagasin (no_typecarte, no_magasin) VALUES ({0}, 99), ({1}, {0});
+                    INSERT INTO carte (no_carte, no_membre, no_typecarte) VALUES ({0}, {0}, {0}), ({1}, {0}, {1});
+                    INSERT INTO code (no_code, code, type) VALUES ({2}, '2910000000015', {3}), ({5}, '2920000000014', {6});
+                    INSERT INTO codecarte (no_codecarte, no_code, no_carte) VALUES ({5}, {5}, {1});
+                    INSERT INTO bon (no_bon, no_code, type_bon, montant, no_monnaies, date_emis, no_membre) VALUES ({0}, {2}, 1, 12, {0}, {4}, {0})",
+                    membre, autre, Magasin.No + 16384 * 3, (int)RepCommon.TTypeDeCode.Bon, Magasin.Jour, Magasin.No + 16384 * 4, (int)RepCommon.TTypeDeCode.Carte);
+                MetierJourneeVente journee = MetierJourneeVente.AutoCreateVente(ctx, Magasin.Jour, Magasin.No, 1, true, true);
+                MetierDebit debit = journee.CreateDebit(ctx, Magasin.Vendeur, false);
+
+                Assert.Equal(autre, debit.AddCarte(ctx, No_Membre: membre).GetCarteNoCarte());
+                Assert.True(debit.IsCarte());
+                debit.AddDetail(ctx, Magasin.Code1, TAction.Vente, 1);
+                debit.AddModReg("es", 30m);
+                debit.Sauvegarde(ctx);
+                Assert.Equal(autre, ctx.SqlGet<long>("SELECT no_carte FROM ligvte WHERE no_ligvte = {0}", debit.GetLigVteNoLigVte()));
+
+                MetierDebit suivant = journee.CreateDebit(ctx, Magasin.Vendeur, false);
+                suivant.AddCarte(ctx, No_Membre: membre);
+                Assert.Equal("2910000000015", suivant.LBons.Single().Code);
+                Assert.Equal(debit.GetLigVteNoLigVte(), suivant.ListTicketRecent.Single().no_ligvte);
+                Assert.Empty(suivant.LCPCarte);
+            }
+        }
+    }
+}
