@@ -124,10 +124,15 @@ namespace Tests.norroZo
                     Assert.Equal(1, ctx.SqlGet<long>("SELECT count(*) FROM listesequencephoto WHERE no_sequencephoto = {0}", no));
                     Assert.Equal((int)global::RepCommon.TypeMedia.Web, ctx.SqlGet<int>("SELECT typemedia FROM photo WHERE no_photo = {0}", photos[1]));
 
+                    // La copie remplace le diaporama du modèle : l'ancien, qui ne sert plus, passe en quarantaine.
                     MetierSequencePhoto copie = apres.Clone();
+                    copie.SetLien("critmod", "no_critmod", 7);
+                    copie.SetOldNoSequencePhoto(no);
                     copie.Sauvegarde(ctx);
                     Assert.NotEqual(no, copie.GetSequencePhotoNoSequencePhoto());
                     Assert.Equal(1, MetierSequencePhoto.LoadFromSequencePhoto(ctx, copie.GetSequencePhotoNoSequencePhoto()).CountPhoto());
+                    Assert.Equal(copie.GetSequencePhotoNoSequencePhoto(), ctx.SqlGet<long>("SELECT no_sequencephoto FROM critmod WHERE no_critmod = 7"));
+                    Assert.Equal(1, ctx.SqlGet<int>("SELECT quarantaine FROM sequencephoto WHERE no_sequencephoto = {0}", no));
                 }
             }
             finally

@@ -48,6 +48,8 @@ namespace Tests.norroZo
                 Assert.Equal(16385L, MetaCentral.GetNoInterne(ctx, tag, "magasin", ""));
                 Assert.Equal(32769L, MetaCentral.GetNoInterne(ctx, "lic-b+00000000003", "magasin", ""));
                 Assert.Null(MetaCentral.GetNoInterne(ctx, "lic-b+00000000004", "magasin", "tag {0} inconnu"));
+                ctx.SqlExecute("UPDATE magasin SET keytlr = 7 WHERE no_magasin = 32769");
+                Assert.Equal(32769L, MetaCentral.GetNoInterneKeytlr(ctx, MetaCentral.GetTagKeyTlr(7, "LIC-A"), "magasin", ""));
                 ctx.SqlExecute("DELETE FROM magasin WHERE no_magasin IN (16385, 32769)");
             }
         }
