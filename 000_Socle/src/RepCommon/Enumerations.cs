@@ -86,7 +86,9 @@ namespace RepCommon
         Non = NonQuarantaine,
         Valide = NonQuarantaine,
         ARien = NonQuarantaine,
+        TypeQuarantaine_Unset = NonQuarantaine,
         Quarantaine = 1,
+        TypeQuarantaine_Set = Quarantaine,
         /// <summary>
         /// Ligne supprimée par l'utilisateur (tâches planifiées) : ni lue ni exécutée.
         /// </summary>

@@ -1,8 +1,8 @@
 /*
  * Journal d'audit NF525 : les événements fiscaux numérotés (20 archivage de
- * période, 30 archivage d'exercice, 90 défaut d'intégrité, 190 annulation d'un
- * ticket, 320 à 420 abandon, annulation ou article offert d'une vente, changement
- * de règlement, fonctions éditeur)
+ * période, 30 archivage d'exercice, 90 défaut d'intégrité, 126 et 127 ajout et suppression
+ * d'un point de vente, 190 annulation d'un ticket, 320 à 420 abandon, annulation ou article
+ * offert d'une vente, changement de règlement, fonctions éditeur)
  * écrits dans les fichiers d'audit du système de journaux, et repris dans le journal.
  */
 using System;
@@ -54,6 +54,16 @@ namespace logger
         public void Audit90_DefautIntegrite(string Texte)
         {
             _Audit(90, "DefautIntegrite", Texte);
+        }
+
+        public void Audit126_AjoutPointDeVente(string Texte)
+        {
+            _Audit(126, "AjoutPointDeVente", Texte);
+        }
+
+        public void Audit127_SuppressionPointDeVente(string Texte)
+        {
+            _Audit(127, "SuppressionPointDeVente", Texte);
         }
 
         public void Audit190_AnnulationComptableTicket(string Texte)

@@ -26,7 +26,7 @@ using System.Xml.Serialization;
 using TemplateObjet;
 using TemplateObjet.API;
 using static RepClient.Constante;
-using static RepCommon.Constantes;
+using RepCommon.Constantes;
 using static RepCommon.StringSQL;
 using static TemplateObjet.EnumDescription;
 #endregion
@@ -827,7 +827,7 @@ namespace Rensaren.Configuration
                                                    item.Id));
                     // 2024-09-26 : on log avec le service Local
                     var logInf = new ContexteFrontEnd(new ProgressTraitment("")).Logs;
-                    logInf.NF525.Audit126_AjoutPointDeVente($"restauration du service : {item.CompleteName}");
+                    logInf.NF525.Audit127_SuppressionPointDeVente($"Suppression du service : {item.CompleteName}");
                 }
             }
 
@@ -861,7 +861,7 @@ namespace Rensaren.Configuration
                     inst.Add(new InstructionQuarantaine("rep_replicateur", item.Id, TypeQuarantaine.TypeQuarantaine_Unset));
                     // 2024-09-26 : on log avec le service Local
                     var logInf = new ContexteFrontEnd(new ProgressTraitment("")).Logs;
-                    logInf.NF525.Audit127_SuppressionPointDeVente($"Suppression du service : {item.CompleteName}");
+                    logInf.NF525.Audit126_AjoutPointDeVente($"restauration du service : {item.CompleteName}");
                 }
             }
 
