@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using evroBex;
+using ralrifen_Clients;
 using norteRo.QueVeuxTu;
 using RepDaemon;
 using RepGestionBase;
@@ -56,6 +57,39 @@ namespace Tests.Ventes
                 Assert.Equal("2910000000015", suivant.LBons.Single().Code);
                 Assert.Equal(debit.GetLigVteNoLigVte(), suivant.ListTicketRecent.Single().no_ligvte);
                 Assert.Empty(suivant.LCPCarte);
+            }
+        }
+
+        [Fact]
+        public void LaCarteDeFideliteAccordeSaRemiseAuPalierEtSeMetAJour()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx, true);
+                MetierTypeCarteClient.Options options = new MetierTypeCarteClient.Options();
+                options.Carte.ActionCarte = TypeCarte.tcrFidelite;
+                options.Fidelite = new TFidelite { Declancheur = Declancheur.dclAch, Avantage = Avantage.maRepot };
+                options.Fidelite.Paliers.Add(50m);
+                options.Fidelite.ListPourcentage.Add(10m);
+                ctx.SqlExecute(@"DELETE FROM membre; DELETE FROM carte; DELETE FROM typecarte; DELETE FROM codecarte;
+                    INSERT INTO membre (no_membre, nom) VALUES ({0}, 'Durand');
+                    INSERT INTO typecarte (no_typecarte, libelle, options) VALUES ({0}, 'Fidélité', {1});
+                    INSERT INTO carte (no_carte, no_membre, no_typecarte, vente) VALUES ({0}, {0}, {0}, 200);
+                    INSERT INTO code (no_code, code, type) VALUES ({2}, '2920000000014', {3});
+                    INSERT INTO codecarte (no_codecarte, no_code, no_carte) VALUES ({2}, {2}, {0})",
+                    Magasin.No, options.ToXml(), Magasin.No + 16384 * 4, (int)RepCommon.TTypeDeCode.Carte);
+                MetierJourneeVente journee = MetierJourneeVente.AutoCreateVente(ctx, Magasin.Jour, Magasin.No, 1, true, true);
+                MetierDebit debit = journee.CreateDebit(ctx, Magasin.Vendeur, false);
+                debit.AddCarte(ctx, CodeCarte: "2920000000014");
+                debit.AddDetail(ctx, Magasin.Code1, TAction.Vente, 1);
+                Assert.Null(debit.RechercherReg("rf"));
+                debit.AddDetail(ctx, Magasin.Code2, TAction.Vente, 1);
+
+                Assert.Equal(7.55m, debit.RechercherReg("rf").Rg);
+                debit.AddModReg("es", 75.5m - 7.55m);
+                debit.Sauvegarde(ctx);
+                Assert.Equal(7.55m, ctx.SqlGet<decimal>("SELECT rg FROM modreg AS m JOIN reglement AS r USING(no_reglement) WHERE r.type_reg = 'rf'"));
+                Assert.Equal(0m, ctx.SqlGet<decimal>("SELECT vente FROM carte WHERE no_carte = {0}", Magasin.No)); // palier atteint : le cumul repart
             }
         }
     }
