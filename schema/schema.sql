@@ -1583,3 +1583,5 @@ CREATE FUNCTION caisse_modulo(varchar, integer) RETURNS integer AS 'SELECT $1::i
 CREATE OPERATOR % (LEFTARG = varchar, RIGHTARG = integer, FUNCTION = caisse_modulo);
 CREATE FUNCTION code_egal(text, integer) RETURNS boolean AS 'SELECT $1 = $2::text' LANGUAGE sql IMMUTABLE;
 CREATE OPERATOR = (LEFTARG = text, RIGHTARG = integer, FUNCTION = code_egal);
+-- Une monnaie a un nom (celui d'un règlement en devise envoyé au Méta-Central).
+ALTER TABLE monnaies ADD COLUMN IF NOT EXISTS nom varchar(64);
