@@ -152,7 +152,7 @@ namespace Poste
         }
 
         /// <summary>
-        /// Les écrans de paramétrage (003) : paramètres, thèmes, ports d'impression.
+        /// Les écrans de paramétrage (003) : paramètres, thèmes, ports d'impression, console de réplication.
         /// </summary>
         private ToolStripMenuItem _Parametrage()
         {
@@ -177,6 +177,7 @@ namespace Poste
                 return _Hote("Port d'impression", port);
             });
             _Ajouter(parametrage, "Choix d'une imprimante d'étiquettes", () => new Parametrage.PortUI.SelectionImprimantes());
+            _Ajouter(parametrage, "Console de réplication", () => new Rensaren.Configuration.VisualRepConf());
             return parametrage;
         }
     }

@@ -45,6 +45,7 @@ namespace RepCommon.Constantes
     public enum JobTypes
     {
         UNKNOW = 0,
+        None = UNKNOW,
         Default = 1,
         User = 2,
         /// <summary>
@@ -71,6 +72,19 @@ namespace RepCommon.Constantes
         /// <summary>
         /// Mise à jour par lot (stocks des ventes).
         /// </summary>
-        EXPORT = 128
+        EXPORT = 128,
+        /// <summary>
+        /// Travail court (commande de contrôle d'un service).
+        /// </summary>
+        Short = 256,
+        /// <summary>
+        /// Commandes : travaux qu'un service reçoit quand il filtre par type.
+        /// </summary>
+        Orders = 512,
+        /// <summary>
+        /// Inventaires : travaux qu'un service reçoit quand il filtre par type.
+        /// </summary>
+        Inventories = 1024,
+        All = Orders | Inventories
     }
 }
