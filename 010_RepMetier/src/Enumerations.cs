@@ -23,7 +23,7 @@ namespace RepMetier
         ReplReadForw = Read | 4,
         /// <summary>Liée à la ligne d'un autre métier déjà en base : la mère prend son numéro.</summary>
         PRODSS = Read | 8,
-        /// <summary>Liée à la ligne nouvelle d'un autre métier, enregistrée par lui : la mère prend son numéro magique.</summary>
+        /// <summary>Liée à la ligne nouvelle d'un autre métier, qui l'enregistre ensuite et donne alors son numéro à la mère.</summary>
         REPSS = Read | 16
     }
 

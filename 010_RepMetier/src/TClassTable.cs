@@ -480,7 +480,10 @@ namespace RepMetier
                 if (!colonne(lien))
                     continue;
                 if (fille._Insere || (fille._Lien != null && fille._Lien._Insere))
-                    champs.Add(new MagicField(lien, "", (fille._Lien ?? fille).MagicNumber));
+                {
+                    if (fille.TypeRW != TypeRW.REPSS)
+                        champs.Add(new MagicField(lien, "", (fille._Lien ?? fille).MagicNumber));
+                }
                 else if (fille[fille.RefTable.ChampCle] != null && champs.ReturnObject(lien) == null && !Equals(fille[fille.RefTable.ChampCle], GetOldValue(lien)))
                     champs.Add(new Field(lien, fille[fille.RefTable.ChampCle]));
             }

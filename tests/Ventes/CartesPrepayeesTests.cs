@@ -1,0 +1,60 @@
+using System;
+using System.Linq;
+using evroBex;
+using norteRo.QueVeuxTu;
+using RepCommon;
+using RepDaemon;
+using RepGestionBase;
+using Tests.RepGestionBase;
+using Xunit;
+
+namespace Tests.Ventes
+{
+    /// <summary>
+    /// Les cartes prépayées : vendue au ticket (une ligne de l'article du paramétrage à zéro et sa charge en règlement négatif, la carte créée à sa valeur),
+    /// puis payant un ticket suivant dans la limite de sa valeur ; les deux règlements désignent la carte.
+    /// </summary>
+    [Collection("Base")]
+    public class CartesPrepayeesTests : IDisposable
+    {
+        private readonly ServiceReplication _Service = Base.ServiceDemarre();
+
+        public void Dispose()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+                ctx.SqlExecute("DELETE FROM cp_param; DELETE FROM cp_magasin; DELETE FROM cp_carte");
+            _Service.Arreter();
+        }
+
+        [Fact]
+        public void UneCarteVendueAuTicketPaieLeTicketSuivant()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx, true);
+                long param = Magasin.No, carteCritMod = Magasin.No + 16384;
+                ctx.SqlExecute(@"DELETE FROM cp_param; DELETE FROM cp_magasin; DELETE FROM cp_carte;
+                    INSERT INTO cp_param (no_cp_param, no_critmod) VALUES ({0}, {1}); INSERT INTO cp_magasin (no_cp_param, no_magasin) VALUES ({0}, {0});
+                    INSERT INTO rev_reglement (no_rev_reglement, type_reg, libelle, libellecourt, no_monnaies, flag) VALUES ({2}, 'cpp', 'Carte prépayée', 'cpp', {0}, {3}), ({4}, 'rpp', 'Charge', 'rpp', {0}, {5});
+                    INSERT INTO reglement (no_reglement, no_rev_reglement, type_reg, libelle, no_monnaies, flag) SELECT no_rev_reglement, no_rev_reglement, type_reg, libelle, no_monnaies, flag FROM rev_reglement WHERE no_rev_reglement IN ({2}, {4})",
+                    param, carteCritMod, Magasin.No + 16384 * 10, (int)(ComportementReglement.CpCarte | ComportementReglement.Valider),
+                    Magasin.No + 16384 * 11, (int)(ComportementReglement.Paye | ComportementReglement.Valider));
+                MetierJourneeVente journee = MetierJourneeVente.AutoCreateVente(ctx, Magasin.Jour, Magasin.No, 1, true, true);
+                MetierDebit vente = journee.CreateDebit(ctx, Magasin.Vendeur, false);
+                Assert.Equal(0m, vente.AddCPCarte(ctx, new RetourCarteInterne { No_CP_Param = param, Valeur = 45.5m }).PVT);
+                Assert.Equal(-45.5m, vente.RechercherReg("rpp").Rg); // la carte se paie par une ligne de charge négative
+                vente.AddModReg("es", 45.5m);
+                vente.Sauvegarde(ctx);
+                Assert.Equal(45.5m, ctx.SqlGet<decimal>("SELECT valeur FROM cp_carte"));
+                string code = ctx.SqlGet<string>("SELECT c.code FROM cp_carte JOIN code AS c USING(no_code)");
+
+                MetierDebit suivant = journee.CreateDebit(ctx, Magasin.Vendeur, false);
+                suivant.AddDetail(ctx, Magasin.Code1, TAction.Vente, 2);
+                Assert.Equal(45.5m, suivant.AddRegCPCarte(ctx, code).Rg);
+                suivant.AddModReg("es", 14.5m);
+                suivant.Sauvegarde(ctx);
+                Assert.Equal(new[] { -45.5m, 45.5m }, ctx.SqlList<decimal>("SELECT m.rg FROM modreg AS m JOIN cp_carte AS c USING(no_cp_carte) ORDER BY m.rg").ToArray());
+            }
+        }
+    }
+}
