@@ -47,5 +47,25 @@ namespace Tests.Ventes
                 Assert.Equal(Magasin.No, ctx.SqlGet<long>("SELECT no_bon FROM modreg WHERE rg = 20"));
             }
         }
+
+        [Fact]
+        public void UnTicketAuPalierEmetSonChequeCadeauDeFinDeTicket()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx, true);
+                TOptionChAuto option = new TOptionChAuto { TypeChAuto = TypeChAuto.Remise, CalculChAuto = CalculChAuto.All, DFNJour = 30 };
+                option.Paliers.Add(new TOptionChAuto.Palier { Seuil = 50m, Remise = 5m });
+                option.Paliers.Add(new TOptionChAuto.Palier { Seuil = 100m, Remise = 10m });
+                System.IO.StringWriter xml = new System.IO.StringWriter();
+                TemplateObjet.Serialization.XmlSerialiseurs.Pour(typeof(TOptionChAuto)).Serialize(xml, option);
+                ctx.SqlExecute("DELETE FROM bon; DELETE FROM paramchauto; INSERT INTO paramchauto (no_paramchauto, no_magasin, optionchauto) VALUES (1, {0}, {1})", Magasin.No, xml.ToString());
+
+                long no = Magasin.Vente(ctx).GetLigVteNoLigVte().Value;
+                ctx.SqlExecute("DELETE FROM paramchauto");
+                Assert.Equal(10m, ctx.SqlGet<decimal>("SELECT montant FROM bon WHERE no_ligvte = {0} AND type_bon = {1}", no, (int)TemplateObjet.TType_Bon.Cadeau));
+                Assert.Equal(Magasin.Jour.AddDays(30), ctx.SqlGet<DateTime>("SELECT date_validite FROM bon WHERE no_ligvte = {0}", no));
+            }
+        }
     }
 }
