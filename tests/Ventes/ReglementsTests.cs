@@ -13,7 +13,7 @@ namespace Tests.Ventes
 {
     /// <summary>
     /// Les règlements d'un ticket : par code, par comportement (un même mode garde une ligne), rendu de monnaie à part, retrait ; l'équilibre et les
-    /// contrôles du ticket ; la remise manuelle en pourcentage et le droit qu'elle demande au-delà du plafond.
+    /// contrôles du ticket ; la remise manuelle en pourcentage et le droit qu'elle demande au-delà du plafond ; les commandes client servies par le ticket.
     /// </summary>
     [Collection("Base")]
     public class ReglementsTests : IDisposable
@@ -79,6 +79,27 @@ namespace Tests.Ventes
                 remise.SetP100Remise(0.2m);
                 Assert.Equal(21.1m, remise.Rg);
                 Assert.Equal(20m, debit.GetDroit().Single(d => d.P100Remise != -1).P100Remise);
+            }
+        }
+
+        [Fact]
+        public void UnTicketSeLieAuxCommandesQuIlSertEtSonReglementALaSienne()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx, true);
+                ctx.SqlExecute("DELETE FROM si_entcdecli; DELETE FROM si_lienvte; INSERT INTO si_entcdecli (no_si_entcdecli) VALUES ({0}), ({1})", Magasin.No, Magasin.No + 16384);
+                MetierDebit debit = _Ticket(ctx);
+                debit.AddDetail(ctx, Magasin.Code1, TAction.Vente, 1);
+                debit.AddCdeClis(Magasin.No);
+                debit.AddCdeClis(Magasin.No + 16384);
+                debit.AddCdeClis(Magasin.No);
+                debit.AddModReg("es", 30m).SetSiEntCdeCli(ctx, Magasin.No + 16384);
+                debit.Sauvegarde(ctx);
+
+                long no = debit.GetLigVteNoLigVte().Value;
+                Assert.Equal(new[] { Magasin.No, Magasin.No + 16384 }, ctx.SqlList<long>("SELECT no_si_entcdecli FROM si_lienvte WHERE no_ligvte = {0} ORDER BY 1", no).ToArray());
+                Assert.Equal(Magasin.No + 16384, ctx.SqlGet<long>("SELECT no_si_entcdecli FROM modreg WHERE no_ligvte = {0}", no));
             }
         }
     }
