@@ -95,7 +95,7 @@ namespace Tests.Ventes
                 Magasin.Remplir(ctx);
                 Journee.AjouterRemiseFin(ctx);
                 int flag = (int)(ComportementReglement.RemiseBonretour | ComportementReglement.Valider);
-                ctx.SqlExecute(@"INSERT INTO rev_reglement (no_rev_reglement, type_reg, libelle, no_monnaies, flag) VALUES ({0}, 'bf', 'Bon fidélité', {1}, {2});
+                ctx.SqlExecute(@"DELETE FROM bon; INSERT INTO rev_reglement (no_rev_reglement, type_reg, libelle, no_monnaies, flag) VALUES ({0}, 'bf', 'Bon fidélité', {1}, {2});
                     INSERT INTO reglement (no_reglement, no_rev_reglement, type_reg, libelle, no_monnaies, flag) VALUES ({0}, {0}, 'bf', 'Bon fidélité', {1}, {2});
                     INSERT INTO code (no_code, code, type) VALUES ({0}, '2900000000017', {3});
                     INSERT INTO bon (no_bon, no_code, type_bon, montant, pourcentage, pluscher, no_monnaies, date_emis) VALUES ({0}, {0}, {4}, 0, 10, true, {1}, {5})",
