@@ -224,7 +224,8 @@ namespace Parametrage.Replication
             string certData = "";
             if (_LoadedCertif != null)
             {
-                if (_LoadedCertif.HasPrivateKey) _LoadedCertif.PrivateKey = null;
+                // Only the public certificate is kept (Mono refuses PrivateKey = null; a copy of the raw data has no key).
+                _LoadedCertif = new X509Certificate2(_LoadedCertif.RawData);
                 certData = Convert.ToBase64String(_LoadedCertif.Export(X509ContentType.Cert));
             }
             Fields val = new Fields();
