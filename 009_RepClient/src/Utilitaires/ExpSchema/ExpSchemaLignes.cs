@@ -96,7 +96,10 @@ namespace RepClient.Utilitaires.ExpSchema
         public string No_societe;
         public string No_pays;
         public string No_monnaies;
-        public string No_double_monnaie = "";
+        /// <summary>
+        /// Null tant qu'il n'est pas lu : l'export ne le lit que si la ligne n'a pas "" (un objet neuf doit donc le laisser passer).
+        /// </summary>
+        public string No_double_monnaie;
         public string Nom;
         public string Adresse1;
         public string Adresse2;
