@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests.Ventes
 {
     /// <summary>
-    /// Le client d'un ticket : sa carte (celle du magasin d'abord), puis ce que la caisse lit de lui : ses bons,
+    /// Le client d'un ticket : sa carte (celle du magasin d'abord), sa remise et ses cadeaux de fidélité, puis ce que la caisse lit de lui : ses bons,
     /// ses tickets récents, ses cartes prépayées.
     /// </summary>
     [Collection("Base")]
@@ -61,7 +61,7 @@ namespace Tests.Ventes
         }
 
         [Fact]
-        public void LaCarteDeFideliteAccordeSaRemiseAuPalierEtSeMetAJour()
+        public void LaCarteDeFideliteAccordeSaRemiseEtSesCadeauxAuPalierEtSeMetAJour()
         {
             using (ContexteReplicateur ctx = _Service.Contexte())
             {
@@ -86,8 +86,13 @@ namespace Tests.Ventes
                 debit.AddDetail(ctx, Magasin.Code2, TAction.Vente, 1);
 
                 Assert.Equal(7.55m, debit.RechercherReg("rf").Rg);
+                MetierDebit.DetVte cadeau = debit.AddCadeaux(ctx, new MetierCarteClient.InfoCadeaux { code_barre = Magasin.Code1, Point = 100 });
+                Assert.Equal(0m, cadeau.PVT);
                 debit.AddModReg("es", 75.5m - 7.55m);
+                Assert.Contains(13, debit.ListCheckData(ctx)); // une carte de fidélité par paliers n'a pas de points à dépenser
+                cadeau.InfoCadeaux.Point = 0;
                 debit.Sauvegarde(ctx);
+                Assert.Contains("<code_barre>" + Magasin.Code1 + "</code_barre>", ctx.SqlGet<string>("SELECT infovte FROM detvte WHERE no_ligvte = {0} AND pvt = 0", debit.GetLigVteNoLigVte()));
                 Assert.Equal(7.55m, ctx.SqlGet<decimal>("SELECT rg FROM modreg AS m JOIN reglement AS r USING(no_reglement) WHERE r.type_reg = 'rf'"));
                 Assert.Equal(0m, ctx.SqlGet<decimal>("SELECT vente FROM carte WHERE no_carte = {0}", Magasin.No)); // palier atteint : le cumul repart
             }
