@@ -224,7 +224,8 @@ namespace Parametrage.Replication
             string certData = "";
             if (_LoadedCertif != null)
             {
-                if (_LoadedCertif.HasPrivateKey) _LoadedCertif.PrivateKey = null;
+                // Only the public certificate is kept (Mono refuses PrivateKey = null; a copy of the raw data has no key).
+                _LoadedCertif = new X509Certificate2(_LoadedCertif.RawData);
                 certData = Convert.ToBase64String(_LoadedCertif.Export(X509ContentType.Cert));
             }
             Fields val = new Fields();
@@ -486,8 +487,10 @@ namespace Parametrage.Replication
             ((AvAbstractRecherche)avRechFileGroupeMagasinsCli).Choix = SqlDatas[10];
             try
             {
-                // Mono's certificates are immutable: Import is refused there, the constructor reads the same data.
+                // Mono's certificates are immutable: Import is refused there, the constructor reads the same
+                // data (and takes no data without complaint until the certificate is read: Thumbprint checks it).
                 X509Certificate2 val = new X509Certificate2(Convert.FromBase64String(SqlDatas[6]));
+                _ = val.Thumbprint;
                 _LoadedCertif = val;
             }
             catch
