@@ -13,7 +13,7 @@ namespace Tests.Ventes
 {
     /// <summary>
     /// Les règlements d'un ticket : par code, par comportement (un même mode garde une ligne), rendu de monnaie à part, retrait ; l'équilibre et les
-    /// contrôles du ticket ; la remise manuelle en pourcentage et le droit qu'elle demande au-delà du plafond ; les commandes client servies par le ticket.
+    /// contrôles du ticket ; la remise manuelle en pourcentage et le droit qu'elle demande au-delà du plafond ; les commandes client servies par le ticket ; un règlement en devise.
     /// </summary>
     [Collection("Base")]
     public class ReglementsTests : IDisposable
@@ -100,6 +100,30 @@ namespace Tests.Ventes
                 long no = debit.GetLigVteNoLigVte().Value;
                 Assert.Equal(new[] { Magasin.No, Magasin.No + 16384 }, ctx.SqlList<long>("SELECT no_si_entcdecli FROM si_lienvte WHERE no_ligvte = {0} ORDER BY 1", no).ToArray());
                 Assert.Equal(Magasin.No + 16384, ctx.SqlGet<long>("SELECT no_si_entcdecli FROM modreg WHERE no_ligvte = {0}", no));
+            }
+        }
+
+        [Fact]
+        public void UnReglementEnDeviseSeConvertitAuTauxDeSaMonnaie()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx, true);
+                long usd = Magasin.No + 16384;
+                ctx.SqlExecute(@"INSERT INTO monnaies (no_monnaies, code_int_a, parite, symbole, libelle) VALUES ({0}, 'USD', 1.1, '$', 'Dollar');
+                    INSERT INTO rev_reglement (no_rev_reglement, type_reg, libelle, libellecourt, no_monnaies, flag) VALUES ({1}, 'usd', 'Dollars', 'usd', {0}, {2});
+                    INSERT INTO reglement (no_reglement, no_rev_reglement, type_reg, libelle, no_monnaies, flag) VALUES ({1}, {1}, 'usd', 'Dollars', {0}, {2})",
+                    usd, Magasin.No + 16384 * 12, (int)(ComportementReglement.Devise | ComportementReglement.Valider));
+                MetierDebit debit = _Ticket(ctx);
+                debit.AddDetail(ctx, Magasin.Code1, TAction.Vente, 2);
+                debit.AddDetail(ctx, Magasin.Code2, TAction.Vente, 1);
+
+                MetierDebit.ModReg dollars = debit.AddModReg("usd", 0m);
+                dollars.SetDevise(55m);
+                Assert.Equal(50m, dollars.Rg);
+                Assert.Equal(55m, dollars.ValeurDevise);
+                debit.AddModReg("es", 55.5m);
+                Assert.True(debit.IsEquilibrer());
             }
         }
     }
