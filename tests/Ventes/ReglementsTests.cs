@@ -13,7 +13,7 @@ namespace Tests.Ventes
 {
     /// <summary>
     /// Les règlements d'un ticket : par code, par comportement (un même mode garde une ligne), rendu de monnaie à part, retrait ; l'équilibre et les
-    /// contrôles du ticket ; la remise manuelle en pourcentage et le droit qu'elle demande au-delà du plafond ; les commandes client servies par le ticket ; un règlement en devise.
+    /// contrôles du ticket ; la remise manuelle en pourcentage et le droit qu'elle demande au-delà du plafond ; les commandes client servies par le ticket ; un règlement en devise ; la détaxe.
     /// </summary>
     [Collection("Base")]
     public class ReglementsTests : IDisposable
@@ -124,6 +124,27 @@ namespace Tests.Ventes
                 Assert.Equal(55m, dollars.ValeurDevise);
                 debit.AddModReg("es", 55.5m);
                 Assert.True(debit.IsEquilibrer());
+            }
+        }
+
+        [Fact]
+        public void LaDetaxeRendLaTvaDuTicketEtSuitSesLignes()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx, true);
+                long detaxe = Magasin.No + 16384 * 13;
+                ctx.SqlExecute(@"INSERT INTO rev_reglement (no_rev_reglement, type_reg, libelle, libellecourt, no_monnaies, flag) VALUES ({0}, 'dtx', 'Détaxe', 'dtx', {1}, {2});
+                    INSERT INTO reglement (no_reglement, no_rev_reglement, type_reg, libelle, no_monnaies, flag) VALUES ({0}, {0}, 'dtx', 'Détaxe', {1}, {2})",
+                    detaxe, Magasin.No, (int)(ComportementReglement.DetaxeC | ComportementReglement.Valider));
+                MetierDebit debit = _Ticket(ctx);
+                MetierDebit.DetVte ligne = debit.AddDetail(ctx, Magasin.Code1, TAction.Vente, 2);
+                debit.AddDetail(ctx, Magasin.Code2, TAction.Vente, 1);
+
+                Assert.Equal(17.58m, debit.AddModReg("dtx").Rg);
+                ligne.SetFacteur(1);
+                debit.AddModReg("es", 50m);
+                Assert.Equal(12.58m, debit.RechercherReg("dtx").Rg);
             }
         }
     }
