@@ -56,5 +56,31 @@ namespace Tests.Ventes
                 Assert.Equal(new[] { -45.5m, 45.5m }, ctx.SqlList<decimal>("SELECT m.rg FROM modreg AS m JOIN cp_carte AS c USING(no_cp_carte) ORDER BY m.rg").ToArray());
             }
         }
+
+        [Fact]
+        public void UneCarteRechargeableSeRechargeAvecSonBonus()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx, true);
+                long carte = Magasin.No;
+                MetierCPParam.TOptionCP options = new MetierCPParam.TOptionCP { Rechargeable = true, ActiverBonus = true, P100 = 10 };
+                ctx.SqlExecute(@"DELETE FROM cp_param; DELETE FROM cp_magasin; DELETE FROM cp_carte;
+                    INSERT INTO cp_param (no_cp_param, no_critmod, optioncp) VALUES ({0}, {0}, {1}); INSERT INTO cp_magasin (no_cp_param, no_magasin) VALUES ({0}, {0});
+                    INSERT INTO code (no_code, code, type) VALUES ({2}, '2930000000013', {3});
+                    INSERT INTO cp_carte (no_cp_carte, no_cp_param, no_code, valeur, date_depart, vendue) VALUES ({0}, {0}, {2}, 10, {4}, true);
+                    INSERT INTO rev_reglement (no_rev_reglement, type_reg, libelle, libellecourt, no_monnaies, flag) VALUES ({5}, 'rpp', 'Charge', 'rpp', {0}, {6});
+                    INSERT INTO reglement (no_reglement, no_rev_reglement, type_reg, libelle, no_monnaies, flag) SELECT no_rev_reglement, no_rev_reglement, type_reg, libelle, no_monnaies, flag FROM rev_reglement WHERE no_rev_reglement = {5}",
+                    carte, options.ToXml(), Magasin.No + 16384 * 5, (int)TTypeDeCode.Carte, Magasin.Jour.AddDays(-1), Magasin.No + 16384 * 11, (int)(ComportementReglement.Paye | ComportementReglement.Valider));
+                MetierJourneeVente journee = MetierJourneeVente.AutoCreateVente(ctx, Magasin.Jour, Magasin.No, 1, true, true);
+                MetierDebit vente = journee.CreateDebit(ctx, Magasin.Vendeur, false);
+                vente.AddDetail(ctx, Magasin.Code1, TAction.Vente, 1);
+                Assert.Equal(-20m, vente.AddRechargeCPCarte(ctx, "2930000000013", 20m).Rg); // le montant chargé est un règlement négatif
+                vente.AddModReg("es", 50m);
+                vente.Sauvegarde(ctx);
+                Assert.Equal(-20m, ctx.SqlGet<decimal>("SELECT rg FROM modreg WHERE no_cp_carte = {0}", carte));
+                Assert.Equal(12m, ctx.SqlGet<decimal>("SELECT valeur FROM cp_carte")); // 10 % de bonus sur le chargement
+            }
+        }
     }
 }
