@@ -451,6 +451,7 @@ namespace evroBex {
                 X._LigVte["no_ligvteann"] = No_LigVte;
 
                 X._LigVte["annulation"] = true;
+                X.SetAnnulation(true);
                 X.SetLigVteLibelle(ContexteMetier, libelle);
 
                 DateTime time = DateTime.Now;

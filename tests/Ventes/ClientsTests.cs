@@ -97,5 +97,42 @@ namespace Tests.Ventes
                 Assert.Equal(0m, ctx.SqlGet<decimal>("SELECT vente FROM carte WHERE no_carte = {0}", Magasin.No)); // palier atteint : le cumul repart
             }
         }
+
+        [Fact]
+        public void LaCarteMultiCartePrendLeNiveauAcheteEtLeRendALAnnulation()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx, true);
+                long niveau1 = Magasin.No + 16384; // le pantalon (Code2) vend le niveau 1
+                MetierTypeCarteClient.Options options = new MetierTypeCarteClient.Options();
+                options.Carte.ActionCarte = TypeCarte.tcrFidelite;
+                options.Carte.PluginFID = PluginFID.FidCarteMultiCarte;
+                options.Carte.NoCritmod1 = niveau1;
+                options.Carte.NbJour = 365;
+                options.Fidelite = new TFidelite { Declancheur = Declancheur.dclAch, Avantage = Avantage.maRepot };
+                options.Fidelite.Paliers.Add(500m);
+                options.Fidelite.ListPourcentage.Add(10m);
+                ctx.SqlExecute(@"DELETE FROM membre; DELETE FROM carte; DELETE FROM typecarte; DELETE FROM codecarte;
+                    INSERT INTO membre (no_membre, nom) VALUES ({0}, 'Durand');
+                    INSERT INTO typecarte (no_typecarte, libelle, options, no_critmod) VALUES ({0}, 'Multi', {1}, {4});
+                    INSERT INTO carte (no_carte, no_membre, no_typecarte) VALUES ({0}, {0}, {0});
+                    INSERT INTO code (no_code, code, type) VALUES ({2}, '2920000000014', {3});
+                    INSERT INTO codecarte (no_codecarte, no_code, no_carte) VALUES ({2}, {2}, {0})",
+                    Magasin.No, options.ToXml(), Magasin.No + 16384 * 4, (int)RepCommon.TTypeDeCode.Carte, niveau1);
+                MetierJourneeVente journee = MetierJourneeVente.AutoCreateVente(ctx, Magasin.Jour, Magasin.No, 1, true, true);
+                MetierDebit debit = journee.CreateDebit(ctx, Magasin.Vendeur, false);
+                debit.AddCarte(ctx, CodeCarte: "2920000000014");
+                debit.AddDetail(ctx, Magasin.Code2, TAction.Vente, 1);
+                Assert.Equal(1, debit.MetierCarteClient.CarteIndex);
+                debit.AddModReg("es", 45.5m);
+                debit.Sauvegarde(ctx);
+                Assert.Equal(1, ctx.SqlGet<int>("SELECT carteindex FROM carte WHERE no_carte = {0}", Magasin.No));
+                Assert.Equal(Magasin.Jour.AddDays(365), ctx.SqlGet<DateTime>("SELECT date_validite FROM carte WHERE no_carte = {0}", Magasin.No));
+
+                MetierDebit.LoadLigVte(ctx, debit.GetLigVteNoLigVte().Value).Annulation(ctx, "Erreur de caisse", null).Sauvegarde(ctx);
+                Assert.Equal(0, ctx.SqlGet<int>("SELECT carteindex FROM carte WHERE no_carte = {0}", Magasin.No));
+            }
+        }
     }
 }
