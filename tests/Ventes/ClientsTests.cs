@@ -134,5 +134,33 @@ namespace Tests.Ventes
                 Assert.Equal(0, ctx.SqlGet<int>("SELECT carteindex FROM carte WHERE no_carte = {0}", Magasin.No));
             }
         }
+
+        [Fact]
+        public void LaCarteAPointsOffreLesArticlesDeSonSelecteur()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx, true);
+                MetierTypeCarteClient.Options options = new MetierTypeCarteClient.Options();
+                options.Carte.ActionCarte = TypeCarte.tcrPoints;
+                options.Point = new TPoint { Declancheur = Declancheur.dclAch, Cadeau = true };
+                options.Selecteurs.Add(new MetierTypeCarteClient.Selecteur { Type = TypeSelecteur.Filtre, Donnee = 100 }); // sans filtre : tous les articles, pour 100 points
+                ctx.SqlExecute(@"DELETE FROM membre; DELETE FROM carte; DELETE FROM typecarte; DELETE FROM codecarte;
+                    INSERT INTO membre (no_membre, nom) VALUES ({0}, 'Durand');
+                    INSERT INTO typecarte (no_typecarte, libelle, options) VALUES ({0}, 'Points', {1});
+                    INSERT INTO carte (no_carte, no_membre, no_typecarte) VALUES ({0}, {0}, {0});
+                    INSERT INTO code (no_code, code, type) VALUES ({2}, '2920000000014', {3});
+                    INSERT INTO codecarte (no_codecarte, no_code, no_carte) VALUES ({2}, {2}, {0})",
+                    Magasin.No, options.ToXml(), Magasin.No + 16384 * 4, (int)RepCommon.TTypeDeCode.Carte);
+                MetierJourneeVente journee = MetierJourneeVente.AutoCreateVente(ctx, Magasin.Jour, Magasin.No, 1, true, true);
+                MetierDebit debit = journee.CreateDebit(ctx, Magasin.Vendeur, false);
+                debit.AddCarte(ctx, CodeCarte: "2920000000014");
+
+                Assert.True(debit.IsCarte());
+                Assert.Equal(new long?[] { Magasin.No, Magasin.No + 16384 }, debit.MetierCarteClient.Cadeaux.Select(c => c.No_CritMod).OrderBy(n => n).ToArray());
+                Assert.All(debit.MetierCarteClient.Cadeaux, c => Assert.Equal(100, c.Point));
+                Assert.Contains("M1 (M)", debit.MetierCarteClient.Cadeaux.Select(c => c.Libelle));
+            }
+        }
     }
 }
