@@ -2,8 +2,10 @@ using System;
 using System.Linq;
 using evroBex;
 using norteRo.QueVeuxTu;
+using norroZo.Parametre;
 using RepDaemon;
 using RepGestionBase;
+using TemplateObjet.ParamsControl;
 using Tests.RepGestionBase;
 using Xunit;
 
@@ -94,6 +96,34 @@ namespace Tests.Ventes
                 Assert.Same(debit, journee.DebitsEnPause.Single());
                 debit.RecupeLog();
                 Assert.Equal((avant + " 141 320 142").Trim(), audits());
+            }
+        }
+
+        [Fact]
+        public void UneLigneDeCodeInconnuPrendLesTaxesDeSaSousFamille()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx, true);
+                long livres = Magasin.No + 16384;
+                ctx.SqlExecute(@"INSERT INTO groupe_taxe (no_groupe_taxe, taxe1, code_tva) VALUES ({0}, 1.055, 2);
+                    INSERT INTO sous_famille (no_sous_famille, no_groupe_taxe, code_rfs, libelle) VALUES ({0}, {0}, 'LI', 'Livres')", livres);
+                ParamsSet set = new ParamsSet();
+                set.AddParam(new Param("OptionVente", "ParamsRFSInconnue", "Sous-famille des codes inconnus", ParamType.UStart, false, ParamLocation.Magasin, ""));
+                MetierParametre parametres = new MetierParametre(set, null, Magasin.No.ToString(), "16384") { SystemCache = ctx.UserParams.SystemCache };
+                parametres.SetValue("ParamsRFSInconnue", true);
+                ctx.ChangeParams(parametres);
+                MetierJourneeVente journee = MetierJourneeVente.AutoCreateVente(ctx, Magasin.Jour, Magasin.No, 1, true, true);
+                MetierDebit debit = journee.CreateDebit(ctx, Magasin.Vendeur, false);
+                MetierDebit.DetVte ligne = debit.AddDetail(ctx, No_Sous_Famille: null, Pv: 10m, code: "999001", libelle: "Livre");
+                debit.AddModReg("es", 10m);
+                Assert.Contains(20, debit.ListCheckData(ctx)); // la ligne d'un code inconnu attend sa sous-famille
+
+                ligne.SetClassification(ctx, livres);
+                Assert.Equal(livres, ligne.GetNoSousFamille());
+                Assert.Equal(1.055m, ligne.Taxe1);
+                Assert.DoesNotContain(20, debit.ListCheckData(ctx));
+                ctx.SqlExecute("DELETE FROM sous_famille WHERE no_sous_famille = {0}; DELETE FROM groupe_taxe WHERE no_groupe_taxe = {0}", livres);
             }
         }
     }
