@@ -162,5 +162,34 @@ namespace Tests.Ventes
                 Assert.Contains("M1 (M)", debit.MetierCarteClient.Cadeaux.Select(c => c.Libelle));
             }
         }
+
+        [Fact]
+        public void LeMessageDeFinDeLaCarteAPointsDitSesCompteursEtLesPointsManquants()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx, true);
+                MetierTypeCarteClient.Options options = new MetierTypeCarteClient.Options();
+                options.Carte.ActionCarte = TypeCarte.tcrPoints;
+                options.Carte.MessageFin = "<NombresPassages> passages, <MontantVentes>, <NombresPoints> points, <RestPointsPalier> avant le bon";
+                options.Point = new TPoint { Declancheur = Declancheur.dclAch, Montant = true };
+                options.Point.ListMontant.Add(new System.Collections.Generic.List<decimal> { 5m, 100m }); // 5 € pour 100 points
+                ctx.SqlExecute(@"DELETE FROM membre; DELETE FROM carte; DELETE FROM typecarte; DELETE FROM codecarte; DELETE FROM cartepointflottant;
+                    INSERT INTO membre (no_membre, nom) VALUES ({0}, 'Durand');
+                    INSERT INTO typecarte (no_typecarte, libelle, options) VALUES ({0}, 'Points', {1});
+                    INSERT INTO carte (no_carte, no_membre, no_typecarte, n_passage, vente) VALUES ({0}, {0}, {0}, 3, 120);
+                    INSERT INTO cartepointflottant (no_cartepointflottant, no_carte, datecreation, point) VALUES ({0}, {0}, {4}, 40);
+                    INSERT INTO code (no_code, code, type) VALUES ({2}, '2920000000014', {3});
+                    INSERT INTO codecarte (no_codecarte, no_code, no_carte) VALUES ({2}, {2}, {0})",
+                    Magasin.No, options.ToXml(), Magasin.No + 16384 * 4, (int)RepCommon.TTypeDeCode.Carte, Magasin.Jour);
+                MetierJourneeVente journee = MetierJourneeVente.AutoCreateVente(ctx, Magasin.Jour, Magasin.No, 1, true, true);
+                MetierDebit debit = journee.CreateDebit(ctx, Magasin.Vendeur, false);
+                debit.AddCarte(ctx, CodeCarte: "2920000000014");
+
+                System.Globalization.NumberFormatInfo format = journee.GetNumberFormatInfo();
+                Assert.Equal(string.Format(format, "3 passages, {0:c}, 40 points, 60 avant le bon", 120m), debit.GetTextTicketFidelite(format));
+                ctx.SqlExecute("DELETE FROM cartepointflottant");
+            }
+        }
     }
 }

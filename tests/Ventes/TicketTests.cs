@@ -2,8 +2,10 @@ using System;
 using System.Linq;
 using evroBex;
 using norteRo.QueVeuxTu;
+using norroZo.Parametre;
 using RepDaemon;
 using RepGestionBase;
+using TemplateObjet.ParamsControl;
 using Tests.RepGestionBase;
 using Xunit;
 
@@ -124,6 +126,30 @@ namespace Tests.Ventes
                 Assert.Equal(0, MetierDebit.CalculTLRKey(ctx));
                 Assert.Equal(2, ctx.SqlGet<long>("SELECT count(DISTINCT keytlr) FROM ligvte"));
                 Assert.Equal(ctx.SqlGet<long>("SELECT max(keytlr) FROM ligvte"), ctx.SqlGet<long>("SELECT max_no_interne FROM maxtable WHERE nomtable = 'keytlrligvte'"));
+            }
+        }
+
+        [Fact]
+        public void LeTotalAfficheEstLeResteAPayerPuisLaMonnaieRendue()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx, true);
+                ParamsSet set = new ParamsSet();
+                set.AddParam(new Param("OptionVente", "ParamTailleDecimal", "Décimales", ParamType.UStart, 0, ParamLocation.Magasin, ""));
+                MetierParametre parametres = new MetierParametre(set, null, Magasin.No.ToString(), "16384") { SystemCache = ctx.UserParams.SystemCache };
+                parametres.SetValue("ParamTailleDecimal", 2);
+                ctx.ChangeParams(parametres);
+                MetierJourneeVente journee = MetierJourneeVente.AutoCreateVente(ctx, Magasin.Jour, Magasin.No, 1, true, true);
+                MetierDebit debit = journee.CreateDebit(ctx, Magasin.Vendeur, false);
+                debit.AddDetail(ctx, Magasin.Code1, TAction.Vente, 1);
+                debit.AddModReg("es", 10m);
+                Assert.Equal(string.Format("{0:n2} €", 20m), debit.GetTicketApi(ctx).TotalAfficher);
+
+                debit.AddModReg("es", 50m);
+                debit.AddModReg("es", -20m); // la monnaie rendue
+                debit.Sauvegarde(ctx);
+                Assert.Equal(string.Format("Précédent rendu {0:n2} €", 20m), MetierDebit.LoadLigVte(ctx, debit.GetLigVteNoLigVte().Value).GetTicketApi(ctx).TotalAfficher);
             }
         }
     }
