@@ -5,6 +5,7 @@ using norroZo;
 using norroZo.Right;
 using norroZo.Utilitaire;
 using RepGestionBase;
+using RepGestionBase.Replication;
 using Tests.RepGestionBase;
 using Xunit;
 
@@ -67,6 +68,9 @@ namespace Tests.norroZo
                 Rights droits = MetierParametreRight.GetCacheRights(ctx, 32768L);
                 Assert.Empty(droits);
                 Assert.Same(droits, MetierParametreRight.GetCacheRights(ctx, "32768"));
+                // Une opération qui écrit dans profil fait relire le cache.
+                ctx.SendToReplicateur(new Instructions { new InstructionUpdate("profil", new Field("utilisateur", "vendeuse"), "32768") });
+                Assert.NotSame(droits, MetierParametreRight.GetCacheRights(ctx, "32768"));
                 Assert.Equal(new Rights(true).Count, MetierParametreRight.GetCacheRights(ctx, 16384L).Count);
                 Assert.Empty(MetierParametreRight.GetCacheRights(ctx, (long?)null));
                 Assert.ThrowsAny<Exception>(() => MetierParametreRight.GetCacheRights(ctx, 99L));
