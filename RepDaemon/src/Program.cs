@@ -1,7 +1,7 @@
 /*
  * Le programme du service de réplication : lit ses réglages (le fichier donné en argument, sinon
  * RepDaemon.config.xml à côté du programme), démarre le service et l'arrête proprement sur Ctrl+C
- * ou SIGTERM. Une base injoignable donne un message clair et le code de sortie 2.
+ * ou SIGTERM ; ses journaux s'écrivent dans son dossier de zone. Une base injoignable donne un message clair et le code de sortie 2.
  */
 using System;
 using System.IO;
@@ -26,6 +26,8 @@ namespace RepDaemon
                 return 1;
             }
 
+            // Journaux et audits NF525 du service dans son dossier de zone (audit-nf525, que lit l'archivage).
+            logger.ULogSystem.Courant = new logger.ULogSystem(reglages.Zone, reglages.NUR);
             ServiceReplication service = Creer(reglages);
             try
             {
