@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using LoadResources;
 using NetworkLayer.Comm;
 using RepClient;
@@ -43,6 +44,7 @@ namespace Tests.NetworkLayer
             _Daemon = new TALDABEXDaemon(new IVNWQuery[] {
                 new Requete("ECHO", (s, tt, p) => TALDABEXPacket.BuildResponse(0, "echo:" + p.Data)),
                 new Requete("CHECK", (s, tt, p) => TALDABEXPacket.BuildResponse(0, "ok")),
+                new Requete("LENT", (s, tt, p) => { Thread.Sleep(1000); return TALDABEXPacket.BuildResponse(0, "lent"); }),
                 new Requete("BOOM", (s, tt, p) => { throw new InvalidOperationException("boom"); }),
                 new Requete("PUSH", (s, tt, p) => {
                     s.SendPacket(tt, TALDABEXPacket.BuildNotice("TOP", "direct"));
@@ -99,6 +101,17 @@ namespace Tests.NetworkLayer
             Assert.Equal(ErrorCodes.UnknowedCmd, client.Send(_tt, "INCONNUE 2").AnswerCode);
             Assert.Equal(ErrorCodes.TooBadMsgNumber, client.Send(_tt, "INCONNUE 3").AnswerCode);
             Assert.Throws<IOException>(() => client.Send(_tt, "ECHO encore"));
+        }
+
+        [Fact]
+        public void UneRequeteAnnuleeNeDonnePasSaReponseALaSuivante()
+        {
+            _Daemon.Start();
+            RepStream client = Ouvrir();
+            ProgressTraitment annule = new ProgressTraitment("annulé");
+            Task.Delay(200).ContinueWith(t => annule.Cancel());
+            Assert.ThrowsAny<OperationCanceledException>(() => client.Send(annule, "LENT"));
+            Assert.Equal("echo:suite", client.Send(_tt, "ECHO suite").StrErr);
         }
 
         [Fact]

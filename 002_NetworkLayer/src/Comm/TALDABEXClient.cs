@@ -27,6 +27,9 @@ namespace NetworkLayer.Comm
 
         private BlockingCollection<TALDABEXPacket> _Responses;
 
+        // Réponses encore dues à des requêtes annulées : elles arrivent avant celle de la requête suivante.
+        private int _ReponsesAnnulees;
+
         /// <summary>
         /// Le certificat que le service a présenté, ou null.
         /// </summary>
@@ -123,7 +126,17 @@ namespace NetworkLayer.Comm
             lock (_SendSyncObj)
             {
                 _Envoyer(tt, Query);
-                return _Attendre(tt);
+                try
+                {
+                    for (; _ReponsesAnnulees > 0; _ReponsesAnnulees--)
+                        _Attendre(tt);
+                    return _Attendre(tt);
+                }
+                catch (OperationCanceledException)
+                {
+                    _ReponsesAnnulees++;
+                    throw;
+                }
             }
         }
 
