@@ -260,7 +260,8 @@ namespace Tests.Parametrage
                 Cliquer(console, "vButtonImport");
                 ThemesTests.Attendre(() => Valeur<string>("SELECT complete_name FROM rep_replicateur WHERE no_rep_replicateur = 16385") == "entrepôt");
                 Assert.Equal(7011, Valeur<int>("SELECT port FROM rep_replicateur WHERE no_rep_replicateur = 16385"));
-                Assert.Equal(2L, Valeur<long>("SELECT count(*) FROM rep_token WHERE no_rep_replicateur = 16385 AND type = 2"));
+                // Les jetons s'écrivent après la fiche du service.
+                ThemesTests.Attendre(() => Valeur<long>("SELECT count(*) FROM rep_token WHERE no_rep_replicateur = 16385 AND type = 2") == 2);
                 console.Close();
             }
             File.Delete(fichier);
