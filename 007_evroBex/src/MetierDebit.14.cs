@@ -517,7 +517,7 @@ namespace evroBex
                         var cpcarte = this._ModReg.GetTable("cp_carte");
 
                         if (cpcarte != null && !cpcarte.IsCreation())
-                            _ModReg["metiercpcarte"] = MetierCPCarte.CreateCPCarte(cpcarte);
+                            _ModReg["metiercpcarte"] = MetierCPCarte.CreateCPCarte(cpcarte, _MetierDebit._MetierJourneeVente._DicParam);
                     }
 
                     return (MetierCPCarte)_ModReg["metiercpcarte"];

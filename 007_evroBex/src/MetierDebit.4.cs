@@ -865,6 +865,12 @@ namespace evroBex
                         #endregion
 
                         #region [MCP] Création du num CP carte pour le mode de règlement CPCarte
+                        // Une carte existante perd ce qu'elle paie et gagne ce qu'on y charge (règlement négatif)
+                        if ((mr.TypeReglement == ComportementReglement.ChargementCarteP || mr.TypeReglement == ComportementReglement.PayementCarteP) && !mr.IsCreationCPCarte)
+                        {
+                            Ins.Add(new InsUpdateMagic("cp_carte", new Field[] { new UField("valeur", -mr.Rg, "+") }, mr.MetierCPCarte.GetPrincipalMagicField("no_cp_carte")));
+                        }
+
                         if (mr.TypeReglement == ComportementReglement.ChargementCarteP)
                         {
                             MetierCPCarte imrck = mr.MetierCPCarte;

@@ -12,7 +12,8 @@ namespace Tests.Ventes
 {
     /// <summary>
     /// Les cartes prépayées : vendue au ticket (une ligne de l'article du paramétrage à zéro et sa charge en règlement négatif, la carte créée à sa valeur),
-    /// puis payant un ticket suivant dans la limite de sa valeur ; les deux règlements désignent la carte.
+    /// puis payant un ticket suivant dans la limite de sa valeur ; les deux règlements désignent la carte. Sa valeur en base baisse de ce qu'elle paie,
+    /// monte de ce qu'on y charge, et l'annulation du ticket la rétablit.
     /// </summary>
     [Collection("Base")]
     public class CartesPrepayeesTests : IDisposable
@@ -79,7 +80,36 @@ namespace Tests.Ventes
                 vente.AddModReg("es", 50m);
                 vente.Sauvegarde(ctx);
                 Assert.Equal(-20m, ctx.SqlGet<decimal>("SELECT rg FROM modreg WHERE no_cp_carte = {0}", carte));
-                Assert.Equal(12m, ctx.SqlGet<decimal>("SELECT valeur FROM cp_carte")); // 10 % de bonus sur le chargement
+                Assert.Equal(32m, ctx.SqlGet<decimal>("SELECT valeur FROM cp_carte")); // 10 + 20 chargés + 10 % de bonus sur le chargement
+            }
+        }
+
+        [Fact]
+        public void UneCarteBaisseDeCeQuElleAPayeEtLAnnulationDuTicketLeLuiRend()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx, true);
+                long carte = Magasin.No;
+                ctx.SqlExecute(@"DELETE FROM cp_param; DELETE FROM cp_magasin; DELETE FROM cp_carte;
+                    INSERT INTO cp_param (no_cp_param) VALUES ({0}); INSERT INTO cp_magasin (no_cp_param, no_magasin) VALUES ({0}, {0});
+                    INSERT INTO code (no_code, code, type) VALUES ({1}, '2930000000013', {2});
+                    INSERT INTO cp_carte (no_cp_carte, no_cp_param, no_code, valeur, date_depart, vendue) VALUES ({0}, {0}, {1}, 50, {3}, true);
+                    INSERT INTO rev_reglement (no_rev_reglement, type_reg, libelle, libellecourt, no_monnaies, flag) VALUES ({4}, 'cpp', 'Carte prépayée', 'cpp', {0}, {5});
+                    INSERT INTO reglement (no_reglement, no_rev_reglement, type_reg, libelle, no_monnaies, flag) SELECT no_rev_reglement, no_rev_reglement, type_reg, libelle, no_monnaies, flag FROM rev_reglement WHERE no_rev_reglement = {4}",
+                    carte, Magasin.No + 16384 * 5, (int)TTypeDeCode.Carte, Magasin.Jour.AddDays(-1), Magasin.No + 16384 * 10, (int)(ComportementReglement.CpCarte | ComportementReglement.Valider));
+                MetierJourneeVente journee = MetierJourneeVente.AutoCreateVente(ctx, Magasin.Jour, Magasin.No, 1, true, true);
+                MetierDebit vente = journee.CreateDebit(ctx, Magasin.Vendeur, false);
+                vente.AddDetail(ctx, Magasin.Code1, TAction.Vente, 1);
+                Assert.Equal(30m, vente.AddRegCPCarte(ctx, "2930000000013").Rg);
+                vente.Sauvegarde(ctx);
+                Assert.Equal(20m, ctx.SqlGet<decimal>("SELECT valeur FROM cp_carte"));
+
+                MetierDebit suivant = journee.CreateDebit(ctx, Magasin.Vendeur, false);
+                suivant.AddDetail(ctx, Magasin.Code2, TAction.Vente, 1);
+                Assert.Equal(20m, suivant.AddRegCPCarte(ctx, "2930000000013").Rg); // plafonné à ce qui lui reste
+                MetierDebit.LoadLigVte(ctx, vente.GetLigVteNoLigVte().Value).Annulation(ctx, "Erreur de caisse", null).Sauvegarde(ctx);
+                Assert.Equal(50m, ctx.SqlGet<decimal>("SELECT valeur FROM cp_carte"));
             }
         }
     }

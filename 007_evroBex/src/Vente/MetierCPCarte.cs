@@ -53,10 +53,12 @@ namespace evroBex
             return new TClassTable[] { _CPCarte };
         }
 
-        /// <summary>La carte portée par cette ligne (cp_carte d'un règlement).</summary>
-        public static MetierCPCarte CreateCPCarte(TClassTable CPCarte)
+        /// <summary>La carte portée par cette ligne (cp_carte d'un règlement), avec son paramétrage pris parmi ceux donnés.</summary>
+        public static MetierCPCarte CreateCPCarte(TClassTable CPCarte, Dictionary<long, MetierCPParam> Params)
         {
-            return new MetierCPCarte(CPCarte);
+            MetierCPCarte carte = new MetierCPCarte(CPCarte);
+            Params.TryGetValue((long?)CPCarte["no_cp_param"] ?? 0, out carte._MetierCPParam);
+            return carte;
         }
 
         public static MetierCPCarte LoadFromCPCarte(ContexteMetier ContexteMetier, long No_CP_Carte)
@@ -70,11 +72,8 @@ namespace evroBex
         /// <summary>La carte de ce code (sans ses zéros de tête), ou une carte vide.</summary>
         public static MetierCPCarte LoadFromCPCarte(ContexteMetier ContexteMetier, string Code)
         {
-            MetierCPCarte carte = new MetierCPCarte();
-            carte.Load(ContexteMetier, new ChampWhere("cp_carte", string.Format("cp_carte.no_code IN (SELECT no_code FROM code WHERE code = '{0}' AND type = {1})",
-                TemplateObjet.API.FormatString.SqlEscape((Code ?? "").Trim().ToLower().TrimStart('0')), (int)TTypeDeCode.Carte)));
-            carte._ChargerParam(ContexteMetier);
-            return carte;
+            return LoadFromCPCarte(ContexteMetier, ContexteMetier.SqlGet<long?>("SELECT c.no_cp_carte FROM cp_carte AS c JOIN code USING(no_code) WHERE code.code = {0} AND code.type = {1} LIMIT 1",
+                (Code ?? "").Trim().ToLower().TrimStart('0'), (int)TTypeDeCode.Carte) ?? 0);
         }
 
         private void _ChargerParam(ContexteMetier ContexteMetier)
