@@ -14,7 +14,8 @@ namespace Tests.Ventes
         private static readonly string[] _Tables = { "entvte", "ligvte", "detvte", "tvavte", "modreg", "grandticket", "libelleproduit", "operations", "mappage",
             "monnaies", "magasin", "rev_entite", "groupe_taxe", "sous_famille", "modele", "critmod", "libtaille", "article", "code", "critcode", "collection",
             "reglement", "rev_reglement", "vendeur", "rev_user", "maxtable", "lotplan", "lotplanmagasin", "promogroup", "promounite", "remiseaveugle",
-            "gestioncaisse", "entmvt", "ligmvt", "detmvt", "membre", "cachemembre", "carte", "si_entcdecli", "bon", "ligvtelien" };
+            "gestioncaisse", "entmvt", "ligmvt", "detmvt", "membre", "cachemembre", "carte", "si_entcdecli", "bon", "ligvtelien",
+            "typecarte", "typecartemagasin", "codecarte" };
 
         /// <summary>Le mode de règlement de la remise de fin de ticket, qui porte les promotions.</summary>
         public static void AjouterRemiseFin(ContexteReplicateur Ctx)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using evroBex;
 using LoadResources;
+using norroZo;
 using ralrifen_Clients;
 using RepCommon;
 using RepDaemon;
@@ -13,7 +14,8 @@ namespace Tests.Ventes
 {
     /// <summary>
     /// Commandes du site marchand (WebConnect) : une commande devient un ticket enregistré avec son client, se
-    /// retrouve par sa référence extérieure, n'est pas importée deux fois ; un règlement réservé à la caisse est refusé.
+    /// retrouve par sa référence extérieure, n'est pas importée deux fois ; un règlement réservé à la caisse est refusé. Un nouveau client du site ou
+    /// d'un ticket du Méta-Central reçoit une carte du type de son magasin, par laquelle le ticket le porte.
     /// </summary>
     [Collection("Base")]
     public class WebConnectTests : IDisposable
@@ -61,6 +63,28 @@ namespace Tests.Ventes
                 Assert.Equal(no, new MetierDebit.WebConnectVenteId { NoTicket = no }.GetMetierDebit(ctx, "WEB").GetLigVteNoLigVte());
                 Assert.Equal(no, _Commande("es").CreateMetierDebit(ctx, _Config, true).GetLigVteNoLigVte());
                 Assert.Equal(1, ctx.SqlGet<long>("SELECT count(*) FROM ligvte"));
+            }
+        }
+
+        [Fact]
+        public void UnNouveauClientDuSiteOuDuMetaCentralEstLieAuTicketParSaCarte()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx, true);
+                ctx.SqlExecute("DELETE FROM typecarte; DELETE FROM typecartemagasin; INSERT INTO typecarte (no_typecarte, libelle) VALUES ({0}, 'Paris'); INSERT INTO typecartemagasin (no_typecarte, no_magasin) VALUES ({0}, {0})", Magasin.No);
+
+                long no = _Commande("es").CreateMetierDebit(ctx, _Config, true).GetLigVteNoLigVte().Value;
+                Assert.Equal("lea@exemple.fr", ctx.SqlGet<string>("SELECT m.mail1 FROM ligvte AS l JOIN carte AS c USING(no_carte) JOIN membre AS m USING(no_membre) WHERE l.no_ligvte = {0}", no));
+
+                ctx.SqlExecute("UPDATE code SET type = 1");
+                MetierDebit.Ticket ticket = new MetierDebit.Ticket { TagMeta = "caisse2+00000000001", CodeMagasin = 1, Caisse = 2, DateValeur = Magasin.Jour, Client = new MetierClient.Client { Nom = "Martin" } };
+                ticket.Cles.Add("meta-77");
+                ticket.Client.Cles.Add("meta-77");
+                ticket.Details.Add(new MetierDebit.Ticket.Detail { CodeBarre = Magasin.Code1, Qte = 1 });
+                ticket.Reglements.Add(new MetierDebit.Ticket.Reglement { Type = "es", Rg = 30 });
+                MetierDebit.Ticket.Importation(ctx, new MetaCentral.MetaComportement { Nom = "meta", NoCaisse = Magasin.Vendeur, GestionClient = true, NoMagasinClient = Magasin.No }, ticket);
+                Assert.Equal("Martin", ctx.SqlGet<string>("SELECT m.nom FROM ligvte AS l JOIN carte AS c USING(no_carte) JOIN membre AS m USING(no_membre) WHERE l.tagmeta = 'caisse2+00000000001'"));
             }
         }
 

@@ -1,8 +1,9 @@
 /*
  * Client (membre, table membre) vu d'une vente : son numéro, le client minimal d'une
- * commande du site marchand (WebConnect), retrouvé par son e-mail ou créé, et le client
- * échangé avec le Méta-Central (ses clés extérieures dans cachemembre sous le préfixe des
- * clients, son identité), importé avec une carte.
+ * commande du site marchand (WebConnect), retrouvé par son e-mail ou créé avec une carte, et
+ * le client échangé avec le Méta-Central (ses clés extérieures dans cachemembre sous le préfixe
+ * des clients, son identité), importé avec une carte. La carte d'un nouveau client a le type
+ * de carte du magasin et un code : la vente se lie à son client par elle.
  */
 using System;
 using System.Collections.Generic;
@@ -37,6 +38,20 @@ namespace ralrifen_Clients
             return (long)_Membre["no_membre"];
         }
 
+        /// <summary>
+        /// La carte d'un nouveau membre : du premier type de carte valable dans le magasin donné, avec un code (une vente se lie à son client par sa carte).
+        /// </summary>
+        private static void _AjouterCarte(ContexteMetier ContexteMetier, Instructions Instructions, Field No_Membre, long? No_Magasin)
+        {
+            MagicField carte = new MagicField("no_carte"), code = new MagicField("no_code");
+            Instructions.Add(new InsInsertMagic("carte", No_Membre, carte, new Field("no_typecarte", ContexteMetier.SqlGet<long?>(
+                "SELECT t.no_typecarte FROM typecarte AS t JOIN typecartemagasin AS m USING(no_typecarte) WHERE m.no_magasin = {0} AND t.quarantaine = 0 ORDER BY t.no_typecarte LIMIT 1", No_Magasin ?? 0))));
+            InsInsertMagic insertCode = new InsInsertMagic("code", new Field("code", ""), new Field("type", (int)TTypeDeCode.Carte), code);
+            insertCode.AutoCalCuls.Add(new AutoCodeBarres("28<id>_______<key>", TTypeDeCode.Carte, TTypeDeCode.Carte));
+            Instructions.Add(insertCode);
+            Instructions.Add(new InsInsertMagic("codecarte", new MagicField("no_carte", "", carte.MagicID), new MagicField("no_code", "", code.MagicID), new MagicField("no_codecarte")));
+        }
+
         /// <summary>Client d'une commande du site marchand.</summary>
         public class WebConnectClientMinimal
         {
@@ -53,7 +68,7 @@ namespace ralrifen_Clients
             [Description("Ville")]
             public string Ville;
 
-            /// <summary>Le membre de cet e-mail, créé (nom, prénom, téléphone, ville) s'il n'existe pas ; null sans e-mail.</summary>
+            /// <summary>Le membre de cet e-mail, créé (nom, prénom, téléphone, ville) avec une carte s'il n'existe pas ; null sans e-mail.</summary>
             public MetierClient GetOrCreateMetierClient(ContexteMetier ContexteMetier, WebConnectConfig Config)
             {
                 if (string.IsNullOrWhiteSpace(Mail))
@@ -71,6 +86,9 @@ namespace ralrifen_Clients
                     nouveau._Membre["okmail"] = true;
                     nouveau.Sauvegarde(ContexteMetier);
                     no = (long?)nouveau._Membre["no_membre"];
+                    Instructions carte = new Instructions();
+                    _AjouterCarte(ContexteMetier, carte, new Field("no_membre", no.Value), Config.NoMagasin);
+                    ContexteMetier.SendToReplicateur(carte);
                 }
                 return LoadFromMembre(ContexteMetier, no.Value);
             }
@@ -132,7 +150,7 @@ namespace ralrifen_Clients
                 MagicField membre = new MagicField("no_membre");
                 instructions.Add(new InsInsertMagic("membre", new Field("nom", Client.Nom), new Field("prenom", Client.Prenom), new Field("mail1", Client.Mail),
                     new Field("tel1", Client.Tel), new Field("codepostal", Client.CodePostal), new Field("ville", Client.Ville), membre));
-                instructions.Add(new InsInsertMagic("carte", new MagicField("no_membre", "", membre.MagicID), new MagicField("no_carte")));
+                _AjouterCarte(ContexteMetier, instructions, new MagicField("no_membre", "", membre.MagicID), MetaComportement.NoMagasinClient);
                 foreach (string cle in Client.Cles)
                     instructions.Add(new InsInsertMagic("cachemembre", new MagicField("no_membre", "", membre.MagicID), new Field("prefix", MetaComportement.PrefixClient), new Field("cle", cle)));
                 ContexteMetier.SendToReplicateur(instructions);
