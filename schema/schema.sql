@@ -329,6 +329,8 @@ CREATE TABLE sous_famille (
     no_famille bigint NOT NULL DEFAULT 0,
     quarantaine integer NOT NULL DEFAULT 0
 );
+-- Sous-famille 16384 : celle des lignes sans article (codes inconnus, classification par défaut des ventes importées).
+INSERT INTO sous_famille (no_sous_famille) VALUES (16384);
 
 CREATE TABLE famille (
     no_famille bigint PRIMARY KEY,
@@ -1297,6 +1299,9 @@ ALTER TABLE reglement ADD COLUMN IF NOT EXISTS libelle varchar(64);
 ALTER TABLE reglement ADD COLUMN IF NOT EXISTS flag integer NOT NULL DEFAULT 0;
 ALTER TABLE reglement ADD COLUMN IF NOT EXISTS remiseaveugle boolean NOT NULL DEFAULT false;
 ALTER TABLE rev_reglement ADD COLUMN IF NOT EXISTS libellecourt varchar(16);
+-- Les modes de règlement que la relecture d'un ticket ajoute : remise de la carte client (CREDIT | REMISE) et remise unique (CREDIT | PROPRIO_FIDELITE).
+INSERT INTO rev_reglement (no_rev_reglement, type_reg, libelle, flag) VALUES (16384, 'rf', 'Remise fidélité', 10485856), (32768, 'ru', 'Remise unique', 11534432);
+INSERT INTO reglement (no_reglement, no_rev_reglement, type_reg, libelle, flag) VALUES (16384, 16384, 'rf', 'Remise fidélité', 10485856), (32768, 32768, 'ru', 'Remise unique', 11534432);
 
 ALTER TABLE vendeur ADD COLUMN IF NOT EXISTS no_rev_user bigint;
 ALTER TABLE profil ADD COLUMN IF NOT EXISTS no_rev_user bigint;
@@ -1322,6 +1327,8 @@ CREATE TABLE groupe_taxe (
     code_tva integer NOT NULL DEFAULT 1,
     quarantaine integer NOT NULL DEFAULT 0
 );
+-- Groupe de taxes 16384 : celui par défaut (LocalComportement.TaxeDefault) des lignes sans article ni taxe.
+INSERT INTO groupe_taxe (no_groupe_taxe) VALUES (16384);
 
 ALTER TABLE bon ADD COLUMN IF NOT EXISTS type_bon integer NOT NULL DEFAULT 0;
 ALTER TABLE bon ADD COLUMN IF NOT EXISTS montant numeric(15,2) NOT NULL DEFAULT 0;

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using evroBex;
 using LoadResources;
 using norroZo;
@@ -15,7 +17,8 @@ namespace Tests.Ventes
     /// <summary>
     /// Commandes du site marchand (WebConnect) : une commande devient un ticket enregistré avec son client, se
     /// retrouve par sa référence extérieure, n'est pas importée deux fois ; un règlement réservé à la caisse est refusé. Un nouveau client du site ou
-    /// d'un ticket du Méta-Central reçoit une carte du type de son magasin, par laquelle le ticket le porte.
+    /// d'un ticket du Méta-Central reçoit une carte du type de son magasin, par laquelle le ticket le porte. Sur les seules lignes fixes du schéma
+    /// (groupe de taxes 16384, modes de règlement des remises), un code inconnu est une ligne à zéro et la commande enregistrée se relit.
     /// </summary>
     [Collection("Base")]
     public class WebConnectTests : IDisposable
@@ -86,6 +89,34 @@ namespace Tests.Ventes
                 MetierDebit.Ticket.Importation(ctx, new MetaCentral.MetaComportement { Nom = "meta", NoCaisse = Magasin.Vendeur, GestionClient = true, NoMagasinClient = Magasin.No }, ticket);
                 Assert.Equal("Martin", ctx.SqlGet<string>("SELECT m.nom FROM ligvte AS l JOIN carte AS c USING(no_carte) JOIN membre AS m USING(no_membre) WHERE l.tagmeta = 'caisse2+00000000001'"));
             }
+        }
+
+        [Fact]
+        public void SurLesLignesFixesDuSchemaUnCodeInconnuEstUneLigneAZeroEtLaCommandeSeRelit()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                Magasin.Remplir(ctx);
+                ctx.SqlExecute("DELETE FROM groupe_taxe");
+                _LignesDuSchema(ctx, "groupe_taxe", "sous_famille", "rev_reglement", "reglement");
+                MetierDebit.WebConnectVenteUpdateable commande = _Commande("es");
+                commande.Details.Add(new MetierDebit.WebConnectDetailVente { SKU = "4000000000017", Qte = 1 });
+
+                MetierDebit relue = commande.CreateMetierDebit(ctx, _Config, true);
+                Assert.Equal(60m, relue.GetTotalDetail());
+                Assert.Equal(0m, ctx.SqlGet<decimal>("SELECT pvtttc FROM detvte WHERE no_ligvte = {0} AND code = '4000000000017'", relue.GetLigVteNoLigVte()));
+            }
+        }
+
+        /// <summary>Remet les lignes que schema/schema.sql livre dans ces tables (le magasin de test les efface).</summary>
+        private static void _LignesDuSchema(ContexteReplicateur Ctx, params string[] Tables)
+        {
+            string dossier = Path.GetDirectoryName(typeof(WebConnectTests).Assembly.Location);
+            while (!File.Exists(Path.Combine(dossier, "schema", "schema.sql")))
+                dossier = Path.GetDirectoryName(dossier);
+            foreach (string ligne in File.ReadLines(Path.Combine(dossier, "schema", "schema.sql")))
+                if (Tables.Any(t => ligne.StartsWith("INSERT INTO " + t + " ")))
+                    Ctx.SqlExecute(ligne);
         }
 
         [Fact]
