@@ -49,6 +49,31 @@ CONF
 PIDS+=($!)
 export FTP_TEST_URL="pftp://anonymous:test@127.0.0.1:2121/pub"
 
+# SFTP : openssh-server sur le port 2222, sa clé d'hôte faite ici ; le compte d'essai sftpessai
+# (mot de passe essai, ou la clé faite ici) n'a que SFTP, dans le dossier sftp/
+id sftpessai > /dev/null 2>&1 || useradd -M -d /nonexistent -s /usr/sbin/nologin sftpessai
+echo sftpessai:essai | chpasswd
+mkdir -p "$RUN/sftp" /run/sshd
+chown sftpessai "$RUN/sftp"
+ssh-keygen -q -t ed25519 -N "" -f "$RUN/hote_ssh"
+ssh-keygen -q -t ed25519 -N "" -f "$RUN/cle_sftp"
+cat > "$RUN/sshd_config" <<CONF
+ListenAddress 127.0.0.1
+Port 2222
+HostKey $RUN/hote_ssh
+PidFile none
+UsePAM no
+StrictModes no
+PasswordAuthentication yes
+AuthorizedKeysFile $RUN/cle_sftp.pub
+AllowUsers sftpessai
+Subsystem sftp internal-sftp
+ForceCommand internal-sftp -d $RUN/sftp
+CONF
+/usr/sbin/sshd -D -e -f "$RUN/sshd_config" 2> "$RUN/sshd.log" &
+PIDS+=($!)
+export SFTP_TEST_URL="sftp://sftpessai:privkey://$RUN/cle_sftp@127.0.0.1:2222"
+
 # SMTP : puits aiosmtpd (Debian python3-aiosmtpd), les mails reçus rangés dans la Maildir mail/
 /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$RUN/mail" &
 PIDS+=($!)
