@@ -80,5 +80,26 @@ namespace Tests.NetworkLayer
             }
             Directory.Delete(local, true);
         }
+
+        /// <summary>
+        /// En SFTP contre l'openssh que lance la commande de test (SFTP_TEST_URL, connexion par clé privée sur son port).
+        /// </summary>
+        [Fact]
+        public void GereLesDossiersEnSftp()
+        {
+            VNWURL url = VNWURL.FromString(Environment.GetEnvironmentVariable("SFTP_TEST_URL"));
+            Assert.False(url.Host == "", "SFTP_TEST_URL n'est pas défini : lancer les tests par la commande du README");
+            string dossier = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            FtpClient client = new FtpClient(new VNWURL()) { URL = url };
+            using (ProgressTraitment tt = new ProgressTraitment(LString.From("test sftp"), null, null))
+            {
+                client.Login(tt);
+                client.MakeDirectory(tt, dossier);
+                Assert.Contains(dossier, client.ListDirectories(tt));
+                client.DeleteRemoteDir(tt, dossier);
+                Assert.DoesNotContain(dossier, client.ListDirectories(tt));
+                client.Close();
+            }
+        }
     }
 }

@@ -595,7 +595,7 @@ namespace NetworkLayer.Utilitaires
 							throw new FileNotFoundException(LoadResources.LoadPack.StringFormat("La clé privée spécifiée {0} n'existe pas", private_key_filename));
 						}
 
-						connect = new Renci.SshNet.ConnectionInfo(_ConnectURL.Host, _ConnectURL.User, new Renci.SshNet.AuthenticationMethod[]
+						connect = new Renci.SshNet.ConnectionInfo(_ConnectURL.Host, _ConnectURL.Port, _ConnectURL.User, new Renci.SshNet.AuthenticationMethod[]
 						{
 							new Renci.SshNet.PrivateKeyAuthenticationMethod(_ConnectURL.User, new Renci.SshNet.IPrivateKeySource[]
 							{
@@ -772,21 +772,11 @@ namespace NetworkLayer.Utilitaires
 			List<string> resultat = new List<string>();
 			if (_SftpClient != null)
 			{
-				List<string> files = new List<string>();
 				foreach (Renci.SshNet.Sftp.ISftpFile file in _SftpClient.ListDirectory("./" + Path.TrimStart(new char[] { '.', '/' }).TrimEnd(new char[] { '*', '/' })))
 				{
-					files.Add(file.ToString());
-				}
-
-				foreach (string detail in files)
-				{
-					if (detail.StartsWith("d"))
+					if (file.IsDirectory && file.Name != "." && file.Name != "..")
 					{
-						string dir = detail.Substring(detail.LastIndexOf(" ") + 1);
-						if (dir != "." && dir != "..")
-						{
-							resultat.Add(dir);
-						}
+						resultat.Add(file.Name);
 					}
 				}
 			}
@@ -1207,7 +1197,7 @@ namespace NetworkLayer.Utilitaires
 				case TypeServeur.SFTP:
 					lock (this) {
 						ConnectSSH();
-						DeleteFileSSH(GetUri() + FTPFDir);
+						_SftpClient.DeleteDirectory(GetUri() + FTPFDir);
 					}
 					break;
 				case TypeServeur.IMAP:
