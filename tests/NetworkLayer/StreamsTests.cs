@@ -37,11 +37,25 @@ namespace Tests.NetworkLayer
                 lues.Add(lecteur.ReadLine());
             }
             lignes.Reverse();
-            Assert.Equal(lignes.Skip(1), lues);
+            Assert.Equal(lignes, lues);
 
             lecteur.Revert();
             lecteur.Restart();
             Assert.Equal(lignes.Last(), lecteur.ReadLine());
+
+            // lu jusqu'au bout, Revert seul repart de l'autre bout
+            while (!lecteur.EndOfStream)
+            {
+                lecteur.ReadLine();
+            }
+            lecteur.Revert();
+            lues.Clear();
+            while (!lecteur.EndOfStream)
+            {
+                lues.Add(lecteur.ReadLine());
+                Assert.True(lues.Count <= lignes.Count, "lecture sans fin");
+            }
+            Assert.Equal(lignes, lues);
             lecteur.Close();
             File.Delete(fichier);
         }

@@ -50,6 +50,7 @@ namespace NetworkLayer.Utilitaires
             _LectureNormale = !_LectureNormale;
             _BufferValidLen = 0;
             _IgnoreNextLF = false;
+            _Inited = false;
         }
 
         bool _Inited = false;
@@ -71,9 +72,15 @@ namespace NetworkLayer.Utilitaires
             _BufferValidLen = 0;
             _PositionInBuffer = 0;
             _IgnoreNextLF = false;
-            if (!_LectureNormale)
+            if (!_LectureNormale && _BaseStream.Length > 0)
             {
-                ReadBackward();
+                // la ligne vide qui suit une fin de ligne finale est sautée
+                _BaseStream.Seek(-1, SeekOrigin.End);
+                int Fin = _BaseStream.ReadByte();
+                if (Fin == 0x0A || Fin == 0x0D)
+                {
+                    ReadBackward();
+                }
             }
         }
 
