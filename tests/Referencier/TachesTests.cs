@@ -41,7 +41,7 @@ namespace Tests.Referencier
                 ctx.SqlExecute("INSERT INTO code (no_code, code, type) VALUES ({0}, '3000000000097', 3); INSERT INTO critcode (no_critmod, no_libtaille, no_code) VALUES ({1}, {2}, {0})", Code, Critmod, Taille);
                 ctx.SqlExecute("INSERT INTO entcde (no_entcde, no_magasin, date_ent) VALUES ({0}, {1}, '2026-03-02'); INSERT INTO ligcde (no_ligcde, no_entcde, no_critmod) VALUES ({0}, {0}, {2}); INSERT INTO detcde (no_detcde, no_ligcde, no_article, qt_cde) VALUES ({0}, {0}, {3}, 4)", Commande, Magasin, Critmod, Article);
                 string dossier = Dossier();
-                ArgsExportationEDI args = new ArgsExportationEDI { Emetteur = "3010000000001", Destinataire = "3020000000002", Contact = new string('A', 40), Destination = new VNWURL { Protocol = "file", Path = dossier } };
+                ArgsExportationEDI args = new ArgsExportationEDI { Emetteur = "3010000000001", Destinataire = "3020000000002", Contact = new string('A', 34) + "+ en trop", Destination = new VNWURL { Protocol = "file", Path = dossier } };
                 Taches.ExportEDI tache = new Taches.ExportEDI { Config = args.ToXml() };
                 Taches.Refusee(tache, ctx);
 
@@ -56,7 +56,7 @@ namespace Tests.Referencier
                 Assert.Equal(new[]
                 {
                     "UNH+1+ORDERS:D:96A:UN:EAN008'", "BGM+220+" + Commande + "+9'", "DTM+137:20260302:102'", "NAD+BY+3010000000001::9++Paris?+Nord'",
-                    "CTA+OC+:" + new string('A', 35) + "'", "NAD+SU+3020000000002::9'", "LIN+1++3000000000097:EN'", "PIA+1+E100:SA'", "IMD+F+98+M'", "QTY+21:4'",
+                    "CTA+OC+:" + new string('A', 34) + "?+'", "NAD+SU+3020000000002::9'", "LIN+1++3000000000097:EN'", "PIA+1+E100:SA'", "IMD+F+98+M'", "QTY+21:4'",
                     "UNS+S'", "UNT+12+1'", "UNZ+1+" + reference + "'"
                 }, lignes.Skip(2));
             }

@@ -24,7 +24,7 @@ namespace mellaNia.EDI.Block
             edi.Append(_UNA.FiltreService(this.FonctionDuContact, 3));
             edi.Append(_Composite(this.C056));
 
-            return edi.ToString().TrimEnd(_UNA.Separateur, _UNA.SerparateurInterne) + _UNA.FinSegment;
+            return _UNA.SansSeparateursDeFin(edi.ToString()) + _UNA.FinSegment;
         }
     }
 }

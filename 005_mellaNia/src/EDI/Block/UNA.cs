@@ -35,6 +35,16 @@ namespace mellaNia.EDI.Block
             return filtre.ToString();
         }
 
+        /// <summary>
+        /// Le texte sans ses séparateurs de fin, sauf celui que précède un caractère de libération.
+        /// </summary>
+        public string SansSeparateursDeFin(string Edi)
+        {
+            string fin = Edi.TrimEnd(Separateur, SerparateurInterne);
+            int liberations = fin.Length - fin.TrimEnd(Liberation).Length;
+            return liberations % 2 == 1 ? Edi.Substring(0, fin.Length + 1) : fin;
+        }
+
         public string WriteEDI()
         {
             return "UNA" + SerparateurInterne + Separateur + Decimal + Liberation + " " + FinSegment;
