@@ -5,7 +5,6 @@ using norteRo.QueVeuxTu;
 using norroZo.Parametre;
 using RepDaemon;
 using RepGestionBase;
-using TemplateObjet.ParamsControl;
 using Tests.RepGestionBase;
 using Xunit;
 
@@ -108,9 +107,7 @@ namespace Tests.Ventes
                 long livres = Magasin.No + 16384;
                 ctx.SqlExecute(@"INSERT INTO groupe_taxe (no_groupe_taxe, taxe1, code_tva) VALUES ({0}, 1.055, 2);
                     INSERT INTO sous_famille (no_sous_famille, no_groupe_taxe, code_rfs, libelle) VALUES ({0}, {0}, 'LI', 'Livres')", livres);
-                ParamsSet set = new ParamsSet();
-                set.AddParam(new Param("OptionVente", "ParamsRFSInconnue", "Sous-famille des codes inconnus", ParamType.UStart, false, ParamLocation.Magasin, ""));
-                MetierParametre parametres = new MetierParametre(set, null, Magasin.No.ToString(), "16384") { SystemCache = ctx.UserParams.SystemCache };
+                MetierParametre parametres = new MetierParametre(_Service.ParamsSet, null, Magasin.No.ToString(), "16384") { SystemCache = ctx.UserParams.SystemCache };
                 parametres.SetValue("ParamsRFSInconnue", true);
                 ctx.ChangeParams(parametres);
                 MetierJourneeVente journee = MetierJourneeVente.AutoCreateVente(ctx, Magasin.Jour, Magasin.No, 1, true, true);

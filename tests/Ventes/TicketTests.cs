@@ -5,7 +5,6 @@ using norteRo.QueVeuxTu;
 using norroZo.Parametre;
 using RepDaemon;
 using RepGestionBase;
-using TemplateObjet.ParamsControl;
 using Tests.RepGestionBase;
 using Xunit;
 
@@ -135,21 +134,19 @@ namespace Tests.Ventes
             using (ContexteReplicateur ctx = _Service.Contexte())
             {
                 Magasin.Remplir(ctx, true);
-                ParamsSet set = new ParamsSet();
-                set.AddParam(new Param("OptionVente", "ParamTailleDecimal", "Décimales", ParamType.UStart, 0, ParamLocation.Magasin, ""));
-                MetierParametre parametres = new MetierParametre(set, null, Magasin.No.ToString(), "16384") { SystemCache = ctx.UserParams.SystemCache };
-                parametres.SetValue("ParamTailleDecimal", 2);
+                // les paramètres que déclare piu-Ventes, sans réglage : deux décimales
+                MetierParametre parametres = new MetierParametre(_Service.ParamsSet, null, Magasin.No.ToString(), "16384") { SystemCache = ctx.UserParams.SystemCache };
                 ctx.ChangeParams(parametres);
                 MetierJourneeVente journee = MetierJourneeVente.AutoCreateVente(ctx, Magasin.Jour, Magasin.No, 1, true, true);
                 MetierDebit debit = journee.CreateDebit(ctx, Magasin.Vendeur, false);
                 debit.AddDetail(ctx, Magasin.Code1, TAction.Vente, 1);
-                debit.AddModReg("es", 10m);
-                Assert.Equal(string.Format("{0:n2} €", 20m), debit.GetTicketApi(ctx).TotalAfficher);
+                debit.AddModReg("es", 1.30m);
+                Assert.Equal(string.Format("{0:n2} €", 28.70m), debit.GetTicketApi(ctx).TotalAfficher);
 
-                debit.AddModReg("es", 50m);
-                debit.AddModReg("es", -20m); // la monnaie rendue
+                debit.AddModReg("es", 31.30m);
+                debit.AddModReg("es", -1.30m); // la monnaie rendue
                 debit.Sauvegarde(ctx);
-                Assert.Equal(string.Format("Précédent rendu {0:n2} €", 20m), MetierDebit.LoadLigVte(ctx, debit.GetLigVteNoLigVte().Value).GetTicketApi(ctx).TotalAfficher);
+                Assert.Equal(string.Format("Précédent rendu {0:n2} €", 1.30m), MetierDebit.LoadLigVte(ctx, debit.GetLigVteNoLigVte().Value).GetTicketApi(ctx).TotalAfficher);
             }
         }
     }
