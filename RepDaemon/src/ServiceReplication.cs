@@ -7,6 +7,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -25,6 +26,7 @@ using RepGestionBase.Replication;
 using RepGestionBase.Replication.Utilities;
 using RepGestionBase.Utilitaire.IMessage;
 using norroZo.IMail;
+using norroZo.Parametre;
 using norroZo.Utilitaire;
 using PlugIns;
 using TemplateObjet;
@@ -101,6 +103,8 @@ namespace RepDaemon
             Directory.CreateDirectory(Config.TmpExePath);
             Directory.CreateDirectory(Path.Combine(Config.ZonePath, "spool", "umessage"));
             _CleDeSignature();
+            // Les plugins d'abord : ils déclarent les paramètres que le service lit.
+            PluginManager.DefaultManager.Charger(AppDomain.CurrentDomain.BaseDirectory);
             ProgressTraitment tt = CreateTraitment(LString.From("Démarrage"), "init");
             using (ContexteReplicateur ctx = CreateContext(tt))
             {
@@ -117,7 +121,6 @@ namespace RepDaemon
                 }
                 RefreshDbStatsAsync(ctx).Wait();
             }
-            PluginManager.DefaultManager.Charger(AppDomain.CurrentDomain.BaseDirectory);
             _Connecte = true;
             Start();
             new Thread(_FileTravaux) { Name = "travaux", IsBackground = true }.Start();
@@ -162,7 +165,17 @@ namespace RepDaemon
 
         public override bool HaveChild => IsTLR && _NbReplicateurs > 1;
 
-        public override ParamsSet ParamsSet => new ParamsSet();
+        /// <summary>Les paramètres que déclarent les plugins chargés.</summary>
+        public override ParamsSet ParamsSet
+        {
+            get
+            {
+                ParamsSet set = new ParamsSet();
+                foreach (Plugin plugin in PluginManager.DefaultManager)
+                    plugin.SetParamsList(set);
+                return set;
+            }
+        }
 
         /// <summary>Envoie un message unifié (l'expéditeur donné remplace le profil de l'utilisateur).</summary>
         public override void SendUMessage(ContexteMetier ctx, string subject, string msgBody, string[] destinataires, string targetDirectory = null, UMessageAttachment[] Attachements = null, string expediteur = null)
@@ -322,7 +335,32 @@ namespace RepDaemon
 
         public override RepEnvironment CreateEnvironment()
         {
+            _Parametres.LocalComportement = _ComportementDuMagasin();
             return new RepEnvironment(this, 0, NbReplicateurs, Reglages.NoMagasin, new Rights(), _Parametres, "");
+        }
+
+        /// <summary>
+        /// Le comportement local du magasin du service (son paramètre LocalComportement), gardé en cache jusqu'à ce
+        /// qu'une opération écrive params_magasin.
+        /// </summary>
+        private LocalComportement _ComportementDuMagasin()
+        {
+            return Caches.GetOrCreate(() => new USingleCache<string, LocalComportement>("comportement local", (c, no) =>
+            {
+                using (ProgressTraitment tt = CreateTraitment(LString.From("Comportement local")))
+                {
+                    DbConnection cnx = SqlPool.GetConnection(tt);
+                    try
+                    {
+                        using (ContexteReplicateur ctx = new ContexteReplicateur(tt, new RepEnvironment(this, 0, NbReplicateurs, no, new Rights(), _Parametres, ""), cnx))
+                            return MetierParametre.LoadFromAllMagasinProfil(ctx, Licence, ParamsSet, no, "").LocalComportement;
+                    }
+                    finally
+                    {
+                        SqlPool.Delock(cnx);
+                    }
+                }
+            }, "params_magasin")).Fetch(null, Reglages.NoMagasin);
         }
     }
 }

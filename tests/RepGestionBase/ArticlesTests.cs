@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using RepCommon;
 using RepDaemon;
@@ -16,7 +17,7 @@ namespace Tests.RepGestionBase
     /// Les lignes du jeu d'essai ont des numéros de service 9 (n &amp; 16383 = 9) : le service de test (NUR 1) n'en tient pas compte.
     /// </summary>
     [Collection("Base")]
-    public class ArticlesTests
+    public class ArticlesTests : IDisposable
     {
         // grille du modèle : S, M, L ; autre grille : M, XXL
         private const long Grille = 7000009, AutreGrille = 7016393;
@@ -30,9 +31,20 @@ namespace Tests.RepGestionBase
             return long.Parse(Retours.ListMagic.Single(m => m.Magic == Cle.MagicID).Valeur);
         }
 
-        private static LocalComportement Comportement(RepDaemon.ServiceReplication Service)
+        private readonly List<RepDaemon.ServiceReplication> _Demarres = new List<RepDaemon.ServiceReplication>();
+
+        public void Dispose()
         {
-            return Service.CreateEnvironment().UserParams.LocalComportement;
+            _Demarres.ForEach(s => s.Arreter());
+        }
+
+        /// <summary>Le service démarré du magasin 1, dont le comportement local est gardé dans les paramètres du magasin.</summary>
+        private RepDaemon.ServiceReplication Service(LocalComportement Comportement)
+        {
+            RepDaemon.ServiceReplication service = Base.ServiceDemarre(Mag1);
+            _Demarres.Add(service);
+            service.GarderComportement(Comportement);
+            return service;
         }
 
         /// <summary>Un modèle à grille S, M, L, son critère-modèle, deux magasins d'une monnaie et un article en S au magasin 1 (pva 50).</summary>
@@ -59,8 +71,7 @@ namespace Tests.RepGestionBase
         [Fact]
         public void UnArticleCreeDansUnMagasinPrendSaTailleSesCodesEtSesPrix()
         {
-            RepDaemon.ServiceReplication service = Base.Service();
-            Comportement(service).GenerationGencod = true;
+            RepDaemon.ServiceReplication service = Service(new LocalComportement { GenerationGencod = true });
             using (ContexteReplicateur ctx = service.Contexte())
             {
                 JeuDEssai(ctx);
@@ -104,8 +115,7 @@ namespace Tests.RepGestionBase
         [Fact]
         public void LaDuplicationOuvreLesMagasinsEtLesTaillesDeLaGrille()
         {
-            RepDaemon.ServiceReplication service = Base.Service();
-            Comportement(service).GenerationAllArticle = true;
+            RepDaemon.ServiceReplication service = Service(new LocalComportement { GenerationAllArticle = true });
             using (ContexteReplicateur ctx = service.Contexte())
             {
                 JeuDEssai(ctx);
@@ -119,8 +129,8 @@ namespace Tests.RepGestionBase
                 Assert.Equal(0L, Compter(ctx, "SELECT count(*) FROM article WHERE no_critmod = {0}", Critmod2));
             }
 
-            service = Base.Service();
-            Comportement(service).GenerationAllTaille = true;
+            // le comportement changé est relu par le service
+            service.GarderComportement(new LocalComportement { GenerationAllTaille = true });
             using (ContexteReplicateur ctx = service.Contexte())
             {
                 // les tailles M et L, sans dispotaille, sont ouvertes avec un code-barres chacune

@@ -1,7 +1,9 @@
 using System;
 using LoadResources;
+using norroZo.Parametre;
 using RepDaemon;
 using RepGestionBase;
+using TemplateObjet.ParamsControl;
 using Xunit;
 
 namespace Tests.RepGestionBase
@@ -31,10 +33,12 @@ namespace Tests.RepGestionBase
             return Program.Creer(Reglages());
         }
 
-        /// <summary>Le service démarré, avec sa ligne de rep_replicateur et l'utilisateur admin (mot de passe « secret »).</summary>
-        public static ServiceReplication ServiceDemarre()
+        /// <summary>Le service démarré (du magasin donné), avec sa ligne de rep_replicateur et l'utilisateur admin (mot de passe « secret »).</summary>
+        public static ServiceReplication ServiceDemarre(long NoMagasin = 0)
         {
-            ServiceReplication service = Service();
+            Reglages reglages = Reglages();
+            reglages.NoMagasin = NoMagasin.ToString();
+            ServiceReplication service = Program.Creer(reglages);
             using (ContexteReplicateur ctx = service.Contexte())
             {
                 ctx.SqlExecute("INSERT INTO rep_replicateur (no_rep_replicateur, repconf) VALUES (1, '<RepRemoteConfig/>') ON CONFLICT DO NOTHING");
@@ -42,6 +46,17 @@ namespace Tests.RepGestionBase
             }
             service.Demarrer();
             return service;
+        }
+
+        /// <summary>Garde le comportement local du magasin du service comme le fait la fenêtre des paramètres (paramètre LocalComportement).</summary>
+        public static void GarderComportement(this ServiceReplication Service, LocalComportement Comportement)
+        {
+            using (ContexteReplicateur ctx = Service.Contexte())
+            {
+                MetierParametre parametres = MetierParametre.LoadFromAllMagasinProfil(ctx, null, Service.ParamsSet, Service.Reglages.NoMagasin, "");
+                parametres.SetValue("LocalComportement", Comportement);
+                parametres.Sauvegarde(ctx, true);
+            }
         }
 
         public static ContexteReplicateur Contexte(this ServiceReplication Service)

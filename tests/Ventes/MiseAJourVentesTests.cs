@@ -5,6 +5,7 @@ using norteRo.QueVeuxTu;
 using RepCommon;
 using RepDaemon;
 using RepGestionBase;
+using TemplateObjet.ParamsControl;
 using Tests.RepGestionBase;
 using Xunit;
 
@@ -13,14 +14,14 @@ namespace Tests.Ventes
     /// <summary>
     /// Mise à jour des ventes et clôture (MAJJourneeNF525) : le stock suit les lignes vendues de la période, les
     /// journées se clôturent, le stock négatif laissé par les ventes est couvert par transfert depuis les magasins qui
-    /// en ont ; le service la lance comme sa tâche planifiée.
+    /// en ont, dans la collection par défaut du magasin du service ; le service la lance comme sa tâche planifiée.
     /// </summary>
     [Collection("Base")]
     public class MiseAJourVentesTests : IDisposable
     {
         private const long Magasin2 = Magasin.No + 16384 * 2, Magasin3 = Magasin.No + 16384 * 3;
 
-        private readonly ServiceReplication _Service = Base.ServiceDemarre();
+        private readonly ServiceReplication _Service = Base.ServiceDemarre(Magasin.No);
 
         public void Dispose()
         {
@@ -61,12 +62,23 @@ namespace Tests.Ventes
         [Fact]
         public void LeStockSuitLesVentesLaJourneeSeClotureEtLeStockNegatifEstTransfere()
         {
+            _Service.GarderComportement(new LocalComportement { CollectionDefaut = "Été", NoCollectionDefaut = Magasin.No });
             using (ContexteReplicateur ctx = _Service.Contexte())
             {
                 MetierJourneeVente journee = _Vente(ctx);
                 Assert.Equal(10m, ctx.SqlGet<decimal>("SELECT stock FROM article WHERE no_article = {0}", Magasin.No));
 
-                new MAJJourneeNF525(_Parametres()).MettreAJour(ctx);
+                System.IO.StringWriter journal = new System.IO.StringWriter();
+                System.IO.TextWriter sortie = logger.ULog.Sortie;
+                logger.ULog.Sortie = journal;
+                try
+                {
+                    new MAJJourneeNF525(_Parametres()).MettreAJour(ctx);
+                }
+                finally
+                {
+                    logger.ULog.Sortie = sortie;
+                }
 
                 Assert.Equal(2, ctx.SqlGet<int>("SELECT maj FROM detvte"));
                 Assert.True(ctx.SqlGet<bool>("SELECT cloture FROM entvte WHERE no_entvte = {0}", journee.GetEntVteNoEntVte()));
@@ -74,6 +86,9 @@ namespace Tests.Ventes
                 Assert.Equal(0m, ctx.SqlGet<decimal>("SELECT stock FROM article WHERE no_article = {0}", Magasin.No));
                 Assert.Equal(-1m, ctx.SqlGet<decimal>("SELECT stock FROM article WHERE no_article = {0}", Magasin2));
                 Assert.Equal(0m, ctx.SqlGet<decimal>("SELECT stock FROM article WHERE no_article = {0}", Magasin3));
+                // les transferts sont dans la collection par défaut, dont le nom est au journal
+                Assert.Equal(new[] { Magasin.No }, ctx.SqlList<long>("SELECT DISTINCT no_collection FROM entmvt WHERE no_magasin = {0}", Magasin3).ToArray());
+                Assert.Contains("dans la collection Été", journal.ToString());
             }
         }
 

@@ -1,7 +1,7 @@
 /*
  * Paramètres d'un utilisateur sans réglage enregistré : pas de filtre ni licence,
  * valeurs vides ou nulles, options à faux, saisie ouverte depuis 2000, comportement
- * local par défaut.
+ * local par défaut (ou celui qu'on lui donne).
  */
 namespace TemplateObjet.ParamsControl
 {
@@ -31,6 +31,6 @@ namespace TemplateObjet.ParamsControl
 
         public ISystemCache SystemCache { get; set; }
 
-        public LocalComportement LocalComportement { get; } = new LocalComportement();
+        public LocalComportement LocalComportement { get; set; } = new LocalComportement();
     }
 }

@@ -99,6 +99,7 @@ namespace norroZo.Parametre
                     }
                 }
             }
+            LocalComportement = GetValue("LocalComportement") as LocalComportement ?? new LocalComportement();
             _Modifies.Clear();
         }
 
@@ -362,7 +363,10 @@ namespace norroZo.Parametre
 
         public ISystemCache SystemCache { get; set; }
 
-        public LocalComportement LocalComportement { get; } = new LocalComportement();
+        /// <summary>
+        /// Comportement local : la valeur du paramètre LocalComportement (gardée en XML), lue avec les autres.
+        /// </summary>
+        public LocalComportement LocalComportement { get; private set; } = new LocalComportement();
         #endregion
     }
 }
