@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using LoadResources;
 using NetworkLayer.Comm;
 using RepClient;
@@ -44,7 +43,7 @@ namespace Tests.NetworkLayer
             _Daemon = new TALDABEXDaemon(new IVNWQuery[] {
                 new Requete("ECHO", (s, tt, p) => TALDABEXPacket.BuildResponse(0, "echo:" + p.Data)),
                 new Requete("CHECK", (s, tt, p) => TALDABEXPacket.BuildResponse(0, "ok")),
-                new Requete("LENT", (s, tt, p) => { Thread.Sleep(1000); return TALDABEXPacket.BuildResponse(0, "lent"); }),
+                new Requete("LENT", (s, tt, p) => { Thread.Sleep(2000); return TALDABEXPacket.BuildResponse(0, "lent"); }),
                 new Requete("BOOM", (s, tt, p) => { throw new InvalidOperationException("boom"); }),
                 new Requete("PUSH", (s, tt, p) => {
                     s.SendPacket(tt, TALDABEXPacket.BuildNotice("TOP", "direct"));
@@ -109,7 +108,7 @@ namespace Tests.NetworkLayer
             _Daemon.Start();
             RepStream client = Ouvrir();
             ProgressTraitment annule = new ProgressTraitment("annulé");
-            Task.Delay(200).ContinueWith(t => annule.Cancel());
+            new Thread(() => { Thread.Sleep(200); annule.Cancel(); }).Start();
             Assert.ThrowsAny<OperationCanceledException>(() => client.Send(annule, "LENT"));
             Assert.Equal("echo:suite", client.Send(_tt, "ECHO suite").StrErr);
         }
