@@ -118,6 +118,7 @@ namespace RepDaemon
                 {
                     conf.NoMagasin = Reglages.NoMagasin;
                     Config.RemoteConfiguration = conf;
+                    Zipping = conf.EnableZipping ? TALDABEXZipping.Auto : TALDABEXZipping.Never;
                 }
                 RefreshDbStatsAsync(ctx).Wait();
             }

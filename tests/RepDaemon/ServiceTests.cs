@@ -94,6 +94,30 @@ namespace Tests.ServiceRepDaemon
         }
 
         [Fact]
+        public void LaCompressionDeLaLiaisonSeRegleDansLaConfigurationDuService()
+        {
+            Assert.Equal(TALDABEXZipping.Never, _Service.Zipping);
+            _Service.Arreter();
+            using (ContexteReplicateur ctx = _Service.Contexte())
+                ctx.SqlExecute("UPDATE rep_replicateur SET repconf = '<RepRemoteConfig><EnableZipping>true</EnableZipping></RepRemoteConfig>' WHERE no_rep_replicateur = 1");
+            ServiceReplication service = Base.ServiceDemarre();
+            try
+            {
+                Assert.Equal(TALDABEXZipping.Auto, service.Zipping);
+                RepStream poste = new RepStream();
+                poste.Open(_tt, "127.0.0.1", "admin", "secret", new OpenConfig(), service.ListeningPort);
+                Assert.Equal(ErrorCodes.Ok, poste.Send(_tt, "CTRLREP GETREPSSTATUS").AnswerCode);
+                poste.Close();
+            }
+            finally
+            {
+                service.Arreter();
+                using (ContexteReplicateur ctx = _Service.Contexte())
+                    ctx.SqlExecute("UPDATE rep_replicateur SET repconf = '<RepRemoteConfig/>' WHERE no_rep_replicateur = 1");
+            }
+        }
+
+        [Fact]
         public void LEtatDuServiceArriveParGREPSTAT()
         {
             RepStream poste = Connecter();
