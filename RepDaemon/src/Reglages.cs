@@ -1,7 +1,7 @@
 /*
  * Réglages du service de réplication, lus d'un fichier XML : la base PostgreSQL, l'adresse et le
  * port d'écoute, le dossier de zone, le numéro unique du service (NUR), son numéro de service et
- * son magasin, le proxy, le service superviseur, et les règles de la liaison.
+ * son magasin, le proxy, le service superviseur, et les règles de la liaison (cryptage, certificat du service).
  */
 using System;
 using System.IO;
@@ -40,6 +40,13 @@ namespace RepDaemon
 
         public TALDABEXCrypting Cryptage = TALDABEXCrypting.IfNetworkUnsure;
 
+        public TALDABEXCryptingMethod MethodeCryptage = TALDABEXCryptingMethod.AES;
+
+        /// <summary>Certificat du service (fichier PKCS#12, relatif au fichier de réglages) et son mot de passe : présenté aux clients, sa clé chiffre les clés de session.</summary>
+        public string Certificat = "";
+
+        public string MotDePasseCertificat = "";
+
         /// <summary>Lit les réglages d'un fichier ; le dossier de zone relatif est pris à côté du fichier.</summary>
         public static Reglages Lire(string Fichier)
         {
@@ -48,6 +55,8 @@ namespace RepDaemon
                 r = (Reglages)new XmlSerializer(typeof(Reglages)).Deserialize(lecteur);
             if (!Path.IsPathRooted(r.Zone))
                 r.Zone = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(Fichier)), r.Zone);
+            if (r.Certificat != "")
+                r.Certificat = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(Fichier)), r.Certificat);
             return r;
         }
     }

@@ -90,6 +90,9 @@ namespace RepDaemon
             ListenAddress = IPAddress.Parse(Reglages.Adresse);
             ListenPort = Reglages.Port;
             Crypting = Reglages.Cryptage;
+            CryptingMethod = Reglages.MethodeCryptage;
+            if (Reglages.Certificat != "")
+                ServiceCertificate = new System.Security.Cryptography.X509Certificates.X509Certificate2(Reglages.Certificat, Reglages.MotDePasseCertificat);
             SlotContextCreation += (TALDABEXDaemon d, out object contexte) => contexte = new Session();
         }
 

@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
@@ -6,6 +8,8 @@ using System.Windows.Forms;
 using AvForm;
 using LienSGBDM;
 using LoadResources;
+using NetworkLayer.Comm;
+using RepClient;
 using RepDaemon;
 using TemplateObjet;
 using TemplateRecord;
@@ -51,6 +55,48 @@ namespace Tests.Parametrage
         private static void Valider(Form Fenetre)
         {
             ((Button)Fenetre.Controls.Find("vOk", true).Single()).PerformClick();
+        }
+
+        [Fact]
+        public void LeCertificatDuServiceSImporteDepuisLeServiceEtCrypteLaLiaison()
+        {
+            string dossier = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            string p12 = Path.Combine(dossier, "service.p12");
+            // PKCS#12 chiffré en 3DES, que Mono sait lire
+            Process.Start("sh", $"-c \"cd {dossier} && openssl req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=127.0.0.1 -keyout cle.pem -out cert.pem 2>/dev/null && openssl pkcs12 -export -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1 -in cert.pem -inkey cle.pem -passout pass:secret -out service.p12\"").WaitForExit();
+            Reglages reglages = Base.Reglages();
+            reglages.Cryptage = TALDABEXCrypting.Always;
+            reglages.MethodeCryptage = TALDABEXCryptingMethod.DES3;
+            reglages.Certificat = p12;
+            reglages.MotDePasseCertificat = "secret";
+            ServiceReplication service = Base.ServiceDemarre(reglages);
+            SGBDM.Connecter(new ProgressTraitment(LString.From("fiche"), null, null), "127.0.0.1", _Service.ListeningPort, "admin", "secret", Base.Reglages().Base);
+            try
+            {
+                using (Reponses reponses = new Reponses())
+                using (Form parent = new Form())
+                {
+                    parent.Show();
+                    Form fenetre = RecordSQLObject.Ouvrir(TypeFiche, "", parent, () => { });
+                    RecordSQLObject fiche = fenetre.Controls.OfType<RecordSQLObject>().Single();
+                    Saisir(fiche, "vTextBox1", "127.0.0.1");
+                    Saisir(fiche, "vTextBox2", service.ListeningPort.ToString());
+                    ((MenuItem)fiche.GetType().GetField("vMenuItem2", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(fiche)).PerformClick();
+                    string empreinte = new X509Certificate2(p12, "secret").Thumbprint;
+                    ThemesTests.Attendre(() => fiche.Controls.Find("vLabelCertif", true).Single().Text.Contains(empreinte), () => string.Join("\n", reponses.Messages));
+                    fenetre.Close();
+                }
+                // La clé de session d'un poste passe sous la clé du certificat, puis la liaison est cryptée.
+                RepStream poste = new RepStream();
+                poste.Open(new ProgressTraitment(LString.From("poste"), null, null), "127.0.0.1", "admin", "secret", new OpenConfig { ignore_certificate = true }, service.ListeningPort);
+                Assert.Equal("16384", poste.CurrentUser.No_Profil);
+                poste.Close();
+            }
+            finally
+            {
+                service.Arreter();
+                Directory.Delete(dossier, true);
+            }
         }
 
         [Fact]

@@ -38,7 +38,13 @@ namespace Tests.RepGestionBase
         {
             Reglages reglages = Reglages();
             reglages.NoMagasin = NoMagasin.ToString();
-            ServiceReplication service = Program.Creer(reglages);
+            return ServiceDemarre(reglages);
+        }
+
+        /// <summary>Le service démarré sur les réglages donnés, avec sa ligne de rep_replicateur et l'utilisateur admin (mot de passe « secret »).</summary>
+        public static ServiceReplication ServiceDemarre(Reglages Reglages)
+        {
+            ServiceReplication service = Program.Creer(Reglages);
             using (ContexteReplicateur ctx = service.Contexte())
             {
                 ctx.SqlExecute("INSERT INTO rep_replicateur (no_rep_replicateur, repconf) VALUES (1, '<RepRemoteConfig/>') ON CONFLICT DO NOTHING");
