@@ -936,6 +936,20 @@ CREATE TABLE IF NOT EXISTS marque (
     quarantaine integer NOT NULL DEFAULT 0
 );
 
+-- 008 LiveQuery : colonnes que les requêtes en direct lisent (achats et comptes d'un membre ou d'une
+-- famille client, stock et commandes d'un critère-modèle)
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS t_symbole varchar(8) NOT NULL DEFAULT '';
+ALTER TABLE magasin ADD COLUMN IF NOT EXISTS t_nomsociete varchar(64) NOT NULL DEFAULT '';
+ALTER TABLE marque ADD COLUMN IF NOT EXISTS nom varchar(64) NOT NULL DEFAULT '';
+ALTER TABLE modele ADD COLUMN IF NOT EXISTS coderef bigint;
+ALTER TABLE critmod ADD COLUMN IF NOT EXISTS coderef bigint;
+ALTER TABLE article ADD COLUMN IF NOT EXISTS qrev numeric(15,3) NOT NULL DEFAULT 0;
+ALTER TABLE article ADD COLUMN IF NOT EXISTS cde numeric(15,3) NOT NULL DEFAULT 0;
+ALTER TABLE article ADD COLUMN IF NOT EXISTS qvt numeric(15,3) NOT NULL DEFAULT 0;
+ALTER TABLE ligcde ADD COLUMN IF NOT EXISTS date_liv date;
+ALTER TABLE detcde ADD COLUMN IF NOT EXISTS qt_liv numeric(15,3) NOT NULL DEFAULT 0;
+ALTER TABLE detcde ADD COLUMN IF NOT EXISTS qt_ann numeric(15,3) NOT NULL DEFAULT 0;
+
 CREATE TABLE IF NOT EXISTS grille_taille (
     no_grille_taille bigint PRIMARY KEY,
     libelle varchar(64) NOT NULL DEFAULT '',

@@ -94,6 +94,30 @@ namespace Tests.ServiceRepDaemon
         }
 
         [Fact]
+        public void LesRequetesEnDirectDesMembresEtDuStockRendentLeursLignes()
+        {
+            using (ContexteReplicateur ctx = _Service.Contexte())
+            {
+                ctx.SqlExecute("DELETE FROM detvte; DELETE FROM ligvte; DELETE FROM entvte; DELETE FROM modreg; DELETE FROM reglement; DELETE FROM article; DELETE FROM detcde; DELETE FROM ligcde; DELETE FROM entcde; DELETE FROM magasin WHERE no_magasin = 11");
+                ctx.SqlExecute("INSERT INTO magasin (no_magasin, code_magasin, nom, t_symbole, t_nomsociete) VALUES (11, 'M11', 'Nantes', '€', 'Société')");
+                ctx.SqlExecute("INSERT INTO entvte (no_entvte, no_magasin) VALUES (1, 11); INSERT INTO ligvte (no_ligvte, no_entvte, no_carte) VALUES (1, 1, 5); INSERT INTO detvte (no_detvte, no_ligvte, no_article, qt_vte) VALUES (1, 1, 12, 2)");
+                ctx.SqlExecute("INSERT INTO reglement (no_reglement) VALUES (1); INSERT INTO modreg (no_modreg, no_ligvte, no_reglement, rg) VALUES (1, 1, 1, 30)");
+                ctx.SqlExecute("INSERT INTO article (no_article, no_critmod, no_magasin, stock, qrev, cde, qvt) VALUES (12, 3, 11, 4, 1, 6, 2); INSERT INTO entcde (no_entcde) VALUES (1)");
+                ctx.SqlExecute("INSERT INTO ligcde (no_ligcde, no_entcde, date_liv) VALUES (1, 1, '2027-03-01'); INSERT INTO detcde (no_detcde, no_ligcde, no_article, qt_cde, qt_liv, qt_ann) VALUES (1, 1, 12, 5, 1, 1)");
+            }
+            RepStream poste = Connecter();
+            Func<LiveQuery.Queries, string[], string[]> ligne = (requete, args) => new LiveQuery(requete, args).Query(_tt, poste).lignes.Single();
+            Assert.Equal("Société", ligne(LiveQuery.Queries.AchatsMembre, new[] { "5" })[15]);
+            Assert.Equal(30m, decimal.Parse(ligne(LiveQuery.Queries.ComptesMembre, new[] { "5" })[3]));
+            string[] stock = ligne(LiveQuery.Queries.StockCdeCritMod, new[] { "3", "11" });
+            Assert.Equal(new[] { 3m, 6m, 2m }, new[] { stock[4], stock[5], stock[7] }.Select(decimal.Parse));
+            Assert.NotEqual("", stock[6]);
+            poste.Close();
+            using (ContexteReplicateur ctx = _Service.Contexte())
+                ctx.SqlExecute("DELETE FROM magasin WHERE no_magasin = 11");
+        }
+
+        [Fact]
         public void LaCompressionDeLaLiaisonSeRegleDansLaConfigurationDuService()
         {
             Assert.Equal(TALDABEXZipping.Never, _Service.Zipping);
