@@ -2,8 +2,8 @@
  * Le plugin « RepDaemon » : les tâches planifiées du service lui-même, que chaque service
  * reçoit à sa création (CronTache.CreateCronTaskForNewRep) : purge du dossier temporaire,
  * recherche de mises à jour, remise en exploitation des opérations en erreur, maintenance
- * de la base ; et la mise à jour des ventes avec la clôture des journées (MAJJourneeNF525 de
- * piu-Ventes), réglée par la tâche.
+ * de la base (balayage de la quarantaine, VACUUM) ; et la mise à jour des ventes avec la
+ * clôture des journées (MAJJourneeNF525 de piu-Ventes), réglée par la tâche.
  */
 using System;
 using System.Collections.Generic;
@@ -16,6 +16,7 @@ using RepCommon;
 using RepCommon.Utilitaires;
 using RepGestionBase;
 using RepGestionBase.Replication;
+using RepGestionBase.Utilitaire;
 using evroBex;
 
 namespace RepDaemon
@@ -112,12 +113,22 @@ namespace RepDaemon.TachesCron
     }
 
     /// <summary>
-    /// Nettoie et analyse la base (VACUUM ANALYZE).
+    /// Balaie les lignes en quarantaine et les codes-barres orphelins des tables de la base (Balai ; les tables
+    /// rep_* de la réplication sont des tables système, qu'il laisse), puis la nettoie et l'analyse (VACUUM ANALYZE).
     /// </summary>
     public class BDDMaintenance : CronTache
     {
         protected override void Run(ContexteReplicateur ctx, CronTacheRunOutArgs OutArgs)
         {
+            InfoTables schema = new InfoTables();
+            ctx.SqlForEach("SELECT table_name, column_name FROM information_schema.columns WHERE table_schema = ANY (current_schemas(false)) ORDER BY table_name, ordinal_position", (DataZalvaren r) =>
+            {
+                InfoTable table = schema.ReturnObject(r.GetString(0));
+                if (table == null)
+                    schema.Add(table = new InfoTable(r.GetString(0), r.GetString(0).StartsWith("rep_") ? TypeTable.Systeme : TypeTable.Normal));
+                table.Champs.Add(new InfoChamp(r.GetString(1)));
+            });
+            OutArgs.Message = LoadPack.StringFormat("{0} ligne(s) en quarantaine supprimée(s)", new Balai().Balayage(ctx.ProgressTraitment, ctx.SqlConnection, ctx.RepEnvironment, schema));
             using (ctx.LogDoing("Maintenance de la base"))
                 ctx.SqlExecute("VACUUM ANALYZE");
         }
