@@ -2,8 +2,9 @@
  * Le plugin « RepDaemon » : les tâches planifiées du service lui-même, que chaque service
  * reçoit à sa création (CronTache.CreateCronTaskForNewRep) : purge du dossier temporaire,
  * recherche de mises à jour, remise en exploitation des opérations en erreur, maintenance
- * de la base (balayage de la quarantaine, VACUUM) ; et la mise à jour des ventes avec la
- * clôture des journées (MAJJourneeNF525 de piu-Ventes), réglée par la tâche.
+ * de la base (balayage de la quarantaine, VACUUM) ; les vues des statistiques de la vitrine
+ * (MaterialView de norteRo) ; et la mise à jour des ventes avec la clôture des journées
+ * (MAJJourneeNF525 de piu-Ventes), réglée par la tâche.
  */
 using System;
 using System.Collections.Generic;
@@ -37,6 +38,7 @@ namespace RepDaemon
                 new PluginCronTache(LoadPack.Translate("Recherche de mises à jour"), typeof(TachesCron.SearchUpdate), null, groupe, new CSTRights[0]),
                 new PluginCronTache(LoadPack.Translate("Remise en exploitation des opérations râtées"), typeof(TachesCron.RepostOperations), null, groupe, new CSTRights[0]),
                 new PluginCronTache(LoadPack.Translate("Maintenance de la base"), typeof(TachesCron.BDDMaintenance), null, groupe, new CSTRights[0]),
+                new PluginCronTache(LoadPack.Translate("Vues des statistiques de la vitrine"), typeof(TachesCron.MaterialView), null, groupe, new CSTRights[0]),
                 new PluginCronTache(LoadPack.Translate("Mise à jour des ventes et clôture"), typeof(TachesCron.MAJVentes), "RepCommon.ParameCaisse, piu-Ventes", groupe, new CSTRights[0])
             };
         }
@@ -131,6 +133,17 @@ namespace RepDaemon.TachesCron
             OutArgs.Message = LoadPack.StringFormat("{0} ligne(s) en quarantaine supprimée(s)", new Balai().Balayage(ctx.ProgressTraitment, ctx.SqlConnection, ctx.RepEnvironment, schema));
             using (ctx.LogDoing("Maintenance de la base"))
                 ctx.SqlExecute("VACUUM ANALYZE");
+        }
+    }
+
+    /// <summary>
+    /// Crée et rafraîchit les vues matérialisées des statistiques de la vitrine.
+    /// </summary>
+    public class MaterialView : CronTache
+    {
+        protected override void Run(ContexteReplicateur ctx, CronTacheRunOutArgs OutArgs)
+        {
+            norteRo.Utilitaire.MaterialView.traitement(ctx);
         }
     }
 

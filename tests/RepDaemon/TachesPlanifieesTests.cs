@@ -1,4 +1,6 @@
 using System;
+using norroZo.Utilitaire;
+using PlugIns;
 using RepDaemon;
 using RepGestionBase;
 using Tests.RepGestionBase;
@@ -37,6 +39,19 @@ namespace Tests.ServiceRepDaemon
             finally
             {
                 service.Arreter();
+            }
+        }
+
+        [Fact]
+        public void LePluginRepDaemonOffreLesVuesDeLaVitrineCommeTachePlanifiee()
+        {
+            using (ContexteReplicateur ctx = Base.Service().Contexte())
+            {
+                PluginManager.DefaultManager.Charger(typeof(PluginRepDaemon).Assembly);
+                CronTache tache = CronTache.CreateFromOperation("RepDaemon|RepDaemon.TachesCron.MaterialView");
+                Assert.IsType<RepDaemon.TachesCron.MaterialView>(tache);
+                Assert.Equal("Vues des statistiques de la vitrine", tache.PluginInfos.Title);
+                Assert.Contains("UEG 0x02000095", tache.Run(ctx, "test"));
             }
         }
     }
