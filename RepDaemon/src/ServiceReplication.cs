@@ -27,6 +27,7 @@ using RepGestionBase.Replication.Utilities;
 using RepGestionBase.Utilitaire.IMessage;
 using norroZo.IMail;
 using norroZo.Parametre;
+using norroZo.Right;
 using norroZo.Utilitaire;
 using PlugIns;
 using TemplateObjet;
@@ -225,7 +226,9 @@ namespace RepDaemon
                         {
                             CronTache tache = CronTache.CreateFromDefinition(CronTache.LoadDefinitionAsync(ctx, no).GetAwaiter().GetResult());
                             nb++;
-                            tache.Run(ctx, LoadPack.StringFormat("le service n°{0}", Reglages.NoReplicateur));
+                            // La tâche s'exécute dans le contexte du profil de sa définition (sans profil : celui du service).
+                            using (ContexteReplicateur ctxTache = CreateContext(tt, tache.NoProfil == "0" ? null : tache.NoProfil))
+                                tache.Run(ctxTache, LoadPack.StringFormat("le service n°{0}", Reglages.NoReplicateur));
                         }
                         catch (Exception e)
                         {
@@ -365,6 +368,18 @@ namespace RepDaemon
                     }
                 }
             }, "params_magasin")).Fetch(null, Reglages.NoMagasin);
+        }
+
+        /// <summary>Un contexte du service ; pour un profil, il porte son numéro, le nom de son utilisateur et ses droits.</summary>
+        public override ContexteReplicateur CreateContext(ProgressTraitment progressTraitment, string noProfil = null)
+        {
+            ContexteReplicateur ctx = base.CreateContext(progressTraitment, noProfil);
+            if (!string.IsNullOrEmpty(noProfil))
+            {
+                ctx.ChangeParams(new ParametresProfil(_Parametres, noProfil, _Parametres.SystemCache.Profils.GetByNo(noProfil).Nom));
+                ctx.ChangeRights(MetierParametreRight.GetCacheRights(ctx, noProfil));
+            }
+            return ctx;
         }
     }
 }

@@ -132,6 +132,22 @@ namespace Tests.norroZo
         }
 
         [Fact]
+        public void UnContexteDuServicePourUnProfilEnvoieASonNom()
+        {
+            string sujet = "Profil " + Guid.NewGuid().ToString("N");
+            using (ContexteReplicateur ctx = _Service.CreateContext(_Service.CreateTraitment(LString.From("test"), "test"), "16384"))
+            {
+                Assert.Equal("admin", ctx.UserParams.Username);
+                Assert.Equal(new IOLicence.Rights(true).Count, ctx.Rights.Count);
+                ctx.SqlExecute("UPDATE profil SET email = 'admin@exemple.fr' WHERE no_profil = 16384");
+                _Service.SendUMessage(ctx, sujet, "<p>Bonjour</p>", new[] { "client@exemple.fr" });
+                ctx.SqlExecute("UPDATE profil SET email = '' WHERE no_profil = 16384");
+                Assert.Equal(sujet, ctx.SqlGet<string>("SELECT sujet FROM messagerie WHERE no_profil = 16384 AND boite = 'envoye'"));
+            }
+            Assert.Contains("Admin via BOUTIQUE", _Courrier(sujet));
+        }
+
+        [Fact]
         public void UnMailRefuseEstReessayeApresSonDelai()
         {
             _Service.Config.RemoteConfiguration.SmtpPort = 1;
