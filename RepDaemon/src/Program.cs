@@ -47,7 +47,7 @@ namespace RepDaemon
         /// <summary>Crée le service avec ses requêtes.</summary>
         public static ServiceReplication Creer(Reglages Reglages)
         {
-            return new ServiceReplication(Reglages, new Requete[] { new RequeteLogin(), new RequeteLive(), new RequeteOperation(), new RequeteTransaction(), new RequeteControle(), new RequeteTravail(), new RequeteImportSchema() });
+            return new ServiceReplication(Reglages, new Requete[] { new RequeteLogin(), new RequeteLive(), new RequeteOperation(), new RequeteTransaction(), new RequeteControle(), new RequeteTravail(), new RequeteFichier(), new RequeteImportSchema() });
         }
     }
 }

@@ -2,7 +2,8 @@
  * Les requêtes que sert le service : la connexion d'un utilisateur (LOGIN, vérifiée sur la table
  * profil), les requêtes en direct (LIVEQUERY), l'application d'une opération envoyée par un poste
  * (OPERATION, le travail en XML, réponse : les retours en XML) et les transactions des postes
- * (TRANSACTION BEGIN, ADD, COMMIT, ROLLBACK), les travaux mis dans sa file (WORK), et les commandes
+ * (TRANSACTION BEGIN, ADD, COMMIT, ROLLBACK), les travaux mis dans sa file (WORK), les fichiers reçus
+ * dans son dossier de zone (SENDFILE), et les commandes
  * de contrôle (CTRLREP GETREPSSTATUS, qui pousse l'état du service par la notification GREPSTAT). Hors LOGIN, une requête demande
  * une session connectée.
  */
@@ -172,6 +173,23 @@ namespace RepDaemon
             using (ContexteReplicateur ctx = Contexte(slot, tt))
                 Service(slot).EnqueueWork(ctx, travail, date);
             return Ok("");
+        }
+    }
+
+    /// <summary>
+    /// Fichier qu'un poste envoie au service : son nom dans le dossier de zone sur la première ligne (vide : un
+    /// fichier temporaire), puis son contenu en base 64 ; réponse : le chemin écrit.
+    /// </summary>
+    public class RequeteFichier : Requete
+    {
+        public override string GetQueryCmd() => "SENDFILE";
+
+        public override TALDABEXPacket ExecuteQuery(TALDABEXSlot slot, ProgressTraitment tt, TALDABEXPacket ReceivedPacket, object[] args)
+        {
+            string[] parties = ReceivedPacket.Data.Split(new[] { '\n' }, 2);
+            using (ContexteReplicateur ctx = Contexte(slot, tt))
+            using (MemoryStream contenu = new MemoryStream(Convert.FromBase64String(parties[1])))
+                return Ok(ctx.SendFilesToReplicateur(contenu, parties[0] == "" ? null : parties[0]));
         }
     }
 

@@ -115,11 +115,19 @@ namespace Tests.norroZo
         public void UnMessageDUnPosteEstMisDansLaFileDuService()
         {
             string sujet = "Poste " + Guid.NewGuid().ToString("N");
+            string dossier = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             SGBDM.Connecter(new ProgressTraitment(LString.From("poste"), null, null), "127.0.0.1", _Service.ListeningPort, "admin", "secret", Base.Reglages().Base);
             try
             {
                 UMessage message = new UMessage { Subject = sujet, BigBody = "<p>Bonjour</p>" };
-                message.AddRecipient("admin");
+                message.AddRecipients("admin;client@exemple.fr;file://" + dossier);
+                // Les pièces jointes partent au service (SENDFILE) avant le message.
+                foreach (string nom in new[] { "un.txt", "deux.txt" })
+                {
+                    string piece = Path.GetTempFileName();
+                    File.WriteAllText(piece, nom);
+                    message.AddAttachment(UMessageAttachment.CreateFromFile(piece, nom));
+                }
                 using (ContexteFrontEnd poste = new ContexteFrontEnd(new ProgressTraitment(LString.From("poste"), null, null)))
                     message.Send(poste);
             }
@@ -128,7 +136,15 @@ namespace Tests.norroZo
                 SGBDM.Deconnecter();
             }
             using (ContexteReplicateur ctx = _Service.Contexte())
-                Assert.Equal(sujet, ctx.SqlGet<string>("SELECT sujet FROM messagerie WHERE no_profil = 16384 AND boite = 'recu'"));
+                Assert.Equal("admin", ctx.SqlGet<string>("SELECT expediteur FROM messagerie WHERE no_profil = 16384 AND boite = 'recu' AND sujet = {0}", sujet));
+            string mail = _Courrier(sujet);
+            Assert.Contains("un.txt", mail);
+            Assert.Contains("deux.txt", mail);
+            for (int i = 0; i < 50 && Directory.GetFiles(dossier).Length < 2; i++)
+                Thread.Sleep(100);
+            Assert.Equal("un.txt", File.ReadAllText(Path.Combine(dossier, "un.txt")));
+            Assert.Equal("deux.txt", File.ReadAllText(Path.Combine(dossier, "deux.txt")));
+            Directory.Delete(dossier, true);
         }
 
         [Fact]

@@ -1,7 +1,7 @@
 /*
  * Le contexte métier d'un poste : il lit la base par les connexions directes du poste et envoie
  * ses opérations au service de réplication par la liaison (requêtes OPERATION et TRANSACTION),
- * qui les applique et rend leurs retours.
+ * qui les applique et rend leurs retours, et ses fichiers (requête SENDFILE).
  */
 using System;
 using System.IO;
@@ -125,9 +125,14 @@ namespace LienSGBDM
             _Envoyer("WORK", (executionDate == default(DateTime) ? "" : executionDate.ToString("o", System.Globalization.CultureInfo.InvariantCulture)) + "\n" + Work.ToXml());
         }
 
+        /// <summary>Le fichier est envoyé au service (requête SENDFILE), qui l'écrit dans son dossier de zone ; rend le chemin écrit.</summary>
         public override string SendFilesToReplicateur(Stream data, string filename_to = null)
         {
-            throw new NotSupportedException(LoadResources.LoadPack.Translate("L'envoi de fichiers au service n'est pas servi"));
+            using (MemoryStream contenu = new MemoryStream())
+            {
+                data.CopyTo(contenu);
+                return _Envoyer("SENDFILE", (filename_to ?? "") + "\n" + Convert.ToBase64String(contenu.ToArray()));
+            }
         }
 
         /// <summary>Un poste n'a pas de connexion à lui où régler l'optimiseur : chaque lecture prend une connexion du pool.</summary>

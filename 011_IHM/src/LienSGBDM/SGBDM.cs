@@ -33,7 +33,7 @@ namespace LienSGBDM
             Replicateur = liaison;
             ListeConnexions = pool;
             AvTextBox.AvRechFile.ListeConnexions = pool;
-            Parametres = new ParametresParDefaut { No_Profil = liaison.CurrentUser.No_Profil };
+            Parametres = new ParametresParDefaut { No_Profil = liaison.CurrentUser.No_Profil, Username = liaison.CurrentUser.Name };
         }
 
         public static void Deconnecter()
