@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using IOLicence;
@@ -229,10 +228,7 @@ namespace RepGestionBase
                     try
                     {
                         _Compteur++;
-                        NoReturns rets = Op.TraitementOperation(this.ProgressTraitment, this.RepEnvironment, conn);
-                        // Les caches qui dépendent des tables écrites sont à relire.
-                        Daemon.Caches.Invalidate(this, Op.Instructions.Select(i => i.Table), true);
-                        return rets;
+                        return Op.TraitementOperation(this.ProgressTraitment, this.RepEnvironment, conn);
                     }
                     finally
                     {

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using LienSGBDM;
 using LoadResources;
+using norroZo.Right;
 using RepDaemon;
 using RepGestionBase;
 using RepGestionBase.Replication;
@@ -68,6 +69,22 @@ namespace Tests.IHM
                 Instructions fautive = new Instructions();
                 fautive.Add(new InstructionUpdate(_T, new Field[] { new Field("libelle", "x") }, "999"));
                 Assert.Throws<RepException>(() => ctx.SendToReplicateur(fautive));
+            }
+        }
+
+        [Fact]
+        public void UneTransactionDuPosteFaitRelireLesCachesDuService()
+        {
+            using (ContexteReplicateur service = _Service.Contexte())
+            using (ContexteFrontEnd ctx = new ContexteFrontEnd(new ProgressTraitment(LString.From("poste"), null, null)))
+            {
+                service.SqlExecute("DELETE FROM profil WHERE no_profil = 32770; INSERT INTO profil (no_profil, utilisateur, rights) VALUES (32770, 'caissiere', '')");
+                Assert.Empty(MetierParametreRight.GetCacheRights(service, "32770"));
+                ctx.Transaction();
+                ctx.SendToReplicateur(new Instructions { new InstructionDelete("profil", "32770") });
+                ctx.Commit();
+                // Le profil supprimé n'est plus servi par le cache.
+                Assert.ThrowsAny<Exception>(() => MetierParametreRight.GetCacheRights(service, "32770"));
             }
         }
     }

@@ -678,6 +678,9 @@ namespace RepGestionBase.Replication
                                     Daemon._ExecuteTriggersOn(TriggerCtx, OpContext._TriggersCtx, Op);
 
                                 Daemon._FinalizeTriggersOn(TriggerCtx, OpContext._TriggersCtx);
+
+                                // Les caches qui dépendent des tables écrites sont à relire.
+                                Daemon.Caches.Invalidate(TriggerCtx, OpContext._TriggersCtx.Operations.SelectMany(o => o.Instructions.Select(i => i.Table)), true);
                             }
                         }
                     }
