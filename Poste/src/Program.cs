@@ -1,7 +1,8 @@
 /*
  * Le poste client : il se connecte au service de réplication (utilisateur et mot de passe donnés en
  * arguments ou demandés) et à la base, charge les greffons de son dossier et les paramètres de
- * l'utilisateur, puis ouvre la fenêtre principale. Un refus de connexion est
+ * l'utilisateur, puis ouvre la fenêtre principale ; ses journaux et audits NF525 s'écrivent dans son
+ * dossier, à côté de ses paramètres. Un refus de connexion est
  * dit à l'utilisateur et le programme sort avec le code 1.
  *
  * Arguments : --hote H --port P --base CHAINE --utilisateur U --motdepasse M (tous facultatifs ;
@@ -54,6 +55,8 @@ namespace Poste
                 return 1;
             }
 
+            // Journaux et audits NF525 du poste dans son dossier, à côté de ses paramètres.
+            logger.ULogSystem.Courant = new logger.ULogSystem(System.IO.Path.GetDirectoryName(MetierParametre.FichierLocal), SGBDM.Replicateur.CurrentService.NUR);
             PlugIns.PluginManager.DefaultManager.Charger(AppDomain.CurrentDomain.BaseDirectory);
             ChargerParametres();
             try

@@ -1,9 +1,11 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using AvForm;
 using LienSGBDM;
 using LoadResources;
+using norroZo.Parametre;
 using PlugIns;
 using Poste;
 using RepDaemon;
@@ -64,6 +66,40 @@ namespace Tests.PosteClient
             }
             SGBDM.Deconnecter();
             Assert.False(SGBDM.Replicateur.Connected);
+        }
+
+        [Fact]
+        public void LePosteEcritSesAuditsDansSonDossier()
+        {
+            string ancien = MetierParametre.FichierLocal;
+            logger.ULogSystem systeme = logger.ULogSystem.Courant;
+            string dossier = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            MetierParametre.FichierLocal = Path.Combine(dossier, "parametres.xml");
+            // Une fois la fenêtre principale ouverte : un audit NF525, puis la fermeture.
+            FenetrePrincipale[] avant = Application.OpenForms.OfType<FenetrePrincipale>().ToArray();
+            System.Windows.Forms.Timer minuteur = new System.Windows.Forms.Timer { Interval = 100 };
+            minuteur.Tick += (s, e) =>
+            {
+                FenetrePrincipale fenetre = Application.OpenForms.OfType<FenetrePrincipale>().Except(avant).FirstOrDefault();
+                if (fenetre == null)
+                    return;
+                minuteur.Stop();
+                logger.ULog.AppLog.NF525.Audit320_Abandonvente("vente 1");
+                fenetre.Close();
+            };
+            minuteur.Start();
+            try
+            {
+                Assert.Equal(0, Poste.Program.Main(new[] { "--port", _Service.ListeningPort.ToString(), "--base", Base.Reglages().Base, "--utilisateur", "admin", "--motdepasse", "secret" }));
+                Assert.Contains("Abandonvente", File.ReadAllText(Directory.GetFiles(Path.Combine(dossier, "audit-nf525"), "*.log", SearchOption.AllDirectories).Single()));
+            }
+            finally
+            {
+                minuteur.Dispose();
+                MetierParametre.FichierLocal = ancien;
+                logger.ULogSystem.Courant = systeme;
+                Directory.Delete(dossier, true);
+            }
         }
 
         [Fact]
