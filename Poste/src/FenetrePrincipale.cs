@@ -168,7 +168,15 @@ namespace Poste
             {
                 using (OpenFileDialog choix = new OpenFileDialog { Filter = LoadPack.Translate("Thème") + "|*.xml" })
                     if (choix.ShowDialog(this) == DialogResult.OK)
-                        Parametrage.ThemesFichier.Appliquer(choix.FileName, this);
+                        try
+                        {
+                            Parametrage.ThemesFichier.Appliquer(choix.FileName, this);
+                        }
+                        catch (Exception x)
+                        {
+                            // Un contenu que la lecture du thème refuse : le fichier n'est pas un thème.
+                            MessageBox.Show(this, x is InvalidOperationException ? LoadPack.Translate("Le fichier n'est pas un fichier de thème !") : x.Message, LoadPack.Translate("Appliquer un thème"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        }
             }));
             _Ajouter(parametrage, "Port d'impression", () =>
             {

@@ -160,10 +160,8 @@ namespace ZalvarenControl
                         Items.Add(valeur);
                     }
                 }
-                if (Selection != null)
-                {
-                    SelectedItem = Selection;
-                }
+                // Une liste d'énumération tient toujours une valeur : la première, faute de sélection.
+                SelectedItem = Selection ?? (Items.Count > 0 ? Items[0] : null);
             }
             finally
             {
