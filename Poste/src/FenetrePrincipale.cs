@@ -89,12 +89,23 @@ namespace Poste
             {
                 VMultiButton choix = new VMultiButton(LoadPack.Translate("Type de serveur de fichiers"), LoadPack.Translate("Choisissez le type du serveur"));
                 choix.BuildFromEnum(typeof(FtpClient.TypeServeur));
+                _Resultat(choix, () => choix.DialogResult == DialogResult.OK ? LoadPack.StringFormat("Type de serveur choisi : {0}", EnumDescription.ReturnDescription(choix.Selected)) : null);
                 return choix;
             });
-            _Ajouter(outils, "Magasins d'un transfert", () => new VMagTransfertChooser());
+            _Ajouter(outils, "Magasins d'un transfert", () =>
+            {
+                VMagTransfertChooser choix = new VMagTransfertChooser();
+                _Resultat(choix, () => choix.DialogResult == DialogResult.OK ? LoadPack.StringFormat("Transfert du magasin n°{0} vers le magasin n°{1}", choix.SelectedEmetteur, choix.SelectedRecepteur) : null);
+                return choix;
+            });
             _Ajouter(outils, "Stock en direct", () => new FenetreStockEnDirect());
             _Ajouter(outils, "Gestion des appareils", () => new Parametrage.AppAccess.AppManager());
-            _Ajouter(outils, "Jumelage avec un service", () => new Parametrage.AppAccess.AppBind());
+            _Ajouter(outils, "Jumelage avec un service", () =>
+            {
+                Parametrage.AppAccess.AppBind jumelage = new Parametrage.AppAccess.AppBind();
+                _Resultat(jumelage, () => jumelage.BindResult == null ? null : LoadPack.StringFormat("Appareil jumelé : identifiant {0}", jumelage.BindResult.Guid));
+                return jumelage;
+            });
             ToolStripMenuItem web = new ToolStripMenuItem(LoadPack.Translate("Applications web"));
             _Ajouter(web, "Compagnon", () => new WebAppCompagnon());
             _Ajouter(web, "Tâches du compagnon", () => new WebAppTask());
@@ -119,6 +130,19 @@ namespace Poste
                 else
                     fenetre.Show(this);
             }));
+        }
+
+        /// <summary>
+        /// Montre le résultat d'un dialogue (null : aucun) quand il se ferme.
+        /// </summary>
+        private void _Resultat(Form Dialogue, Func<string> Texte)
+        {
+            Dialogue.FormClosed += (s, e) =>
+            {
+                string texte = Texte();
+                if (texte != null)
+                    MessageBox.Show(this, texte, Dialogue.Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            };
         }
 
         /// <summary>

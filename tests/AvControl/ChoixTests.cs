@@ -31,6 +31,8 @@ namespace Tests.Controles
                 Assert.Equal(FtpClient.TypeServeur.SFTP, choix.Selected);
                 Assert.Equal(DialogResult.OK, choix.DialogResult);
                 Assert.Equal(1, fermetures);
+                // Le poste dit le choix.
+                PosteOuvert.Attendre(() => poste.Messages.Contains("Type de serveur choisi : SFTP"));
 
                 VMagTransfertChooser transfert = poste.Ouvrir<VMagTransfertChooser>("Outils", "Magasins d'un transfert");
                 PosteOuvert.Controle<AvRechFile>(transfert, "avRechFileMagE").Text = "par";
@@ -43,6 +45,7 @@ namespace Tests.Controles
                 Assert.Equal(DialogResult.OK, transfert.DialogResult);
                 Assert.Equal(16385, transfert.SelectedEmetteur);
                 Assert.Equal(32769, transfert.SelectedRecepteur);
+                PosteOuvert.Attendre(() => poste.Messages.Contains("Transfert du magasin n°16385 vers le magasin n°32769"));
             }
         }
 

@@ -250,6 +250,7 @@ namespace Tests.Parametrage
                 PosteOuvert.Cliquer(suivant);
                 PosteOuvert.Attendre(() => jumelage.BindResult != null);
                 Assert.Equal(guid, jumelage.BindResult.Guid);
+                PosteOuvert.Attendre(() => poste.Messages.Contains("Appareil jumelé : identifiant " + guid));
             }
         }
 
