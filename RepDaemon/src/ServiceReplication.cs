@@ -376,7 +376,8 @@ namespace RepDaemon
             ContexteReplicateur ctx = base.CreateContext(progressTraitment, noProfil);
             if (!string.IsNullOrEmpty(noProfil))
             {
-                ctx.ChangeParams(new ParametresProfil(_Parametres, noProfil, _Parametres.SystemCache.Profils.GetByNo(noProfil).Nom));
+                ctx.ChangeParams(new ParametresParDefaut { No_Profil = noProfil, Username = _Parametres.SystemCache.Profils.GetByNo(noProfil).Nom, No_Magasin = _Parametres.No_Magasin,
+                    Licence = _Parametres.Licence, SystemCache = _Parametres.SystemCache, LocalComportement = _Parametres.LocalComportement });
                 ctx.ChangeRights(MetierParametreRight.GetCacheRights(ctx, noProfil));
             }
             return ctx;
