@@ -29,13 +29,13 @@ namespace Tests.PosteClient
             using (PosteOuvert poste = new PosteOuvert())
             using (Timer choix = new Timer { Interval = 100 })
             {
-                // La boîte d'ouverture de fichier (celle de Mono) reçoit le nom du fichier, puis « Ouvrir ».
+                // La boîte d'ouverture de fichier (celle de Mono) reçoit le nom du fichier, puis « Ouvrir », tant qu'elle
+                // est montrée (un clic avant sa boucle modale est perdu).
                 choix.Tick += (s, e) =>
                 {
-                    Form boite = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm");
+                    Form boite = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm" && f.Visible);
                     if (boite == null)
                         return;
-                    choix.Stop();
                     object dialogue = boite.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(boite);
                     ((ComboBox)Champ(dialogue, "fileNameComboBox")).Text = fichier;
                     ((Button)Champ(dialogue, "openSaveButton")).PerformClick();
