@@ -26,6 +26,8 @@ namespace Tests.PosteClient
         {
             string fichier = Path.GetTempFileName();
             File.WriteAllText(fichier, "<autre/>");
+            // La boîte de Mono s'ouvre sur le dernier dossier, le Bureau par défaut : il doit exister.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
             using (PosteOuvert poste = new PosteOuvert())
             using (Timer choix = new Timer { Interval = 100 })
             {
