@@ -90,9 +90,9 @@ namespace Tests.RepGestionBase
                 // une référence barrée (CCB2) et un gencod (CB) liés à la taille
                 string ccb2 = ctx.SqlGet<string>("SELECT c.code FROM code c JOIN critcode cc USING (no_code) WHERE cc.no_critmod = {0} AND cc.no_libtaille = {1} AND cc.no_dispotaille = {2} AND c.type = {3}", Critmod, M, dispo, (int)TTypeDeCode.CCB2);
                 string cb = ctx.SqlGet<string>("SELECT c.code FROM code c JOIN critcode cc USING (no_code) WHERE cc.no_critmod = {0} AND cc.no_libtaille = {1} AND c.type = {2}", Critmod, M, (int)TTypeDeCode.CB);
-                Assert.StartsWith("001", ccb2);
-                Assert.StartsWith("201", cb);
-                Assert.Equal(AutoCodeBarres.Cle(cb.Substring(0, 9)), cb[9] - '0');
+                Assert.StartsWith("000001", ccb2);
+                Assert.StartsWith("200001", cb);
+                Assert.Equal(AutoCodeBarres.Cle(cb.Substring(0, 12)), cb[12] - '0');
                 // les prix de solde du critère-modèle sont mis en attente
                 Assert.Equal(1L, Compter(ctx, "SELECT count(*) FROM operations WHERE flag & 2 <> 0 AND instruction LIKE '%InsAddSolde%'"));
 
@@ -167,7 +167,7 @@ namespace Tests.RepGestionBase
                 Assert.Equal(new[] { M }, ctx.SqlList<long>("SELECT no_libtaille FROM critcode WHERE no_code = {0}", noCode).ToArray());
                 // sans code, il est calculé
                 envoyer("", M);
-                Assert.StartsWith("201", ctx.SqlGet<string>("SELECT c.code FROM code c JOIN critcode cc USING (no_code) WHERE cc.no_critmod = {0} AND cc.no_libtaille = {1} AND c.code <> {2}", Critmod, M, Gencod));
+                Assert.StartsWith("200001", ctx.SqlGet<string>("SELECT c.code FROM code c JOIN critcode cc USING (no_code) WHERE cc.no_critmod = {0} AND cc.no_libtaille = {1} AND c.code <> {2}", Critmod, M, Gencod));
                 // un critère-modèle magique que l'envoi ne crée pas est refusé
                 Assert.ThrowsAny<Exception>(() => ctx.SendToReplicateur(new InstGencodMagic(
                     new Fields { new MagicField("no_code"), new Field("code", "3700000000024"), new Field("type", (int)TTypeDeCode.CB) }, new MagicField("no_critmod"), S)));

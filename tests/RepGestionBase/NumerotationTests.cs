@@ -20,7 +20,7 @@ namespace Tests.RepGestionBase
             {
                 ctx.SqlExecute("DELETE FROM code; DELETE FROM maxcodebarre");
                 // le premier code du compteur est déjà pris : il est sauté
-                string pris = "201000001" + AutoCodeBarres.Cle("201000001");
+                string pris = "200001000001" + AutoCodeBarres.Cle("200001000001");
                 ctx.SqlExecute("INSERT INTO code (no_code, code, type) VALUES (99, {0}, {1})", pris, (int)TTypeDeCode.CCB2);
 
                 string[] codes = new string[2];
@@ -34,8 +34,8 @@ namespace Tests.RepGestionBase
                     string no = ctx.SendToReplicateur(envoi).ListMagic.Single(m => m.Magic == cle.MagicID).Valeur;
                     codes[i] = ctx.SqlGet<string>("SELECT code FROM code WHERE no_code = {0}", long.Parse(no));
                 }
-                Assert.Equal("201000002" + AutoCodeBarres.Cle("201000002"), codes[0]);
-                Assert.Equal("201000003" + AutoCodeBarres.Cle("201000003"), codes[1]);
+                Assert.Equal("200001000002" + AutoCodeBarres.Cle("200001000002"), codes[0]);
+                Assert.Equal("200001000003" + AutoCodeBarres.Cle("200001000003"), codes[1]);
                 Assert.Equal(3L, ctx.SqlGet<long>("SELECT max_code FROM maxcodebarre WHERE type = {0}", (int)TTypeDeCode.CB));
                 Assert.Equal(1, AutoCodeBarres.Cle("400638133393"));
                 Assert.Equal(4, AutoCodeBarres.Cle("9638507"));

@@ -40,6 +40,8 @@ namespace Tests.Ventes
                     INSERT INTO reglement (no_reglement, no_rev_reglement, type_reg, libelle, no_monnaies, flag) SELECT no_rev_reglement, no_rev_reglement, type_reg, libelle, no_monnaies, flag FROM rev_reglement WHERE no_rev_reglement IN ({2}, {4})",
                     param, carteCritMod, Magasin.No + 16384 * 10, (int)(ComportementReglement.CpCarte | ComportementReglement.Valider),
                     Magasin.No + 16384 * 11, (int)(ComportementReglement.Paye | ComportementReglement.Valider));
+                const string Codes = "SELECT count(*) FROM code WHERE type IN ({0}, {1})";
+                long codes = ctx.SqlGet<long>(Codes, (int)TTypeDeCode.Carte, (int)TTypeDeCode.Bon);
                 MetierJourneeVente journee = MetierJourneeVente.AutoCreateVente(ctx, Magasin.Jour, Magasin.No, 1, true, true);
                 MetierDebit vente = journee.CreateDebit(ctx, Magasin.Vendeur, false);
                 Assert.Equal(0m, vente.AddCPCarte(ctx, new RetourCarteInterne { No_CP_Param = param, Valeur = 45.5m }).PVT);
@@ -48,6 +50,7 @@ namespace Tests.Ventes
                 vente.Sauvegarde(ctx);
                 Assert.Equal(45.5m, ctx.SqlGet<decimal>("SELECT valeur FROM cp_carte"));
                 string code = ctx.SqlGet<string>("SELECT c.code FROM cp_carte JOIN code AS c USING(no_code)");
+                Assert.Equal(13, code.Length);
 
                 MetierDebit suivant = journee.CreateDebit(ctx, Magasin.Vendeur, false);
                 suivant.AddDetail(ctx, Magasin.Code1, TAction.Vente, 2);
@@ -55,6 +58,8 @@ namespace Tests.Ventes
                 suivant.AddModReg("es", 14.5m);
                 suivant.Sauvegarde(ctx);
                 Assert.Equal(new[] { -45.5m, 45.5m }, ctx.SqlList<decimal>("SELECT m.rg FROM modreg AS m JOIN cp_carte AS c USING(no_cp_carte) ORDER BY m.rg").ToArray());
+                // seule la carte vendue a un nouveau code : les règlements ne font que lire leur carte et leur bon
+                Assert.Equal(codes + 1, ctx.SqlGet<long>(Codes, (int)TTypeDeCode.Carte, (int)TTypeDeCode.Bon));
             }
         }
 

@@ -47,7 +47,7 @@ namespace ralrifen_Clients
             Instructions.Add(new InsInsertMagic("carte", No_Membre, carte, new Field("no_typecarte", ContexteMetier.SqlGet<long?>(
                 "SELECT t.no_typecarte FROM typecarte AS t JOIN typecartemagasin AS m USING(no_typecarte) WHERE m.no_magasin = {0} AND t.quarantaine = 0 ORDER BY t.no_typecarte LIMIT 1", No_Magasin ?? 0))));
             InsInsertMagic insertCode = new InsInsertMagic("code", new Field("code", ""), new Field("type", (int)TTypeDeCode.Carte), code);
-            insertCode.AutoCalCuls.Add(new AutoCodeBarres("28<id>_______<key>", TTypeDeCode.Carte, TTypeDeCode.Carte));
+            insertCode.AutoCalCuls.Add(new AutoCodeBarres("28<id>______<key>", TTypeDeCode.Carte, TTypeDeCode.Carte));
             Instructions.Add(insertCode);
             Instructions.Add(new InsInsertMagic("codecarte", new MagicField("no_carte", "", carte.MagicID), new MagicField("no_code", "", code.MagicID), new MagicField("no_codecarte")));
         }

@@ -36,9 +36,9 @@ namespace norteRo.Metier.Vente
                 this.TypeRW = TypeRW;
                 EvConstruction += delegate (object sender, TRefTable.EventArgsConstruction e)
                 {
-                    TClassTable code = new TClassTable(e.Parent, new TRefTable("code"));
+                    TClassTable code = new TClassTable(e.Parent, new TRefTable("code", TypeRW));
                     code.SetLecture("type", (int)TTypeDeCode.Bon);
-                    code.AddAutoCalcul(new AutoCodeBarres("29<id>_______<key>", TTypeDeCode.Bon, TTypeDeCode.Bon));
+                    code.AddAutoCalcul(new AutoCodeBarres("29<id>______<key>", TTypeDeCode.Bon, TTypeDeCode.Bon));
                     e.Parent.SetLecture("n_retour", 0);
                     e.Parent.SetLecture("flag", 0);
                     e.Parent.SetLecture("seuil", 0m);

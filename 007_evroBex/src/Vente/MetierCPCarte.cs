@@ -23,9 +23,9 @@ namespace evroBex
             {
                 EvConstruction += delegate (object sender, TRefTable.EventArgsConstruction e)
                 {
-                    TClassTable code = new TClassTable(e.Parent, new TRefTable("code"));
+                    TClassTable code = new TClassTable(e.Parent, new TRefTable("code", TypeRW));
                     code.SetLecture("type", (int)TTypeDeCode.Carte);
-                    code.AddAutoCalcul(new AutoCodeBarres("28<id>_______<key>", TTypeDeCode.Carte, TTypeDeCode.Carte));
+                    code.AddAutoCalcul(new AutoCodeBarres("28<id>______<key>", TTypeDeCode.Carte, TTypeDeCode.Carte));
                     e.Parent.SetLecture("valeur", 0m);
                     e.Parent.SetLecture("vendue", false);
                     e.Parent.SetLecture("verrou", false);

@@ -1,7 +1,7 @@
 /*
  * Calculs automatiques de codes : le code-barres d'un masque (AutoCodeBarres), dont les
  * chiffres « _ » viennent du compteur du type de code tenu dans maxcodebarre, « <id> » est
- * le numéro du service et « <key> » la clé de contrôle EAN/UPC ; un code déjà pris pour le
+ * le numéro du service sur quatre chiffres et « <key> » la clé de contrôle EAN/UPC ; un code déjà pris pour le
  * type ou le type de vérification est sauté. AutoMulti et AutoNumFacture sont les autres
  * calculs que la sérialisation des instructions reconnaît.
  */
@@ -51,7 +51,7 @@ namespace RepGestionBase.Replication
         /// <summary>Le code du masque pour une valeur du compteur, ou null si le compteur dépasse la place du masque.</summary>
         private string _Code(long Compteur, int Nur)
         {
-            string masque = Masque.Replace("<id>", Nur.ToString(CultureInfo.InvariantCulture));
+            string masque = Masque.Replace("<id>", Nur.ToString("D4", CultureInfo.InvariantCulture));
             int place = masque.Split('_').Length - 1;
             string chiffres = Compteur.ToString(CultureInfo.InvariantCulture).PadLeft(place, '0');
             if (chiffres.Length > place)
