@@ -118,10 +118,10 @@ namespace RepGestionBase
         {
             string taxes = _Taxes(Ctx, "SELECT code_tva, taxe1, pvtttc FROM tvavte WHERE no_ligvte = {0} ORDER BY code_tva", NoLigVte);
             string donnees = "";
-            Ctx.SqlForEach("SELECT COALESCE(pvtttc, 0), heure, COALESCE(typevente, 0), COALESCE(annulation, false) FROM ligvte WHERE no_ligvte = {0}", r =>
+            Ctx.SqlForEach("SELECT COALESCE(pvtttc, 0), heure, COALESCE(typevente, 0) FROM ligvte WHERE no_ligvte = {0}", r =>
             {
                 donnees = string.Join(",", taxes, FormatNF525DocumentDecimal(r.GetDecimal(0)), FormatNF525DocumentGDH(r.GetDateTime(1)),
-                    FormatNF525DocumentTicket(NoLigVte), GetTypeOperation((TypeDebit)r.GetInt32(2), r.GetBoolean(3), false));
+                    FormatNF525DocumentTicket(NoLigVte), GetTypeOperation((TypeDebit)r.GetInt32(2), false, false));
             }, NoLigVte);
             return _Chainer(donnees, _Precedente(Ctx, "ligvte", "no_ligvte", NoLigVte, (int)(NoLigVte & 16383)));
         }

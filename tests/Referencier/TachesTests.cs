@@ -36,8 +36,8 @@ namespace Tests.Referencier
             {
                 ctx.SqlExecute("DELETE FROM detcde; DELETE FROM ligcde; DELETE FROM entcde; DELETE FROM critcode WHERE no_critmod = {0}; DELETE FROM code WHERE no_code = {1}", Critmod, Code);
                 ctx.SqlExecute("DELETE FROM article WHERE no_article = {0}; DELETE FROM libtaille WHERE no_libtaille = {1}; DELETE FROM critmod WHERE no_critmod = {2}; DELETE FROM modele WHERE no_modele = {3}; DELETE FROM magasin WHERE no_magasin = {4}", Article, Taille, Critmod, Modele, Magasin);
-                ctx.SqlExecute("INSERT INTO magasin (no_magasin, libelle) VALUES ({0}, 'Paris+Nord'); INSERT INTO modele (no_modele, code_modele) VALUES ({1}, 'E100'); INSERT INTO critmod (no_critmod, no_modele) VALUES ({2}, {1})", Magasin, Modele, Critmod);
-                ctx.SqlExecute("INSERT INTO libtaille (no_libtaille, libelle) VALUES ({0}, 'M'); INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille) VALUES ({1}, {2}, {3}, {0})", Taille, Article, Critmod, Magasin);
+                ctx.SqlExecute("INSERT INTO magasin (no_magasin, libelle) VALUES ({0}, 'Paris+Nord+'); INSERT INTO modele (no_modele, code_modele) VALUES ({1}, 'E100'); INSERT INTO critmod (no_critmod, no_modele) VALUES ({2}, {1})", Magasin, Modele, Critmod);
+                ctx.SqlExecute("INSERT INTO libtaille (no_libtaille, libelle) VALUES ({0}, 'T:'); INSERT INTO article (no_article, no_critmod, no_magasin, no_libtaille) VALUES ({1}, {2}, {3}, {0})", Taille, Article, Critmod, Magasin);
                 ctx.SqlExecute("INSERT INTO code (no_code, code, type) VALUES ({0}, '3000000000097', 3); INSERT INTO critcode (no_critmod, no_libtaille, no_code) VALUES ({1}, {2}, {0})", Code, Critmod, Taille);
                 ctx.SqlExecute("INSERT INTO entcde (no_entcde, no_magasin, date_ent) VALUES ({0}, {1}, '2026-03-02'); INSERT INTO ligcde (no_ligcde, no_entcde, no_critmod) VALUES ({0}, {0}, {2}); INSERT INTO detcde (no_detcde, no_ligcde, no_article, qt_cde) VALUES ({0}, {0}, {3}, 4)", Commande, Magasin, Critmod, Article);
                 string dossier = Dossier();
@@ -55,8 +55,8 @@ namespace Tests.Referencier
                 Assert.StartsWith("UNB+UNOC:3+3010000000001:14+3020000000002:14+", lignes[1]);
                 Assert.Equal(new[]
                 {
-                    "UNH+1+ORDERS:D:96A:UN:EAN008'", "BGM+220+" + Commande + "+9'", "DTM+137:20260302:102'", "NAD+BY+3010000000001::9++Paris?+Nord'",
-                    "CTA+OC+:" + new string('A', 34) + "?+'", "NAD+SU+3020000000002::9'", "LIN+1++3000000000097:EN'", "PIA+1+E100:SA'", "IMD+F+98+M'", "QTY+21:4'",
+                    "UNH+1+ORDERS:D:96A:UN:EAN008'", "BGM+220+" + Commande + "+9'", "DTM+137:20260302:102'", "NAD+BY+3010000000001::9++Paris?+Nord?+'",
+                    "CTA+OC+:" + new string('A', 34) + "?+'", "NAD+SU+3020000000002::9'", "LIN+1++3000000000097:EN'", "PIA+1+E100:SA'", "IMD+F+98+T?:'", "QTY+21:4'",
                     "UNS+S'", "UNT+12+1'", "UNZ+1+" + reference + "'"
                 }, lignes.Skip(2));
             }

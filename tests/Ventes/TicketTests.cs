@@ -61,6 +61,12 @@ namespace Tests.Ventes
                 Assert.Equal(2, ctx.SqlGet<int>("SELECT typevente FROM ligvte WHERE no_ligvteann = {0}", no));
                 Assert.Equal(-3m, ctx.SqlGet<decimal>("SELECT sum(qt_vte) FROM detvte AS d JOIN ligvte AS l USING(no_ligvte) WHERE l.no_ligvteann = {0}", no));
                 Assert.Equal(-105.5m, ctx.SqlGet<decimal>("SELECT sum(rg) FROM modreg AS m JOIN ligvte AS l USING(no_ligvte) WHERE l.no_ligvteann = {0}", no));
+                // l'original, annulé après sa signature, et le ticket d'annulation se vérifient ; un montant changé ne se vérifie plus
+                Func<long, bool> verifie = n => logger.Crypte.Verifier(Signature.GetChaineVenteASigner(ctx, n), ctx.SqlGet<string>("SELECT signature FROM ligvte WHERE no_ligvte = {0}", n).Split('\t')[2]);
+                Assert.True(verifie(no));
+                Assert.True(verifie(annulation.GetLigVteNoLigVte().Value));
+                ctx.SqlExecute("UPDATE ligvte SET pvtttc = 1 WHERE no_ligvte = {0}", no);
+                Assert.False(verifie(no));
 
                 long no2 = Magasin.Vente(ctx).GetLigVteNoLigVte().Value;
                 MetierDebit modification = MetierDebit.LoadLigVte(ctx, no2);

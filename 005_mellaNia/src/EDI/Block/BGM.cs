@@ -29,7 +29,7 @@ namespace mellaNia.EDI.Block
             edi.Append(_UNA.Separateur);
             edi.Append(_UNA.FiltreService(this.TypeDeReponse, 3));
 
-            return edi.ToString().TrimEnd(_UNA.Separateur, _UNA.SerparateurInterne) + _UNA.FinSegment;
+            return _UNA.SansSeparateursDeFin(edi.ToString()) + _UNA.FinSegment;
         }
     }
 }

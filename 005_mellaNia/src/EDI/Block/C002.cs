@@ -24,7 +24,7 @@ namespace mellaNia.EDI.Block
             edi.Append(UNA.SerparateurInterne);
             edi.Append(UNA.FiltreService(this.NomDuDocumentOuMessage, 35));
 
-            return edi.ToString().TrimEnd(UNA.Separateur, UNA.SerparateurInterne);
+            return UNA.SansSeparateursDeFin(edi.ToString());
         }
     }
 }

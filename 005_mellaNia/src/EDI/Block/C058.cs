@@ -27,7 +27,7 @@ namespace mellaNia.EDI.Block
             edi.Append(UNA.SerparateurInterne);
             edi.Append(UNA.FiltreService(this.LigneDuNomEtDeLAdresse4, 35));
 
-            return edi.ToString().TrimEnd(UNA.Separateur, UNA.SerparateurInterne);
+            return UNA.SansSeparateursDeFin(edi.ToString());
         }
     }
 }

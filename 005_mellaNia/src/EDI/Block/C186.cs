@@ -21,7 +21,7 @@ namespace mellaNia.EDI.Block
             edi.Append(UNA.SerparateurInterne);
             edi.Append(UNA.FiltreService(this.QualifiantDeLUniteDeMesure, 3));
 
-            return edi.ToString().TrimEnd(UNA.Separateur, UNA.SerparateurInterne);
+            return UNA.SansSeparateursDeFin(edi.ToString());
         }
     }
 }

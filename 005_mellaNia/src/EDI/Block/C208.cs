@@ -15,7 +15,7 @@ namespace mellaNia.EDI.Block
             edi.Append(UNA.Separateur);
             edi.Append(UNA.FiltreService(this.NumeroDIdentification, 32));
 
-            return edi.ToString().TrimEnd(UNA.Separateur, UNA.SerparateurInterne);
+            return UNA.SansSeparateursDeFin(edi.ToString());
         }
     }
 }

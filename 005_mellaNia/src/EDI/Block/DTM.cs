@@ -28,7 +28,7 @@ namespace mellaNia.EDI.Block
             edi.Append(_UNA.SerparateurInterne);
             edi.Append(_UNA.FiltreService(this.FormatDeDate, 3));
 
-            return edi.ToString().TrimEnd(_UNA.Separateur, _UNA.SerparateurInterne) + _UNA.FinSegment;
+            return _UNA.SansSeparateursDeFin(edi.ToString()) + _UNA.FinSegment;
         }
     }
 }

@@ -27,7 +27,7 @@ namespace mellaNia.EDI.Block
             edi.Append(_UNA.FiltreService(this.CodeAction, 3));
             edi.Append(_Composite(this.C212));
 
-            return edi.ToString().TrimEnd(_UNA.Separateur, _UNA.SerparateurInterne) + _UNA.FinSegment;
+            return _UNA.SansSeparateursDeFin(edi.ToString()) + _UNA.FinSegment;
         }
     }
 }

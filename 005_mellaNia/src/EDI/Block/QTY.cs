@@ -21,7 +21,7 @@ namespace mellaNia.EDI.Block
             edi.Append("QTY");
             edi.Append(_Composite(this.C186));
 
-            return edi.ToString().TrimEnd(_UNA.Separateur, _UNA.SerparateurInterne) + _UNA.FinSegment;
+            return _UNA.SansSeparateursDeFin(edi.ToString()) + _UNA.FinSegment;
         }
     }
 }

@@ -18,7 +18,7 @@ namespace mellaNia.EDI.Block
             edi.Append(UNA.SerparateurInterne);
             edi.Append(UNA.FiltreService(this.QualifiantDuCodeDIdentificationEmetteur, 4));
 
-            return edi.ToString().TrimEnd(UNA.Separateur, UNA.SerparateurInterne);
+            return UNA.SansSeparateursDeFin(edi.ToString());
         }
     }
 }

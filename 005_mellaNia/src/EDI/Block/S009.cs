@@ -27,7 +27,7 @@ namespace mellaNia.EDI.Block
             edi.Append(UNA.SerparateurInterne);
             edi.Append(UNA.FiltreService(this.CodeAttribueParLAssociation, 6));
 
-            return edi.ToString().TrimEnd(UNA.Separateur, UNA.SerparateurInterne);
+            return UNA.SansSeparateursDeFin(edi.ToString());
         }
     }
 }

@@ -36,7 +36,7 @@ namespace mellaNia.EDI.Block
             edi.Append(_UNA.FiltreService(this.ReferenceDeControle, 14));
             edi.Append(_Composite(this.S005));
 
-            return edi.ToString().TrimEnd(_UNA.Separateur, _UNA.SerparateurInterne) + _UNA.FinSegment;
+            return _UNA.SansSeparateursDeFin(edi.ToString()) + _UNA.FinSegment;
         }
     }
 }

@@ -36,7 +36,7 @@ namespace mellaNia.EDI.Block
             edi.Append(_UNA.FiltreService(this.AgenceDeControle, 2));
             edi.Append(_Composite(this.S008));
 
-            return edi.ToString().TrimEnd(_UNA.Separateur, _UNA.SerparateurInterne) + _UNA.FinSegment;
+            return _UNA.SansSeparateursDeFin(edi.ToString()) + _UNA.FinSegment;
         }
     }
 }

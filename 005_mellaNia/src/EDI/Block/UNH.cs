@@ -29,7 +29,7 @@ namespace mellaNia.EDI.Block
             edi.Append(_UNA.FiltreService(this.ReferenceDAccesCommune, 35));
             edi.Append(_Composite(this.S010));
 
-            return edi.ToString().TrimEnd(_UNA.Separateur, _UNA.SerparateurInterne) + _UNA.FinSegment;
+            return _UNA.SansSeparateursDeFin(edi.ToString()) + _UNA.FinSegment;
         }
     }
 }
