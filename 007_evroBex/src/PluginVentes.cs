@@ -2,7 +2,8 @@
  * Le plugin « piu-Ventes » : il déclare, gardés par magasin, les paramètres que lit la vente
  * (comportement local en XML, décimales, sous-famille des codes inconnus, bons et remises,
  * affichage des lignes, dates des soldes, de l'exercice et de la saisie), avec les valeurs
- * par défaut qu'en attend le code. Il n'a pas d'entrée.
+ * par défaut qu'en attend le code. Il n'a pas d'entrée. Sa catégorie n'est pas déclarée : la
+ * fenêtre des paramètres, qui n'a pas d'éditeur pour ces valeurs, ne les liste pas (voir README).
  */
 using System;
 using LoadResources;
@@ -17,8 +18,6 @@ namespace evroBex
         public override void SetParamsList(ParamsSet Params)
         {
             base.SetParamsList(Params);
-
-            Params.AddCategory(new ParamCategory("OptionsGenerales", "OptionVente", LoadPack.Translate("Options de la vente"), ""));
 
             _Ajouter(Params, "LocalComportement", "Comportement local (création des articles, collection et taxe par défaut, options de la caisse)", new LocalComportement());
             _Ajouter(Params, "ParamTailleDecimal", "Nombre de décimales des montants affichés", 2);

@@ -153,6 +153,9 @@ namespace Tests.Parametrage
                 Assert.Equal("central", Cellule(liste, "entrepôt", 8));
                 Assert.Equal("Déconnecté", Cellule(liste, "entrepôt", 4));
                 Assert.Equal(new object[] { "7", "Centre" }, (object[])liste.Items.Cast<BListViewItem>().Single(l => Convert.ToString(l.data[5].Donnee) == "entrepôt").data[9].Donnee);
+                // Le service central, sans maître, n'a pas de superviseur : pas de ligne fantôme.
+                Assert.Equal("", Cellule(liste, "central", 8));
+                Assert.Equal(2, liste.Items.Count);
                 console.Close();
             }
         }

@@ -90,6 +90,8 @@ namespace Tests.Parametrage
                 WinParams fenetre = Application.OpenForms.OfType<WinParams>().Single();
                 ThemesTests.Attendre(() => fenetre.Controls.Find("EssaiFenetre", true).Length > 0);
                 Control page = fenetre.Controls.Find("EssaiFenetre", true)[0];
+                // Les paramètres de la vente, sans éditeur, ne sont pas listés.
+                Assert.Empty(fenetre.Controls.Find("OptionVente", true));
                 string[] editeurs = page.Controls.Cast<Control>().Select(c => (c.Tag ?? c).GetType().Name).ToArray();
                 Assert.Equal(new[] { "CParamAutoParam", "CParamAutoParam", "CParamSortedMultiList", "CParamClaviersTactile", "CParamControlAfficheur", "CParamCustomReportDef", "CParamEtiquette", "CParamEtiquetteClient",
                                      "CParamGrilleTaille", "CParamPlanAchat", "CParamPoints", "CParamPort", "CParamSaison", "CParamSiteInternet", "CParamSpinDecimal6" }, editeurs.Select(n => n == "AutoConfigure" ? "CParamAutoParam" : n));

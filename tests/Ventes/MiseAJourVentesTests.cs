@@ -67,6 +67,9 @@ namespace Tests.Ventes
             {
                 MetierJourneeVente journee = _Vente(ctx);
                 Assert.Equal(10m, ctx.SqlGet<decimal>("SELECT stock FROM article WHERE no_article = {0}", Magasin.No));
+                // un débit resté en attente au magasin 2, signalé au journal avec son magasin
+                ctx.SqlExecute("INSERT INTO entvte (no_entvte, no_magasin, date_vte, caisse) VALUES ({0}, {1}, {2}, 1); INSERT INTO ligvte (no_ligvte, no_entvte, n_debit, flag) VALUES ({0}, {0}, 7, 1)",
+                    Magasin.No + 16384 * 9, Magasin2, Magasin.Jour);
 
                 System.IO.StringWriter journal = new System.IO.StringWriter();
                 System.IO.TextWriter sortie = logger.ULog.Sortie;
@@ -89,6 +92,7 @@ namespace Tests.Ventes
                 // les transferts sont dans la collection par défaut, dont le nom est au journal
                 Assert.Equal(new[] { Magasin.No }, ctx.SqlList<long>("SELECT DISTINCT no_collection FROM entmvt WHERE no_magasin = {0}", Magasin3).ToArray());
                 Assert.Contains("dans la collection Été", journal.ToString());
+                Assert.Contains("caisse 2 - Lyon débit 7 : Débit en attente", journal.ToString());
             }
         }
 

@@ -401,7 +401,7 @@ namespace Parametrage.Replication
                             Data.Quarantaine = SqlDataResult.DataReader.GetBoolean(fieldOffset++);
 
                             string parentId = SqlDataResult.DataReader.GetString(3);
-                            if (parentId == null)
+                            if (string.IsNullOrEmpty(parentId))
                             {
                                 Data.Parent = null;
                             }

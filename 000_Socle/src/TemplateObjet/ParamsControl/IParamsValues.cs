@@ -147,5 +147,13 @@ namespace TemplateObjet.ParamsControl
         {
             return Ligne == null ? new MagasinLu { Code = "", Nom = "", Ville = "", NomSociete = "" } : new MagasinLu { NoPays = long.Parse(Ligne[0]), Code = Ligne[1], Nom = Ligne[2], Ville = Ligne[3], OrdreMagasin = int.Parse(Ligne[4]), NomSociete = Ligne[5] };
         }
+
+        /// <summary>
+        /// Le magasin tel qu'il se présente : son code et son libellé (ProcedureFormatage.PMagasin).
+        /// </summary>
+        public override string ToString()
+        {
+            return RepCommon.ProcedureFormatage.PMagasin(null, null, new object[] { Code, Nom });
+        }
     }
 }
