@@ -86,6 +86,11 @@ mkdir -p "$RUN/medias"
 /usr/bin/python3 stubs/MediasSuperviseur/serveur.py 127.0.0.1:5381 "$RUN/medias" &
 PIDS+=($!)
 export MEDIAS_TEST_URL="http://127.0.0.1:5381/" MEDIAS_TEST_DOSSIER="$RUN/medias"
+# et Google Drive et Sheets (GoogleDrive), son dossier fait ici, qui n'accepte que le jeton jeton-essai
+mkdir -p "$RUN/google"
+/usr/bin/python3 stubs/GoogleDrive/serveur.py 127.0.0.1:5382 "$RUN/google" jeton-essai &
+PIDS+=($!)
+export GESTION_API_GOOGLE="http://127.0.0.1:5382/" GOOGLE_TEST_DOSSIER="$RUN/google" GOOGLE_TEST_JETON=jeton-essai
 
 # PostgreSQL : une base jetable sur 127.0.0.1:5433, le schéma chargé
 PGBIN=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)

@@ -26,7 +26,7 @@ namespace Google.Apis.Sheets.v4
 
         public override string Name => "sheets";
 
-        public override string BaseUri => "https://sheets.googleapis.com/";
+        public override string BaseUri => BaseUriOverride ?? "https://sheets.googleapis.com/";
 
         public override string BasePath => "";
 

@@ -82,6 +82,55 @@ namespace Tests.NetworkLayer
         }
 
         /// <summary>
+        /// En Google Sheets contre le remplaçant de Drive et Sheets que lance la commande de test (GESTION_API_GOOGLE,
+        /// son dossier GOOGLE_TEST_DOSSIER) : un jeton rangé pour le « Tag Compte » tient lieu de connexion à Google.
+        /// </summary>
+        [Fact]
+        public void LitLesClasseursGoogle()
+        {
+            string servi = Environment.GetEnvironmentVariable("GOOGLE_TEST_DOSSIER");
+            Assert.False(string.IsNullOrEmpty(servi), "GOOGLE_TEST_DOSSIER n'est pas défini : lancer les tests par la commande du README");
+            string classeurs = Path.Combine(servi, "Fournisseurs");
+            Directory.CreateDirectory(Path.Combine(classeurs, "Tarifs.gsheet"));
+            File.WriteAllText(Path.Combine(classeurs, "Tarifs.gsheet", "Articles.csv"), "non");
+            File.WriteAllText(Path.Combine(classeurs, "Tarifs.gsheet", "Importation.csv"), "code;libellé\n001;\"Pull \"\"V\"\"\"\n");
+            Directory.CreateDirectory(Path.Combine(classeurs, "Stock.gsheet"));
+            File.WriteAllText(Path.Combine(classeurs, "Stock.gsheet", "A.csv"), "1;2\n3\n");
+            File.WriteAllText(Path.Combine(classeurs, "Stock.gsheet", "B.csv"), "non");
+            RangerJeton("essai", Environment.GetEnvironmentVariable("GOOGLE_TEST_JETON"));
+            RangerJeton("refuse", "autre");
+            string local = Path.Combine(Path.GetTempPath(), "g" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(local);
+
+            FtpClient client = new FtpClient(new VNWURL()) { URL = VNWURL.FromString("sheets://essai@google/Fournisseurs") };
+            using (ProgressTraitment tt = new ProgressTraitment(LString.From("test sheets"), null, null))
+            {
+                client.Login(tt);
+                Assert.Equal(new[] { "Stock", "Tarifs" }, client.GetFileList(tt, "*").OrderBy(n => n));
+                Assert.Equal(new[] { "Tarifs" }, client.GetFileList(tt, "T*"));
+                Assert.Equal(0, client.GetFileSize(tt, "Tarifs"));
+                // l'onglet « importation », sinon le premier
+                client.Download(tt, "Tarifs", Path.Combine(local, "tarifs.csv"));
+                Assert.Equal(new[] { "\"code\";\"libellé\"", "\"001\";\"Pull \"\"V\"\"\"" }, File.ReadAllLines(Path.Combine(local, "tarifs.csv")));
+                client.Download(tt, "Stock", Path.Combine(local, "stock.csv"));
+                Assert.Equal(new[] { "\"1\";\"2\"", "\"3\";\"\"" }, File.ReadAllLines(Path.Combine(local, "stock.csv")));
+
+                client.URL = VNWURL.FromString("sheets://refuse@google/Fournisseurs");
+                Assert.Throws<Google.GoogleApiException>(() => client.GetFileList(tt, "*"));
+            }
+            Directory.Delete(local, true);
+        }
+
+        // Le jeton que GoogleDrive relit pour un compte (dossier relatif sous Mono), valable pendant l'essai.
+        private static void RangerJeton(string compte, string jeton)
+        {
+            string dossier = Path.Combine("c:/etc/Rensaren/Google", compte, "RensarenUser.TokenStore");
+            Directory.CreateDirectory(dossier);
+            File.WriteAllText(Path.Combine(dossier, "Google.Apis.Auth.OAuth2.Responses.TokenResponse-RensarenUser"),
+                "{\"access_token\":\"" + jeton + "\",\"token_type\":\"Bearer\",\"expires_in\":315360000,\"IssuedUtc\":\"" + DateTime.UtcNow.ToString("o") + "\"}");
+        }
+
+        /// <summary>
         /// En SFTP contre l'openssh que lance la commande de test (SFTP_TEST_URL, connexion par clé privée sur son port).
         /// </summary>
         [Fact]

@@ -24,6 +24,11 @@ namespace NetworkLayer.Utilitaires
     public class GoogleDrive
     {
         private string path = "c:/etc/Rensaren/Google";
+        // Adresse des services Drive et Sheets ; sans la variable, ceux de Google.
+        public const string VariableAdresse = "GESTION_API_GOOGLE";
+        private static readonly string Adresse = Environment.GetEnvironmentVariable(VariableAdresse);
+        private static readonly string BaseDrive = string.IsNullOrEmpty(Adresse) ? null : Adresse.TrimEnd('/') + "/drive/v3/";
+        private static readonly string BaseSheets = string.IsNullOrEmpty(Adresse) ? null : Adresse.TrimEnd('/') + "/";
         private string id = "";
         public GoogleDrive(string id)
         {
@@ -63,8 +68,8 @@ namespace NetworkLayer.Utilitaires
         {
             
             var credential = await GetCredentialAsync();
-            var drive = new DriveService(new BaseClientService.Initializer { HttpClientInitializer = credential, ApplicationName = "Rensaren" });
-            var sheets = new SheetsService(new BaseClientService.Initializer { HttpClientInitializer = credential, ApplicationName = "Rensaren" });
+            var drive = new DriveService(new BaseClientService.Initializer { HttpClientInitializer = credential, ApplicationName = "Rensaren", BaseUri = BaseDrive });
+            var sheets = new SheetsService(new BaseClientService.Initializer { HttpClientInitializer = credential, ApplicationName = "Rensaren", BaseUri = BaseSheets });
 
             string sourceFolder    = "Work";
 
@@ -270,7 +275,7 @@ namespace NetworkLayer.Utilitaires
             path = path.TrimEnd('\\').TrimEnd('/');
             var files = new List<InfoFileFTP>();
             var credential = await GetCredentialAsync();
-            var drive = new DriveService(new BaseClientService.Initializer { HttpClientInitializer = credential, ApplicationName = "Rensaren" });
+            var drive = new DriveService(new BaseClientService.Initializer { HttpClientInitializer = credential, ApplicationName = "Rensaren", BaseUri = BaseDrive });
 
 
 
@@ -296,8 +301,8 @@ namespace NetworkLayer.Utilitaires
         {
             path = path.TrimEnd('\\').TrimEnd('/');
             var credential = await GetCredentialAsync();
-            var drive = new DriveService(new BaseClientService.Initializer { HttpClientInitializer = credential, ApplicationName = "Rensaren" });
-            var sheets = new SheetsService(new BaseClientService.Initializer { HttpClientInitializer = credential, ApplicationName = "Rensaren" });
+            var drive = new DriveService(new BaseClientService.Initializer { HttpClientInitializer = credential, ApplicationName = "Rensaren", BaseUri = BaseDrive });
+            var sheets = new SheetsService(new BaseClientService.Initializer { HttpClientInitializer = credential, ApplicationName = "Rensaren", BaseUri = BaseSheets });
 
 
 
@@ -327,8 +332,8 @@ namespace NetworkLayer.Utilitaires
         {
             path = path.TrimEnd('\\').TrimEnd('/');
             var credential = await GetCredentialAsync();
-            var drive = new DriveService(new BaseClientService.Initializer { HttpClientInitializer = credential, ApplicationName = "Rensaren" });
-            var sheets = new SheetsService(new BaseClientService.Initializer { HttpClientInitializer = credential, ApplicationName = "Rensaren" });
+            var drive = new DriveService(new BaseClientService.Initializer { HttpClientInitializer = credential, ApplicationName = "Rensaren", BaseUri = BaseDrive });
+            var sheets = new SheetsService(new BaseClientService.Initializer { HttpClientInitializer = credential, ApplicationName = "Rensaren", BaseUri = BaseSheets });
 
 
 
@@ -359,7 +364,7 @@ namespace NetworkLayer.Utilitaires
             path = path.TrimEnd('\\').TrimEnd('/');
             var files = new Dictionary<string, long>();
             var credential = await GetCredentialAsync();
-            var drive = new DriveService(new BaseClientService.Initializer { HttpClientInitializer = credential, ApplicationName = "Rensaren" });
+            var drive = new DriveService(new BaseClientService.Initializer { HttpClientInitializer = credential, ApplicationName = "Rensaren", BaseUri = BaseDrive });
 
 
 
@@ -392,7 +397,7 @@ namespace NetworkLayer.Utilitaires
             path = path.TrimEnd('\\').TrimEnd('/');
             var files = new List<string>();
             var credential = await GetCredentialAsync();
-            var drive = new DriveService(new BaseClientService.Initializer { HttpClientInitializer = credential, ApplicationName = "Rensaren" });
+            var drive = new DriveService(new BaseClientService.Initializer { HttpClientInitializer = credential, ApplicationName = "Rensaren", BaseUri = BaseDrive });
 
 
 
