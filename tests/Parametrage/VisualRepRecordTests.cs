@@ -149,16 +149,29 @@ namespace Tests.Parametrage
                         Assert.Equal(2, ctx.SqlQueryScalar<long>("SELECT count(*) FROM crontab WHERE libelle IN ('purge du répertoire temporaire', 'maintenance hebdomadaire de la base')"));
                     }
 
+                    // « provisoirement suspendu » ne montre que le bit Disable de l'action du service
+                    using (var ctx = _Service.Contexte())
+                        ctx.SqlExecute("UPDATE rep_replicateur SET action = 4097 WHERE no_rep_replicateur::text = {0}", no);
+                    fenetre = RecordSQLObject.Ouvrir(TypeFiche, no, parent, () => { });
+                    Assert.True(((CheckBox)fenetre.Controls.Find("vCheckBoxDeAct", true).Single()).Checked);
+                    fenetre.Close();
+                    using (var ctx = _Service.Contexte())
+                        ctx.SqlExecute("UPDATE rep_replicateur SET action = 4096 WHERE no_rep_replicateur::text = {0}", no);
+
                     enregistree = false;
                     fenetre = RecordSQLObject.Ouvrir(TypeFiche, no, parent, () => enregistree = true);
                     Assert.Equal("Configuration d'un serveur de réplication", fenetre.Text);
                     fiche = fenetre.Controls.OfType<RecordSQLObject>().Single();
                     Assert.Equal("rep2.local", fiche.Controls.Find("vTextBox1", true).Single().Text);
+                    Assert.False(((CheckBox)fiche.Controls.Find("vCheckBoxDeAct", true).Single()).Checked);
                     Saisir(fiche, "vTextBox13", "Réserve");
                     Valider(fenetre);
                     ThemesTests.Attendre(() => enregistree && fenetre.IsDisposed);
                     using (var ctx = _Service.Contexte())
+                    {
                         Assert.Equal("réserve", ctx.SqlGet<string>("SELECT complete_name FROM rep_replicateur WHERE no_rep_replicateur::text = {0}", no));
+                        Assert.Equal("4096", ctx.SqlGet<string>("SELECT action::text FROM rep_replicateur WHERE no_rep_replicateur::text = {0}", no));
+                    }
                 }
             }
             finally
