@@ -81,8 +81,14 @@ namespace AvControl
                 SGBDM.Action(base.FindForm(), (ContexteFrontEnd c) =>
                 {
                     FtpClient cl = new FtpClient((VNWURL.FromString(CurrentUser.Params.GetString("ParamsProxy")))) { URL = url };
-                    cl.Login(c.ProgressTraitment);
-                    cl.Close();
+                    try
+                    {
+                        cl.Login(c.ProgressTraitment);
+                    }
+                    finally
+                    {
+                        cl.Close();
+                    }
                 },
                 delegate (Traitment t)
                 {
