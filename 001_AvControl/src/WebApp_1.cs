@@ -228,8 +228,11 @@ namespace AvControl
                         Process.Start(Adresse);
                 }
             }
-            catch 
-            { 
+            catch (Exception ex)
+            {
+                if (e.Uri.IndexOf("?ta=") >= 0)
+                    e.Cancel = true;
+                Debug.WriteLine(ex);
             }
         }
 
