@@ -370,6 +370,8 @@ namespace NetworkLayer.Comm
                                     }
                                 }
                             } catch (Exception e) {
+                                if (!Online)
+                                    throw;
                                 tt.Logs.Error(new UEG_Exception(e, 33554503));
                                 ++ErrCmdNb;
                                 PacketToSend = ParentDaemon.AskActionMsg(this, TALDABEXDaemonAction.BadFormattedCmd); } if (ErrCmdNb > ParentDaemon.MaxBadMessageNb) {
