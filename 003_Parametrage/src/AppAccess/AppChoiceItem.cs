@@ -56,7 +56,7 @@ namespace Parametrage.AppAccess
                 else
                 {
                     this.Enabled = true;
-                    this.Cursor = Cursors.Default;
+                    this.Cursor = Cursors.Hand;
                 }
             }
         }
