@@ -156,7 +156,7 @@ namespace Parametrage.AppAccess.Configurations
 
             cfg.StockMin = this.vStokMin.ValueInt; 
 
-            if (!vCBOnlyPublicated.Checked && vCheckFiltre.Checked)
+            if ((!vCheckBoxUseSite.Checked || !vCBOnlyPublicated.Checked) && vCheckFiltre.Checked)
             {
                 cfg.XMLFilter = frontEndFilterComponent1.XMLFilter;
             }
