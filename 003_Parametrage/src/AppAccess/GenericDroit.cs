@@ -180,8 +180,8 @@ namespace Parametrage.AppAccess
         }
 
         /// <summary>
-        /// Joins one alternative per ID between ^ and $. For ["caisse","stock"] this gives
-        /// "^appcaisse.*|appstock.*$", and an empty list gives "^$".
+        /// Joins one alternative per ID, each between ^ and $. For ["caisse","stock"] this gives
+        /// "^appcaisse.*$|^appstock.*$", and an empty list gives "^$".
         /// </summary>
         private string autoriseDroit()
         {
@@ -192,7 +192,7 @@ namespace Parametrage.AppAccess
             foreach(string ID in ListID)
             {
                 if (idx != 0)
-                    stb.Append("|"); 
+                    stb.Append("$|^"); 
 
                 stb.Append("app" + ID.ToLower() + ".*");
 
