@@ -19,7 +19,7 @@ namespace Parametrage.Controls
         {
             set
             {
-                this.autoConfigure.SelectedItem = ParamValue;
+                this.autoConfigure.SelectedItem = value;
             }
         }
 
