@@ -628,6 +628,7 @@ namespace Parametrage.Replication
             catch (Exception val3)
             {
                 ULog.AppLog.Error(val3);
+                MessageBox.Show((IWin32Window)((Control)this).FindForm(), val3.Message, LoadResources.LoadPack.Translate("Importation de certificat"), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
