@@ -54,7 +54,7 @@ namespace norteRo.Utilitaire
             ctx.SQLExecute("CREATE MATERIALIZED VIEW IF NOT EXISTS _view_showroom_Hierarchie_liv " +
                 "AS  SELECT sum(recus) as recus, no_magasin, no_collection, no_classification, no_marque" +
                 "\tFROM (\r\n" +
-                "SELECT COALESCE(SUM(d.qt_mvt) OVER (PARTITION BY c.no_critmod, co.no_collection, a.no_magasin), 0) as recus,\r\n" +
+                "SELECT DISTINCT c.no_critmod, COALESCE(SUM(d.qt_mvt) OVER (PARTITION BY c.no_critmod, co.no_collection, a.no_magasin), 0) as recus,\r\n" +
                 "a.no_magasin, co.no_collection, no_classificationlien as no_classification, no_marque\t\t\r\n" +
                 "FROM entmvt as e\r\n" +
                 "LEFT JOIN collection as co USING(no_collection)\r\n" +
@@ -75,7 +75,7 @@ namespace norteRo.Utilitaire
 
             ctx.SQLExecute("CREATE MATERIALIZED VIEW IF NOT EXISTS _view_showroom_Hierarchie_vte " +
                 "AS SELECT SUM(qt_vte) as qt_vte, SUM(pavte) as pavte, no_magasin, no_collection, no_classification, no_marque FROM (\r\n" +
-                "SELECT SUM(d.qt_vte) OVER (PARTITION BY c.no_critmod, co.no_collection, a.no_magasin) as qt_vte, SUM(d.qt_vte * d.pamp) OVER (PARTITION BY c.no_critmod, co.no_collection, a.no_magasin) as pavte,  \r\n" +
+                "SELECT DISTINCT c.no_critmod, SUM(d.qt_vte) OVER (PARTITION BY c.no_critmod, co.no_collection, a.no_magasin) as qt_vte, SUM(d.qt_vte * d.pamp) OVER (PARTITION BY c.no_critmod, co.no_collection, a.no_magasin) as pavte,  \r\n" +
                 "a.no_magasin, co.no_collection, no_classificationlien as no_classification, no_marque\t\t\r\n" +
                 "FROM entmvt as e\r\n" +
                 "LEFT JOIN collection as co USING(no_collection)\r\n" +
