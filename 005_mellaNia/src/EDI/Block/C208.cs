@@ -13,7 +13,7 @@ namespace mellaNia.EDI.Block
             StringBuilder edi = new StringBuilder();
 
             edi.Append(UNA.Separateur);
-            edi.Append(UNA.FiltreService(this.NumeroDIdentification, 32));
+            edi.Append(UNA.FiltreService(this.NumeroDIdentification, 35));
 
             return UNA.SansSeparateursDeFin(edi.ToString());
         }
