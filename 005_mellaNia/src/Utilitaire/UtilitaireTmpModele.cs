@@ -55,11 +55,19 @@ namespace mellaNia.Utilitaire
                                 }
                                 else
                                 {
-                                    Importateur.IModeleNew.StructureModele model = TemplateObjet.SerializableJSON<Importateur.IModeleNew.StructureModele>.LoadFromJSON(modele);
-                                    resultmaj = Importateur.IModeleNew.CreationModele(ctx, model, true);
+                                    Importateur.IModeleNew.StructureModele model = null;
+                                    try
+                                    {
+                                        model = TemplateObjet.SerializableJSON<Importateur.IModeleNew.StructureModele>.LoadFromJSON(modele);
+                                        resultmaj = Importateur.IModeleNew.CreationModele(ctx, model, true);
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        resultmaj = string.IsNullOrEmpty(ex.Message) ? ex.GetType().Name : ex.Message;
+                                    }
                                     if (resultmaj != "" && resultmaj != null)
                                     {
-                                        ctx.Logs.Warning(string.Format("{0}-{1}-{2}-{3}-{4}-{5}", model.Code_Modele, model?.Niveau1?.LibelleRensaren, model?.Niveau2?.LibelleRensaren, model?.Niveau3?.LibelleRensaren, model?.Niveau4?.LibelleRensaren, noTmp));
+                                        ctx.Logs.Warning(string.Format("{0}-{1}-{2}-{3}-{4}-{5}", model?.Code_Modele, model?.Niveau1?.LibelleRensaren, model?.Niveau2?.LibelleRensaren, model?.Niveau3?.LibelleRensaren, model?.Niveau4?.LibelleRensaren, noTmp));
                                         ctx.Logs.Warning(resultmaj);
                                         outArgs.IsError = true;
                                         cpterreur++;
