@@ -185,7 +185,7 @@ namespace norroZo.IMail
         /// <param name="force">Force l'enregistrement du plugin même si celui-ci n'est pas marqué comme service</param>
         public static bool RegisterProcessingHandler(UMessageProcessor msgProcess, bool force = false)
         {
-            return UMessageModele.RegisterScheme(msgProcess, true);
+            return UMessageModele.RegisterScheme(msgProcess, force);
         }
         #endregion
 
@@ -655,6 +655,7 @@ namespace norroZo.IMail
                 throw new Exception(LoadPack.Translate("Aucun destinataire n'a été précisé"));
 
             UMessage msgSend = (UMessage)UMessage.LoadFromXML(this.ToXml());
+            msgSend.Encoding = this.Encoding;
 
             // Résolution des destinataires
             msgSend.Recipients = MetierMsg.ParseListeDiffusion(ctx, String.Join(";", msgSend.Recipients)).Split(new char[] { ';' });
@@ -1090,6 +1091,7 @@ namespace norroZo.IMail
                     try
                     {
                         UMessage msgToReenqueue = (UMessage)UMessage.LoadFromXMLWithError(this.ToXml());
+                        msgToReenqueue.Encoding = this.Encoding;
                         msgToReenqueue._MsgBaseElements.Recipients = new string[0];
                         msgToReenqueue.AddRecipients(__addresses.ToString());
 
@@ -1212,7 +1214,7 @@ namespace norroZo.IMail
                         errorBounces.Add(b);
                 }
 
-                if (retryBounces.Count > 0)
+                if (retryBounces.Count > 0 && _BouncingNo <= 6)
                     _SendBounceNotice(ctx, retryBounces);
                 if (errorBounces.Count > 0)
                     _SendError(ctx, errorBounces);
