@@ -23,7 +23,7 @@ namespace evroBex
                         && (no >= 0M)
                         && (no <= 3M))
                     {
-                        if (MetierDebit.MetierCarteClient.CarteIndex == 0)
+                        if (MetierDebit.MetierCarteClient == null || MetierDebit.MetierCarteClient.CarteIndex == 0)
                         {
                             break;
                         }
