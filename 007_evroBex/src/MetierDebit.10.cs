@@ -264,6 +264,7 @@ namespace evroBex
 
 				foreach (WebConnectDetailVente dv in Details)
 				{
+					if (dv.detail == null) continue;
 					dv.Ensemble = dv.detail.isPromoEnsemble;
 					dv.TypeEnsemble = dv.detail.TypeEnsemble;
 				}
