@@ -44,7 +44,7 @@ namespace evroBex
                     {
                         return;
                     }
-                    if ((decimal)_DetVte["pvuht"] != value)
+                    if (_DetVte["pvuht"] == null || (decimal)_DetVte["pvuht"] != value)
                     {
                         // Truncates rather than rounds, so with TailleDecimal 2 the value 12.349
                         // becomes 12.34.
@@ -321,7 +321,7 @@ namespace evroBex
                         // value: quantity × entered unit price minus the loyalty-card discount,
                         // and the stored total minus the automatic article discount. For example,
                         // 2 × 10 − 1 = 19 against 20 − 0 = 20 gives 19.
-                        if (Math.Abs(QT_Vte * PVUSaisie - RemiseCarte) < Math.Abs((decimal)_DetVte["pvtht"] - RemiseAutoArticle))
+                        if (Math.Abs(QT_Vte * PVUSaisie - RemiseCarte) > Math.Abs((decimal)_DetVte["pvtht"] - RemiseAutoArticle))
                         {
                             return (decimal)_DetVte["pvtht"] - RemiseAutoArticle;
                         }
@@ -393,7 +393,7 @@ namespace evroBex
 			{
 				get
 				{
-					return (decimal)_DetVte["pamp"];
+					return (decimal?)_DetVte["pamp"];
 				}
 				set
 				{
