@@ -381,6 +381,7 @@ namespace evroBex
                 {
                     evrg = (EventHandler)_ModReg["evrg"];
                     evrg -= value;
+                    _ModReg["evrg"] = evrg;
                 }
             }
             public void CancelEvRg()
@@ -407,7 +408,7 @@ namespace evroBex
             /// <summary>
             /// Retourne le numéro du moyen de réglement   tache1455
             /// </summary>
-            public long? No_ModReg { get { return (long)this._ModReg["no_modreg"]; } }
+            public long? No_ModReg { get { return (long?)this._ModReg["no_modreg"]; } }
 
             /// <summary>
             /// Retourne le numéro du réglement   tache1455
@@ -584,9 +585,9 @@ namespace evroBex
                             mrg = Math.Truncate(mrg * 10) / 10;
 
                             if (Reste >= 3 && Reste <= 7)
-                                mrg += 0.05M * mrg / Math.Abs(mrg);
+                                mrg += 0.05M * Math.Sign(value);
                             else if (Reste >= 8)
-                                mrg += 0.1M * mrg / Math.Abs(mrg);
+                                mrg += 0.1M * Math.Sign(value);
                         }
                         else if (_MetierDebit._MetierJourneeVente._MetierMagasin.IsAlgerie() && TypeReglement == ComportementReglement.CartiIndividulle && mrg > 0)
                         {
@@ -655,8 +656,8 @@ namespace evroBex
                 {
                     var taux = TaxeDefaut();
 
-                    var taxe = Math.Round(((decimal)_ModReg["rg"]) * (taux - 1) / taux, _MetierDebit._ParamsValues.LocalComportement.TailleDecimal);
-                    _ModReg["rght"] = ((decimal)this._ModReg["rg"]) - taxe;
+                    var taxe = Math.Round((((decimal?)_ModReg["rg"]) ?? 0M) * (taux - 1) / taux, _MetierDebit._ParamsValues.LocalComportement.TailleDecimal);
+                    _ModReg["rght"] = (((decimal?)this._ModReg["rg"]) ?? 0M) - taxe;
                 }
             }
             /// <summary>
