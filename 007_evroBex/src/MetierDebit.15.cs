@@ -869,8 +869,8 @@ namespace evroBex
             }
 
             /// <summary>
-            /// Same lookup by card number, but here a given amount is stored with the sign it was
-            /// passed.
+            /// Same lookup by card number; a given amount is likewise stored as a negative value
+            /// whatever its sign.
             /// </summary>
             public void RechercheCPCarte(ContexteMetier ContexteMetier, long No_CP_Carte, decimal? Montant = null)
             {
@@ -881,7 +881,7 @@ namespace evroBex
 
                     if (Montant.HasValue)
                     {
-                        Rg = Montant.Value;
+                        Rg = -Math.Abs(Montant.Value);
                     }
                 }
             }
