@@ -107,7 +107,7 @@ namespace evroBex
                 // A missing start date counts as 1900-01-01, so its balance becomes 0 for any sale
                 // date after 1905. A start date six years before the sale also yields 0, while one
                 // three years before keeps the stored balance.
-                SQLBuilder.AppendFormat("SELECT distinct COALESCE(me.datecomptedepart, '1900-01-01'::date), CASE WHEN (COALESCE(me.datecomptedepart, '1900-01-01'::date) + interval '5 year') < '{0}' THEN 0 ELSE COALESCE(me.comptedepart, 0) END  ", RepCommon.StringSQL.FormatSQLDate(DateVte));
+                SQLBuilder.AppendFormat("SELECT distinct COALESCE(me.datecomptedepart, '1900-01-01'::date), CASE WHEN (COALESCE(me.datecomptedepart, '1900-01-01'::date) + interval '5 year') < '{0}' THEN 0 ELSE COALESCE(me.comptedepart, 0) END, me.no_membre  ", RepCommon.StringSQL.FormatSQLDate(DateVte));
                 // DISTINCT collapses the repeated rows that the card join produces when a member
                 // holds several cards.
                 SQLBuilder.Append(" FROM membre AS me LEFT JOIN familleclient AS f USING(no_familleclient) LEFT JOIN carte AS ca USING(no_membre) ");
