@@ -178,7 +178,7 @@ namespace evroBex
                 }
             }
 
-            vt["code"] = Code.Trim();
+            vt["code"] = Code?.Trim();
 
             if (pvsProchain > vte.PVUSaisie)
                 pvsProchain = vte.PVUSaisie;
