@@ -760,6 +760,7 @@ namespace evroBex
                 #region Liens vers des détails pour les annulations de modreg
                 if (!MetaFonction)
                 {
+                    bool freepryReduit = false;
                     foreach (ModReg mr in GetModRegs(true))
                     {
                         if (mr.DetVtes != null && mr.DetVtes.Count > 0)
@@ -846,8 +847,9 @@ namespace evroBex
                         }
 
                         #region Réduction compteur Freepry
-                        if (_LigVte["autoannulation"] != null && (bool)_LigVte["autoannulation"])
+                        if (!freepryReduit && _LigVte["autoannulation"] != null && (bool)_LigVte["autoannulation"])
                         {
+                            freepryReduit = true;
                             // On réduit le compteur de FreePry si annulation
                             foreach (TClassTable dv in (TClassTable)_LigVte.GetTables("detvte"))
                             {
