@@ -120,7 +120,7 @@ namespace evroBex {
                 if (_oModReg.Type_Reg.ToLower() != "ru" && _oModReg.Type_Reg.ToLower() != "rf" && _oModReg.Type_Reg.ToLower() != "rb")
                     incalcrem += _oModReg.Rg;
             }
-            if (incalcrem != 0 && GetLigVteLibelle() == "" && GetLigVteLibelle() != null) {
+            if (incalcrem != 0 && string.IsNullOrEmpty(GetLigVteLibelle())) {
                 QDroit _oDroit = new QDroit(CSTRights.VENTE_ACCEPTER_REMISE_SANS_LIBELLE_ACCESS,
                     CSTRights.VENTE_ACCEPTER_REMISE_SANS_LIBELLE_ACCESS);
                 if (!_lDroit.Contains(_oDroit))
@@ -395,7 +395,7 @@ namespace evroBex {
                     carte["n_article"] = (int)carte["n_article"] - (int)_LigVte["n_article"];
                     carte["vente"] = (decimal)carte["vente"] - (decimal)_LigVte["vente"];
                     carte["montant_cadeaux"] = (decimal)carte["montant_cadeaux"] - (decimal)_LigVte["montant_cadeaux"];
-                    carte["cptbonus"] = (int)carte["cptbonus"] - (int)_LigVte["cptbonus"];
+                    carte["cptbonus"] = ((int?)carte["cptbonus"]).GetValueOrDefault() - ((int?)_LigVte["cptbonus"]).GetValueOrDefault();
                     AddFidelite();
                 }
                 DateTime now = DateTime.UtcNow; // en UTC pour la réplication
