@@ -1009,12 +1009,15 @@ namespace evroBex
         public bool RechercherRemiseCaisse(bool SansRB)
         {
             // Scans every valid line without stopping early. Any non-automatic Remise line makes
-            // the result true, and so does a RemiseBonretour line when SansRB is true.
+            // the result true, and so does a RemiseBonretour line when SansRB is false; when SansRB
+            // is true, RemiseBonretour lines are skipped.
             bool remise = false;
             foreach (ModReg modreg in GetModRegs())
             {
-                if (SansRB && (modreg.ComportementReglement & (ComportementReglement)0x7F80000) == ComportementReglement.RemiseBonretour)
+                if ((modreg.ComportementReglement & (ComportementReglement)0x7F80000) == ComportementReglement.RemiseBonretour)
                 {
+                    if (SansRB)
+                        continue;
                     remise = true;
                 }
                 if ((modreg.ComportementReglement & ComportementReglement.Remise) == ComportementReglement.Remise
