@@ -435,6 +435,7 @@ ORDER BY mo.no_modreg", data =>
                     long? noMagproc = null;
                     // Looks up the store number through the _DicMagasin cache before querying the
                     // magasin table.
+                    lock (_DicMagasin)
                     if (_DicMagasin.ContainsKey(Ticket.CodeMagasin.Value))
                         noMagproc = _DicMagasin[Ticket.CodeMagasin.Value];
                     else
@@ -545,7 +546,10 @@ ORDER BY mo.no_modreg", data =>
                         // When the first error code is 2, the débit is not saved; only a warning
                         // with the sale's info is logged under the unbalanced-débit message.
                         if (errors.Count > 0 && errors[0] == 2)
+                        {
                             ContexteMetier.Logs.Warning("Erreur de débit déséquilibre : \n" + debit.InfoVente()?.ToString());
+                            ContexteMetier.RollBack();
+                        }
                         else
                         {
                             debit.SetNomLogiciel(MetaComportement.Nom);
