@@ -492,7 +492,7 @@ namespace RepGestionBase
 
                 using (ProgressTraitment.Doing("Attente connexion db"))
                 {
-                    var conn = await this.RepEnvironment.Daemon.SqlPool.GetConnectionAsync(ProgressTraitment, -1)
+                    var conn = await this.RepEnvironment.Daemon.SqlPool.GetConnectionAsync(ProgressTraitment, this._ConnectionGetTimeout)
                         .ConfigureAwait(false);
                     _SqlConnection = conn;
                 }
