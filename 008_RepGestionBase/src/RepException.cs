@@ -50,6 +50,8 @@ namespace RepGestionBase
 
         public string GetFormated(string StartOfEachLine)
         {
+            if (RepError == null)
+                return StartOfEachLine + Message;
             return RepError.GetFormated(StartOfEachLine);
         }
     }
