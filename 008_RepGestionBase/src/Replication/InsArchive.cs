@@ -352,7 +352,7 @@ namespace RepGestionBase.Replication
 					stringBuilder.Append("\t");
 					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
 					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
@@ -591,7 +591,7 @@ namespace RepGestionBase.Replication
 					StringBuilder stringBuilder = new StringBuilder();
 					stringBuilder.Append(Signature.FormatNF525DocumentNoInterne(noLigne));
 					stringBuilder.Append("\t");
-					stringBuilder.Append(Signature.FormatNF525DocumentNoInterne(noLigne));
+					stringBuilder.Append(Signature.FormatNF525DocumentTicket(noLigne));
 					stringBuilder.Append("\t");
 					col++;
 					stringBuilder.Append(Signature.FormatNF525DocumentDecimal(data.DataReader.GetDecimal(col++)));
@@ -776,7 +776,7 @@ namespace RepGestionBase.Replication
 					stringBuilder.Append("\t");
 					stringBuilder.Append(Signature.FormatNF525Version(data.DataReader.GetInt64(col++)));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
 					stringBuilder.Replace(',', ';');
 					string signature = data.DataReader.GetString(col++);
@@ -889,55 +889,56 @@ namespace RepGestionBase.Replication
 					}
 					stringBuilder.Append(liste);
 					stringBuilder.Append("\t");
+					string numeroFactureOrigine;
 					if (!data.DataReader.IsDBNull(col++))
 					{
 						string codeSocieteOrigine = data.DataReader.GetString(col - 1);
 						string anneeOrigine = data.DataReader.GetString(col++);
 						long numeroOrigine = data.DataReader.GetInt64(col++);
-						numeroFacture = codeSocieteOrigine + anneeOrigine + Signature.FormatNF525DocumentNoInterne2(numeroOrigine);
+						numeroFactureOrigine = codeSocieteOrigine + anneeOrigine + Signature.FormatNF525DocumentNoInterne2(numeroOrigine);
 					}
 					else
 					{
-						numeroFacture = "";
+						numeroFactureOrigine = "";
 						col += 2;
 					}
-					stringBuilder.Append(numeroFacture);
+					stringBuilder.Append(numeroFactureOrigine);
 					stringBuilder.Append("\t");
 					stringBuilder.AppendFormat(Signature.FormatNF525DocumentNoInterne(data.DataReader.GetInt64(col++)), Array.Empty<object>());
 					stringBuilder.Append("\t");
 					stringBuilder.AppendFormat(Signature.FormatNF525DocumentNoInterne(data.DataReader.GetInt64(col++)), Array.Empty<object>());
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
 					string typeClient = "PARTICULIER";
 					bool professionnel = data.DataReader.GetBoolean(col++);
@@ -957,27 +958,27 @@ namespace RepGestionBase.Replication
 						stringBuilder.AppendFormat("C" + Signature.FormatNF525DocumentNoInterne(data.DataReader.GetInt64(col++)), Array.Empty<object>());
 					}
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
 					stringBuilder.Append(Signature.FormatNF525DocumentDecimal(data.DataReader.GetDecimal(col++)));
 					stringBuilder.Append("\t");
@@ -1062,13 +1063,13 @@ namespace RepGestionBase.Replication
 					{
 						produit = produit.Trim() + " " + data.DataReader.GetString(col++);
 					}
-					stringBuilder.AppendFormat(produit, Array.Empty<object>());
+					stringBuilder.Append(produit);
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
 					stringBuilder.AppendFormat(data.DataReader.GetInt32(col++).ToString(), Array.Empty<object>());
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
 					stringBuilder.Append(Signature.FormatNF525DocumentDecimal(data.DataReader.GetDecimal(col++)));
 					stringBuilder.Append("\t");
@@ -1086,7 +1087,7 @@ namespace RepGestionBase.Replication
 					stringBuilder.Append("\t");
 					stringBuilder.AppendFormat(Signature.FormatNF525DocumentDate(data.DataReader.GetDateTime(col++)), Array.Empty<object>());
 					stringBuilder.Append("\t");
-					stringBuilder.AppendFormat(data.DataReader.GetString(col++), Array.Empty<object>());
+					stringBuilder.Append(data.DataReader.GetString(col++));
 					stringBuilder.Append("\t");
 					stringBuilder.AppendFormat(data.DataReader.GetBoolean(col++) ? "oui" : "non", Array.Empty<object>());
 					stringBuilder.Append("\t");
@@ -1286,6 +1287,7 @@ namespace RepGestionBase.Replication
 			catch (Exception ex)
 			{
 				ContexteMetier.Logs.Warning(ex);
+				Signes.Add(string.Format("Fichier {0} grandticket : erreur de lecture {1}", "R13-63T", ex.Message));
 			}
 			finally
 			{
