@@ -187,8 +187,7 @@ namespace RepGestionBase.Replication
 						{
 							context.Logs.Warning("Le programme a trouvé la même taille : {0}", data.DataReader.GetString(1));
 							no_libtaille = data.DataReader.GetString(0);
-							key = string.Format("{0}-{1}", no_critmod, no_libtaille);
-							_Operation._EspaceOperation._DicCritGrille.Add(key, no_libtaille);
+							_Operation._EspaceOperation._DicCritGrille[key] = no_libtaille;
 							noterreur = true;
 						});
 
@@ -201,7 +200,7 @@ namespace RepGestionBase.Replication
 							context.SQLReader(
 								"SELECT  \r\n" +
 								$"max(case when ltm.ordre <= lt.ordre then ltm.ordre ELSE -1 END),\r\n" +
-								$"max(case when ltm.ordre <= lt.ordre then lt.ordre - ltm.ordre ELSE -1 END),\r\n" +
+								$"min(case when ltm.ordre <= lt.ordre then lt.ordre - ltm.ordre END),\r\n" +
 								$"min(case when ltm.ordre >= lt.ordre then ltm.ordre ELSE 9999999 END),\t\r\n" +
 								$"min(case when ltm.ordre >= lt.ordre then ltm.ordre - lt.ordre ELSE 9999999 END)\r\n" +
 								$"FROM critmod as c\r\n" +
@@ -252,8 +251,7 @@ namespace RepGestionBase.Replication
 								$"WHERE c.no_critmod = {SqlLiteral(no_critmod)}  and ltm.ordre = {postailleIdeal}", delegate (SQLReaderResult data)
 								{
 									no_libtaille = data.DataReader.GetString(0);
-									key = string.Format("{0}-{1}", no_critmod, no_libtaille);
-									_Operation._EspaceOperation._DicCritGrille.Add(key, no_libtaille);
+									_Operation._EspaceOperation._DicCritGrille[key] = no_libtaille;
 									noterreur = true;
 									context.Logs.Warning("Le programme a déterminé que la taille [{0}] était la plus probable pour remplacer [{1}]", data.DataReader.GetString(1), libelleTailleOrigine);
 								});
