@@ -37,6 +37,7 @@ namespace RepGestionBase.Replication
             System.Data.Common.DbCommand C1 = this._Operation._SqlConnection.CreateCommand();
             C1.CommandText = "DELETE FROM rep_sync";
             C1.ExecuteNonQuery();
+            C1.Dispose();
 
             if (DoSync)
             {
@@ -56,6 +57,7 @@ namespace RepGestionBase.Replication
                     finally
                     {
                         Reader.Close();
+                        Com1.Dispose();
                     }
                 }
 
@@ -66,6 +68,7 @@ namespace RepGestionBase.Replication
                     string DateRequest = StringSQL.FormatSQLDate(DateTime.Now.ToUniversalTime());
                     Com.CommandText = $"INSERT INTO rep_sync (no_rep_replicateur, date_request, date_modif, state, no_rep_sync) VALUES ('{ReplicateurTemp}', '{DateRequest}', '{DateRequest}', '{Convert.ToString(Convert.ToInt32(RepSyncStates.RequestSync))}', '{CalNoInterne()}')";
                     Com.ExecuteNonQuery();
+                    Com.Dispose();
                 }
             }
 
