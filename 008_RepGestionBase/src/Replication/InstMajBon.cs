@@ -56,6 +56,7 @@ namespace RepGestionBase.Replication
 
             ContexteMetier ContexteMetier = GetContexteMetier(Operation);
             string Commandbon = "";
+            int n_total = 0;
 
             string SQL = string.Format(@"SELECT 
                                             SUM(CASE WHEN mr.rg > 0 THEN 1 ELSE -1 END), 
@@ -80,13 +81,14 @@ namespace RepGestionBase.Replication
                 ContexteMetier.SQLReader(SQL, (data) =>
                 {
                     int n_retour = data.DataReader.GetInt32(0);
-                    if (n_retour > 0)
+                    n_total += n_retour;
+                    if (n_total > 0)
                     {
-                        Commandbon = String.Format("UPDATE bon SET n_retour = '{0}', date_retour = '{2}' WHERE no_bon = '{1}'", n_retour, _Fields.ValeurChamp("no_bon"), StringSQL.FormatSQLDate(data.DataReader.GetDateTime(3)));
+                        Commandbon = String.Format("UPDATE bon SET n_retour = '{0}', date_retour = '{2}' WHERE no_bon = '{1}'", n_total, _Fields.ValeurChamp("no_bon"), StringSQL.FormatSQLDate(data.DataReader.GetDateTime(3)));
                     }
                     else
                     {
-                        Commandbon = String.Format("UPDATE bon SET n_retour = '{0}', date_retour = null WHERE no_bon = '{1}'", n_retour, _Fields.ValeurChamp("no_bon"));
+                        Commandbon = String.Format("UPDATE bon SET n_retour = '{0}', date_retour = null WHERE no_bon = '{1}'", n_total, _Fields.ValeurChamp("no_bon"));
                     }
 
                     using (ContexteMetier.UseLog("bon"))
