@@ -30,7 +30,8 @@ namespace RepGestionBase.Replication
             string name = base.Fields.ValeurChamp("no_si_entcdecli");
             var listFields = new List<_detvte>();
             string sql = $@"SELECT d.qt_vte - d.qteres, d.no_detvte, d.no_critmod, a.no_libtaille FROM detvte AS d LEFT JOIN article AS a ON(d.no_article = a.no_article) WHERE d.no_article IS NOT null AND d.no_ligvte = '{_EscapeSql(tablename)}' AND ABS(d.qt_vte - d.qteres) > 0";
-            DbCommand dbCommand = base._Operation._SqlConnection.CreateCommand();
+            using (DbCommand dbCommand = base._Operation._SqlConnection.CreateCommand())
+            {
             dbCommand.CommandText = sql;
             IDataReader dataReader = (IDataReader)new DataZalvaren(dbCommand.ExecuteReader());
             try
@@ -132,6 +133,7 @@ namespace RepGestionBase.Replication
                         throw new UEG_Exception(ex, 16777284, new object[1] { sqlCheckReserve });
                     }
                 }
+            }
             }
             base.TypeInstruction = TypeInstruction.Update;
         }
