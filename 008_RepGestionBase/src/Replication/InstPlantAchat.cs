@@ -98,7 +98,8 @@ namespace RepGestionBase.Replication
 
             Filter = new UserFilterComponent(new RepGestionSQL.SqlDirectConnection(Operation._Environment.Daemon.SqlPool, Operation._SqlConnection), Operation._Environment.UserParams, "");
             Filter.FilterQuery("FROM modele AS m, critmod AS c, article AS a");
-            DbCommand Com = this._Operation._SqlConnection.CreateCommand();
+            using (DbCommand Com = this._Operation._SqlConnection.CreateCommand())
+            {
             //Vérification si il y a une collection associé au bon
             if (TypeInstruction == TypeInstruction.Insert || TypeInstruction == TypeInstruction.Master)
             {
@@ -196,7 +197,7 @@ namespace RepGestionBase.Replication
 
                             while(Reader.Read())
                             {
-                                _Operation._EspaceOperation._DicCollection.Add(Reader.GetString(0), new DateTime[] { Reader.GetDateTime(1), Reader.GetDateTime(2) });
+                                _Operation._EspaceOperation._DicCollection.Add(Reader.GetString(0), new DateTime[] { Reader.GetDateTime(1), (Reader.IsDBNull(2) || Reader.GetDateTime(2) == DateTime.MinValue) ? DateTime.MaxValue : Reader.GetDateTime(2) });
                             }
                         }
                         catch (Exception IdError)
@@ -292,6 +293,7 @@ namespace RepGestionBase.Replication
                 }
             }
             else _Operation._EspaceOperation._Plan = true;
+            }
 
             TypeInstruction = TypeInstruction.Update;
             NoReturns.Add(SqlReturn);
@@ -315,7 +317,8 @@ namespace RepGestionBase.Replication
                     SqlSelect = Condition;
                 }
 
-                DbCommand Com = _Operation._SqlConnection.CreateCommand();
+                using (DbCommand Com = _Operation._SqlConnection.CreateCommand())
+                {
                 string Sql = "";
                 if (_TMvt == TypeMouvement.Cde)
                 {
@@ -376,6 +379,7 @@ namespace RepGestionBase.Replication
                     FieldRegle.Remove(Qte);
                     FieldRegle.Remove(PA);
                     this.Instructions.Add(Data);
+                }
                 }
             }
         }
