@@ -70,10 +70,12 @@ namespace RepGestionBase.Replication
                 NoReturn No = new NoReturn(this, this._Table);
 
 
-                System.Data.Common.DbCommand cmd = this._Operation._SqlConnection.CreateCommand();
-                cmd.CommandText = this._SqlQuery();
-                if (cmd.ExecuteNonQuery() == 0)
-                    this._Operation._OperationProgressTraitment.Logs.Info("Aucun numéro trouvé dans la liste de la table {0}", this._Table, this._Numero);
+                using (System.Data.Common.DbCommand cmd = this._Operation._SqlConnection.CreateCommand())
+                {
+                    cmd.CommandText = this._SqlQuery();
+                    if (cmd.ExecuteNonQuery() == 0)
+                        this._Operation._OperationProgressTraitment.Logs.Info("Aucun numéro trouvé dans la liste de la table {0}", this._Table, this._Numero);
+                }
 
 
                 this.TypeInstruction = TypeInstruction.Replicateur;
