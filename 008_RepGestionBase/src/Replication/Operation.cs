@@ -498,6 +498,13 @@ namespace RepGestionBase.Replication
                             {
                                 HaveOperationDelayed = false;
 
+                                try
+                                {
+                                    _AnnulBuffer();
+                                    SqlTransaction.Rollback();
+                                }
+                                catch { }
+
                                 SqlTransaction = null;
                                 
                                 OperationTraitment.Logs.Warning(R);
@@ -1017,7 +1024,7 @@ namespace RepGestionBase.Replication
                     return;
                 }
 
-                _Writer.Flush();
+                if (_Writer.BaseStream != null) _Writer.Flush();
 
                 _Writer.Close();
 
