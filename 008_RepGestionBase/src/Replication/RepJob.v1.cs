@@ -412,7 +412,7 @@ namespace RepGestionBase.Replication
 			cmd.Append(Convert.ToUInt32(F));
 			cmd.Append("', ");
 			cmd.Append("'");
-			cmd.Append(V);
+			cmd.Append(V.ToString(System.Globalization.CultureInfo.InvariantCulture));
 			cmd.Append("', ");
 			cmd.Append("'");
 			cmd.Append(TO);
@@ -521,9 +521,9 @@ namespace RepGestionBase.Replication
 			}
 
 			if (ContentInstruction)
-				cmd.AppendFormat("UPDATE operations SET flag = '{0}', version = '{1}', maj = '{2}', rs = '{3}', instruction = '{4}'", Convert.ToUInt32(F), V, UT.FormatSQLDateTime(), Convert.ToInt32(RS), RInsts);
+				cmd.AppendFormat("UPDATE operations SET flag = '{0}', version = '{1}', maj = '{2}', rs = '{3}', instruction = '{4}'", Convert.ToUInt32(F), V.ToString(System.Globalization.CultureInfo.InvariantCulture), UT.FormatSQLDateTime(), Convert.ToInt32(RS), RInsts);
 			else
-				cmd.AppendFormat("UPDATE operations SET instruction = '', opsize = 0, flag = '{0}', version = '{1}', maj = '{2}', rs = '{3}'", Convert.ToUInt32(F), V, UT.FormatSQLDateTime(), Convert.ToInt32(RS));
+				cmd.AppendFormat("UPDATE operations SET instruction = '', opsize = 0, flag = '{0}', version = '{1}', maj = '{2}', rs = '{3}'", Convert.ToUInt32(F), V.ToString(System.Globalization.CultureInfo.InvariantCulture), UT.FormatSQLDateTime(), Convert.ToInt32(RS));
 
 			if (F.HasFlag(OperationFlag.Error) && LastError != null && LastError != "")
 			{
