@@ -196,6 +196,9 @@ namespace RepGestionBase.Replication.Utilities {
 					sb.AppendFormat("((op_id & {0}) = {2} AND (op_id >> {1}) <= {3})", 16383, 14, kv.Key, kv.Value);
 				}
 
+				if (first2)
+					sb.Append("1 = 0");
+
 				sb.Append("))");
 			}
 			sb.Append(" )");
