@@ -210,7 +210,7 @@ namespace RepGestionBase
             }
 
             internal EachRowTriggerEventArgs(ContexteReplicateur ctx, List<Operation> allInstructions, Instruction baseInstruction, string table) :
-                    base(ctx, allInstructions, baseInstruction.Table, GetTypeModification(baseInstruction))
+                    base(ctx, allInstructions, table, GetTypeModification(baseInstruction))
             {
                 this.BaseInstruction = baseInstruction;
 
