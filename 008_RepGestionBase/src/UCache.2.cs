@@ -114,7 +114,12 @@ namespace RepGestionBase
         /// <summary>
         /// Is the current cache up to date with database change?
         /// </summary>
-        private bool _UpToDate = false;
+        private volatile bool _UpToDate = false;
+
+        /// <summary>
+        /// Guards the cache data and the up to date flag
+        /// </summary>
+        private readonly object _Lock = new object();
 
         /// <summary>
         /// Is the current cache inited by default
@@ -151,8 +156,11 @@ namespace RepGestionBase
         {
             if (!_Prefetched)
             {
-                base.Invalidate(ctx);
-                _UpToDate = false;
+                lock (_Lock)
+                {
+                    base.Invalidate(ctx);
+                    _UpToDate = false;
+                }
             }
             else //Prefetched: auto refresh
                 Refresh(ctx);
@@ -166,10 +174,13 @@ namespace RepGestionBase
             try
             {
                 //Invalidate cache.
-                ConcurrentDictionary<TK, TV> dataToLoad = new ConcurrentDictionary<TK, TV>();
-                _FetchAllHandler(ctx, dataToLoad);
-                _CacheData = dataToLoad;
-                _UpToDate = true;
+                lock (_Lock)
+                {
+                    ConcurrentDictionary<TK, TV> dataToLoad = new ConcurrentDictionary<TK, TV>();
+                    _FetchAllHandler(ctx, dataToLoad);
+                    _CacheData = dataToLoad;
+                    _UpToDate = true;
+                }
             }
             catch (Exception ex)
             {
@@ -186,12 +197,15 @@ namespace RepGestionBase
             if (key == null)
                 throw new ArgumentNullException();
 
-            if (!_UpToDate) //Not prefetch, and outdated. Suppose the handler already thrwos an exception if any issue occurs while calling Invalidate.
-                Refresh(ctx);
+            lock (_Lock)
+            {
+                if (!_UpToDate) //Not prefetch, and outdated. Suppose the handler already thrwos an exception if any issue occurs while calling Invalidate.
+                    Refresh(ctx);
 
-            if (_CacheData.TryGetValue(key, out TV value))
-                return value;
-            return default(TV);
+                if (_CacheData.TryGetValue(key, out TV value))
+                    return value;
+                return default(TV);
+            }
         }
 
         /// <summary>
@@ -204,11 +218,9 @@ namespace RepGestionBase
                 throw new ArgumentNullException();
 
             if (!_UpToDate) //Not prefetch, and outdated. Suppose the handler already thrwos an exception if any issue occurs while calling Invalidate.
-                await Task.Run(() => Refresh(ctx)).ConfigureAwait(false);
+                return await Task.Run(() => Fetch(ctx, key)).ConfigureAwait(false);
 
-            if (_CacheData.TryGetValue(key, out TV value))
-                return value;
-            return default(TV);
+            return Fetch(ctx, key);
         }
     }
     #endregion
