@@ -80,7 +80,7 @@ namespace RepGestionBase.Utilitaire
 
         public ACLHandler AllowForPassword(AccessRight right, string passwd)
         {
-            Append("allow " + right.ToString() + " passwd " + passwd);
+            Append("allow " + right.ToString().Replace(" ", "") + " passwd " + passwd);
             return this;
         }
 
@@ -102,7 +102,7 @@ namespace RepGestionBase.Utilitaire
             {
                 foreach (var id in unifiedId)
                 {
-                    Append("allow " + right.ToString() + " for " + id);
+                    Append("allow " + right.ToString().Replace(" ", "") + " for " + id);
                 }
             }
             return this;
@@ -114,7 +114,7 @@ namespace RepGestionBase.Utilitaire
             {
                 foreach (var current in addresses)
                 {
-                    Append("allow " + right.ToString() + " from " + current.ToString());
+                    Append("allow " + right.ToString().Replace(" ", "") + " from " + current.ToString());
                 }
             }
             return this;
@@ -126,7 +126,7 @@ namespace RepGestionBase.Utilitaire
             {
                 foreach (var id in unifiedId)
                 {
-                    Append("deny " + right.ToString() + " for " + id);
+                    Append("deny " + right.ToString().Replace(" ", "") + " for " + id);
                 }
             }
             return this;
@@ -138,7 +138,7 @@ namespace RepGestionBase.Utilitaire
             {
                 foreach (var current in addresses)
                 {
-                    Append("deny " + right.ToString() + " from " + current.ToString());
+                    Append("deny " + right.ToString().Replace(" ", "") + " from " + current.ToString());
                 }
             }
             return this;
@@ -222,7 +222,7 @@ namespace RepGestionBase.Utilitaire
                                         if (currentUnifiedId != null && currentUnifiedId.StartsWith(actionOn + ":"))
                                         {
                                             string orgTargetId = currentUnifiedId.Substring(actionOn.Length + 1);
-                                            if (orgTargetId == targetData || orgTargetId == "all")
+                                            if (orgTargetId == targetData || targetData == "all")
                                                 isCandidate = true;
                                         }
                                         break;
