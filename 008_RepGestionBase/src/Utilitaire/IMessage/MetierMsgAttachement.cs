@@ -217,12 +217,19 @@ namespace RepGestionBase.Utilitaire.IMessage
                 MemoryStream dest = new MemoryStream();
                 LoadPack.HiResSaveImg(img, srcimg.RawFormat, dest, null);
                 dest.Seek(0, System.IO.SeekOrigin.Begin);
+                if (img != srcimg)
+                    img.Dispose();
 
                 if (dest.Length > MaxPJsSize * 1024L * 1024L)
+                {
+                    dest.Dispose();
+                    srcimg.Dispose();
                     throw new UEG_Exception(33554597, MaxPJsSize);
+                }
 
                 MetierMsgAttachement Ret = new MetierMsgAttachement();
                 Ret.DeleteAfterSend = Delete;
+                Ret.AttachmentDataSourceFilename = Filename;
                 Ret.AttachmentDataSource = dest;
                 Ret.Name = AttachmentName;
                 Ret.Size = (int)dest.Length;
