@@ -165,7 +165,7 @@ namespace RepGestionBase.Utilitaire.IMessage
 
             if (attachmentName == null || attachmentName == "")
             {
-                um.Name = filename;
+                um.Name = Path.GetFileName(filename);
                 um._AutoName = true;
             }
             else
