@@ -461,9 +461,9 @@ namespace norroZo.IMail
                             step.SetProgress("({0}%)", args.PercentProgress);
                         };
                         ftp.URL = url;
-                        ftp.Login(ctx.ProgressTraitment);
                         try
                         {
+                            ftp.Login(ctx.ProgressTraitment);
                             step.SetProgress("uploading");
                             foreach (UMessageAttachment att in msg.Attachements)
                             {

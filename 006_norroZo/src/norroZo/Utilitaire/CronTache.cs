@@ -598,7 +598,6 @@ namespace norroZo.Utilitaire
 			ftp.TmpCSV = this.TmpCSV;
 			ftp.SansBuffer = this.SansBuffer;
 			ftp.URL = UploadURL;
-            ftp.Login(ctx.ProgressTraitment);
             if (this.UploadProgress != null)
             {
                 ftp.UploadProgress += new FtpClient.UploadProgressEventHandler(delegate(FtpClient Client, FtpClient.UploadProgressEventArgs Args)
@@ -609,6 +608,7 @@ namespace norroZo.Utilitaire
             }
             try
             {
+                ftp.Login(ctx.ProgressTraitment);
                 if (ftp.GetExtentionTmp() != "")
                 {
                     List<string> l=new List<string>();
