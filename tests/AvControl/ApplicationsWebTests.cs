@@ -44,6 +44,10 @@ namespace Tests.Controles
                     Assert.Equal("filtre", reponse.Action);
                     Assert.Equal(new[] { "f", "nouveau" }, reponse.ActionRef);
 
+                    // une commande illisible est annulée aussi : la page reste chargée
+                    page.Naviguer("http://127.0.0.1/showroom/?ta=" + HttpUtility.UrlEncode("pas du json"));
+                    Assert.Equal(WebUser.Serveur + "showroom/", page.Adresse);
+
                     page.Naviguer("http://127.0.0.1/showroom/?ta=" + HttpUtility.UrlEncode("{\"Action\":\"entmvt\",\"ActionRef\":[\"900001\"]}"));
                     Assert.Equal(WebUser.Serveur + "showroom/", page.Adresse);
                     ListeMouvements mouvements = Application.OpenForms.OfType<ListeMouvements>().Single();

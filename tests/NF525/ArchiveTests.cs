@@ -89,12 +89,17 @@ namespace Tests.NF525
             {
                 Journee.Remplir(ctx);
                 ctx.SqlExecute("UPDATE tvafacture SET tva = 3");
+                // une adresse à accolades, recopiée telle quelle dans les factures
+                ctx.SqlExecute("UPDATE rev_entite SET adresse1 = 'Bât {A}'");
             }
             // Une zone sans dossier d'audit NF525.
             if (Directory.Exists(Path.Combine(_Service.Config.ZonePath, "audit-nf525")))
                 Directory.Delete(Path.Combine(_Service.Config.ZonePath, "audit-nf525"), true);
             Dictionary<string, string> fichiers = _Contenu(_Archiver(InsArchive.TypeGeneneration.JourDate, "Journee/Archive20261218-NUR1.zip"));
             Assert.Contains("AR-R12-61-J-DS-20261218-NUR1.csv Facture 1-1 ", fichiers["Erreur.log"]);
+            // l'erreur nomme la facture elle-même (code société, année, numéro)
+            Assert.Contains("Facture 1-1 - F2026", fichiers["Erreur.log"]);
+            Assert.Contains(",Bât {A},", fichiers["AR-R12-61-J-DS-20261218-NUR1.csv"]);
         }
 
         [Fact]

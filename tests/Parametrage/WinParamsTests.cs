@@ -63,7 +63,7 @@ namespace Tests.Parametrage
         {
             ParamsSet set = Parametre.Params.Set;
             set.AddCategory(new ParamCategory("", "EssaiFenetre", "Essais", ""));
-            object[] auto = { new Param.AutoConfigureHandler((v, p, m) => p["EssaiDecimal"] = 2.5m) };
+            object[] auto = { new Param.AutoConfigureHandler((v, p, m) => { p["EssaiDecimal"] = 2.5m; p["EssaiDemarrage"] = PluginMenuEntry.IconSize.Large; }) };
             set.AddParam(new Param("EssaiFenetre", "EssaiAuto", 1, "Auto", ParamType.TYP_AUTOPARAM, PluginMenuEntry.IconSize.Small, ParamLocation.Local, "", auto));
             set.AddParam(new Param("EssaiFenetre", "EssaiDemarrage", 2, "Démarrage", ParamType.UStart, PluginMenuEntry.IconSize.Medium, ParamLocation.Local, ""));
             set.AddParam(new Param("EssaiFenetre", "EssaiMenus", 3, "Menus", ParamType.UXMultiSelectTableD, "", ParamLocation.UserOnly, "", new[] { new PluginMenuEntry("Menu", new Bitmap(16, 16)) }));
@@ -105,6 +105,9 @@ namespace Tests.Parametrage
                 choisir.Invoke(page.Controls[0], new object[] { EventArgs.Empty });
                 choisir.Invoke(page.Controls[1], new object[] { EventArgs.Empty });
                 Assert.Equal(2.5m, _Tous(page.Controls[14]).OfType<NumericUpDown>().Single().Value);
+                // la valeur poussée dans une autre liste d'auto-configuration y est choisie (puis remise à sa valeur par défaut)
+                Assert.Equal(PluginMenuEntry.IconSize.Large, ((ComboBox)page.Controls[1]).SelectedItem);
+                ((ComboBox)page.Controls[1]).SelectedItem = PluginMenuEntry.IconSize.Medium;
                 _Tous(page.Controls[14]).OfType<NumericUpDown>().Single().Value = 3.5m;
                 Assert.True(appliquer.Enabled);
                 AvRechFile saison = _Tous(page.Controls[12]).OfType<AvRechFile>().Single();

@@ -107,13 +107,16 @@ namespace Tests.Referencier
                 fiche._Tailles["M"] = new IModeleNew.structureTaille { Taille = "M", Gencod = "3000000000080", StockAlert = 2 };
                 ctx.SqlExecute("INSERT INTO tmpmodele (no_tmpmodele, no_collection, modele, datemodele) VALUES (9, {0}, {1}::jsonb, now() - interval '2 minutes'), (16393, {0}, {2}::jsonb, now() - interval '2 minutes')",
                     Collection, JsonConvert.SerializeObject(fiche), JsonConvert.SerializeObject(new IModeleNew.StructureModele { Code_Modele = "P501" }));
+                // une fiche illisible (un tableau JSON), lue la première : mise en erreur sans arrêter les suivantes
+                ctx.SqlExecute("INSERT INTO tmpmodele (no_tmpmodele, no_collection, modele, datemodele) VALUES (32777, {0}, '[]'::jsonb, now() - interval '3 minutes')", Collection);
 
                 UtilitaireTmpModele.controleTmp++;
                 Assert.True(UtilitaireTmpModele.Traitement(ctx));
 
                 long critmod = ctx.SqlGet<long>("SELECT c.no_critmod FROM critmod c JOIN modele m USING (no_modele) JOIN niveau1 n USING (no_niveau1) WHERE m.code_modele = 'P500' AND n.libelle = 'Vert' AND c.no_collection = {0}", Collection);
                 Assert.Equal(new[] { "M 3000000000080 2.000", "S 3000000000073" }, ctx.SqlList<string>("SELECT concat_ws(' ', t.libelle, c.code, d.stockalerte) FROM critcode cc JOIN code c USING (no_code) JOIN libtaille t USING (no_libtaille) JOIN dispotaille d ON d.no_critmod = cc.no_critmod AND d.no_libtaille = cc.no_libtaille WHERE cc.no_critmod = {0} ORDER BY 1", critmod));
-                Assert.Equal(new[] { "9  f", "16393 Fiche sans code modèle ou sans taille f" }, ctx.SqlList<string>("SELECT concat_ws(' ', no_tmpmodele, erreur, datemodele, auto_importation) FROM tmpmodele ORDER BY no_tmpmodele"));
+                Assert.Equal(new[] { "9  f", "16393 Fiche sans code modèle ou sans taille f" }, ctx.SqlList<string>("SELECT concat_ws(' ', no_tmpmodele, erreur, datemodele, auto_importation) FROM tmpmodele WHERE no_tmpmodele <> 32777 ORDER BY no_tmpmodele"));
+                Assert.True(ctx.SqlGet<bool>("SELECT erreur <> '' AND datemodele IS NULL FROM tmpmodele WHERE no_tmpmodele = 32777"));
                 Assert.Equal(1L, ctx.SqlGet<long>("SELECT count(*) FROM messagerie WHERE no_profil = {0} AND boite = 'recu'", Alerte));
             }
         }

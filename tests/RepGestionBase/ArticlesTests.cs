@@ -109,6 +109,22 @@ namespace Tests.RepGestionBase
                 article.TypeInstruction = TypeInstruction.Update;
                 Assert.ThrowsAny<Exception>(() => ctx.SendToReplicateur(article));
                 Assert.Equal(0L, Compter(ctx, "SELECT count(*) FROM dispotaille WHERE no_critmod = {0} AND no_libtaille = {1}", Critmod, L));
+
+                // deux articles de la même taille incorrecte dans un même envoi : la correction est reprise pour le second
+                Instructions envoi = new Instructions();
+                envoi.Add(new InstArticle(new Field[] { new MagicField("no_article"), new Field("no_critmod", Critmod2), new Field("no_magasin", Mag1), new Field("no_libtaille", AutreM) }) { TypeInstruction = TypeInstruction.Update });
+                envoi.Add(new InstArticle(new Field[] { new MagicField("no_article"), new Field("no_critmod", Critmod2), new Field("no_magasin", Mag2), new Field("no_libtaille", AutreM) }) { TypeInstruction = TypeInstruction.Update });
+                ctx.SendToReplicateur(envoi);
+                Assert.Equal(new[] { M, M }, ctx.SqlList<long>("SELECT no_libtaille FROM article WHERE no_critmod = {0}", Critmod2).ToArray());
+
+                // XXL (ordre 9), absente de la grille : la taille libre la plus proche est XL (ordre 8, écart 1), avant 3XL (ordre 11, écart 2) et L (ordre 3)
+                const long XL = 7327689, XXXL = 7344073;
+                ctx.SqlExecute("INSERT INTO libtaille (no_libtaille, no_grille_taille, libelle, ordre) VALUES ({0}, {2}, 'XL', 8), ({1}, {2}, '3XL', 11)", XL, XXXL, Grille);
+                cle = new MagicField("no_article");
+                article = new InstArticle(new Field[] { cle, new Field("no_critmod", Critmod), new Field("no_magasin", Mag1), new Field("no_libtaille", AutreXXL) });
+                article.TypeInstruction = TypeInstruction.Update;
+                no = Nouveau(ctx.SendToReplicateur(article), cle);
+                Assert.Equal(XL, ctx.SqlGet<long>("SELECT no_libtaille FROM article WHERE no_article = {0}", no));
             }
         }
 

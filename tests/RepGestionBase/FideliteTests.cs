@@ -38,7 +38,7 @@ namespace Tests.RepGestionBase
                     "DELETE FROM familleclient WHERE no_familleclient = 900001; DELETE FROM membre WHERE no_membre IN (900001, 900002)",
                     "DELETE FROM carte WHERE no_carte IN (900001, 900002); DELETE FROM cartepointflottant WHERE no_carte = 900001",
                     "DELETE FROM entvte WHERE no_entvte = 900001; DELETE FROM ligvte WHERE no_ligvte = 900001; DELETE FROM detvte WHERE no_ligvte = 900001",
-                    "DELETE FROM bon WHERE no_bon = 900001; DELETE FROM code WHERE no_code = 900001; DELETE FROM reglement WHERE no_reglement = 900001; DELETE FROM modreg WHERE no_bon = 900001",
+                    "DELETE FROM bon WHERE no_bon = 900001; DELETE FROM code WHERE no_code = 900001; DELETE FROM reglement WHERE no_reglement IN (900001, 900002); DELETE FROM modreg WHERE no_bon = 900001",
                     "DELETE FROM si_entcdecli WHERE no_si_entcdecli = 900001; DELETE FROM si_ligcdecli WHERE no_si_ligcdecli = 900001; DELETE FROM si_detcdecli WHERE no_si_detcdecli = 900001",
                     "DELETE FROM ligvtecdecli WHERE no_si_entcdecli = 900001; DELETE FROM article WHERE no_article = 900001",
                     // une famille dont le chef porte la carte 900001 : les points et compteurs vont à sa carte
@@ -83,6 +83,11 @@ namespace Tests.RepGestionBase
                 Assert.Equal("30.0000 2 1 2026-06-10", ctx.SqlGet<string>("SELECT total_vente || ' ' || total_article || ' ' || total_passage || ' ' || date_passage FROM carte WHERE no_carte = 900002"));
 
                 Assert.Equal("1 2026-06-10", ctx.SqlGet<string>("SELECT n_retour || ' ' || date_retour FROM bon WHERE no_bon = 900001"));
+                // un second retour, par un autre type de règlement : les retours de tous les types sont comptés
+                Executer(ctx, "INSERT INTO reglement (no_reglement, type_reg) VALUES (900002, 'rc')",
+                    "INSERT INTO modreg (no_modreg, no_ligvte, no_reglement, no_bon, rg, quarantaine) VALUES (900003, 900001, 900002, 900001, 20, 0)");
+                ctx.SendToReplicateur(Envoi(new InstMajBon(900001)));
+                Assert.Equal("2 2026-06-10", ctx.SqlGet<string>("SELECT n_retour || ' ' || date_retour FROM bon WHERE no_bon = 900001"));
 
                 Assert.Equal(1L, ctx.SqlGet<long>("SELECT count(*) FROM ligvtecdecli WHERE no_si_entcdecli = 900001 AND no_ligvte = 900001"));
                 Assert.Equal(2m, ctx.SqlGet<decimal>("SELECT qte_exp FROM si_detcdecli WHERE no_si_detcdecli = 900001"));
@@ -148,6 +153,11 @@ namespace Tests.RepGestionBase
                     new IUDetPlan(new Field[] { new Field("no_entplan", "910001"), new Field("no_magasin", "1"), new Field("no_marque", "910002"), new Field("qteencours", 2) })));
                 Assert.Equal(new[] { "910001 4.000 7.000", "910002 0.000 2.000" },
                     ctx.SqlList<string>("SELECT no_marque || ' ' || qterestcde || ' ' || qteencours FROM detplan WHERE no_entplan = 910001 ORDER BY no_marque").ToArray());
+
+                // un mouvement dans la collection la plus récente (sans collection suivante) compte dans ses plans
+                Field[] mouvement = { new Field("no_critmod", "910001"), new Field("no_magasin", "1"), new Field("no_collection", "910001"), new Field("date", "2026-06-10") };
+                ctx.SendToReplicateur(Envoi(new InstPlantAchat(mouvement, tailles, InstPlantAchat.TypeMouvement.Mvt)));
+                Assert.Equal(11m, ctx.SqlGet<decimal>("SELECT qteencours FROM detplan WHERE no_entplan = 910001 AND no_marque = 910001"));
                 ctx.RepEnvironment.UserParams.LocalComportement.PlanAchatTempReel = false;
             }
         }

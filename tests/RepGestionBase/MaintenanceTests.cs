@@ -20,6 +20,7 @@ namespace Tests.RepGestionBase
             string fichier = Path.GetTempFileName();
             ACLHandler.Create()
                 .AllowFor(ACLHandler.AccessRight.Read, "user:5")
+                .AllowFor(ACLHandler.AccessRight.Read | ACLHandler.AccessRight.Write, "user:7")
                 .AllowFrom(ACLHandler.AccessRight.All, IPAddress.Loopback)
                 .DenyFrom(ACLHandler.AccessRight.Delete, IPAddress.Loopback)
                 .AllowAllForAdmin()
@@ -30,6 +31,12 @@ namespace Tests.RepGestionBase
             Assert.Equal(ACLHandler.AccessRight.All, acl.WhatCanIDo(null, ACLHandler.Admin));
             Assert.Equal(ACLHandler.AccessRight.None, acl.WhatCanIDo(IPAddress.IPv6Loopback, "user:6"));
             Assert.Equal(ACLHandler.AccessRight.None, ACLHandler.LoadForFile(fichier + ".absent").WhatCanIDo(IPAddress.Loopback));
+            // droits combinés (« Read, Write »)
+            Assert.Equal(ACLHandler.AccessRight.Read | ACLHandler.AccessRight.Write, acl.WhatCanIDo(null, "user:7"));
+            // « all » dans la règle vaut pour tout appelant ; un appelant « all » n'a que les règles « all »
+            File.WriteAllText(fichier + ".acl", "allow Read user all\r\nallow Write user 5\r\n");
+            Assert.Equal(ACLHandler.AccessRight.Read, ACLHandler.LoadForFile(fichier).WhatCanIDo(null, "user:9"));
+            Assert.Equal(ACLHandler.AccessRight.Read, ACLHandler.LoadForFile(fichier).WhatCanIDo(null, "user:all"));
             File.Delete(fichier + ".acl");
             File.Delete(fichier);
         }

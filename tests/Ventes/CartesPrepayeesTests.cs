@@ -86,6 +86,8 @@ namespace Tests.Ventes
                 vente.Sauvegarde(ctx);
                 Assert.Equal(-20m, ctx.SqlGet<decimal>("SELECT rg FROM modreg WHERE no_cp_carte = {0}", carte));
                 Assert.Equal(32m, ctx.SqlGet<decimal>("SELECT valeur FROM cp_carte")); // 10 + 20 chargés + 10 % de bonus sur le chargement
+                // rechargée par son numéro de carte, le montant chargé est aussi un règlement négatif
+                Assert.Equal(-20m, journee.CreateDebit(ctx, Magasin.Vendeur, false).AddRechargeCPCarte(ctx, carte, 20m).Rg);
             }
         }
 

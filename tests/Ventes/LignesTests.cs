@@ -49,6 +49,17 @@ namespace Tests.Ventes
                 libre.Remove();
                 Assert.Equal(2, debit.GetDetVtes().Count);
                 Assert.Equal(112.75m, debit.GetTotalDetail());
+
+                // un modèle donné sans taille ni code s'ajoute quand même, en ligne sans code
+                Assert.Equal("", debit.AddDetail(ctx, Magasin.No, No_LibTaille: null).Code);
+
+                // magasin en prix HT : le total HT réel d'une ligne démarquée est le total démarqué
+                ctx.SqlExecute("UPDATE magasin SET enpvht = true WHERE no_magasin = {0}", Magasin.No);
+                MetierDebit enHT = MetierJourneeVente.AutoCreateVente(ctx, Magasin.Jour, Magasin.No, 1, true, true).CreateDebit(ctx, Magasin.Vendeur, false);
+                ctx.SqlExecute("UPDATE magasin SET enpvht = false WHERE no_magasin = {0}", Magasin.No);
+                MetierDebit.DetVte ligneHT = enHT.AddDetail(ctx, No_Sous_Famille: Magasin.No, Qte: 2, Pv: 12m, code: "X2", libelle: "Retouche");
+                ligneHT.SetSolde(50, TAction.VSP);
+                Assert.Equal(12m, ligneHT.PVTHT_Reel);
             }
         }
 

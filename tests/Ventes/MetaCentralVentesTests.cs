@@ -66,6 +66,12 @@ namespace Tests.Ventes
                 Assert.Equal(105.5m, ctx.SqlGet<decimal>("SELECT pvtttc FROM ligvte WHERE no_ligvte = {0}", no));
                 Assert.Equal("2", ctx.SqlGet<string>("SELECT e.caisse FROM ligvte AS l JOIN entvte AS e USING(no_entvte) WHERE l.no_ligvte = {0}", no));
                 Assert.Equal(3m, ctx.SqlGet<decimal>("SELECT sum(qt_vte) FROM detvte WHERE no_ligvte = {0}", no));
+
+                // un ticket déséquilibré n'est pas enregistré et ne laisse pas sa transaction ouverte sur le contexte
+                ticket.TagMeta = "caisse2+00000000002";
+                ticket.Reglements[0].Rg = 100m;
+                MetierDebit.Ticket.Importation(ctx, comportement, ticket);
+                Assert.False(ctx.IsTransaction);
             }
         }
     }

@@ -57,6 +57,12 @@ namespace Tests.Ventes
 
                 debit.Remove(cheque);
                 Assert.Equal(55.5m, debit.GetTotalReg());
+
+                // magasin canadien : les espèces s'arrondissent aux 5 cents, 0,04 donne 0,05
+                ctx.SqlExecute("UPDATE magasin SET pays = 'CA' WHERE no_magasin = {0}", Magasin.No);
+                MetierDebit canada = _Ticket(ctx);
+                ctx.SqlExecute("UPDATE magasin SET pays = 'FR' WHERE no_magasin = {0}", Magasin.No);
+                Assert.Equal(0.05m, canada.AddModReg("es", 0.04m).Rg);
             }
         }
 

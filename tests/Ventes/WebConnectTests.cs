@@ -52,6 +52,7 @@ namespace Tests.Ventes
             {
                 Magasin.Remplir(ctx, true);
                 MetierDebit.WebConnectVenteUpdateable commande = _Commande("es");
+                commande.Details.Add(new MetierDebit.WebConnectDetailVente { SKU = Magasin.Code2, Qte = 0 }); // ligne à quantité nulle, ignorée
 
                 long no = commande.CreateMetierDebit(ctx, _Config, true).GetLigVteNoLigVte().Value;
 

@@ -40,6 +40,12 @@ namespace Tests.norteRo
                 ctx.SqlExecute("UPDATE ligcde SET qt_cde = 8");
                 MaterialView.traitement(ctx);
                 Assert.Equal(8m, ctx.SqlGet<decimal>("SELECT qt_cde FROM _view_showroom_commande_N_Cde WHERE no_classification = 70"));
+
+                // deux mouvements et deux ventes du même article : le total de la partition n'est compté qu'une fois
+                ctx.SqlExecute("INSERT INTO mvtdet VALUES (2, 1, 11, 128, '2026-03-02', 3); INSERT INTO detvte VALUES (2, 11, '2026-04-02', 1, 2.5)");
+                MaterialView.traitement(ctx);
+                Assert.Equal(8m, ctx.SqlGet<decimal>("SELECT recus FROM _view_showroom_Hierarchie_liv WHERE no_collection = 9"));
+                Assert.Equal(3m, ctx.SqlGet<decimal>("SELECT qt_vte FROM _view_showroom_Hierarchie_vte WHERE no_collection = 9"));
             }
         }
     }
