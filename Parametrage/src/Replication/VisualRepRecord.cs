@@ -195,9 +195,9 @@ namespace Parametrage.Replication
         {
             InitializeComponent();
 
-            ((Control)vTextBox1).Enabled = false;
-            ((Control)vTextBox2).Enabled = false;
-            ((MenuItem)menuItemDepuisStore).Text = ((MenuItem)menuItemDepuisStore).Text.Replace("ZALVAREN Informatique", LoadResources.LoadPack.PublisherName);
+            vTextBox1.Enabled = false;
+            vTextBox2.Enabled = false;
+            menuItemDepuisStore.Text = menuItemDepuisStore.Text.Replace("ZALVAREN Informatique", LoadResources.LoadPack.PublisherName);
             Publish();
         }
 
@@ -208,9 +208,9 @@ namespace Parametrage.Replication
 
         protected override string GetTitleOnCreate()
         {
-            ((Control)vTextBox1).Enabled = true;
-            ((Control)vTextBox2).Enabled = true;
-            ((Control)vButtonDelock).Enabled = false;
+            vTextBox1.Enabled = true;
+            vTextBox2.Enabled = true;
+            vButtonDelock.Enabled = false;
             return LoadResources.LoadPack.Translate("Ajout d'un serveur de réplication");
         }
 
@@ -228,65 +228,65 @@ namespace Parametrage.Replication
                 _LoadedCertif = new X509Certificate2(_LoadedCertif.RawData);
                 certData = Convert.ToBase64String(_LoadedCertif.Export(X509ContentType.Cert));
             }
-            Fields val = new Fields();
-            ((TChamps<Field>)val).Add(new Field[]
+            Fields champs = new Fields();
+            champs.Add(new Field[]
             {
-            new Field("complete_name", ((Control)vTextBox13).Text.Trim().ToLower()),
-            new Field("url", ((Control)vTextBox1).Text.ToLower().Trim().ToLower()),
-            new Field("port", Convert.ToInt32(((Control)vTextBox2).Text.Trim())),
-            new Field("no_magasin", ((AvAbstractRecherche)avRechFile1).Choix),
+            new Field("complete_name", vTextBox13.Text.Trim().ToLower()),
+            new Field("url", vTextBox1.Text.ToLower().Trim().ToLower()),
+            new Field("port", Convert.ToInt32(vTextBox2.Text.Trim())),
+            new Field("no_magasin", avRechFile1.Choix),
             new Field("pem_certificate", certData),
             new Field("repconf", _WantToSaveConfig)
             });
             if (!create)
             {
-                UField val2 = new UField("action", 1, "+", "");
-                if (((CheckBox)vCheckBoxDeAct).Checked)
+                UField champAction = new UField("action", 1, "+", "");
+                if (vCheckBoxDeAct.Checked)
                 {
-                    val2.Action = "|";
+                    champAction.Action = "|";
                 }
                 else
                 {
-                    val2.Action = "&";
-                    val2.Value = "~1";
+                    champAction.Action = "&";
+                    champAction.Value = "~1";
                 }
-                ((TChamps<Field>)val).Add(val2);
+                champs.Add(champAction);
             }
-            if (((AvAbstractRecherche)avRechFileGroupeMagasins).Choix == "")
+            if (avRechFileGroupeMagasins.Choix == "")
             {
-                ((TChamps<Field>)val).Add(new Field("no_groupe_magasins", "%nil%"));
+                champs.Add(new Field("no_groupe_magasins", "%nil%"));
             }
             else
             {
-                ((TChamps<Field>)val).Add(new Field("no_groupe_magasins", ((AvAbstractRecherche)avRechFileGroupeMagasins).Choix));
+                champs.Add(new Field("no_groupe_magasins", avRechFileGroupeMagasins.Choix));
             }
-            if (((AvAbstractRecherche)avRechFileGroupeMagasinsCli).Choix == "")
+            if (avRechFileGroupeMagasinsCli.Choix == "")
             {
-                ((TChamps<Field>)val).Add(new Field("no_groupe_magasins_cli", "%nil%"));
+                champs.Add(new Field("no_groupe_magasins_cli", "%nil%"));
             }
             else
             {
-                ((TChamps<Field>)val).Add(new Field("no_groupe_magasins_cli", ((AvAbstractRecherche)avRechFileGroupeMagasinsCli).Choix));
+                champs.Add(new Field("no_groupe_magasins_cli", avRechFileGroupeMagasinsCli.Choix));
             }
-            if (((AvAbstractRecherche)avRechFileRep).Choix != "")
+            if (avRechFileRep.Choix != "")
             {
-                ((TChamps<Field>)val).Add(new Field("no_replicateur_maitre", ((AvAbstractRecherche)avRechFileRep).Choix));
+                champs.Add(new Field("no_replicateur_maitre", avRechFileRep.Choix));
             }
-            return val;
+            return champs;
         }
 
         protected override Instruction InstructionAdd()
         {
-            Instruction val = (Instruction)new InstructionInsert("rep_replicateur", FillFields(create: true));
+            Instruction instruction = new InstructionInsert("rep_replicateur", FillFields(create: true));
 
-            ((ContexteMetier)new ContexteFrontEnd(new ProgressTraitment(LoadResources.LString.From(""), null, (ULog)null))).Logs.NF525.Audit126_AjoutPointDeVente(string.Format("Ajout du service de réplication : {0}", ((Control)vTextBox13).Text.Trim().ToLower()));
+            new ContexteFrontEnd(new ProgressTraitment(LoadResources.LString.From(""), null, null)).Logs.NF525.Audit126_AjoutPointDeVente(string.Format("Ajout du service de réplication : {0}", vTextBox13.Text.Trim().ToLower()));
 
             Instructions instructions = CronTache.CreateCronTaskForNewRep(SGBDM.Replicateur.CurrentUser.No_Profil, SGBDM.Replicateur.CurrentUser.Name, false);
             if (instructions != null)
             {
-                val.Instructions.Add(instructions);
+                instruction.Instructions.Add(instructions);
             }
-            return val;
+            return instruction;
         }
 
         protected override string GetSQLTableName()
@@ -296,51 +296,51 @@ namespace Parametrage.Replication
 
         protected override Instruction InstructionUpdate(string reference)
         {
-            return (Instruction)new InstructionUpdate("rep_replicateur", FillFields(create: false), Convert.ToString(_Reference));
+            return new InstructionUpdate("rep_replicateur", FillFields(create: false), Convert.ToString(_Reference));
         }
 
         protected override Instruction InstructionDelete(string reference, string Quarantaine)
         {
-            ((ContexteMetier)new ContexteFrontEnd(new ProgressTraitment(LoadResources.LString.From(""), null, (ULog)null))).Logs.NF525.Audit127_SuppressionPointDeVente(string.Format("Suppression définitive du service : {0}", reference));
-            return (Instruction)new InstructionDelete("rep_replicateur", reference);
+            new ContexteFrontEnd(new ProgressTraitment(LoadResources.LString.From(""), null, null)).Logs.NF525.Audit127_SuppressionPointDeVente(string.Format("Suppression définitive du service : {0}", reference));
+            return new InstructionDelete("rep_replicateur", reference);
         }
 
         public void PublishCertificate()
         {
             if (_LoadedCertif == null)
             {
-                ((Control)vButton3).Enabled = false;
-                ((Control)vLabelCertif).Text = LoadResources.LoadPack.Translate("Certificat inexistant ou illisible!");
+                vButton3.Enabled = false;
+                vLabelCertif.Text = LoadResources.LoadPack.Translate("Certificat inexistant ou illisible!");
                 return;
             }
-            ((Control)vButton3).Enabled = true;
-            ((Control)vLabelCertif).Text = LoadResources.LoadPack.StringFormat("Certificat d'authentification délivré par {0} pour {1} valide jusqu'au {2}.\nEmprunte : {3}", X509Utils.GetCertIssuerName(_LoadedCertif), X509Utils.GetCertOwnerHost(_LoadedCertif), _LoadedCertif.GetExpirationDateString(), _LoadedCertif.Thumbprint);
+            vButton3.Enabled = true;
+            vLabelCertif.Text = LoadResources.LoadPack.StringFormat("Certificat d'authentification délivré par {0} pour {1} valide jusqu'au {2}.\nEmprunte : {3}", X509Utils.GetCertIssuerName(_LoadedCertif), X509Utils.GetCertOwnerHost(_LoadedCertif), _LoadedCertif.GetExpirationDateString(), _LoadedCertif.Thumbprint);
         }
 
         public void Publish()
         {
-            ((CheckBox)vCheckBox3).Checked = _LoadedConfig.AutoUpdate;
-            ((CheckBox)vCheckBox4).Checked = _LoadedConfig.EnableZipping;
-            ((Control)vTextBox3).Text = Convert.ToString((_LoadedConfig.LogKeepInDays >= 30) ? _LoadedConfig.LogKeepInDays : 365);
-            ((Control)vTextBox4).Text = Convert.ToString(_LoadedConfig.SyncReconnectWait);
-            ((Control)vTextBox6).Text = Convert.ToString(_LoadedConfig.OperationTimeout);
-            ((Control)vTextBox8).Text = Convert.ToString(_LoadedConfig.LoginTimeOut);
-            ((Control)vTextBox9).Text = Convert.ToString(_LoadedConfig.BadPasswordDelay);
-            ((Control)vTextBox10).Text = Convert.ToString(_LoadedConfig.BadPasswordAccepted);
-            ((Control)vTextBox11).Text = Convert.ToString(_LoadedConfig.IdleTimeOut);
-            ((Control)vTextBox13).Text = Convert.ToString(_LoadedConfig.RepAlias);
-            ((Control)vTextBoxOPCCD).Text = Convert.ToString(_LoadedConfig.MaxConcurrentOperationsDispatch);
-            ((Control)vTextBoxNbSQL).Text = Convert.ToString(_LoadedConfig.MaxSqlConnections);
-            ((CheckBox)vCheckBoxSmtpSSL).Checked = _LoadedConfig.SmtpSSL;
-            ((Control)vTextBoxSmtpUser).Text = _LoadedConfig.SmtpUser;
-            ((Control)vTextBoxSmtpPassword).Text = _LoadedConfig.SmtpPassword;
-            ((Control)vTextBoxSmtpHost).Text = _LoadedConfig.SmtpHost;
-            ((Control)vTextBoxSmtpPort).Text = Convert.ToString(_LoadedConfig.SmtpPort);
-            ((CheckBox)vCheckBoxProxySync).Checked = _LoadedConfig.UseProxyForSyncIfAvailable;
-            ((CheckBox)vCheckBoxProxySyncLan).Checked = !_LoadedConfig.DisableProxyForSyncOnLAN;
-            ((CheckBox)vCheckPartielle).Checked = _LoadedConfig.RepFiltreMagasin;
-            ((CheckBox)vCheckBoxRF_O).Checked = _LoadedConfig.JobType == JobTypes.None || (_LoadedConfig.JobType & JobTypes.Orders) > JobTypes.None;
-            ((CheckBox)vCheckBoxRF_Inv).Checked = _LoadedConfig.JobType == JobTypes.None || (_LoadedConfig.JobType & JobTypes.Inventories) > JobTypes.None;
+            vCheckBox3.Checked = _LoadedConfig.AutoUpdate;
+            vCheckBox4.Checked = _LoadedConfig.EnableZipping;
+            vTextBox3.Text = Convert.ToString((_LoadedConfig.LogKeepInDays >= 30) ? _LoadedConfig.LogKeepInDays : 365);
+            vTextBox4.Text = Convert.ToString(_LoadedConfig.SyncReconnectWait);
+            vTextBox6.Text = Convert.ToString(_LoadedConfig.OperationTimeout);
+            vTextBox8.Text = Convert.ToString(_LoadedConfig.LoginTimeOut);
+            vTextBox9.Text = Convert.ToString(_LoadedConfig.BadPasswordDelay);
+            vTextBox10.Text = Convert.ToString(_LoadedConfig.BadPasswordAccepted);
+            vTextBox11.Text = Convert.ToString(_LoadedConfig.IdleTimeOut);
+            vTextBox13.Text = Convert.ToString(_LoadedConfig.RepAlias);
+            vTextBoxOPCCD.Text = Convert.ToString(_LoadedConfig.MaxConcurrentOperationsDispatch);
+            vTextBoxNbSQL.Text = Convert.ToString(_LoadedConfig.MaxSqlConnections);
+            vCheckBoxSmtpSSL.Checked = _LoadedConfig.SmtpSSL;
+            vTextBoxSmtpUser.Text = _LoadedConfig.SmtpUser;
+            vTextBoxSmtpPassword.Text = _LoadedConfig.SmtpPassword;
+            vTextBoxSmtpHost.Text = _LoadedConfig.SmtpHost;
+            vTextBoxSmtpPort.Text = Convert.ToString(_LoadedConfig.SmtpPort);
+            vCheckBoxProxySync.Checked = _LoadedConfig.UseProxyForSyncIfAvailable;
+            vCheckBoxProxySyncLan.Checked = !_LoadedConfig.DisableProxyForSyncOnLAN;
+            vCheckPartielle.Checked = _LoadedConfig.RepFiltreMagasin;
+            vCheckBoxRF_O.Checked = _LoadedConfig.JobType == JobTypes.None || (_LoadedConfig.JobType & JobTypes.Orders) > JobTypes.None;
+            vCheckBoxRF_Inv.Checked = _LoadedConfig.JobType == JobTypes.None || (_LoadedConfig.JobType & JobTypes.Inventories) > JobTypes.None;
             PublishCertificate();
         }
 
@@ -363,30 +363,30 @@ namespace Parametrage.Replication
             bool flag = base.CheckData();
             _WantToSaveConfig = "";
             RepRemoteConfig controlConfig = new RepRemoteConfig();
-            if (!((AvAbstractRecherche)avRechFile1).CheckMustExist(true))
+            if (!avRechFile1.CheckMustExist(true))
             {
                 flag = false;
             }
             else
             {
-                controlConfig.NoMagasin = ((AvAbstractRecherche)avRechFile1).Choix;
+                controlConfig.NoMagasin = avRechFile1.Choix;
             }
-            if (((AvAbstractRecherche)avRechFileRep).Text != "" && !((AvAbstractRecherche)avRechFileRep).CheckMustExist(true))
+            if (avRechFileRep.Text != "" && !avRechFileRep.CheckMustExist(true))
             {
                 flag = false;
             }
-            if (((AvAbstractRecherche)avRechFileGroupeMagasins).Text == "")
+            if (avRechFileGroupeMagasins.Text == "")
             {
-                ((AvAbstractRecherche)avRechFileGroupeMagasins).Choix = "";
+                avRechFileGroupeMagasins.Choix = "";
             }
-            controlConfig.AutoUpdate = ((CheckBox)vCheckBox3).Checked;
-            controlConfig.EnableZipping = ((CheckBox)vCheckBox4).Checked;
+            controlConfig.AutoUpdate = vCheckBox3.Checked;
+            controlConfig.EnableZipping = vCheckBox4.Checked;
             controlConfig.JobType = JobTypes.None;
-            if (((CheckBox)vCheckBoxRF_O).Checked)
+            if (vCheckBoxRF_O.Checked)
             {
                 controlConfig.JobType |= JobTypes.Orders;
             }
-            if (((CheckBox)vCheckBoxRF_Inv).Checked)
+            if (vCheckBoxRF_Inv.Checked)
             {
                 controlConfig.JobType |= JobTypes.Inventories;
             }
@@ -394,45 +394,45 @@ namespace Parametrage.Replication
             {
                 controlConfig.JobType = JobTypes.None;
             }
-            if (((Control)vTextBox1).Text.Trim().Length == 0)
+            if (vTextBox1.Text.Trim().Length == 0)
             {
                 flag = false;
-                new VCtrlHotSpot((Control)vTextBox1, 150994945);
+                new VCtrlHotSpot(vTextBox1, 150994945);
             }
-            if (((AvAbstractRecherche)avRechFileRep).Enabled && ((AvAbstractRecherche)avRechFileRep).Choix == "")
+            if (avRechFileRep.Enabled && avRechFileRep.Choix == "")
             {
                 flag = false;
-                new VCtrlHotSpot((Control)avRechFileRep, 150994945);
+                new VCtrlHotSpot(avRechFileRep, 150994945);
             }
-            controlConfig.RepAlias = ((Control)vTextBox13).Text.Trim();
-            if (((Control)vTextBox2).Text.Trim().Length == 0)
+            controlConfig.RepAlias = vTextBox13.Text.Trim();
+            if (vTextBox2.Text.Trim().Length == 0)
             {
                 flag = false;
-                new VCtrlHotSpot((Control)vTextBox2, 150994945);
+                new VCtrlHotSpot(vTextBox2, 150994945);
             }
             else
             {
                 try
                 {
-                    Convert.ToInt32(((Control)vTextBox2).Text);
+                    Convert.ToInt32(vTextBox2.Text);
                 }
                 catch
                 {
                     flag = false;
-                    new VCtrlHotSpot((Control)vTextBox2, 150994946);
+                    new VCtrlHotSpot(vTextBox2, 150994946);
                 }
             }
-            controlConfig.SmtpHost = ((Control)vTextBoxSmtpHost).Text.ToLower().Trim();
+            controlConfig.SmtpHost = vTextBoxSmtpHost.Text.ToLower().Trim();
             if (controlConfig.SmtpHost == "")
             {
-                new VCtrlHotSpot((Control)vTextBoxSmtpHost, 150994945);
+                new VCtrlHotSpot(vTextBoxSmtpHost, 150994945);
                 flag = false;
             }
-            controlConfig.UseProxyForSyncIfAvailable = ((CheckBox)vCheckBoxProxySync).Checked;
-            controlConfig.DisableProxyForSyncOnLAN = !((CheckBox)vCheckBoxProxySyncLan).Checked;
-            controlConfig.SmtpSSL = ((CheckBox)vCheckBoxSmtpSSL).Checked;
-            controlConfig.SmtpUser = ((Control)vTextBoxSmtpUser).Text;
-            controlConfig.SmtpPassword = ((Control)vTextBoxSmtpPassword).Text;
+            controlConfig.UseProxyForSyncIfAvailable = vCheckBoxProxySync.Checked;
+            controlConfig.DisableProxyForSyncOnLAN = !vCheckBoxProxySyncLan.Checked;
+            controlConfig.SmtpSSL = vCheckBoxSmtpSSL.Checked;
+            controlConfig.SmtpUser = vTextBoxSmtpUser.Text;
+            controlConfig.SmtpPassword = vTextBoxSmtpPassword.Text;
             if (controlConfig.ChargeReplication < 10)
             {
                 controlConfig.ChargeReplication = 10;
@@ -457,41 +457,41 @@ namespace Parametrage.Replication
             int MaxSqlConnections = controlConfig.MaxSqlConnections;
             flag &= CheckAndAffectInt(vTextBoxNbSQL, ref MaxSqlConnections);
             controlConfig.MaxSqlConnections = MaxSqlConnections;
-            controlConfig.RepAlias = ((Control)vTextBox13).Text;
-            controlConfig.RepFiltreMagasin = ((CheckBox)vCheckPartielle).Checked;
+            controlConfig.RepAlias = vTextBox13.Text;
+            controlConfig.RepFiltreMagasin = vCheckPartielle.Checked;
             if (_LoadedCertif == null)
             {
-                new VCtrlHotSpot((Control)vLabelCertif, 150994945);
+                new VCtrlHotSpot(vLabelCertif, 150994945);
                 flag = false;
             }
             StringWriter stringWriter = new StringWriter();
             try
             {
-                new XmlSerializer(typeof(RepRemoteConfig)).Serialize((TextWriter)stringWriter, (object)controlConfig);
+                new XmlSerializer(typeof(RepRemoteConfig)).Serialize(stringWriter, controlConfig);
                 _WantToSaveConfig = stringWriter.GetStringBuilder().ToString();
                 return flag;
             }
             finally
             {
-                ((TextWriter)stringWriter).Close();
+                stringWriter.Close();
             }
         }
 
         protected override void ReceiptSQLData(string[] SqlDatas)
         {
             base.ReceiptSQLData(SqlDatas);
-            ((Control)vTextBox1).Text = SqlDatas[3];
-            ((Control)vTextBox2).Text = SqlDatas[4];
-            ((AvAbstractRecherche)avRechFile1).Choix = SqlDatas[1];
-            ((AvAbstractRecherche)avRechFileGroupeMagasins).Choix = SqlDatas[9];
-            ((AvAbstractRecherche)avRechFileGroupeMagasinsCli).Choix = SqlDatas[10];
+            vTextBox1.Text = SqlDatas[3];
+            vTextBox2.Text = SqlDatas[4];
+            avRechFile1.Choix = SqlDatas[1];
+            avRechFileGroupeMagasins.Choix = SqlDatas[9];
+            avRechFileGroupeMagasinsCli.Choix = SqlDatas[10];
             try
             {
                 // Mono's certificates are immutable: Import is refused there, the constructor reads the same
                 // data (and takes no data without complaint until the certificate is read: Thumbprint checks it).
-                X509Certificate2 val = new X509Certificate2(Convert.FromBase64String(SqlDatas[6]));
-                _ = val.Thumbprint;
-                _LoadedCertif = val;
+                X509Certificate2 certificat = new X509Certificate2(Convert.FromBase64String(SqlDatas[6]));
+                _ = certificat.Thumbprint;
+                _LoadedCertif = certificat;
             }
             catch
             {
@@ -505,19 +505,19 @@ namespace Parametrage.Replication
             {
                 _LoadedConfig = new RepRemoteConfig();
             }
-            ((AvAbstractRecherche)avRechFileRep).Enabled = true;
-            ((AvAbstractRecherche)avRechFileRep).IgnoreRef = SqlDatas[0];
-            ((AvAbstractRecherche)avRechFileRep).Choix = SqlDatas[2];
-            ((Control)vCheckPartielle).Enabled = ((AvAbstractRecherche)avRechFileRep).Choix != "";
-            ((Control)vGroupBox4).Enabled = ((Control)vCheckPartielle).Enabled;
-            ((AvAbstractRecherche)avRechFileRep).Enabled = false;
+            avRechFileRep.Enabled = true;
+            avRechFileRep.IgnoreRef = SqlDatas[0];
+            avRechFileRep.Choix = SqlDatas[2];
+            vCheckPartielle.Enabled = avRechFileRep.Choix != "";
+            vGroupBox4.Enabled = vCheckPartielle.Enabled;
+            avRechFileRep.Enabled = false;
             if (Convert.ToInt32(SqlDatas[5]) != 0)
             {
-                ((CheckBox)vCheckBoxDeAct).Checked = true;
+                vCheckBoxDeAct.Checked = true;
             }
             if (SqlDatas[2] == "" || SqlDatas[2] == null)
             {
-                ((TabControl.TabPageCollection)((VTabControl)conteneurTabForm).TabPages).Remove((TabPage)vTabPageFRep);
+                ((TabControl.TabPageCollection)conteneurTabForm.TabPages).Remove((TabPage)vTabPageFRep);
             }
             Publish();
         }
@@ -532,19 +532,19 @@ namespace Parametrage.Replication
 
         private void vMenuItem2_Click(object sender, EventArgs e)
         {
-            MessageBox.Show((IWin32Window)((Control)this).FindForm(), LoadResources.LoadPack.Translate("Vous avez souhaité importer le certificat de ce service de réplication directement depuis ce dernier.") + "\n" + LoadResources.LoadPack.Translate("Nous vous conseillons de grandement étudier la cohérence des données importées, telle que l'emprunte numérique du certificat ou son émetteur."), LoadResources.LoadPack.Translate("Importation de certificat"), MessageBoxButtons.OK);
-            Traitment val = new Traitment();
-            val.Title = LoadResources.LoadPack.Translate("Importation du certificat");
-            val.Stats.AddStep(new ProgressStep(LoadResources.LoadPack.Translate("Connexion au service"), LoadResources.LoadPack.Translate("Le programme se connecte au service afin de lui demander son certificat..."), false));
-            val.TraitmentProc += ImportCertifFromService_TraitmentProc;
-            val.TraitmentComplete += ImportCertifFromService_TraitmentComplete;
+            MessageBox.Show(this.FindForm(), LoadResources.LoadPack.Translate("Vous avez souhaité importer le certificat de ce service de réplication directement depuis ce dernier.") + "\n" + LoadResources.LoadPack.Translate("Nous vous conseillons de grandement étudier la cohérence des données importées, telle que l'emprunte numérique du certificat ou son émetteur."), LoadResources.LoadPack.Translate("Importation de certificat"), MessageBoxButtons.OK);
+            Traitment traitement = new Traitment();
+            traitement.Title = LoadResources.LoadPack.Translate("Importation du certificat");
+            traitement.Stats.AddStep(new ProgressStep(LoadResources.LoadPack.Translate("Connexion au service"), LoadResources.LoadPack.Translate("Le programme se connecte au service afin de lui demander son certificat..."), false));
+            traitement.TraitmentProc += ImportCertifFromService_TraitmentProc;
+            traitement.TraitmentComplete += ImportCertifFromService_TraitmentComplete;
 
-            val.ContextData = new object[2]
+            traitement.ContextData = new object[2]
             {
-            ((Control)vTextBox1).Text,
-            ((Control)vTextBox2).Text
+            vTextBox1.Text,
+            vTextBox2.Text
             };
-            val.BeginExecute(((Control)this).FindForm());
+            traitement.BeginExecute(this.FindForm());
         }
 
         private void ImportCertifFromService_TraitmentComplete(Traitment Source, Exception Error, ref bool ExceptionHandled)
@@ -560,21 +560,21 @@ namespace Parametrage.Replication
         {
             Stats.ChangeToStep(0, 100);
             Stats.CurrentNbMade += 25;
-            X509Certificate2 val = null;
-            RepStream val2 = new RepStream();
+            X509Certificate2 certificat = null;
+            RepStream flux = new RepStream();
             try
             {
                 OpenConfig oc = new OpenConfig();
                 oc.ignore_certificate = true;
                 oc.LogInEmergencyMode = true;
-                val2.Open(Source, (string)((object[])Source.ContextData)[0], "", "", oc, Convert.ToInt32(((object[])Source.ContextData)[1]));
-                val = val2.ServiceCertificate;
+                flux.Open(Source, (string)((object[])Source.ContextData)[0], "", "", oc, Convert.ToInt32(((object[])Source.ContextData)[1]));
+                certificat = flux.ServiceCertificate;
                 Stats.CurrentNbMade += 50;
             }
             finally
             {
-                val2.Close();
-                Source.ContextReturnData = (object)val;
+                flux.Close();
+                Source.ContextReturnData = certificat;
             }
         }
 
@@ -587,29 +587,29 @@ namespace Parametrage.Replication
         {
             try
             {
-                OpenFileDialog val = new OpenFileDialog();
-                val.DefaultExt = "*.p12";
-                val.CheckFileExists = true;
-                val.CheckPathExists = true;
-                val.Filter = LoadResources.LoadPack.Translate("Certificat au format PEM") + "|*.pem|" + LoadResources.LoadPack.Translate("Certificat au format CRT") + "|*.crt|" + LoadResources.LoadPack.Translate("Certificat au format CER") + "|*.cer|" + LoadResources.LoadPack.Translate("Certificat au format PKCS#12") + "|*.p12";
-                val.Multiselect = false;
-                val.RestoreDirectory = true;
-                val.Title = LoadResources.LoadPack.Translate("Choisissez le certificat de ce service...");
-                if (val.ShowDialog() == DialogResult.OK)
+                OpenFileDialog dialogue = new OpenFileDialog();
+                dialogue.DefaultExt = "*.p12";
+                dialogue.CheckFileExists = true;
+                dialogue.CheckPathExists = true;
+                dialogue.Filter = LoadResources.LoadPack.Translate("Certificat au format PEM") + "|*.pem|" + LoadResources.LoadPack.Translate("Certificat au format CRT") + "|*.crt|" + LoadResources.LoadPack.Translate("Certificat au format CER") + "|*.cer|" + LoadResources.LoadPack.Translate("Certificat au format PKCS#12") + "|*.p12";
+                dialogue.Multiselect = false;
+                dialogue.RestoreDirectory = true;
+                dialogue.Title = LoadResources.LoadPack.Translate("Choisissez le certificat de ce service...");
+                if (dialogue.ShowDialog() == DialogResult.OK)
                 {
-                    X509Certificate2 val2 = null;
-                    if (val.FileName.EndsWith(".p12"))
+                    X509Certificate2 certificat = null;
+                    if (dialogue.FileName.EndsWith(".p12"))
                     {
                         CertPassword certPassword = new CertPassword();
                         if (certPassword.ShowDialog() == DialogResult.OK)
                         {
                             if (certPassword.PasswordSet != "")
                             {
-                                val2 = new X509Certificate2(val.FileName, certPassword.PasswordSet);
+                                certificat = new X509Certificate2(dialogue.FileName, certPassword.PasswordSet);
                             }
                             else
                             {
-                                val2 = new X509Certificate2(val.FileName);
+                                certificat = new X509Certificate2(dialogue.FileName);
                             }
                         }
                         else
@@ -619,16 +619,16 @@ namespace Parametrage.Replication
                     }
                     else
                     {
-                        val2 = new X509Certificate2(val.FileName);
+                        certificat = new X509Certificate2(dialogue.FileName);
                     }
-                    _LoadedCertif = val2;
+                    _LoadedCertif = certificat;
                     PublishCertificate();
                 }
             }
-            catch (Exception val3)
+            catch (Exception ex)
             {
-                ULog.AppLog.Error(val3);
-                MessageBox.Show((IWin32Window)((Control)this).FindForm(), val3.Message, LoadResources.LoadPack.Translate("Importation de certificat"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                ULog.AppLog.Error(ex);
+                MessageBox.Show(this.FindForm(), ex.Message, LoadResources.LoadPack.Translate("Importation de certificat"), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -636,7 +636,7 @@ namespace Parametrage.Replication
         {
             StoreCertificatesChooser storeCertificatesChooser = new StoreCertificatesChooser();
             storeCertificatesChooser.ApresParentReactive += storecert_chooser_ApresParentReactive;
-            storeCertificatesChooser.ShowOwned(((Control)this).FindForm());
+            storeCertificatesChooser.ShowOwned(this.FindForm());
         }
 
         private void storecert_chooser_ApresParentReactive(object sender, EventArgs e)
@@ -653,42 +653,42 @@ namespace Parametrage.Replication
         {
             if (MessageBox.Show(LoadResources.LoadPack.Translate("Attention, merci de confirmer que vous souhaitez modifier le nom de la machine qui héberge ce service de réplication. Un mauvais paramétrage peut entraîner l'arrêt du fonctionnement du système de réplication.") + " " + LoadResources.LoadPack.Translate("Ne faîtes rien si vous n'êtes pas sûr et certain de savoir précisemment ce que vous êtes en train de faire. ") + "\n" + LoadResources.LoadPack.Translate("Souhaitez-vous confirmer votre action ?"), LoadResources.LoadPack.Translate("Attention!"), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == DialogResult.Yes)
             {
-                ((Control)vTextBox1).Enabled = true;
-                ((Control)vTextBox2).Enabled = true;
-                ((Control)vButtonDelock).Enabled = false;
+                vTextBox1.Enabled = true;
+                vTextBox2.Enabled = true;
+                vButtonDelock.Enabled = false;
             }
         }
 
         private void vCheckPartielle_CheckStateChanged(object sender, EventArgs e)
         {
-            ((AvAbstractRecherche)avRechFileGroupeMagasins).Enabled = ((CheckBox)vCheckPartielle).Checked;
-            ((AvAbstractRecherche)avRechFileGroupeMagasinsCli).Enabled = ((CheckBox)vCheckPartielle).Checked;
+            avRechFileGroupeMagasins.Enabled = vCheckPartielle.Checked;
+            avRechFileGroupeMagasinsCli.Enabled = vCheckPartielle.Checked;
         }
 
         private void avRechFileRep_DataValidated(object sender, EventArgs e)
         {
-            if (((AvAbstractRecherche)avRechFileRep).Choix != "")
+            if (avRechFileRep.Choix != "")
             {
-                ((Control)vCheckPartielle).Enabled = true;
+                vCheckPartielle.Enabled = true;
                 return;
             }
-            ((Control)vCheckPartielle).Enabled = false;
-            ((CheckBox)vCheckPartielle).Checked = false;
+            vCheckPartielle.Enabled = false;
+            vCheckPartielle.Checked = false;
         }
 
         private void vTextBox3_Validated(object sender, EventArgs e)
         {
             int result = 0;
-            if (int.TryParse(((Control)vTextBox3).Text, out result))
+            if (int.TryParse(vTextBox3.Text, out result))
             {
                 if (result < 30)
                 {
-                    ((Control)vTextBox3).Text = "30";
+                    vTextBox3.Text = "30";
                 }
             }
             else
             {
-                ((Control)vTextBox3).Text = "30";
+                vTextBox3.Text = "30";
             }
         }
 
