@@ -267,37 +267,37 @@ namespace evroBex
                                             MetierDebit.AnnuleBonnusCarte();
                                             break;
                                     }
-                                    Decimal d2 = 0M;
-                                    Decimal? nullable1 = new Decimal?();
-                                    Decimal num2 = 0M;
+                                    Decimal avantage = 0M;
+                                    Decimal? tauxRepot = new Decimal?();
+                                    Decimal montantCompte = 0M;
                                     if (palier1 != -1)
                                     {
-                                        // num3 is how many times the tier is earned. It rises
+                                        // nbRepetitions is how many times the tier is earned. It rises
                                         // above 1 only on the last tier with Repeat set and a
                                         // positive threshold. Example: threshold 10 and
                                         // nbrEffecter 25 give Truncate(2.5) = 2.
-                                        int num3 = 1;
+                                        int nbRepetitions = 1;
                                         if (palier1 == jOption.NbPalier - 1 && jOption.Repeat && jOption.Paliers[palier1] > 0M)
-                                            num3 = Convert.ToInt32(Math.Truncate(nbrEffecter / jOption.Paliers[palier1]));
+                                            nbRepetitions = Convert.ToInt32(Math.Truncate(nbrEffecter / jOption.Paliers[palier1]));
                                         switch (jOption.Avantage)
                                         {
                                             case ralrifen_Clients.Avantage.maPourcentage:
                                                 // maPourcentage takes the tier's amount from
                                                 // ListMontant, multiplied by the repeat count.
-                                                d2 = Convert.ToDecimal(jOption.ListMontant[palier1] * (Decimal)num3);
+                                                avantage = Convert.ToDecimal(jOption.ListMontant[palier1] * (Decimal)nbRepetitions);
                                                 break;
                                             case ralrifen_Clients.Avantage.maRisTot:
                                                 // In strict counting with the article trigger, only
                                                 // the units up to the tier's quantity are paid for.
                                                 // The walk starts from the card's stored article
-                                                // count and sums per-unit prices into num2 until the
+                                                // count and sums per-unit prices into montantCompte until the
                                                 // threshold is passed. Example: stored 8, threshold
-                                                // 10, three units at 10 each gives num2 = 20.
+                                                // 10, three units at 10 each gives montantCompte = 20.
                                                 if (jOption.CompteurStrict && jOption.Declancheur == ralrifen_Clients.Declancheur.dclA)
                                                 {
                                                     if (jOption.Declancheur == ralrifen_Clients.Declancheur.dclA)
                                                     {
-                                                        int num4 = num3 * Convert.ToInt32(Math.Truncate(jOption.Paliers[palier1]));
+                                                        int qteACompter = nbRepetitions * Convert.ToInt32(Math.Truncate(jOption.Paliers[palier1]));
                                                         int qtepalier = metaCarteNarticle;
                                                         foreach (DetVte detVte in MetierDebit.GetDetVtes())
                                                         {
@@ -305,35 +305,35 @@ namespace evroBex
                                                             {
                                                                 if (optionCarte.SansSolde)
                                                                 {
-                                                                    if (!detVte.IsSoldeOrPromo && this.CalculArticle(MetierDebit, ref num2, detVte, num4, ref qtepalier))
+                                                                    if (!detVte.IsSoldeOrPromo && this.CalculArticle(MetierDebit, ref montantCompte, detVte, qteACompter, ref qtepalier))
                                                                         break;
                                                                 }
-                                                                else if (this.CalculArticle(MetierDebit, ref num2, detVte, num4, ref qtepalier))
+                                                                else if (this.CalculArticle(MetierDebit, ref montantCompte, detVte, qteACompter, ref qtepalier))
                                                                     break;
                                                             }
                                                         }
                                                         // The percentage applies to the stored sales plus
                                                         // the counted part of this sale. Example:
-                                                        // metaCarteVente 80, num2 20, 5 percent gives 5.
-                                                        // When no unit was counted, d2 is 0.
-                                                        d2 = num2 > 0M ? jOption.Arrondi.Round((metaCarteVente + num2) * Convert.ToDecimal(jOption.ListPourcentage[palier1]) / 100M, MetierDebit._MetierJourneeVente._ParamsValues.LocalComportement.TailleDecimal) : 0M;
+                                                        // metaCarteVente 80, montantCompte 20, 5 percent gives 5.
+                                                        // When no unit was counted, avantage is 0.
+                                                        avantage = montantCompte > 0M ? jOption.Arrondi.Round((metaCarteVente + montantCompte) * Convert.ToDecimal(jOption.ListPourcentage[palier1]) / 100M, MetierDebit._MetierJourneeVente._ParamsValues.LocalComportement.TailleDecimal) : 0M;
                                                     }
                                                 }
                                                 else
-                                                    d2 = MontantDeb > 0M ? jOption.Arrondi.Round((metaCarteVente + MontantDeb) * Convert.ToDecimal(jOption.ListPourcentage[palier1]) / 100M, MetierDebit._MetierJourneeVente._ParamsValues.LocalComportement.TailleDecimal) : 0M;
+                                                    avantage = MontantDeb > 0M ? jOption.Arrondi.Round((metaCarteVente + MontantDeb) * Convert.ToDecimal(jOption.ListPourcentage[palier1]) / 100M, MetierDebit._MetierJourneeVente._ParamsValues.LocalComportement.TailleDecimal) : 0M;
                                                 break;
                                             case ralrifen_Clients.Avantage.maVteZIQ:
-                                                // For maVteZIQ, d2 holds a rate (percent / 100)
+                                                // For maVteZIQ, avantage holds a rate (percent / 100)
                                                 // rather than an amount; it is passed below as the
                                                 // second argument of AddCadeauBonEnFin.
-                                                d2 = Convert.ToDecimal(jOption.ListPourcentage[palier1]) / 100M;
+                                                avantage = Convert.ToDecimal(jOption.ListPourcentage[palier1]) / 100M;
                                                 break;
                                             case ralrifen_Clients.Avantage.maRepot:
-                                                // maRepot keeps the rate in nullable1 for
+                                                // maRepot keeps the rate in tauxRepot for
                                                 // GestionRemiseRF and computes the amount on this
                                                 // sale only, without the stored sales.
-                                                nullable1 = new Decimal?(Convert.ToDecimal(jOption.ListPourcentage[palier1]) / 100M);
-                                                d2 = jOption.Arrondi.Round(MontantDeb * Convert.ToDecimal(jOption.ListPourcentage[palier1]) / 100M, MetierDebit._MetierJourneeVente._ParamsValues.LocalComportement.TailleDecimal);
+                                                tauxRepot = new Decimal?(Convert.ToDecimal(jOption.ListPourcentage[palier1]) / 100M);
+                                                avantage = jOption.Arrondi.Round(MontantDeb * Convert.ToDecimal(jOption.ListPourcentage[palier1]) / 100M, MetierDebit._MetierJourneeVente._ParamsValues.LocalComportement.TailleDecimal);
                                                 break;
                                             case ralrifen_Clients.Avantage.maMessage:
                                                 MetierDebit.SetLigVteMessage(jOption.MessageTicket);
@@ -342,7 +342,7 @@ namespace evroBex
                                         // Gift points for the tier are multiplied by the repeat
                                         // count and stored in _Totalpoint.
                                         if (jOption.Cadeau)
-                                            MetierDebit._Totalpoint = Convert.ToInt32(jOption.PointCadeaux[palier1] * (Decimal)num3);
+                                            MetierDebit._Totalpoint = Convert.ToInt32(jOption.PointCadeaux[palier1] * (Decimal)nbRepetitions);
                                         // Without Reset, the counters are written relative to the
                                         // stored ones: the negated stored value clears a counter,
                                         // and the surplus beyond the earned tier is carried over.
@@ -353,29 +353,29 @@ namespace evroBex
                                             switch (jOption.Declancheur)
                                             {
                                                 case ralrifen_Clients.Declancheur.dclA:
-                                                    MetierDebit.N_Article = Convert.ToInt32(Math.Truncate((Decimal)QteDeb1 - jOption.Paliers[palier1] * (Decimal)num3));
+                                                    MetierDebit.N_Article = Convert.ToInt32(Math.Truncate((Decimal)QteDeb1 - jOption.Paliers[palier1] * (Decimal)nbRepetitions));
                                                     // Under strict counting, the part of this sale
-                                                    // beyond the counted units (MontantDeb - num2) is
+                                                    // beyond the counted units (MontantDeb - montantCompte) is
                                                     // carried into the sales counter instead of being
                                                     // cleared with the stored value.
-                                                    MetierDebit.Vente = jOption.CompteurStrict ? -metaCarteVente + MontantDeb - num2 : -metaCarteVente;
+                                                    MetierDebit.Vente = jOption.CompteurStrict ? -metaCarteVente + MontantDeb - montantCompte : -metaCarteVente;
                                                     break;
                                                 case ralrifen_Clients.Declancheur.dclM:
                                                     MetierDebit.N_Article = -metaCarteNarticle;
-                                                    MetierDebit.Vente = MontantDeb - jOption.Paliers[palier1] * (Decimal)num3;
+                                                    MetierDebit.Vente = MontantDeb - jOption.Paliers[palier1] * (Decimal)nbRepetitions;
                                                     break;
                                                 case ralrifen_Clients.Declancheur.dclP:
                                                     MetierDebit.N_Article = -metaCarteNarticle;
-                                                    int num5 = 0;
+                                                    int passageVente = 0;
                                                     // The sale counts as a visit when it has positive
                                                     // quantity and amount, or when QtePassage is set and
                                                     // the basket has any quantity.
                                                     if (QteDeb1 > 0 && MontantDeb > 0M || jOption.QtePassage && QteDebTotal > 0)
-                                                        ++num5;
+                                                        ++passageVente;
                                                     // Under strict counting, the sale amount is kept
                                                     // only when the visits, including this one, exceed
                                                     // the tier threshold times the repeat count.
-                                                    MetierDebit.Vente = jOption.CompteurStrict && (Decimal)(metaCarteNpassage + num5) > jOption.Paliers[palier1] * (Decimal)num3 ? -metaCarteVente + MontantDeb : -metaCarteVente;
+                                                    MetierDebit.Vente = jOption.CompteurStrict && (Decimal)(metaCarteNpassage + passageVente) > jOption.Paliers[palier1] * (Decimal)nbRepetitions ? -metaCarteVente + MontantDeb : -metaCarteVente;
                                                     break;
                                                 default:
                                                     MetierDebit.N_Article = -metaCarteNarticle;
@@ -386,7 +386,7 @@ namespace evroBex
                                             // the consumed threshold. Example: threshold 5 gives
                                             // -4, so this visit starts the next cycle. Every other
                                             // case clears the stored visits.
-                                            MetierDebit.N_Passage = jOption.CompteurStrict && jOption.Declancheur == ralrifen_Clients.Declancheur.dclP ? Convert.ToInt32(Math.Truncate(1M - jOption.Paliers[palier1] * (Decimal)num3)) : -metaCarteNpassage;
+                                            MetierDebit.N_Passage = jOption.CompteurStrict && jOption.Declancheur == ralrifen_Clients.Declancheur.dclP ? Convert.ToInt32(Math.Truncate(1M - jOption.Paliers[palier1] * (Decimal)nbRepetitions)) : -metaCarteNpassage;
                                             MetierDebit.MontantCadeaux = -carteClientMontantCadeaux;
                                         }
                                         else
@@ -405,14 +405,14 @@ namespace evroBex
                                         // adds an end-of-sale voucher carrying the rate. Cheque
                                         // adds a voucher carrying the amount. A zero reward on the
                                         // discount path resets the discount to 0.
-                                        if (d2 != 0M)
+                                        if (avantage != 0M)
                                         {
                                             if (!jOption.Cheque && jOption.Avantage != ralrifen_Clients.Avantage.maVteZIQ)
-                                                MetierDebit.GestionRemiseRF(new Decimal?(MetierDebit.ControlRemise(d2, MontantDeb)), nullable1);
+                                                MetierDebit.GestionRemiseRF(new Decimal?(MetierDebit.ControlRemise(avantage, MontantDeb)), tauxRepot);
                                             else if (jOption.Avantage == ralrifen_Clients.Avantage.maVteZIQ)
-                                                MetierDebit.AddCadeauBonEnFin(new Decimal?(), new Decimal?(d2));
+                                                MetierDebit.AddCadeauBonEnFin(new Decimal?(), new Decimal?(avantage));
                                             else
-                                                MetierDebit.AddCadeauBonEnFin(new Decimal?(d2), new Decimal?());
+                                                MetierDebit.AddCadeauBonEnFin(new Decimal?(avantage), new Decimal?());
                                         }
                                         else if (!jOption.Cheque && jOption.Avantage != ralrifen_Clients.Avantage.maVteZIQ)
                                             MetierDebit.GestionRemiseRF(new Decimal?(0M), new Decimal?());
@@ -470,7 +470,7 @@ namespace evroBex
                                 }
                             case ralrifen_Clients.TypeCarte.tcrPoints:
                                 metierCarteClient.GetMetaCartePointFlottantRestant(MetierDebit._MetierJourneeVente.GetEntVteDateVte());
-                                Decimal d3 = 0M;
+                                Decimal valeurDeclencheur = 0M;
                                 int index = -1;
                                 ralrifen_Clients.TPoint jOption1 = metierTypeCarteClient.GetOptionPoint();
                                 // APoint is added to the working amount before the trigger switch.
@@ -482,34 +482,34 @@ namespace evroBex
                                         qtedeb1 += metaCarteNarticle;
                                         // Tier lookups use the absolute value, so a return sale
                                         // with a negative quantity or amount can still reach a
-                                        // tier; the sign is restored through num7 below.
+                                        // tier; the sign is restored through nbRepetitionsSigne below.
                                         index = jOption1.ReturnPalier((Decimal)Math.Abs(qtedeb1));
-                                        d3 = (Decimal)qtedeb1;
+                                        valeurDeclencheur = (Decimal)qtedeb1;
                                         break;
                                     case ralrifen_Clients.Declancheur.dclArtAch:
                                         index = jOption1.ReturnPalier((Decimal)Math.Abs(qtedeb1));
-                                        d3 = (Decimal)qtedeb1;
+                                        valeurDeclencheur = (Decimal)qtedeb1;
                                         break;
                                     case ralrifen_Clients.Declancheur.dclM:
                                         montantdeb1 += metaCarteVente;
                                         index = jOption1.ReturnPalier(Math.Abs(montantdeb1));
-                                        d3 = montantdeb1;
+                                        valeurDeclencheur = montantdeb1;
                                         break;
                                     case ralrifen_Clients.Declancheur.dclAch:
                                         index = jOption1.ReturnPalier(Math.Abs(montantdeb1));
-                                        d3 = montantdeb1;
+                                        valeurDeclencheur = montantdeb1;
                                         break;
                                     case ralrifen_Clients.Declancheur.dclP:
-                                        int num6 = metaCarteNpassage;
+                                        int nbPassages = metaCarteNpassage;
                                         // Unlike the loyalty branch, the visit test uses the
                                         // working copies and also accepts QtePassage with any
                                         // basket quantity.
                                         if (qtedeb1 > 0 && montantdeb1 > 0M || jOption1.QtePassage && QteDebTotal > 0)
                                         {
-                                            ++num6;
-                                            index = jOption1.ReturnPalier((Decimal)num6);
+                                            ++nbPassages;
+                                            index = jOption1.ReturnPalier((Decimal)nbPassages);
                                         }
-                                        d3 = (Decimal)num6;
+                                        valeurDeclencheur = (Decimal)nbPassages;
                                         break;
                                     default:
                                         MetierDebit.AnnuleBonnusCarte();
@@ -517,25 +517,25 @@ namespace evroBex
                                 }
                                 if (index != -1)
                                 {
-                                    // num7 is the signed repeat count. It is -1 for a negative
+                                    // nbRepetitionsSigne is the signed repeat count. It is -1 for a negative
                                     // total, and on the repeating last tier it is the truncated
-                                    // quotient. Example: d3 250 and threshold 100 give 2; d3 -120
+                                    // quotient. Example: valeurDeclencheur 250 and threshold 100 give 2; valeurDeclencheur -120
                                     // gives -1.
-                                    int num7 = 1;
-                                    if (d3 < 0M)
-                                        num7 = -1;
+                                    int nbRepetitionsSigne = 1;
+                                    if (valeurDeclencheur < 0M)
+                                        nbRepetitionsSigne = -1;
                                     if (index == jOption1.NbPalier - 1 && jOption1.Repeat && jOption1.Paliers[index][0] > 0M)
-                                        num7 = Convert.ToInt32(Math.Truncate(d3 / jOption1.Paliers[index][0]));
+                                        nbRepetitionsSigne = Convert.ToInt32(Math.Truncate(valeurDeclencheur / jOption1.Paliers[index][0]));
                                     // Each tier entry pairs a threshold at index 0 with a point
-                                    // count at index 1. Example: 10 points and num7 2 give 20
+                                    // count at index 1. Example: 10 points and nbRepetitionsSigne 2 give 20
                                     // points.
-                                    int num8 = Convert.ToInt32(jOption1.Paliers[index][1] * (Decimal)num7);
-                                    // NoDebitEncours zeroes _Totalpoint, but num8 is still passed
+                                    int nbPoints = Convert.ToInt32(jOption1.Paliers[index][1] * (Decimal)nbRepetitionsSigne);
+                                    // NoDebitEncours zeroes _Totalpoint, but nbPoints is still passed
                                     // to SetNPoint below.
                                     if (jOption1.NoDebitEncours)
                                         MetierDebit._Totalpoint = 0;
                                     else
-                                        MetierDebit._Totalpoint = num8;
+                                        MetierDebit._Totalpoint = nbPoints;
                                     // Counter adjustments follow the same relative scheme as the
                                     // loyalty branch; the visits and the gift amount are always
                                     // cleared.
@@ -544,12 +544,12 @@ namespace evroBex
                                         switch (jOption1.Declancheur)
                                         {
                                             case ralrifen_Clients.Declancheur.dclA:
-                                                MetierDebit.N_Article = Convert.ToInt32(Math.Truncate((Decimal)QteDeb1 - jOption1.Paliers[index][0] * (Decimal)num7));
+                                                MetierDebit.N_Article = Convert.ToInt32(Math.Truncate((Decimal)QteDeb1 - jOption1.Paliers[index][0] * (Decimal)nbRepetitionsSigne));
                                                 MetierDebit.Vente = -metaCarteVente;
                                                 break;
                                             case ralrifen_Clients.Declancheur.dclM:
                                                 MetierDebit.N_Article = -metaCarteNarticle;
-                                                MetierDebit.Vente = MontantDeb - jOption1.Paliers[index][0] * (Decimal)num7;
+                                                MetierDebit.Vente = MontantDeb - jOption1.Paliers[index][0] * (Decimal)nbRepetitionsSigne;
                                                 break;
                                             default:
                                                 MetierDebit.N_Article = -metaCarteNarticle;
@@ -568,8 +568,8 @@ namespace evroBex
                                     }
                                     // SetNPoint is called only when the awarded points differ from
                                     // N_PointFull, so an unchanged result is not re-applied.
-                                    if (MetierDebit.N_PointFull != num8)
-                                        MetierDebit.SetNPoint(num8);
+                                    if (MetierDebit.N_PointFull != nbPoints)
+                                        MetierDebit.SetNPoint(nbPoints);
                                 }
                                 else
                                 {
