@@ -248,17 +248,17 @@ namespace evroBex
                                             nbrEffecter = montantdeb1;
                                             break;
                                         case ralrifen_Clients.Declancheur.dclP:
-                                            int num = metaCarteNpassage;
+                                            int nbPassages = metaCarteNpassage;
                                             // For dclP the tier is looked up only when the sale
                                             // counts as a visit. Otherwise palier1 stays -1,
                                             // although nbrEffecter still receives the stored visit
                                             // count.
                                             if (QteDeb1 > 0 && MontantDeb > 0M && !jOption.NoDebitEncours)
                                             {
-                                                ++num;
-                                                palier1 = jOption.ReturnPalier((Decimal)num);
+                                                ++nbPassages;
+                                                palier1 = jOption.ReturnPalier((Decimal)nbPassages);
                                             }
-                                            nbrEffecter = (Decimal)num;
+                                            nbrEffecter = (Decimal)nbPassages;
                                             break;
                                         // For an unknown trigger the bonus is cancelled here;
                                         // palier1 stays -1, so the no-tier branch below runs as

@@ -360,12 +360,12 @@ namespace Parametrage.Replication
 
         protected override bool CheckData()
         {
-            bool flag = base.CheckData();
+            bool valide = base.CheckData();
             _WantToSaveConfig = "";
             RepRemoteConfig controlConfig = new RepRemoteConfig();
             if (!avRechFile1.CheckMustExist(true))
             {
-                flag = false;
+                valide = false;
             }
             else
             {
@@ -373,7 +373,7 @@ namespace Parametrage.Replication
             }
             if (avRechFileRep.Text != "" && !avRechFileRep.CheckMustExist(true))
             {
-                flag = false;
+                valide = false;
             }
             if (avRechFileGroupeMagasins.Text == "")
             {
@@ -396,18 +396,18 @@ namespace Parametrage.Replication
             }
             if (vTextBox1.Text.Trim().Length == 0)
             {
-                flag = false;
+                valide = false;
                 new VCtrlHotSpot(vTextBox1, 150994945);
             }
             if (avRechFileRep.Enabled && avRechFileRep.Choix == "")
             {
-                flag = false;
+                valide = false;
                 new VCtrlHotSpot(avRechFileRep, 150994945);
             }
             controlConfig.RepAlias = vTextBox13.Text.Trim();
             if (vTextBox2.Text.Trim().Length == 0)
             {
-                flag = false;
+                valide = false;
                 new VCtrlHotSpot(vTextBox2, 150994945);
             }
             else
@@ -418,7 +418,7 @@ namespace Parametrage.Replication
                 }
                 catch
                 {
-                    flag = false;
+                    valide = false;
                     new VCtrlHotSpot(vTextBox2, 150994946);
                 }
             }
@@ -426,7 +426,7 @@ namespace Parametrage.Replication
             if (controlConfig.SmtpHost == "")
             {
                 new VCtrlHotSpot(vTextBoxSmtpHost, 150994945);
-                flag = false;
+                valide = false;
             }
             controlConfig.UseProxyForSyncIfAvailable = vCheckBoxProxySync.Checked;
             controlConfig.DisableProxyForSyncOnLAN = !vCheckBoxProxySyncLan.Checked;
@@ -441,35 +441,35 @@ namespace Parametrage.Replication
             {
                 controlConfig.ChargeReplication = 100;
             }
-            flag &= CheckAndAffectInt(vTextBoxSmtpPort, ref controlConfig.SmtpPort);
-            flag &= CheckAndAffectInt(vTextBox3, ref controlConfig.LogKeepInDays);
-            flag &= CheckAndAffectInt(vTextBox4, ref controlConfig.SyncReconnectWait);
-            flag &= CheckAndAffectInt(vTextBox6, ref controlConfig.OperationTimeout);
-            flag &= CheckAndAffectInt(vTextBox8, ref controlConfig.LoginTimeOut);
-            flag &= CheckAndAffectInt(vTextBox9, ref controlConfig.BadPasswordDelay);
-            flag &= CheckAndAffectInt(vTextBox10, ref controlConfig.BadPasswordAccepted);
-            flag &= CheckAndAffectInt(vTextBox11, ref controlConfig.IdleTimeOut);
-            flag &= CheckAndAffectInt(vTextBoxOPCCD, ref controlConfig.MaxConcurrentOperationsDispatch);
+            valide &= CheckAndAffectInt(vTextBoxSmtpPort, ref controlConfig.SmtpPort);
+            valide &= CheckAndAffectInt(vTextBox3, ref controlConfig.LogKeepInDays);
+            valide &= CheckAndAffectInt(vTextBox4, ref controlConfig.SyncReconnectWait);
+            valide &= CheckAndAffectInt(vTextBox6, ref controlConfig.OperationTimeout);
+            valide &= CheckAndAffectInt(vTextBox8, ref controlConfig.LoginTimeOut);
+            valide &= CheckAndAffectInt(vTextBox9, ref controlConfig.BadPasswordDelay);
+            valide &= CheckAndAffectInt(vTextBox10, ref controlConfig.BadPasswordAccepted);
+            valide &= CheckAndAffectInt(vTextBox11, ref controlConfig.IdleTimeOut);
+            valide &= CheckAndAffectInt(vTextBoxOPCCD, ref controlConfig.MaxConcurrentOperationsDispatch);
             if (controlConfig.MaxConcurrentOperationsDispatch < 1)
             {
                 controlConfig.MaxConcurrentOperationsDispatch = 1;
             }
             int MaxSqlConnections = controlConfig.MaxSqlConnections;
-            flag &= CheckAndAffectInt(vTextBoxNbSQL, ref MaxSqlConnections);
+            valide &= CheckAndAffectInt(vTextBoxNbSQL, ref MaxSqlConnections);
             controlConfig.MaxSqlConnections = MaxSqlConnections;
             controlConfig.RepAlias = vTextBox13.Text;
             controlConfig.RepFiltreMagasin = vCheckPartielle.Checked;
             if (_LoadedCertif == null)
             {
                 new VCtrlHotSpot(vLabelCertif, 150994945);
-                flag = false;
+                valide = false;
             }
             StringWriter stringWriter = new StringWriter();
             try
             {
                 new XmlSerializer(typeof(RepRemoteConfig)).Serialize(stringWriter, controlConfig);
                 _WantToSaveConfig = stringWriter.GetStringBuilder().ToString();
-                return flag;
+                return valide;
             }
             finally
             {
