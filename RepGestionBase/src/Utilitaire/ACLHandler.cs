@@ -55,6 +55,14 @@ namespace RepGestionBase.Utilitaire
             sourceStream.CopyTo(_DataSource);
         }
 
+        /// <summary>
+        /// Droits écrits sans espace (« Read,Write »), car une règle se découpe sur les espaces
+        /// </summary>
+        private static string Droits(AccessRight right)
+        {
+            return right.ToString().Replace(" ", "");
+        }
+
         private void Append(string data)
         {
             if (_DataSource == null)
@@ -80,7 +88,7 @@ namespace RepGestionBase.Utilitaire
 
         public ACLHandler AllowForPassword(AccessRight right, string passwd)
         {
-            Append("allow " + right.ToString().Replace(" ", "") + " passwd " + passwd);
+            Append("allow " + Droits(right) + " passwd " + passwd);
             return this;
         }
 
@@ -102,7 +110,7 @@ namespace RepGestionBase.Utilitaire
             {
                 foreach (var id in unifiedId)
                 {
-                    Append("allow " + right.ToString().Replace(" ", "") + " for " + id);
+                    Append("allow " + Droits(right) + " for " + id);
                 }
             }
             return this;
@@ -114,7 +122,7 @@ namespace RepGestionBase.Utilitaire
             {
                 foreach (var current in addresses)
                 {
-                    Append("allow " + right.ToString().Replace(" ", "") + " from " + current.ToString());
+                    Append("allow " + Droits(right) + " from " + current.ToString());
                 }
             }
             return this;
@@ -126,7 +134,7 @@ namespace RepGestionBase.Utilitaire
             {
                 foreach (var id in unifiedId)
                 {
-                    Append("deny " + right.ToString().Replace(" ", "") + " for " + id);
+                    Append("deny " + Droits(right) + " for " + id);
                 }
             }
             return this;
@@ -138,7 +146,7 @@ namespace RepGestionBase.Utilitaire
             {
                 foreach (var current in addresses)
                 {
-                    Append("deny " + right.ToString().Replace(" ", "") + " from " + current.ToString());
+                    Append("deny " + Droits(right) + " from " + current.ToString());
                 }
             }
             return this;

@@ -158,6 +158,9 @@ namespace norroZo.IMail
         /// Nombre de message d'erreur envoyé en retour
         /// </summary>
         private Int32 _BouncingNo = 0;
+
+        // Nombre de nouvelles tentatives d'envoi après une erreur temporaire
+        const int MaxRetryNo = 6;
         /// <summary>
         /// Répertoire cible en cas d'envoi en directory (répertoire)
         /// </summary>
@@ -1084,8 +1087,6 @@ namespace norroZo.IMail
             // Envoi du mail d'erreur associé
             using (ctx.Doing("envoi des erreurs"))
             {
-                const int MaxRetryNo = 6;
-
                 if (_BouncingNo <= MaxRetryNo)
                 {
                     try
@@ -1214,7 +1215,7 @@ namespace norroZo.IMail
                         errorBounces.Add(b);
                 }
 
-                if (retryBounces.Count > 0 && _BouncingNo <= 6)
+                if (retryBounces.Count > 0 && _BouncingNo <= MaxRetryNo)
                     _SendBounceNotice(ctx, retryBounces);
                 if (errorBounces.Count > 0)
                     _SendError(ctx, errorBounces);
