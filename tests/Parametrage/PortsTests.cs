@@ -61,6 +61,9 @@ namespace Tests.Parametrage
                 pilote.Param(parent);
                 SaisieParamDriver fenetrePilote = Ouverte<SaisieParamDriver>();
                 Assert.Equal(PrinterSettings.InstalledPrinters.Count, ((BrowseMemKeyValue)Controle(fenetrePilote, "browse")).Liste.Count);
+                ((BrowseMemKeyValue)Controle(fenetrePilote, "browse")).Liste = new System.Collections.Generic.List<System.Tuple<string, object>> { System.Tuple.Create<string, object>("Etiquettes", "Etiquettes") };
+                fenetrePilote.Selected = System.Tuple.Create<string, object>("Etiquettes", "Etiquettes");
+                Assert.Equal("Etiquettes", pilote.PrinterName);
                 Cliquer(fenetrePilote, "vButtonTemplateCancel");
                 Assert.Equal("Aucune", pilote.PrinterName);
 

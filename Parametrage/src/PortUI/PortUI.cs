@@ -40,15 +40,25 @@ namespace Parametrage.PortUI
             if (b.PrinterName != "Aucune")
                 p.Selected = new Tuple<string,object>(b.PrinterName, b.PrinterName);
             p.Email= b.Email;
+            string nomAvant = b.PrinterName;
+            bool emailAvant = b.Email;
             // PrinterName and Email are written on every valid selection, so the option holds the
-            // last choice made, whether the dialog later closes with OK or with Cancel.
+            // last choice made; Cancel puts back the values the option had when the dialog opened.
             p.SelectionChanged += delegate(object sender2, EventArgs e2)
             {
                 SaisieParamDriver sp = (SaisieParamDriver)sender2;
                 b.PrinterName = (string)sp.Selected.Item2;
                 b.Email = sp.Email;
             };
-            p.ApresParentReactive += delegate(Object sender, EventArgs e) { b.OnApresParentReactive(); };
+            p.ApresParentReactive += delegate(Object sender, EventArgs e)
+            {
+                if (p.DialogResult == DialogResult.Cancel)
+                {
+                    b.PrinterName = nomAvant;
+                    b.Email = emailAvant;
+                }
+                b.OnApresParentReactive();
+            };
            
             p.ShowOwned(Parent);
 		}
