@@ -263,6 +263,9 @@ namespace Tests.Parametrage
                 AppBind jumelage = poste.Ouvrir<AppBind>("Outils", "Jumelage avec un service");
                 TextBox saisie = PosteOuvert.Controle<TextBox>(jumelage, "textBoxEntry");
                 Control suivant = PosteOuvert.Controle<Control>(jumelage, "vButtonNext");
+                saisie.Text = "127.0.0.1:84430";
+                PosteOuvert.Cliquer(suivant);
+                Assert.False(saisie.ReadOnly);
                 saisie.Text = new Uri(Environment.GetEnvironmentVariable("GESTION_API_CENTRALE")).Authority;
                 PosteOuvert.Cliquer(suivant);
                 PosteOuvert.Attendre(() => saisie.ReadOnly);

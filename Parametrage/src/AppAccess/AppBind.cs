@@ -101,7 +101,17 @@ namespace Parametrage.AppAccess
 							_ServiceURL = "https://" + _ServiceURL;
 						}
 
-						_ServiceURL = new Uri(new Uri(_ServiceURL), "/").ToString();
+						Uri adresse;
+						if (!Uri.TryCreate(_ServiceURL, UriKind.Absolute, out adresse))
+						{
+							new VCtrlHotSpot(
+								textBoxEntry,
+								"L'adresse du service n'est pas valide !",
+								"Vérifiez l'adresse (URL) que vous a donnée le support informatique.",
+								AvForm.HotSpot.VCtrlHotSpotMode.PUISE);
+							break;
+						}
+						_ServiceURL = new Uri(adresse, "/").ToString();
 
 						new Traitment().OnDo((tt, stats) =>
 						{
