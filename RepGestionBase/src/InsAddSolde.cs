@@ -130,7 +130,7 @@ namespace RepGestionBase
                         Query.AppendFormat("WHERE sm.no_soldemagasin = {0} and a.no_critmod IN((SELECT no_critmod FROM critmod WHERE no_modele = (SELECT no_modele FROM critmod WHERE no_critmod = {1}))) AND a.pva = (SELECT pva FROM article WHERE no_article = {2})", _SqlLiteral(art.No_SoldeMagasin), No_CritModSql, _SqlLiteral(art.No_Article));
                         Query.Append(" LIMIT 1)");
                         Query.Append(" UNION ");
-                        Query.Append("(SELECT 3 AS type, ");
+                        Query.Append("(SELECT 4 AS type, ");
                         for (int i = 1; i <= MaxP100; i++)
                         {
                             Query.AppendFormat("sp.p{0}, sp.pvs{0}, ", i);
@@ -142,6 +142,7 @@ namespace RepGestionBase
                         Query.Append("LEFT JOIN article AS a ON(sp.no_article = a.no_article) ");
                         Query.AppendFormat("WHERE sm.no_soldeentete = {0} and a.no_critmod IN((SELECT no_critmod FROM critmod WHERE no_modele = (SELECT no_modele FROM critmod WHERE no_critmod = {1}))) AND a.pva = (SELECT pva FROM article WHERE no_article = {2})", _SqlLiteral(art.No_SoldeEntete), No_CritModSql, _SqlLiteral(art.No_Article));
                         Query.Append(" LIMIT 1)");
+                        Query.Append(" ORDER BY type");
                         Fields fieldsSave = new Fields();
 
                         ReaderTLR = new SQLDirectReader(_Operation._SqlConnection, Query.ToString());
