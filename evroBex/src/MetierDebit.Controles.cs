@@ -697,10 +697,12 @@ namespace evroBex
                 try
                 {
                     base.Sauvegarde(ContexteMetier, true);
-                }
-                finally
-                {
                     ContexteMetier.Commit();
+                }
+                catch
+                {
+                    ContexteMetier.RollBack();
+                    throw;
                 }
 
                 //envoie de vente service via task

@@ -48,6 +48,13 @@ namespace Tests.Ventes
                 Assert.Equal(17.58m, ctx.SqlGet<decimal>("SELECT tva FROM tvavte WHERE no_ligvte = {0}", no));
                 Assert.Equal(105.5m, ctx.SqlGet<decimal>("SELECT rg FROM modreg WHERE no_ligvte = {0}", no));
                 Assert.NotNull(ctx.SqlGet<string>("SELECT signature FROM ligvte WHERE no_ligvte = {0}", no));
+
+                MetierDebit echec = journee.CreateDebit(ctx, Magasin.Vendeur, false);
+                echec.AddDetail(ctx, Magasin.Code1, TAction.Vente, 1);
+                echec.AddModReg("es", 30m);
+                echec.EvApresSauvegarde += (s, e) => throw new LException("échec après l'écriture");
+                Assert.Throws<LException>(() => echec.Sauvegarde(ctx));
+                Assert.Equal(1, ctx.SqlGet<long>("SELECT count(*) FROM ligvte"));
             }
         }
     }
