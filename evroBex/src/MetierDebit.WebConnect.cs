@@ -231,7 +231,7 @@ namespace evroBex
 					}
 					else
 					{
-						dv.TauxTVA = dv.detail.Taxe1 - 1.0M;
+						dv.TauxTVA = (dv.detail.Taxe1 - 1.0M) * 100;
 					}
 					dv.TVA = dv.detail.TVA;
 					dv.MontantHT = dv.detail.PVTHT_Reel;

@@ -62,6 +62,7 @@ namespace Tests.Ventes
                 Assert.Equal("T-77", ctx.SqlGet<string>("SELECT transacid FROM modreg WHERE no_ligvte = {0}", no));
                 Assert.Equal("Durand", ctx.SqlGet<string>("SELECT nom FROM membre WHERE mail1 = 'lea@exemple.fr'"));
                 Assert.Equal("es", commande.Reglements[0].Code);
+                Assert.Equal(20m, commande.Details[0].TauxTVA);
 
                 Assert.Equal(no, new MetierDebit.WebConnectVenteId { RefExt = "C-1001" }.GetMetierDebit(ctx, "WEB").GetLigVteNoLigVte());
                 Assert.Equal(no, new MetierDebit.WebConnectVenteId { NoTicket = no }.GetMetierDebit(ctx, "WEB").GetLigVteNoLigVte());
