@@ -66,6 +66,13 @@ namespace Tests.norroZo
                     ctx.SqlExecute("DELETE FROM messagerie");
                     File.WriteAllText(Path.Combine(source, "a.tmp"), "ventes");
                     File.WriteAllText(Path.Combine(source, "b.tmp"), "stock");
+                    // un zip plus long du même nom, laissé là, est remplacé entièrement
+                    using (ZipOutputStream ancien = new ZipOutputStream(File.Create(Path.Combine(source, "ventes.zip"))))
+                    {
+                        ancien.SetLevel(0);
+                        ancien.PutNextEntry(new ZipEntry("ancien.csv"));
+                        ancien.Write(new byte[5000], 0, 5000);
+                    }
                     CronTache tache = new CronTache { NoTache = "41" };
 
                     tache.SendFiles(ctx, VNWURL.FromString("file://" + cible), "", "", "", "Export", "", new[] { Path.Combine(source, "a.tmp"), Path.Combine(source, "b.tmp") }, new[] { "ventes.csv", "stock.csv" }, true, true);

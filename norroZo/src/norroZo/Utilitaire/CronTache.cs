@@ -452,7 +452,7 @@ namespace norroZo.Utilitaire
 								ZipFileName = fifq.Name + ".zip";
 
 							string ZipFile = fifr.DirectoryName + Path.DirectorySeparatorChar + ZipFileName;
-							System.IO.FileStream fs = new System.IO.FileStream(ZipFile, System.IO.FileMode.OpenOrCreate);
+							System.IO.FileStream fs = new System.IO.FileStream(ZipFile, System.IO.FileMode.Create);
 
 							try
 							{
