@@ -16,6 +16,13 @@ namespace Tests.norroZo
     [Collection("Base")]
     public class TachesTests
     {
+        private class TacheEnEchec : CronTache
+        {
+            public override bool ModernLog => true;
+            protected override bool CanExecute(ContexteReplicateur ctx) => true;
+            protected override void Run(ContexteReplicateur ctx, CronTacheRunOutArgs OutArgs) { throw new InvalidOperationException("panne"); }
+        }
+
         [Fact]
         public void UnPlanDitSIlFautExecuterEtQuandExecuterEnsuite()
         {
@@ -84,6 +91,10 @@ namespace Tests.norroZo
                     File.WriteAllText(Path.Combine(source, "c.tmp"), "clients");
                     tache.SendFiles(ctx, VNWURL.FromString("imsg://"), "", "", "admin", "Export des clients", "<p>Ci-joint</p>", new[] { Path.Combine(source, "c.tmp") }, new[] { "clients.csv" }, true, false);
                     Assert.Equal("Export des clients", ctx.SqlGet<string>("SELECT sujet FROM messagerie WHERE no_profil = 16384 AND boite = 'recu'"));
+
+                    // une tâche au journal moderne qui échoue envoie son rapport d'erreur
+                    new TacheEnEchec { Libelle = "En échec", SendReportTo = "admin" }.Run(ctx, "test");
+                    Assert.Equal(1, ctx.SqlGet<long>("SELECT count(*) FROM messagerie WHERE no_profil = 16384 AND sujet = 'Tâche «En échec» finie !'"));
                 }
             }
             finally

@@ -895,7 +895,7 @@ namespace norroZo.Utilitaire
 				}
 
 				if (this.ModernLog == true && log != null)
-					outArgs.IsError = log.HasErrors || log.HasWarning;
+					outArgs.IsError = outArgs.IsError || log.HasErrors || log.HasWarning;
 				
 				// Envoi du rapport par courriel, si demandé
 				if (this.SendReportTo != null && this.SendReportTo != "")
