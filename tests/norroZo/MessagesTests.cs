@@ -75,9 +75,10 @@ namespace Tests.norroZo
                 Assert.Equal(sujet + " " + DateTime.Now.Year, ctx.SqlGet<string>("SELECT sujet FROM messagerie WHERE no_profil = 16384"));
             Directory.Delete(dossier, true);
 
-            // un message en iso-8859-1 envoyé tout de suite part dans cet encodage
+            // un message en iso-8859-1 envoyé tout de suite part dans cet encodage, une adresse mal formée n'arrête pas les autres
             string latin = "Latin " + Guid.NewGuid().ToString("N");
             UMessage message = new UMessage { Subject = latin, BigBody = "<p>Bonjour</p>", Encoding = System.Text.Encoding.GetEncoding("iso-8859-1") };
+            message.AddRecipients("mail://dupont;dupont@@exemple.fr");
             message.AddRecipient("client@exemple.fr");
             using (ContexteReplicateur ctx = _Service.Contexte())
                 message.SendNow(ctx, "Robot");

@@ -138,7 +138,7 @@ namespace norroZo.IMail
             string adr = ExtractEmail(source);
             string nom = ExtractName(source);
             if ((adr != "") && (adr.Contains('@')) && (adr.Contains('.')) && !adr.Contains(' '))
-                return new System.Net.Mail.MailAddress(adr, nom, System.Text.Encoding.UTF8);
+                try { return new System.Net.Mail.MailAddress(adr, nom, System.Text.Encoding.UTF8); } catch (FormatException) { return null; }
             else
                 return null;
         }
@@ -314,10 +314,17 @@ namespace norroZo.IMail
                             }
 
                             System.Net.Mail.MailMessage msgMail = new System.Net.Mail.MailMessage();
-                            foreach (string recipient in refActions)
+                            foreach (string recipient in refActions.ToArray())
                             {
                                 string cleanRecipient = CleanRecipient(recipient);
-                                if (cleanRecipient != "") msgMail.To.Add(GetMailAddress(cleanRecipient));
+                                if (cleanRecipient == "") continue;
+                                System.Net.Mail.MailAddress adrRecipient = GetMailAddress(cleanRecipient);
+                                if (adrRecipient != null) msgMail.To.Add(adrRecipient);
+                                else
+                                {
+                                    refActions.Remove(recipient);
+                                    bouncingList.Add(new UMessage.Bouncing(new UMessagePermanentException(LoadPack.StringFormat("L'adresse mail «{0}» n'est pas valide", recipient)), recipient, false));
+                                }
                             }
 
                             if (msgMail.To.Count > 0)
@@ -358,8 +365,14 @@ namespace norroZo.IMail
                                 while (q.Count > 0 && msgMail.To.Count < MaxRecipientsPerMessage)
                                 {
                                     string destRcp = q.Dequeue();
+                                    System.Net.Mail.MailAddress adrDest = GetMailAddress(CleanRecipient(destRcp));
+                                    if (adrDest == null)
+                                    {
+                                        bouncingList.Add(new UMessage.Bouncing(new UMessagePermanentException(LoadPack.StringFormat("L'adresse mail «{0}» n'est pas valide", destRcp)), destRcp, false));
+                                        continue;
+                                    }
                                     refActions.Add(destRcp);
-                                    msgMail.To.Add(GetMailAddress(destRcp.Replace("mail://", "")));
+                                    msgMail.To.Add(adrDest);
                                 }
 
                                 if (msg.Attachements.Length > 0)
