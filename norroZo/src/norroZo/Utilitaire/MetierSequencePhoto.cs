@@ -129,7 +129,12 @@ namespace norroZo.Utilitaire
 			using (var image_st = GetPhotoStream(ctx, noPhoto, photoSize))
 			{
 				if (image_st != null)
-					return Image.FromStream(image_st);
+				{
+					// l'image lit son flux tant qu'elle vit : elle reçoit une copie en mémoire, pas le flux fermé ici
+					var image_mem = new MemoryStream();
+					image_st.CopyTo(image_mem);
+					return Image.FromStream(image_mem);
+				}
 				return null;
 			}
 		}
