@@ -16,6 +16,13 @@ namespace Tests.norroZo
     [Collection("Base")]
     public class TachesTests
     {
+        private class TacheEnEchec : CronTache
+        {
+            public override bool ModernLog => true;
+            protected override bool CanExecute(ContexteReplicateur ctx) => true;
+            protected override void Run(ContexteReplicateur ctx, CronTacheRunOutArgs OutArgs) { throw new InvalidOperationException("panne"); }
+        }
+
         [Fact]
         public void UnPlanDitSIlFautExecuterEtQuandExecuterEnsuite()
         {
@@ -66,6 +73,13 @@ namespace Tests.norroZo
                     ctx.SqlExecute("DELETE FROM messagerie");
                     File.WriteAllText(Path.Combine(source, "a.tmp"), "ventes");
                     File.WriteAllText(Path.Combine(source, "b.tmp"), "stock");
+                    // un zip plus long du même nom, laissé là, est remplacé entièrement
+                    using (ZipOutputStream ancien = new ZipOutputStream(File.Create(Path.Combine(source, "ventes.zip"))))
+                    {
+                        ancien.SetLevel(0);
+                        ancien.PutNextEntry(new ZipEntry("ancien.csv"));
+                        ancien.Write(new byte[5000], 0, 5000);
+                    }
                     CronTache tache = new CronTache { NoTache = "41" };
 
                     tache.SendFiles(ctx, VNWURL.FromString("file://" + cible), "", "", "", "Export", "", new[] { Path.Combine(source, "a.tmp"), Path.Combine(source, "b.tmp") }, new[] { "ventes.csv", "stock.csv" }, true, true);
@@ -77,6 +91,10 @@ namespace Tests.norroZo
                     File.WriteAllText(Path.Combine(source, "c.tmp"), "clients");
                     tache.SendFiles(ctx, VNWURL.FromString("imsg://"), "", "", "admin", "Export des clients", "<p>Ci-joint</p>", new[] { Path.Combine(source, "c.tmp") }, new[] { "clients.csv" }, true, false);
                     Assert.Equal("Export des clients", ctx.SqlGet<string>("SELECT sujet FROM messagerie WHERE no_profil = 16384 AND boite = 'recu'"));
+
+                    // une tâche au journal moderne qui échoue envoie son rapport d'erreur
+                    new TacheEnEchec { Libelle = "En échec", SendReportTo = "admin" }.Run(ctx, "test");
+                    Assert.Equal(1, ctx.SqlGet<long>("SELECT count(*) FROM messagerie WHERE no_profil = 16384 AND sujet = 'Tâche «En échec» finie !'"));
                 }
             }
             finally

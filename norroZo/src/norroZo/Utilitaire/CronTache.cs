@@ -452,7 +452,7 @@ namespace norroZo.Utilitaire
 								ZipFileName = fifq.Name + ".zip";
 
 							string ZipFile = fifr.DirectoryName + Path.DirectorySeparatorChar + ZipFileName;
-							System.IO.FileStream fs = new System.IO.FileStream(ZipFile, System.IO.FileMode.OpenOrCreate);
+							System.IO.FileStream fs = new System.IO.FileStream(ZipFile, System.IO.FileMode.Create);
 
 							try
 							{
@@ -895,7 +895,7 @@ namespace norroZo.Utilitaire
 				}
 
 				if (this.ModernLog == true && log != null)
-					outArgs.IsError = log.HasErrors || log.HasWarning;
+					outArgs.IsError = outArgs.IsError || log.HasErrors || log.HasWarning;
 				
 				// Envoi du rapport par courriel, si demandé
 				if (this.SendReportTo != null && this.SendReportTo != "")
