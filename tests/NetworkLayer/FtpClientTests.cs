@@ -139,16 +139,35 @@ namespace Tests.NetworkLayer
             VNWURL url = VNWURL.FromString(Environment.GetEnvironmentVariable("SFTP_TEST_URL"));
             Assert.False(url.Host == "", "SFTP_TEST_URL n'est pas défini : lancer les tests par la commande du README");
             string dossier = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string local = Path.Combine(Path.GetTempPath(), dossier);
+            Directory.CreateDirectory(local);
+            byte[] contenu = Enumerable.Range(0, 100000).Select(i => (byte)(i * 7)).ToArray();
+            File.WriteAllBytes(Path.Combine(local, "a.csv"), contenu);
+            File.WriteAllBytes(Path.Combine(local, "partiel"), contenu.Take(30000).ToArray());
             FtpClient client = new FtpClient(new VNWURL()) { URL = url };
             using (ProgressTraitment tt = new ProgressTraitment(LString.From("test sftp"), null, null))
             {
                 client.Login(tt);
                 client.MakeDirectory(tt, dossier);
                 Assert.Contains(dossier, client.ListDirectories(tt));
+
+                // reprise d'un envoi interrompu (son fichier temporaire partiel), puis d'un téléchargement partiel
+                client.RemotePath = dossier;
+                client.Upload(tt, new MemoryStream(contenu.Take(30000).ToArray()), "a.csv.uploading");
+                client.Upload(tt, Path.Combine(local, "a.csv"));
+                Assert.Equal(contenu.Length, client.GetFileSize(tt, "a.csv"));
+                client.ResumePoint = new ResumeTransfertCapability();
+                client.ResumePoint.RegisterJob("a.csv", Path.Combine(local, "partiel"));
+                client.Download(tt, "a.csv", Path.Combine(local, "retour.csv"));
+                Assert.Equal(contenu, File.ReadAllBytes(Path.Combine(local, "retour.csv")));
+                client.DeleteRemoteFile(tt, "a.csv");
+                client.RemotePath = "";
+
                 client.DeleteRemoteDir(tt, dossier);
                 Assert.DoesNotContain(dossier, client.ListDirectories(tt));
                 client.Close();
             }
+            Directory.Delete(local, true);
         }
     }
 }

@@ -1308,6 +1308,7 @@ namespace NetworkLayer.Utilitaires
 						case TypeServeur.SFTP:
 							ConnectSSH();
 							stream = _SftpClient.OpenWrite(GetUri() + tempFTPFileName);
+							stream.Seek(ResumePoint, SeekOrigin.Begin);
 							break;
 						case TypeServeur.IMAP:
 							ConnectIMAP();
@@ -1468,6 +1469,7 @@ namespace NetworkLayer.Utilitaires
 							case TypeServeur.SFTP:
 								ConnectSSH();
 								stream = _SftpClient.OpenWrite(GetUri() + tempFTPFileName);
+								stream.Seek(Res, SeekOrigin.Begin);
 								break;
 							case TypeServeur.IMAP:
 								ConnectIMAP();
@@ -1766,6 +1768,7 @@ namespace NetworkLayer.Utilitaires
 									case TypeServeur.SFTP:
 										ConnectSSH();
 										rs = _SftpClient.OpenRead(GetUri() + FTPFileName);
+										rs.Seek(totalDone, SeekOrigin.Begin);
 										break;
 									case TypeServeur.IMAP:
 										ConnectIMAP();
