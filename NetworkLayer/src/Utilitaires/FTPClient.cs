@@ -1474,10 +1474,10 @@ namespace NetworkLayer.Utilitaires
 							case TypeServeur.IMAP:
 								ConnectIMAP();
 								{
-									Attachment attach = CreateAttachment(file, fichier);
-									CreateFileNonReadMessage("FileBot@" + _ConnectURL.Host, fichier, attach);
+									Attachment attach = CreateAttachment(file, Path.GetFileName(fichier));
+									CreateFileNonReadMessage("FileBot@" + _ConnectURL.Host, Path.GetFileName(fichier), attach);
 								}
-								return;
+								continue;
 							case TypeServeur.GoogleSheets:
 								break;
 							default:
