@@ -318,12 +318,13 @@ namespace NetworkLayer.Utilitaires
             {
                 if (gsFile.MimeType.IndexOf(type) >= 0)
                 {
-                    var sheetList = ListSheets(sheets, spreadsheets[0].Id);
+                    var sheetList = ListSheets(sheets, gsFile.Id);
                     var ong = sheetList.FirstOrDefault(s => s.title == onglet);
                     if (ong == null) { ong = sheetList.FirstOrDefault(s => s.title.ToLower() == "importation"); }
                     if (ong == null) { ong = sheetList[0]; }
 
-                    await ExportTabToCsvAsync(sheets, spreadsheets[0].Id, ong.title, outputFile);
+                    await ExportTabToCsvAsync(sheets, gsFile.Id, ong.title, outputFile);
+                    break;
                 }
             }
         }
@@ -349,12 +350,13 @@ namespace NetworkLayer.Utilitaires
             {
                 if (gsFile.MimeType.IndexOf(type) >= 0)
                 {
-                    var sheetList = ListSheets(sheets, spreadsheets[0].Id);
+                    var sheetList = ListSheets(sheets, gsFile.Id);
                     var ong = sheetList.FirstOrDefault(s => s.title == onglet);
                     if (ong == null) { ong = sheetList.FirstOrDefault(s => s.title.ToLower() == "importation"); }
                     if (ong == null) { ong = sheetList[0]; }
 
-                    await ExportTabToCsvAsync(sheets, spreadsheets[0].Id, ong.title, outputFile);
+                    await ExportTabToCsvAsync(sheets, gsFile.Id, ong.title, outputFile);
+                    break;
                 }
             }
         }
