@@ -160,6 +160,8 @@ namespace Tests.NetworkLayer
                 client.ResumePoint.RegisterJob("a.csv", Path.Combine(local, "partiel"));
                 client.Download(tt, "a.csv", Path.Combine(local, "retour.csv"));
                 Assert.Equal(contenu, File.ReadAllBytes(Path.Combine(local, "retour.csv")));
+                client.Upload(tt, new MemoryStream(new byte[] { 1, 2, 3 }), "a.csv");
+                Assert.Equal(3, client.GetFileSize(tt, "a.csv"));
                 client.DeleteRemoteFile(tt, "a.csv");
                 client.RemotePath = "";
 

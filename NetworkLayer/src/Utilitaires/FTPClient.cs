@@ -1591,7 +1591,7 @@ namespace NetworkLayer.Utilitaires
 				{
 					case TypeServeur.SFTP:
 						ConnectSSH();
-						stream = _SftpClient.OpenWrite(GetUri() + FTPFileName);
+						stream = _SftpClient.Create(GetUri() + FTPFileName);
 						break;
 					case TypeServeur.IMAP:
 						ConnectIMAP();
