@@ -1308,6 +1308,7 @@ namespace NetworkLayer.Utilitaires
 						case TypeServeur.SFTP:
 							ConnectSSH();
 							stream = _SftpClient.OpenWrite(GetUri() + tempFTPFileName);
+							stream.Seek(ResumePoint, SeekOrigin.Begin);
 							break;
 						case TypeServeur.IMAP:
 							ConnectIMAP();
@@ -1468,14 +1469,15 @@ namespace NetworkLayer.Utilitaires
 							case TypeServeur.SFTP:
 								ConnectSSH();
 								stream = _SftpClient.OpenWrite(GetUri() + tempFTPFileName);
+								stream.Seek(Res, SeekOrigin.Begin);
 								break;
 							case TypeServeur.IMAP:
 								ConnectIMAP();
 								{
-									Attachment attach = CreateAttachment(file, fichier);
-									CreateFileNonReadMessage("FileBot@" + _ConnectURL.Host, fichier, attach);
+									Attachment attach = CreateAttachment(file, Path.GetFileName(fichier));
+									CreateFileNonReadMessage("FileBot@" + _ConnectURL.Host, Path.GetFileName(fichier), attach);
 								}
-								return;
+								continue;
 							case TypeServeur.GoogleSheets:
 								break;
 							default:
@@ -1589,7 +1591,7 @@ namespace NetworkLayer.Utilitaires
 				{
 					case TypeServeur.SFTP:
 						ConnectSSH();
-						stream = _SftpClient.OpenWrite(GetUri() + FTPFileName);
+						stream = _SftpClient.Create(GetUri() + FTPFileName);
 						break;
 					case TypeServeur.IMAP:
 						ConnectIMAP();
@@ -1766,6 +1768,7 @@ namespace NetworkLayer.Utilitaires
 									case TypeServeur.SFTP:
 										ConnectSSH();
 										rs = _SftpClient.OpenRead(GetUri() + FTPFileName);
+										rs.Seek(totalDone, SeekOrigin.Begin);
 										break;
 									case TypeServeur.IMAP:
 										ConnectIMAP();
