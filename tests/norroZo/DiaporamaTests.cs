@@ -101,6 +101,9 @@ namespace Tests.norroZo
                     diaporama.SetSequencePhotoNom("Vitrine ");
                     diaporama.AddPhoto(Carre(Color.Red), ImageFormat.Png);
                     diaporama.AddPhoto(Carre(Color.Blue), ImageFormat.Png);
+                    // une photo reprise par son numéro puis retirée par ce numéro, derrière les nouvelles sans numéro
+                    diaporama.AddPhoto(16390L);
+                    diaporama.DeletePhoto(16390L);
                     diaporama.SetLien("critmod", "no_critmod", 7);
                     diaporama.Sauvegarde(ctx);
 
@@ -114,9 +117,12 @@ namespace Tests.norroZo
                     long[] photos = relu.GetNoPhotos(global::RepCommon.TypeMedia.None).ToArray();
                     Assert.Equal(new[] { 0, 1 }, ctx.SqlList<int>("SELECT index FROM listesequencephoto WHERE no_sequencephoto = {0} ORDER BY no_photo = {1}", no, photos[1]));
 
-                    // La deuxième passe en tête comme photo web, la première est retirée.
+                    // La deuxième passe en tête comme photo web, la première est retirée ; une photo ajoutée,
+                    // pas encore enregistrée et donc sans numéro, ne gêne ni l'un ni l'autre, puis est retirée.
+                    var ajout = relu.AddPhoto(Carre(Color.Green), ImageFormat.Png);
                     relu.Aligment(new[] { photos[1] }, new long[0]);
                     relu.DeletePhoto(photos[0]);
+                    relu.DeletePhoto(ajout);
                     relu.Sauvegarde(ctx);
 
                     MetierSequencePhoto apres = MetierSequencePhoto.LoadFromSequencePhoto(ctx, no);

@@ -949,7 +949,7 @@ namespace norroZo.Utilitaire
 				RepGestionBase.Replication.MagicNumber magicPhoto = null;
 				foreach (RepMetier.TClassTable ListeSequencePhoto in (((((RepMetier.TClassTable)_SequencePhoto.GetTables("listesequencephoto"))))))
 				{
-					if ((Int64)ListeSequencePhoto["no_photo"] == No_Photo)
+					if (ListeSequencePhoto["no_photo"] != null && (Int64)ListeSequencePhoto["no_photo"] == No_Photo)
 					{
 						magicPhoto = ListeSequencePhoto.MagicNumber;
 						break;
@@ -1048,6 +1048,7 @@ namespace norroZo.Utilitaire
 
 			foreach (TClassTable ListeSequencePhotos in tClassTables)
 			{
+				if (ListeSequencePhotos["no_photo"] == null) continue;
 				var lp = (Int64)ListeSequencePhotos["no_photo"];
 				if (!listesequencephotosDictio.ContainsKey(lp))
 					listesequencephotosDictio.Add(lp, ListeSequencePhotos);
