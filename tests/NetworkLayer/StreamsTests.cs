@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using NetworkLayer.Utilitaires;
 using Xunit;
@@ -88,6 +90,24 @@ namespace Tests.NetworkLayer
                 }
                 Assert.Equal(donnees, relu.ToArray());
             }
+
+            // d'une connexion qui n'a livré qu'une partie, la lecture rend ce qui est arrivé sans attendre la suite
+            TcpListener ecoute = new TcpListener(IPAddress.Loopback, 0);
+            ecoute.Start();
+            using (TcpClient client = new TcpClient())
+            {
+                client.Connect(IPAddress.Loopback, ((IPEndPoint)ecoute.LocalEndpoint).Port);
+                using (TcpClient serveur = ecoute.AcceptTcpClient())
+                {
+                    serveur.GetStream().Write(support.ToArray(), 0, 100);
+                    client.GetStream().ReadTimeout = 5000;
+                    byte[] tampon = new byte[1000];
+                    int lu = new CRLFProtectedStreamEncoder(client.GetStream(), "\u001b~").Read(tampon, 0, tampon.Length);
+                    Assert.True(lu > 0);
+                    Assert.Equal(donnees.Take(lu), tampon.Take(lu));
+                }
+            }
+            ecoute.Stop();
         }
 
         [Fact]

@@ -171,7 +171,7 @@ namespace NetworkLayer.Utilitaires
                 _ReadBufferValidLen = 0;
             }
             int OutLen = 0;
-            while (count > 0)
+            while (count > 0 && OutLen == 0)
             {
                 int NbRead = _ReadBuffer.Length - _ReadBufferValidLen;
                 if (NbRead > 0)
