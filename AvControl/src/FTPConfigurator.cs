@@ -105,7 +105,7 @@ namespace AvControl
                         return;
                     }
                     GoogleDrive gd = new GoogleDrive(URL.User);
-                    gd.TestConnect();
+                    gd.TestConnect().GetAwaiter().GetResult();
                     gd.GetFiles("", "sheet", "*").GetAwaiter().GetResult();
                     MessageBox.Show(LoadPack.Translate("Félicitations, le serveur est correctement paramétré !"), LoadPack.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }

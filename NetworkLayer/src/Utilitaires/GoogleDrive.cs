@@ -35,7 +35,7 @@ namespace NetworkLayer.Utilitaires
             this.id = id;
         }
 
-        public async void TestConnect()
+        public async Task TestConnect()
         { UserCredential credential = await GetCredentialAsync(); }
 
         private async Task<UserCredential> GetCredentialAsync()
@@ -64,7 +64,7 @@ namespace NetworkLayer.Utilitaires
         }
 
 
-        public async void testc()
+        public async Task testc()
         {
             
             var credential = await GetCredentialAsync();

@@ -20,7 +20,7 @@ namespace NetworkLayer.Utilitaires
         public void Test1()
         {
             GoogleDrive DD = new GoogleDrive("test");
-            DD.testc();
+            DD.testc().GetAwaiter().GetResult();
         }
     }
 }
