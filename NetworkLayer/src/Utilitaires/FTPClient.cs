@@ -171,6 +171,7 @@ namespace NetworkLayer.Utilitaires
 			{
 				return null;
 			}
+			FileName = FileName.ToLower();
 
 			if (_DicCache.ContainsKey(FileName))
 			{
@@ -441,6 +442,7 @@ namespace NetworkLayer.Utilitaires
 				}
 				catch
 				{
+					throw;
 				}
 			}
 
